@@ -1,0 +1,7 @@
+namespace DORVIREN.MINDAMobile.Android.Adapters
+{
+    public interface ICommand
+    {
+        string CommandName { get; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace DORVIREN.MINDAMobile.Android.Views
+{
+    public enum Alignment
+    {
+        LEFT,
+        RIGHT
+    }
+}

@@ -1,0 +1,41 @@
+namespace DORVIREN.MINDAMobile.Core.Domain.Model
+{
+    public enum BirthingCode
+    {
+        Caesarean,
+        AbortedCalf,
+        BrainDamagedRetardedSpastic,
+        BowelOrIntestineAbnormality,
+        CalfBlind,
+        BreathingDifficulties,
+        CalfTooLarge,
+        CleftPalate,
+        ComplexVertebralMalformation,
+        BornDeadDueToCalvingDifficulty,
+        DiedWithin1To4DaysDueToCalvingDifficulty,
+        DiedAfter4DaysDueToCalvingDifficulty,
+        DiedNotDueToCalvingDifficulty,
+        DifficultToRearWontDrink,
+        EstimatedCalvingDate,
+        Hernia,
+        InducedCalf,
+        Mulefoot,
+        MummifiedCalf,
+        MalpresentationBreech,
+        OtherDeformityExtraMissingLimbsEtc,
+        ParalysedLegs,
+        Polled,
+        PrematureCalf,
+        ReferToComment,
+        RedFactor,
+        StillBorn,
+        Scours,
+        SpinalDeformity,
+        ShortJaw,
+        SwollenJoints,
+        TailDeformityNoTail,
+        TwistedFeet,
+        CalfWeakAndOrSmall,
+        ExtraTeats
+    }
+}

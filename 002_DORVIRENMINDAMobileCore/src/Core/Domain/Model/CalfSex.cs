@@ -1,0 +1,9 @@
+namespace DORVIREN.MINDAMobile.Core.Domain.Model
+{
+    public enum CalfSex
+    {
+        Bull,
+        Heifer,
+        Unknown
+    }
+}

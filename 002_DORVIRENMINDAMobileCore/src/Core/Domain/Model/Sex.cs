@@ -1,0 +1,13 @@
+namespace DORVIREN.MINDAMobile.Core.Domain.Model
+{
+    public enum Sex
+    {
+        Female,
+        Male,
+        Spay,
+        Steer,
+        Freemartin,
+        Unknown,
+        Vasectomised
+    }
+}

@@ -1,0 +1,26 @@
+using DORVIREN.MINDAMobile.Core.Domain.QueryPerformanceModels;
+using DORVIREN.MINDAMobile.Core.Model.Abstract;
+
+namespace DORVIREN.MINDAMobile.Core.ViewModels
+{
+    public class HoldingPenHomeEventModel : HoldingPenEventTypeSummary
+    {
+        #region Public Constructors
+
+        public HoldingPenHomeEventModel()
+        {
+        }
+
+        public HoldingPenHomeEventModel(HoldingPenEventTypeSummary original) : base(original)
+        {
+        }
+
+        #endregion Public Constructors
+
+        #region Public Properties
+
+        public bool IsChecked { get; set; }
+
+        #endregion Public Properties
+    }
+}

@@ -1,0 +1,10 @@
+namespace DORVIREN.MINDAMobile.Core.ViewModels
+{
+    public enum CalvingScheduleState
+    {
+        GroupHeader,
+        Recorded,
+        Overdue,
+        Upcoming
+    }
+}

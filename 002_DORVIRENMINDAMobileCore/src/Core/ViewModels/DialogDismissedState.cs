@@ -1,0 +1,12 @@
+namespace DORVIREN.MINDAMobile.Core.ViewModels
+{
+    public enum DialogDismissedState
+    {
+        Success,
+        Cancel,
+        PartialSuccess,
+        SuccessEdit,
+        FailEdit,
+        CancelEdit
+    }
+}

@@ -1,0 +1,9 @@
+namespace DORVIREN.MINDAMobile.Core.ViewModels
+{
+    public enum DuplicateCalvingEventType
+    {
+        onDevice,
+        HoldingPen,
+        RecentCalving
+    }
+}

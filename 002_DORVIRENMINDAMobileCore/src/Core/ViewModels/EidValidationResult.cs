@@ -1,0 +1,13 @@
+namespace DORVIREN.MINDAMobile.Core.ViewModels
+{
+    public enum EidValidationResult
+    {
+        Valid,
+        TooShort,
+        LeadingZero,
+        ExistsInHerd,
+        ExistsInSession,
+        ExistsOnDevice,
+        EidIntendedForAnotherAnimal,
+    }
+}

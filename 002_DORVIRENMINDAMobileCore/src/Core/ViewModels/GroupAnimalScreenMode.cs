@@ -1,0 +1,9 @@
+namespace DORVIREN.MINDAMobile.Core.ViewModels
+{
+    public enum GroupAnimalScreenMode
+    {
+        ViewOnly,
+        Edit,
+        Create
+    }
+}

@@ -1,0 +1,10 @@
+namespace DORVIREN.MINDAMobile.Core.ViewModels
+{
+    public enum GroupAnimalsSectionType
+    {
+        Unknown,
+        Warning,
+        NotYetAdded,
+        AlreadyAdded
+    }
+}

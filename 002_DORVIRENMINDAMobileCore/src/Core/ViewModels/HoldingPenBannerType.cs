@@ -1,0 +1,10 @@
+namespace DORVIREN.MINDAMobile.Core.ViewModels
+{
+    public enum HoldingPenBannerType
+    {
+        None,
+        Error,
+        Warning,
+        Info
+    }
+}

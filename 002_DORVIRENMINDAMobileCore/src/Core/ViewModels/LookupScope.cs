@@ -1,0 +1,10 @@
+namespace DORVIREN.MINDAMobile.Core.ViewModels
+{
+    public enum LookupScope
+    {
+        Tag,
+        BirthId,
+        Eid,
+        AhbId,
+    }
+}

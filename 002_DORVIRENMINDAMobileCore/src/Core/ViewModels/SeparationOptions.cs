@@ -1,0 +1,8 @@
+namespace DORVIREN.MINDAMobile.Core.ViewModels
+{
+    public enum SeparationOptions
+    {
+        Yes,
+        No
+    }
+}

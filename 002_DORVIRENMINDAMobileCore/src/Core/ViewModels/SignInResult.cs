@@ -1,0 +1,10 @@
+namespace DORVIREN.MINDAMobile.Core.ViewModels
+{
+    public enum SignInResult
+    {
+        Success,
+        InvalidCredentials,
+        NoHerdsOrFarms,
+        Error,
+    }
+}

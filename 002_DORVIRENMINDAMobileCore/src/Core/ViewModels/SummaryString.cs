@@ -1,0 +1,11 @@
+using System.ComponentModel;
+
+namespace DORVIREN.MINDAMobile.Core.ViewModels
+{
+    public enum SummaryString
+    {
+        HasId,
+        [Description("No ID")] NoId,
+        Unknown
+    }
+}

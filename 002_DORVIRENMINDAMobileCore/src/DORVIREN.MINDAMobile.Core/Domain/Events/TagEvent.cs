@@ -1,0 +1,5 @@
+namespace DORVIREN.MINDAMobile.Core.Domain.Events;
+
+public class TagEvent : AnimalEventBase<TagEventData>
+{
+}

@@ -1,0 +1,20 @@
+using SQLite;
+using SQLiteNetExtensions.Attributes;
+using System;
+
+namespace DORVIREN.MINDAMobile.Core.Domain.Model;
+
+public class BodyConditionScore
+{
+    [PrimaryKey, AutoIncrement]
+    public int Id { get; set; }
+
+    [ForeignKey(typeof(Animal))]
+    public int AnimalKey { get; set; }
+
+    public string AnimalGroupBpNumber { get; set; }
+
+    public DateTime Date { get; set; }
+
+    public decimal ConditionScore { get; set; }
+}

@@ -1,0 +1,9 @@
+namespace DORVIREN.MINDAMobile.Core.WebService.DTO;
+
+public enum CalfFateDTO
+{
+    Bobbied,
+    Died,
+    Sold,
+    Reared
+}

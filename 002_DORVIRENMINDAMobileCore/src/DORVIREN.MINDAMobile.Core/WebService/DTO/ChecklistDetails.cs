@@ -1,0 +1,7 @@
+namespace DORVIREN.MINDAMobile.Core.WebService.DTO;
+
+public enum ChecklistType
+{
+    Animal,
+    Job
+}

@@ -1,0 +1,13 @@
+using DORVIREN.MINDAMobile.Core.Domain.OfflineModels;
+
+namespace DORVIREN.MINDAMobile.Core.WebService.DTO;
+
+public enum SetType
+{
+    Permanent,
+    PickYourOwn,
+    RulesBased,
+    Configurable,
+    NAIT,
+    SplitMaster
+}

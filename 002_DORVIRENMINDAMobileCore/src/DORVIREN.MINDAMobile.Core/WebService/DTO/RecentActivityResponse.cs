@@ -1,0 +1,15 @@
+using System.Collections.Generic;
+using System.Runtime.Serialization;
+
+namespace DORVIREN.MINDAMobile.Core.WebService.DTO
+{
+    [DataContract]
+    public class RecentActivityResponse : List<RecentActivityDTO>
+    {
+    }
+
+    [DataContract]
+    public class RecentActivityUserResponse : List<RecentActivityUserDTO>
+    {
+    }
+}

@@ -1,0 +1,8 @@
+namespace DORVIREN.MINDAMobile.Core.WebService.DTO;
+
+public enum ReferenceTimeOfDayDTO
+{
+    AM,
+    MD,
+    PM
+}

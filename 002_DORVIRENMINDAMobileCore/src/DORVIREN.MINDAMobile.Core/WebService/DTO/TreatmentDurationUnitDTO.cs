@@ -1,0 +1,8 @@
+namespace DORVIREN.MINDAMobile.Core.WebService.DTO;
+
+public enum TreatmentDurationUnitDTO
+{
+    Hour,
+    Day,
+    Milking
+}

@@ -1,0 +1,11 @@
+using System.Runtime.Serialization;
+using DORVIREN.MINDAMobile.Core.Domain.Model;
+
+namespace DORVIREN.MINDAMobile.Core.Domain.Events
+{
+    [DataContract]
+    public class HeatEventData
+    {
+
+    }
+}

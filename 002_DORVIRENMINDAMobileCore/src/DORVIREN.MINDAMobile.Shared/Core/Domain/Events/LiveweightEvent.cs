@@ -1,0 +1,6 @@
+namespace DORVIREN.MINDAMobile.Core.Domain.Events
+{
+    public class LiveweightEvent : AnimalEventBase<LiveweightEventData>
+    {
+    }
+}

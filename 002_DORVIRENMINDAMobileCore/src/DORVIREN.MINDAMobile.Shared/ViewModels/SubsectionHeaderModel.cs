@@ -1,0 +1,8 @@
+using System.Runtime.InteropServices.ObjectiveC;
+
+namespace DORVIREN.MINDAMobile.Core.ViewModels
+{
+	public class SubsectionHeaderModel: DataRowModel
+	{
+	}
+}

@@ -1,0 +1,8 @@
+namespace DORVIREN.MINDAMobile.Core.Utilities
+{
+    public enum OtherFeature
+	{
+		EditUnsentEvents,
+		DatabaseLogging
+	}
+}

@@ -1,0 +1,10 @@
+namespace DORVIREN.MINDAMobile.Core.Domain
+{
+    public enum MindaEnumType
+    {
+        AnimalDisposalMethod,
+        EidReplacementReason,
+        ProductionType,
+        DiedType
+    }
+}

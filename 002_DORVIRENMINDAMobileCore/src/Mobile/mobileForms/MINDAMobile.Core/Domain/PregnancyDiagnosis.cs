@@ -1,0 +1,9 @@
+namespace DORVIREN.MINDAMobile.Core.Domain
+{
+    public enum PregnancyDiagnosis
+    {
+        Pregnant,
+        Empty,
+        Doubtful
+    }
+}

@@ -1,0 +1,9 @@
+namespace DORVIREN.MINDAMobile.Core.Events
+{
+    public enum PaddocksLoadResult
+    {
+        Error,
+        NoPaddocksLoaded,
+        Success
+    }
+}

@@ -1,0 +1,9 @@
+namespace DORVIREN.MINDAMobile.Core.Services
+{
+    public enum ConnectionType
+    {
+        None,
+        Wifi,
+        Cellular
+    }
+}

@@ -1,0 +1,7 @@
+namespace DORVIREN.MINDAMobile.Core.Services
+{
+    public interface IUserAgentService
+    {
+        string UserAgentString();
+    }
+}

@@ -1,0 +1,6 @@
+namespace DORVIREN.MINDAMobile.Core.WebService.DTO
+{
+    public class AccessesDTO
+    {
+    }
+}

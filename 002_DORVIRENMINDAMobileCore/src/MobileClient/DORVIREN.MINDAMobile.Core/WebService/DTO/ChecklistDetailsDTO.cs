@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+using System.Runtime.Serialization;
+
+namespace DORVIREN.MINDAMobile.Core.WebService.DTO;
+
+[DataContract]
+public class ChecklistDetailsDTO : List<ChecklistDTO>
+{
+}

@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+using System.Runtime.Serialization;
+
+namespace DORVIREN.MINDAMobile.Core.WebService.DTO
+{
+    [DataContract]
+    public class NotificationDetailsDTO : List<NotificationDTO>
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace DORVIREN.MINDASuite.Core.Services
+{
+    public interface IConnectivityService
+    {
+        bool IsConnected { get; }
+    }
+}

@@ -1,0 +1,13 @@
+namespace DORVIREN.MINDASuite.Core.Services
+{
+    public interface IMindaAuthorizationService
+    {
+        bool SignIn();
+
+        bool SignIn(string username, string password);
+        void SignOut();
+
+        string GetAccessToken();
+        bool IsAuthenticated { get; }
+    }
+}

@@ -1,0 +1,22 @@
+using System;
+
+namespace DORVIREN.MINDASuite.Core.Utilities
+{
+    public static class Util
+    {
+        public static DateTime? NullableDateTimeMax(DateTime? date1, DateTime? date2)
+        {
+            if (date1 == null)
+            {
+                return date2;
+            }
+
+            if(date2 == null)
+            {
+                return date1;
+            }
+
+            return date1.Value > date2.Value ? date1 : date2;
+        }
+    }
+}
