@@ -1,6 +1,4 @@
 using System;
-using Android.Content;
-using Android.Runtime;
 using DORVIREN.MINDASuite.Core.Domain;
 
 namespace DORVIREN.MINDASuite.Core.Utilities
