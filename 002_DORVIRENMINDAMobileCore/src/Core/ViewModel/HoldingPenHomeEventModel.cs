@@ -1,5 +1,4 @@
 using DORVIREN.MINDAMobile.Core.Domain.QueryPerformanceModels;
-using DORVIREN.MINDAMobile.Core.Model.Abstract;
 
 namespace DORVIREN.MINDAMobile.Core.ViewModels
 {

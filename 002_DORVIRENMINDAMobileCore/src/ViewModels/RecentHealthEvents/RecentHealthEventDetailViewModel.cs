@@ -7,7 +7,6 @@ using DORVIREN.MINDAMobile.Core.Infrastructure;
 using DORVIREN.MINDAMobile.Core.Services;
 using DORVIREN.MINDASuite.Core.Infrastructure;
 using DORVIREN.MINDASuite.Core.Utilities;
-using DORVIREN.MINDASuite.Domain;
 
 namespace DORVIREN.MINDAMobile.Core.ViewModels
 {

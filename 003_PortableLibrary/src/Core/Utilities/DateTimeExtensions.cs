@@ -1,5 +1,4 @@
 using System;
-using DORVIREN.MINDASuite.Core.Domain;
 
 namespace DORVIREN.MINDASuite.Core.Utilities
 {

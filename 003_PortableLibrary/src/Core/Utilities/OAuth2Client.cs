@@ -6,7 +6,6 @@ using System.Runtime.Serialization;
 using System.Collections.Generic;
 using System.Linq;
 using System.Web;
-using DORVIREN.MINDASuite.Core.Domain;
 using Newtonsoft.Json;
 using Exception = System.Exception;
 

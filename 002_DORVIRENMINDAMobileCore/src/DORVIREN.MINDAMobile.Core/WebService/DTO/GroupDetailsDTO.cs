@@ -1,4 +1,3 @@
-using DORVIREN.MINDAMobile.Core.Domain.OfflineModels;
 
 namespace DORVIREN.MINDAMobile.Core.WebService.DTO;
 

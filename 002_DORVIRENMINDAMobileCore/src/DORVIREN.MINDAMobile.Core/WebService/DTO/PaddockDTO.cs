@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Runtime.Serialization;
-using DORVIREN.MINDAMobile.Core.AppMappingProfile;
 using DORVIREN.MINDAMobile.Core.Domain;
 
 namespace DORVIREN.MINDAMobile.Core.WebService.DTO

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using DORVIREN.MINDAMobile.Core.Domain.Events;
-using DORVIREN.MINDAMobile.Core.Services.AnimalEvent;
 
 namespace DORVIREN.MINDAMobile.Core.Domain.QueryPerformanceModels;
 public class RecentActivitySummary

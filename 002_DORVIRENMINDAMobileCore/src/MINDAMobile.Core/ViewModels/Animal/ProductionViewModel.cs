@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using DORVIREN.MINDAMobile.Core.Domain.Extensions;
 using DORVIREN.MINDAMobile.Core.Domain.Model;
 using DORVIREN.MINDAMobile.Core.Services;
 using DORVIREN.MINDAMobile.Core.ViewModels;

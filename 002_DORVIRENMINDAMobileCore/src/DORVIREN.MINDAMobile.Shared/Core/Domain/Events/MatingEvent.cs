@@ -1,5 +1,4 @@
 using System;
-using DORVIREN.MINDAMobile.Core.Contracts.Enums;
 using DORVIREN.MINDAMobile.Core.Domain.Model;
 
 namespace DORVIREN.MINDAMobile.Core.Domain.Events

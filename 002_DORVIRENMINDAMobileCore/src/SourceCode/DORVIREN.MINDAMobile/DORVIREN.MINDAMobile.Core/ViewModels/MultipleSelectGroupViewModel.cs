@@ -2,7 +2,6 @@ using System.Linq;
 using System.Collections.Generic;
 using DORVIREN.MINDAMobile.Core.Domain;
 using DORVIREN.MINDAMobile.Core.Services;
-using DORVIREN.MINDASuite.Core.Domain;
 
 namespace DORVIREN.MINDAMobile.Core.ViewModels
 {
