@@ -1,0 +1,7 @@
+// Stand-in of Calligraphy (custom fonts): the app only names the namespace; fonts do not matter here.
+namespace Calligraphy
+{
+    internal static class Marker
+    {
+    }
+}
