@@ -5,7 +5,6 @@ using Android.Views;
 
 namespace AndroidX.SlidingPaneLayout.Widget
 {
-    /// <summary>Two panes; the first (the menu) shows when the pane is open.</summary>
     public class SlidingPaneLayout : ViewGroup
     {
         public SlidingPaneLayout(Context context) : base(context)
@@ -18,16 +17,6 @@ namespace AndroidX.SlidingPaneLayout.Widget
 
         public SlidingPaneLayout(Context context, IAttributeSet attrs, int defStyle) : base(context, attrs, defStyle)
         {
-        }
-
-        public bool IsOpen { get; private set; }
-
-        public bool OpenPane() => IsOpen = true;
-
-        public bool ClosePane()
-        {
-            IsOpen = false;
-            return true;
         }
 
         public virtual bool OnInterceptTouchEvent(MotionEvent ev) => false;

@@ -24,8 +24,6 @@ namespace AndroidX.RecyclerView.Widget
         {
         }
 
-        public Adapter GetAdapter() => _adapter;
-
         public void SetAdapter(Adapter adapter)
         {
             _adapter = adapter;
@@ -115,12 +113,6 @@ namespace AndroidX.RecyclerView.Widget
             public View ItemView { get; }
 
             internal int Position { get; set; } = -1;
-
-            public int AdapterPosition => Position;
-
-            public int LayoutPosition => Position;
-
-            public int BindingAdapterPosition => Position;
         }
 
         public abstract class LayoutManager : Java.Lang.Object
@@ -144,10 +136,6 @@ namespace AndroidX.RecyclerView.Widget
         public abstract class OnScrollListener : Java.Lang.Object
         {
             public virtual void OnScrollStateChanged(RecyclerView recyclerView, int newState)
-            {
-            }
-
-            public virtual void OnScrolled(RecyclerView recyclerView, int dx, int dy)
             {
             }
         }

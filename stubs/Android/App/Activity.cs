@@ -11,7 +11,6 @@ namespace Android.App
     public enum Result
     {
         Canceled = 0,
-        FirstUser = 1,
         Ok = -1
     }
 
@@ -45,8 +44,6 @@ namespace Android.App
 
         public bool IsFinishing { get; internal set; }
 
-        public bool IsDestroyed => State == ActivityState.Destroyed;
-
         public string Title { get; set; }
 
         public Window Window => _window ??= new Window(this);
@@ -69,8 +66,6 @@ namespace Android.App
         public View FindViewById(int id) => Window.Content?.FindViewById(id);
 
         public T FindViewById<T>(int id) where T : View => FindViewById(id) as T;
-
-        public void SetTitle(int titleId) => Title = Resources.GetString(titleId);
 
         public void RunOnUiThread(Action action) => UiThread.Run(action);
 
@@ -196,7 +191,6 @@ namespace Android.App
 
     internal enum ActivityState
     {
-        Initialized,
         Created,
         Started,
         Resumed,
@@ -212,11 +206,7 @@ namespace Android.App
 
         public bool MainLauncher { get; set; }
 
-        public bool NoHistory { get; set; }
-
         public string Theme { get; set; }
-
-        public string Icon { get; set; }
 
         public ConfigChanges ConfigurationChanges { get; set; }
 
@@ -229,8 +219,6 @@ namespace Android.App
     public sealed class ApplicationAttribute : Attribute
     {
         public string Label { get; set; }
-
-        public string Icon { get; set; }
 
         public string Theme { get; set; }
     }

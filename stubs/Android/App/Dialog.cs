@@ -36,10 +36,6 @@ namespace Android.App
 
         public event EventHandler DismissEvent;
 
-        public event EventHandler ShowEvent;
-
-        public event EventHandler CancelEvent;
-
         public void SetCancelable(bool cancelable) => Cancelable = cancelable;
 
         public void SetCanceledOnTouchOutside(bool cancel)
@@ -75,7 +71,6 @@ namespace Android.App
             Popups.Add(this);
             UiThread.Post(() =>
             {
-                ShowEvent?.Invoke(this, EventArgs.Empty);
                 _showListener?.OnShow(this);
             });
         }
@@ -95,11 +90,7 @@ namespace Android.App
         }
 
         /// <summary>The back key or a tap outside: closes a cancelable dialog.</summary>
-        public virtual void Cancel()
-        {
-            CancelEvent?.Invoke(this, EventArgs.Empty);
-            Dismiss();
-        }
+        public virtual void Cancel() => Dismiss();
 
         protected virtual void OnCreate(Bundle savedInstanceState)
         {

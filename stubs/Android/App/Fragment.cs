@@ -22,8 +22,6 @@ namespace Android.App
 
         public View View { get; internal set; }
 
-        public Bundle Arguments { get; set; }
-
         public bool IsAdded => Activity != null;
 
         internal int ContainerId { get; set; }
@@ -61,11 +59,9 @@ namespace Android.App
             _activity = activity;
         }
 
-        public IList<Fragment> Fragments => _fragments.ToList();
+        internal List<Fragment> InContainer(int containerId) => _fragments.Where(f => f.ContainerId == containerId).ToList();
 
         public FragmentTransaction BeginTransaction() => new FragmentTransaction(this);
-
-        public Fragment FindFragmentById(int id) => _fragments.LastOrDefault(f => f.ContainerId == id);
 
         internal void Add(int containerId, Fragment fragment)
         {
@@ -132,28 +128,16 @@ namespace Android.App
             _manager = manager;
         }
 
-        public FragmentTransaction Add(int containerViewId, Fragment fragment)
-        {
-            _operations.Add(() => _manager.Add(containerViewId, fragment));
-            return this;
-        }
-
         public FragmentTransaction Replace(int containerViewId, Fragment fragment)
         {
             _operations.Add(() =>
             {
-                foreach (var old in _manager.Fragments.Where(f => f.ContainerId == containerViewId))
+                foreach (var old in _manager.InContainer(containerViewId))
                 {
                     _manager.Remove(old);
                 }
                 _manager.Add(containerViewId, fragment);
             });
-            return this;
-        }
-
-        public FragmentTransaction Remove(Fragment fragment)
-        {
-            _operations.Add(() => _manager.Remove(fragment));
             return this;
         }
 

@@ -85,9 +85,6 @@ namespace Android.App
     [Flags]
     public enum NotificationDefaults
     {
-        Sound = 1,
-        Vibrate = 2,
-        Lights = 4,
         All = -1
     }
 

@@ -38,8 +38,6 @@ namespace Android.Content
         public virtual void StartActivity(Intent intent) => Android.Host.ActivityStack.Start(intent, null, -1);
 
         public void StartActivity(Type activityType) => StartActivity(new Intent(this, activityType));
-
-        public virtual void SendBroadcast(Intent intent) => BroadcastReceiver.Deliver(this, intent);
     }
 
     public class ContextWrapper : Context
@@ -59,19 +57,13 @@ namespace Android.Content
         ClearTop = 0x04000000,
         NewTask = 0x10000000,
         SingleTop = 0x20000000,
-        ReorderToFront = 0x00020000,
-        ClearTask = 0x00008000
+        ReorderToFront = 0x00020000
     }
 
     public class Intent : Java.Lang.Object
     {
         public const string ActionView = "android.intent.action.VIEW";
-        public const string ActionSend = "android.intent.action.SEND";
         public const string CategoryLauncher = "android.intent.category.LAUNCHER";
-        public const string ExtraEmail = "android.intent.extra.EMAIL";
-        public const string ExtraSubject = "android.intent.extra.SUBJECT";
-        public const string ExtraText = "android.intent.extra.TEXT";
-        public const string ExtraStream = "android.intent.extra.STREAM";
 
         public Intent()
         {
@@ -93,24 +85,12 @@ namespace Android.Content
             Component = type;
         }
 
-        public Intent(Intent other)
-        {
-            Action = other.Action;
-            Data = other.Data;
-            Component = other.Component;
-            Flags = other.Flags;
-            Categories.AddRange(other.Categories);
-            Extras = other.Extras == null ? null : new Bundle(other.Extras);
-        }
-
         /// <summary>The activity (or receiver) class the intent names; null for an implicit intent.</summary>
         public Type Component { get; set; }
 
         public string Action { get; set; }
 
         public Android.Net.Uri Data { get; set; }
-
-        public string Type { get; set; }
 
         public ActivityFlags Flags { get; set; }
 
@@ -127,12 +107,6 @@ namespace Android.Content
         public Intent SetData(Android.Net.Uri data)
         {
             Data = data;
-            return this;
-        }
-
-        public Intent SetType(string type)
-        {
-            Type = type;
             return this;
         }
 
@@ -166,21 +140,13 @@ namespace Android.Content
 
         public Intent PutExtra(string name, int value) => Put(name, value);
 
-        public Intent PutExtra(string name, long value) => Put(name, value);
-
-        public Intent PutExtra(string name, string[] value) => Put(name, value);
-
         public void RemoveExtra(string name) => Extras?.Remove(name);
-
-        public bool HasExtra(string name) => Extras?.ContainsKey(name) == true;
 
         public string GetStringExtra(string name) => Extras?.GetString(name);
 
         public bool GetBooleanExtra(string name, bool defaultValue) => Extras == null ? defaultValue : Extras.GetBoolean(name, defaultValue);
 
         public int GetIntExtra(string name, int defaultValue) => Extras == null ? defaultValue : Extras.GetInt(name, defaultValue);
-
-        public long GetLongExtra(string name, long defaultValue) => Extras == null ? defaultValue : Extras.GetLong(name, defaultValue);
 
         public static Intent CreateChooser(Intent target, string title)
         {
@@ -201,19 +167,9 @@ namespace Android.Content
         public override string ToString() => $"Intent {{ act={Action} cmp={Component?.Name} dat={Data} }}";
     }
 
-    /// <summary>Receives broadcasts sent with Context.SendBroadcast whose intent names the receiver class.</summary>
     public abstract class BroadcastReceiver : Java.Lang.Object
     {
         public abstract void OnReceive(Context context, Intent intent);
-
-        internal static void Deliver(Context context, Intent intent)
-        {
-            if (intent.Component != null && typeof(BroadcastReceiver).IsAssignableFrom(intent.Component))
-            {
-                var receiver = (BroadcastReceiver)Activator.CreateInstance(intent.Component);
-                Android.Host.UiThread.Post(() => receiver.OnReceive(context, intent));
-            }
-        }
     }
 
     public class ActivityNotFoundException : Java.Lang.RuntimeException
@@ -227,11 +183,6 @@ namespace Android.Content
     {
         void Dismiss();
         void Cancel();
-    }
-
-    public interface IDialogInterfaceOnClickListener
-    {
-        void OnClick(IDialogInterface dialog, int which);
     }
 
     public class DialogClickEventArgs : EventArgs
@@ -290,8 +241,6 @@ namespace Android.Content.PM
 
     public enum ScreenOrientation
     {
-        Unspecified = -1,
-        Landscape = 0,
         Portrait = 1
     }
 

@@ -23,8 +23,6 @@ namespace Android.Content.Res
 
         public Drawable GetDrawable(int id) => new Drawable { Name = Layouts.NameOf(id)?.Name };
 
-        public string GetString(int id) => Lookup("string", id, out var value) ? value : Layouts.NameOf(id)?.Name;
-
         private static bool Lookup(string kind, int id, out string value)
         {
             var name = Layouts.NameOf(id);

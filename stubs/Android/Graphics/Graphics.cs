@@ -17,8 +17,6 @@ namespace Android.Graphics
             _argb = argb;
         }
 
-        public int ToArgb() => unchecked((int)_argb);
-
         /// <summary>#RRGGBB or #AARRGGBB.</summary>
         public static Color ParseColor(string colorString)
         {
@@ -75,8 +73,6 @@ namespace Android.Graphics.Drawables
         {
         }
 
-        public bool SetState(int[] stateSet) => OnStateChange(stateSet);
-
         protected virtual bool OnStateChange(int[] state) => false;
     }
 
@@ -84,10 +80,7 @@ namespace Android.Graphics.Drawables
     {
         public LayerDrawable(Drawable[] layers)
         {
-            Layers = layers;
             Name = layers.FirstOrDefault()?.Name;
         }
-
-        public Drawable[] Layers { get; }
     }
 }

@@ -35,6 +35,7 @@ namespace Android.Host
             LauncherActivity = types.FirstOrDefault(t => !t.IsAbstract && typeof(Activity).IsAssignableFrom(t)
                 && t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true);
 
+            Application.Context = new Application { Package = app.GetName().Name };
             var application = (Application)Create(applicationType);
             application.Package = app.GetName().Name;
             Application.Context = application;
@@ -47,8 +48,23 @@ namespace Android.Host
             return application;
         }
 
-        /// <summary>The back key: the top activity's OnBackPressed (which finishes it by default).</summary>
-        public static void Back() => UiThread.Run(() => Top?.OnBackPressed());
+        /// <summary>The back key: cancels a cancelable dialog on top, else calls the top activity's OnBackPressed (which finishes it by default).</summary>
+        public static void Back()
+        {
+            UiThread.Run(() =>
+            {
+                var dialog = Popups.Current;
+                if (dialog != null)
+                {
+                    if (dialog.Cancelable)
+                    {
+                        dialog.Cancel();
+                    }
+                    return;
+                }
+                Top?.OnBackPressed();
+            });
+        }
 
         internal static void Start(Intent intent, Activity caller, int requestCode)
         {
@@ -76,10 +92,6 @@ namespace Android.Host
             }
 
             var flags = intent.Flags;
-            if (flags.HasFlag(ActivityFlags.NewTask) && flags.HasFlag(ActivityFlags.ClearTask))
-            {
-                FinishAbove(-1);
-            }
             var existing = _activities.FindLastIndex(a => a.GetType() == type && !a.IsFinishing);
             if (existing >= 0 && (flags.HasFlag(ActivityFlags.ClearTop) || flags.HasFlag(ActivityFlags.ReorderToFront)))
             {
@@ -120,6 +132,7 @@ namespace Android.Host
             }
             var activity = (Activity)Create(type);
             activity.Intent = intent;
+            activity.Title = type.GetCustomAttribute<ActivityAttribute>()?.Label;
             activity.ResultTo = requestCode >= 0 ? caller : null;
             activity.RequestCode = requestCode;
             _activities.Add(activity);

@@ -23,7 +23,7 @@ namespace Android.Host
         public static (string Kind, string Name)? NameOf(int id)
         {
             Load();
-            return _names.TryGetValue(id, out var name) ? name : null;
+            return _names != null && _names.TryGetValue(id, out var name) ? name : null;
         }
 
         /// <summary>The int of @+id/NAME, or View.NoId.</summary>
@@ -86,7 +86,7 @@ namespace Android.Host
             {
                 tag = element.Attribute("class")?.Value ?? "View";
             }
-            var type = ViewType(tag) ?? (element.HasElements ? typeof(FrameLayout) : typeof(View));
+            var type = ViewType(tag) ?? (element.HasElements ? typeof(ViewGroup) : typeof(View));
             var created = Create(type, context, new AttributeSet(element));
             Apply(created, element);
             if (created is ViewGroup group)
@@ -240,7 +240,7 @@ namespace Android.Host
                 }
             }
             _ids = ids;
-            _names = names;
+            _names = designer == null ? null : names;
         }
 
         private static IEnumerable<Type> Types(Assembly assembly)

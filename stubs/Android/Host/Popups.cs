@@ -15,7 +15,7 @@ namespace Android.Host
         /// <summary>The dialog on top, or null. For an AlertDialog, GetButton((int)DialogButtonType.Positive).PerformClick() presses a button.</summary>
         public static Dialog Current => _dialogs.Count == 0 ? null : _dialogs[^1];
 
-        /// <summary>Every toast shown, in order; the device host may clear it after printing.</summary>
+        /// <summary>Every toast shown, in order (lock the list to read it); the device host may clear it after printing.</summary>
         public static List<Toast> Toasts { get; } = new List<Toast>();
 
         /// <summary>Notifications posted through NotificationManager, by id.</summary>

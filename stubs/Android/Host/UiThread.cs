@@ -82,14 +82,6 @@ namespace Android.Host
             }
         }
 
-        internal static void Remove(Action work)
-        {
-            lock (_lock)
-            {
-                _queue.RemoveAll(q => q.Work == work);
-            }
-        }
-
         private static bool TakeDue(out Action work)
         {
             lock (_lock)

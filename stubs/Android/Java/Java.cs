@@ -80,18 +80,7 @@ namespace Java.Lang
         public static implicit operator int(Integer value) => value.Value;
     }
 
-    public class Throwable : System.Exception
-    {
-        public Throwable()
-        {
-        }
-
-        public Throwable(string message) : base(message)
-        {
-        }
-    }
-
-    public class Exception : Throwable
+    public class Exception : System.Exception
     {
         public Exception()
         {
@@ -142,16 +131,7 @@ namespace Java.Util.Concurrent
 {
     public enum TimeUnit
     {
-        Milliseconds,
-        Seconds,
         Minutes
-    }
-
-    public class TimeoutException : Java.Lang.Exception
-    {
-        public TimeoutException(string message) : base(message)
-        {
-        }
     }
 }
 

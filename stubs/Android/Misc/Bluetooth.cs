@@ -12,8 +12,6 @@ namespace Android.Bluetooth
 
         public static BluetoothAdapter DefaultAdapter { get; } = new BluetoothAdapter();
 
-        public bool IsEnabled => false;
-
         public ICollection<BluetoothDevice> BondedDevices => new List<BluetoothDevice>();
     }
 

@@ -16,8 +16,6 @@ namespace Android.OS
             PutAll(other);
         }
 
-        public bool IsEmpty => _values.Count == 0;
-
         public ICollection<string> KeySet() => _values.Keys.ToList();
 
         public bool ContainsKey(string key) => _values.ContainsKey(key);
@@ -43,13 +41,9 @@ namespace Android.OS
 
         public void PutBoolean(string key, bool value) => Put(key, value);
 
-        public void PutInt(string key, int value) => Put(key, value);
-
         public void PutLong(string key, long value) => Put(key, value);
 
         public string GetString(string key) => Get(key) as string;
-
-        public string GetString(string key, string defaultValue) => Get(key) as string ?? defaultValue;
 
         public bool GetBoolean(string key, bool defaultValue = false) => Get(key) is bool value ? value : defaultValue;
 
@@ -63,21 +57,10 @@ namespace Android.OS
         };
     }
 
-    public sealed class Looper : Java.Lang.Object
-    {
-        public static Looper MainLooper { get; } = new Looper();
-
-        public static Looper MyLooper() => UiThread.IsUiThread ? MainLooper : null;
-    }
-
     /// <summary>Posts work to the UI thread queue, which the device host pumps.</summary>
     public class Handler : Java.Lang.Object
     {
         public Handler()
-        {
-        }
-
-        public Handler(Looper looper)
         {
         }
 
@@ -92,8 +75,6 @@ namespace Android.OS
             UiThread.Post(action, TimeSpan.FromMilliseconds(delayMillis));
             return true;
         }
-
-        public void RemoveCallbacks(Action action) => UiThread.Remove(action);
     }
 
     public interface IBinder
@@ -102,29 +83,17 @@ namespace Android.OS
 
     public enum BuildVersionCodes
     {
-        Lollipop = 21,
         M = 23,
-        N = 24,
         O = 26,
-        P = 28,
-        Q = 29,
-        R = 30,
-        S = 31,
         SV2 = 32,
         Tiramisu = 33
     }
 
     public static class Build
     {
-        public static string Manufacturer => "stand-in";
-
-        public static string Model => "net10.0";
-
         public static class VERSION
         {
             public static BuildVersionCodes SdkInt => BuildVersionCodes.Tiramisu;
-
-            public static string Release => "13";
         }
     }
 }

@@ -44,10 +44,7 @@ namespace Android.Text
     [Flags]
     public enum InputTypes
     {
-        Null = 0,
-        ClassText = 1,
         ClassNumber = 2,
-        TextFlagCapCharacters = 0x1000,
         TextFlagMultiLine = 0x20000
     }
 
@@ -56,7 +53,6 @@ namespace Android.Text
         public enum TruncateAt
         {
             Start,
-            Middle,
             End
         }
     }

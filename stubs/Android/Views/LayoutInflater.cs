@@ -26,11 +26,6 @@ namespace Android.Views.InputMethods
 {
     public enum ImeAction
     {
-        Unspecified = 0,
-        None = 1,
-        Go = 2,
-        Search = 3,
-        Send = 4,
         Next = 5,
         Done = 6
     }
@@ -39,15 +34,13 @@ namespace Android.Views.InputMethods
     public enum HideSoftInputFlags
     {
         None = 0,
-        ImplicitOnly = 1,
         NotAlways = 2
     }
 
     [Flags]
     public enum ShowFlags
     {
-        Implicit = 1,
-        Forced = 2
+        Implicit = 1
     }
 
     /// <summary>The soft keyboard: only whether it is up is kept.</summary>

@@ -80,8 +80,6 @@ namespace Android.Views
 
         public int ScrollY => 0;
 
-        public float Alpha { get; set; } = 1f;
-
         public bool IsFocused { get; private set; }
 
         public bool HasFocus => FindFocus() != null;
@@ -142,15 +140,13 @@ namespace Android.Views
 
         public virtual bool OnTouchEvent(MotionEvent e) => false;
 
-        /// <summary>A key press: raises KeyPress; unhandled keys go to OnKeyDown.</summary>
+        /// <summary>A key press: raises KeyPress; true when a handler handled it.</summary>
         public bool DispatchKeyEvent(KeyEvent e)
         {
             var args = new KeyEventArgs(true, e.KeyCode, e);
             KeyPress?.Invoke(this, args);
-            return KeyPress != null && args.Handled || OnKey(e);
+            return KeyPress != null && args.Handled;
         }
-
-        protected virtual bool OnKey(KeyEvent e) => false;
 
         public bool RequestFocus()
         {
@@ -181,11 +177,6 @@ namespace Android.Views
         }
 
         public void SetBackgroundResource(int resid) => Background = Resources.GetDrawable(resid);
-
-        public void SetOnClickListener(IOnClickListener listener)
-        {
-            Click += (s, e) => listener.OnClick(this);
-        }
 
         public bool GetGlobalVisibleRect(Rect r)
         {
@@ -229,11 +220,6 @@ namespace Android.Views
             }
             IsFocused = focused;
             FocusChange?.Invoke(this, new FocusChangeEventArgs(focused));
-        }
-
-        public interface IOnClickListener
-        {
-            void OnClick(View v);
         }
 
         public class LongClickEventArgs : EventArgs
@@ -410,8 +396,6 @@ namespace Android.Views
 
         public View Content { get; internal set; }
 
-        public View DecorView => Content;
-
         public SoftInput SoftInputMode { get; private set; }
 
         public void SetSoftInputMode(SoftInput mode) => SoftInputMode = mode;
@@ -420,7 +404,6 @@ namespace Android.Views
     [Flags]
     public enum SoftInput
     {
-        StateUnspecified = 0,
         StateVisible = 4,
         StateAlwaysHidden = 3,
         StateAlwaysVisible = 5,
@@ -432,16 +415,12 @@ namespace Android.Views
     [Flags]
     public enum GravityFlags
     {
-        NoGravity = 0,
-        Left = 3,
-        Right = 5,
-        Center = 17
+        Left = 3
     }
 
     public enum LayoutDirection
     {
-        Ltr = 0,
-        Rtl = 1
+        Ltr = 0
     }
 
     public enum MotionEventActions
@@ -466,10 +445,6 @@ namespace Android.Views
         public float RawX { get; }
 
         public float RawY { get; }
-
-        public float GetX() => RawX;
-
-        public float GetY() => RawY;
     }
 
     public enum KeyEventActions
@@ -480,9 +455,7 @@ namespace Android.Views
 
     public enum Keycode
     {
-        Back = 4,
-        Del = 67,
-        Enter = 66
+        Del = 67
     }
 
     public class KeyEvent : Java.Lang.Object

@@ -96,10 +96,6 @@ namespace Android.Widget
 
         public override long GetItemId(int position) => position;
 
-        public void SetDropDownViewResource(int resource)
-        {
-        }
-
         public override View GetView(int position, View convertView, ViewGroup parent)
         {
             var view = convertView ?? LayoutInflater.From(_context).Inflate(_resource, parent, false);
@@ -153,8 +149,7 @@ namespace Android.Widget
     public enum ScrollState
     {
         Idle = 0,
-        TouchScroll = 1,
-        Fling = 2
+        TouchScroll = 1
     }
 
     public abstract class AdapterView : ViewGroup
@@ -188,8 +183,6 @@ namespace Android.Widget
         public event EventHandler<ItemClickEventArgs> ItemClick;
 
         public event EventHandler<ItemSelectedEventArgs> ItemSelected;
-
-        public event EventHandler<NothingSelectedEventArgs> NothingSelected;
 
         public Java.Lang.Object GetItemAtPosition(int position) => RawAdapter?.GetItem(position);
 
@@ -234,10 +227,6 @@ namespace Android.Widget
                 if (_selectedPosition >= 0)
                 {
                     ItemSelected?.Invoke(this, new ItemSelectedEventArgs(this, GetChildAt(_selectedPosition), _selectedPosition, adapter.GetItemId(_selectedPosition)));
-                }
-                else
-                {
-                    NothingSelected?.Invoke(this, new NothingSelectedEventArgs(this));
                 }
             }
         }
@@ -294,16 +283,6 @@ namespace Android.Widget
 
             public long Id { get; }
         }
-
-        public class NothingSelectedEventArgs : EventArgs
-        {
-            public NothingSelectedEventArgs(AdapterView parent)
-            {
-                Parent = parent;
-            }
-
-            public AdapterView Parent { get; }
-        }
     }
 
     public abstract class AdapterView<T> : AdapterView where T : class, IAdapter
@@ -344,8 +323,6 @@ namespace Android.Widget
         }
 
         public ChoiceMode ChoiceMode { get; set; }
-
-        public int CheckedItemPosition => ChoiceMode == ChoiceMode.Single && _checked.Count == 1 ? _checked.First() : -1;
 
         public event EventHandler<ScrollStateChangedEventArgs> ScrollStateChanged;
 

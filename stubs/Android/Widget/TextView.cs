@@ -47,12 +47,6 @@ namespace Android.Widget
             set => SetText(value);
         }
 
-        public ICharSequence TextFormatted
-        {
-            get => new Java.Lang.String(_text);
-            set => SetText(value?.ToString());
-        }
-
         public string Hint { get; set; }
 
         public ICharSequence HintFormatted
@@ -86,8 +80,6 @@ namespace Android.Widget
 
         internal IInputFilter[] Filters { get; private set; } = new IInputFilter[0];
 
-        public event EventHandler<TextChangedEventArgs> BeforeTextChanged;
-
         public event EventHandler<TextChangedEventArgs> TextChanged;
 
         public event EventHandler<AfterTextChangedEventArgs> AfterTextChanged;
@@ -97,8 +89,6 @@ namespace Android.Widget
         public void SetText(ICharSequence text, BufferType type) => SetText(text?.ToString());
 
         public void SetText(string text, BufferType type) => SetText(text);
-
-        public void SetText(int resid) => SetText(Resources.GetString(resid));
 
         public int Length() => _text.Length;
 
@@ -171,7 +161,6 @@ namespace Android.Widget
                 }
             }
             var old = _text;
-            BeforeTextChanged?.Invoke(this, new TextChangedEventArgs(old, 0, old.Length, value.Length));
             _text = value;
             SelectionStart = SelectionEnd = value.Length;
             TextChanged?.Invoke(this, new TextChangedEventArgs(value, 0, old.Length, value.Length));
@@ -212,8 +201,6 @@ namespace Android.Widget
         protected EditText(IntPtr handle, JniHandleOwnership transfer) : base(handle, transfer)
         {
         }
-
-        public void SelectAll() => SetSelection(0, Length());
     }
 
     public class Button : TextView
@@ -374,6 +361,8 @@ namespace Android.Widget
 
     public class RadioGroup : LinearLayout
     {
+        private bool _switching;
+
         public RadioGroup(Context context) : base(context)
         {
         }
@@ -413,6 +402,10 @@ namespace Android.Widget
 
         internal void ChildChecked(CompoundButton button)
         {
+            if (_switching)
+            {
+                return;
+            }
             if (!button.Checked)
             {
                 if (button.Id == CheckedRadioButtonId)
@@ -421,6 +414,7 @@ namespace Android.Widget
                 }
                 return;
             }
+            _switching = true;
             for (var i = 0; i < ChildCount; i++)
             {
                 if (GetChildAt(i) is RadioButton other && other != button)
@@ -428,6 +422,7 @@ namespace Android.Widget
                     other.Checked = false;
                 }
             }
+            _switching = false;
             SetCheckedId(button.Id);
         }
 

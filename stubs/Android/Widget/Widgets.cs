@@ -132,10 +132,6 @@ namespace Android.Widget
         {
         }
 
-        public int Progress { get; set; }
-
-        public int Max { get; set; } = 100;
-
         public bool Indeterminate { get; set; }
     }
 
@@ -191,8 +187,6 @@ namespace Android.Widget
         public CalendarView CalendarView => _calendar ??= new CalendarView(Context) { Date = new DateTimeOffset(_date).ToUnixTimeMilliseconds() };
 
         public event EventHandler<DateChangedEventArgs> DateChanged;
-
-        public void UpdateDate(int year, int month, int dayOfMonth) => DateTime = new System.DateTime(year, month + 1, dayOfMonth);
 
         public void Init(int year, int monthOfYear, int dayOfMonth, IOnDateChangedListener onDateChangedListener)
         {
@@ -250,13 +244,11 @@ namespace Android.Widget
 
         public bool Is24HourView { get; private set; }
 
-        public event EventHandler<TimeChangedEventArgs> TimeChanged;
-
         public void SetIs24HourView(Java.Lang.Boolean is24HourView) => Is24HourView = is24HourView;
 
         public void SetOnTimeChangedListener(IOnTimeChangedListener listener) => _listener = listener;
 
-        /// <summary>Sets the time as the user would; raises TimeChanged and the listener when it changes.</summary>
+        /// <summary>Sets the time as the user would; tells the listener when it changes.</summary>
         public void SetTime(int hourOfDay, int minute)
         {
             if (_hour == hourOfDay && _minute == minute)
@@ -265,26 +257,12 @@ namespace Android.Widget
             }
             _hour = hourOfDay;
             _minute = minute;
-            TimeChanged?.Invoke(this, new TimeChangedEventArgs(hourOfDay, minute));
             _listener?.OnTimeChanged(this, hourOfDay, minute);
         }
 
         public interface IOnTimeChangedListener
         {
             void OnTimeChanged(TimePicker view, int hourOfDay, int minute);
-        }
-
-        public class TimeChangedEventArgs : EventArgs
-        {
-            public TimeChangedEventArgs(int hourOfDay, int minute)
-            {
-                HourOfDay = hourOfDay;
-                Minute = minute;
-            }
-
-            public int HourOfDay { get; }
-
-            public int Minute { get; }
         }
     }
 
@@ -396,8 +374,6 @@ namespace Android.Widget
                 TabChanged?.Invoke(this, new TabChangeEventArgs(_tabs[value].Tag));
             }
         }
-
-        public string CurrentTabTag => _currentTab < 0 ? null : _tabs[_currentTab].Tag;
 
         public event EventHandler<TabChangeEventArgs> TabChanged;
 
@@ -511,10 +487,12 @@ namespace Android.Widget
 
         public static Toast MakeText(Context context, string text, ToastLength duration) => new Toast(text, duration);
 
-        public static Toast MakeText(Context context, ICharSequence text, ToastLength duration) => new Toast(text?.ToString(), duration);
-
-        public static Toast MakeText(Context context, int resId, ToastLength duration) => new Toast(context.Resources.GetString(resId), duration);
-
-        public void Show() => Popups.Toasts.Add(this);
+        public void Show()
+        {
+            lock (Popups.Toasts)
+            {
+                Popups.Toasts.Add(this);
+            }
+        }
     }
 }
