@@ -78,10 +78,6 @@ namespace AndroidX.RecyclerView.Widget
             {
             }
 
-            protected Adapter(IntPtr handle, JniHandleOwnership transfer) : base(handle, transfer)
-            {
-            }
-
             public abstract int ItemCount { get; }
 
             public abstract ViewHolder OnCreateViewHolder(ViewGroup parent, int viewType);

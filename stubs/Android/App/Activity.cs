@@ -17,14 +17,7 @@ namespace Android.App
     public class Activity : ContextWrapper
     {
         private Window _window;
-
-        public Activity()
-        {
-        }
-
-        protected Activity(IntPtr handle, Android.Runtime.JniHandleOwnership transfer) : base(handle, transfer)
-        {
-        }
+        private FragmentManager _fragmentManager;
 
         internal ActivityState State { get; set; }
 
@@ -46,13 +39,11 @@ namespace Android.App
 
         public string Title { get; set; }
 
-        public Window Window => _window ??= new Window(this);
+        public Window Window => _window ??= new Window();
 
         public LayoutInflater LayoutInflater => new LayoutInflater(this);
 
         public FragmentManager FragmentManager => _fragmentManager ??= new FragmentManager(this);
-
-        private FragmentManager _fragmentManager;
 
         /// <summary>The content view set by SetContentView (the device host reads the screen from it).</summary>
         public View ContentView => Window.Content;
@@ -65,7 +56,7 @@ namespace Android.App
 
         public View FindViewById(int id) => Window.Content?.FindViewById(id);
 
-        public T FindViewById<T>(int id) where T : View => FindViewById(id) as T;
+        public T FindViewById<T>(int id) where T : View => (T)FindViewById(id);
 
         public void RunOnUiThread(Action action) => UiThread.Run(action);
 
@@ -75,10 +66,7 @@ namespace Android.App
 
         public void StartActivityForResult(Type activityType, int requestCode) => StartActivityForResult(new Intent(this, activityType), requestCode);
 
-        public void SetResult(Result resultCode)
-        {
-            SetResult(resultCode, null);
-        }
+        public void SetResult(Result resultCode) => SetResult(resultCode, null);
 
         public void SetResult(Result resultCode, Intent data)
         {
@@ -101,7 +89,7 @@ namespace Android.App
         {
         }
 
-        public virtual bool DispatchTouchEvent(MotionEvent ev) => OnTouchEvent(ev);
+        public virtual bool DispatchTouchEvent(MotionEvent ev) => Window.Content?.DispatchTouchEvent(ev) == true || OnTouchEvent(ev);
 
         public virtual bool OnTouchEvent(MotionEvent e) => false;
 

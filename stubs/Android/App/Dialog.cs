@@ -10,7 +10,6 @@ namespace Android.App
 {
     public class Dialog : Java.Lang.Object, IDialogInterface
     {
-        private bool _created;
         private Window _window;
         private IDialogInterfaceOnDismissListener _dismissListener;
         private IDialogInterfaceOnShowListener _showListener;
@@ -18,10 +17,6 @@ namespace Android.App
         public Dialog(Context context)
         {
             Context = context;
-        }
-
-        public Dialog(Context context, int themeResId) : this(context)
-        {
         }
 
         public Context Context { get; }
@@ -32,7 +27,7 @@ namespace Android.App
 
         public string Title { get; private set; }
 
-        public Window Window => _window ??= new Window(Context);
+        public Window Window => _window ??= new Window();
 
         public event EventHandler DismissEvent;
 
@@ -42,7 +37,7 @@ namespace Android.App
         {
         }
 
-        public virtual void SetTitle(string title) => Title = title;
+        public void SetTitle(string title) => Title = title;
 
         public void SetContentView(int layoutResId) => SetContentView(new LayoutInflater(Context).Inflate(layoutResId, null));
 
@@ -50,32 +45,24 @@ namespace Android.App
 
         public View FindViewById(int id) => Window.Content?.FindViewById(id);
 
-        public T FindViewById<T>(int id) where T : View => FindViewById(id) as T;
+        public T FindViewById<T>(int id) where T : View => (T)FindViewById(id);
 
         public void SetOnDismissListener(IDialogInterfaceOnDismissListener listener) => _dismissListener = listener;
 
         public void SetOnShowListener(IDialogInterfaceOnShowListener listener) => _showListener = listener;
 
-        public virtual void Show()
+        public void Show()
         {
-            if (!_created)
-            {
-                _created = true;
-                OnCreate(null);
-            }
             if (IsShowing)
             {
                 return;
             }
             IsShowing = true;
             Popups.Add(this);
-            UiThread.Post(() =>
-            {
-                _showListener?.OnShow(this);
-            });
+            UiThread.Post(() => _showListener?.OnShow(this));
         }
 
-        public virtual void Dismiss()
+        public void Dismiss()
         {
             if (!IsShowing)
             {
@@ -90,11 +77,7 @@ namespace Android.App
         }
 
         /// <summary>The back key or a tap outside: closes a cancelable dialog.</summary>
-        public virtual void Cancel() => Dismiss();
-
-        protected virtual void OnCreate(Bundle savedInstanceState)
-        {
-        }
+        public void Cancel() => Dismiss();
 
         internal void Detach()
         {
@@ -108,7 +91,7 @@ namespace Android.App
         private readonly Dictionary<DialogButtonType, Button> _buttons = new Dictionary<DialogButtonType, Button>();
         private EventHandler<DialogClickEventArgs> _itemClick;
 
-        public AlertDialog(Context context) : base(context)
+        internal AlertDialog(Context context) : base(context)
         {
         }
 
@@ -117,14 +100,12 @@ namespace Android.App
         /// <summary>The list items set with Builder.SetItems, in order.</summary>
         public string[] Items { get; private set; }
 
-        public void SetMessage(string message) => Message = message;
-
-        public void SetView(View view) => SetContentView(view);
+        internal void SetMessage(string message) => Message = message;
 
         /// <summary>The button for DialogButtonType.Positive/Negative/Neutral (as int), or null.</summary>
         public Button GetButton(int whichButton) => _buttons.TryGetValue((DialogButtonType)whichButton, out var button) ? button : null;
 
-        public void SetButton(int whichButton, string text, EventHandler<DialogClickEventArgs> handler)
+        internal void SetButton(int whichButton, string text, EventHandler<DialogClickEventArgs> handler)
         {
             var which = (DialogButtonType)whichButton;
             var button = new Button(Context) { Text = text };
@@ -152,10 +133,6 @@ namespace Android.App
                 _dialog = new AlertDialog(context);
             }
 
-            public Builder(Context context, int themeResId) : this(context)
-            {
-            }
-
             public Builder SetTitle(string title)
             {
                 _dialog.SetTitle(title);
@@ -170,13 +147,7 @@ namespace Android.App
 
             public Builder SetView(View view)
             {
-                _dialog.SetView(view);
-                return this;
-            }
-
-            public Builder SetView(int layoutResId)
-            {
-                _dialog.SetContentView(layoutResId);
+                _dialog.SetContentView(view);
                 return this;
             }
 

@@ -1,5 +1,5 @@
-// Stand-in of the Android host: Android.Content (Context, Intent, BroadcastReceiver, dialog interface).
-// Starting an activity goes through the activity stack of Android.App.Activity.
+// Stand-in of the Android host: Android.Content (Context, Intent, package manager, dialog interface).
+// Starting an activity goes through Android.Host.ActivityStack.
 using Android.App;
 using Android.Content.PM;
 using Android.Content.Res;
@@ -23,17 +23,17 @@ namespace Android.Content
 
         public virtual Context ApplicationContext => Application.Context;
 
-        public virtual Resources Resources => Resources.System;
+        public Resources Resources => Resources.System;
 
         public virtual string PackageName => Application.Context?.PackageName;
 
-        public virtual PackageManager PackageManager { get; } = new PackageManager();
+        public PackageManager PackageManager { get; } = new PackageManager();
 
-        public virtual ApplicationInfo ApplicationInfo { get; } = new ApplicationInfo();
+        public ApplicationInfo ApplicationInfo { get; } = new ApplicationInfo();
 
         public Resources.Theme Theme { get; } = new Resources.Theme();
 
-        public virtual object GetSystemService(string name) => SystemServices.Get(name);
+        public object GetSystemService(string name) => SystemServices.Get(name);
 
         public virtual void StartActivity(Intent intent) => Android.Host.ActivityStack.Start(intent, null, -1);
 
@@ -85,7 +85,7 @@ namespace Android.Content
             Component = type;
         }
 
-        /// <summary>The activity (or receiver) class the intent names; null for an implicit intent.</summary>
+        /// <summary>The activity class the intent names; null for an implicit intent.</summary>
         public Type Component { get; set; }
 
         public string Action { get; set; }
@@ -233,7 +233,6 @@ namespace Android.Content.PM
     [Flags]
     public enum ConfigChanges
     {
-        Keyboard = 0x10,
         KeyboardHidden = 0x20,
         Orientation = 0x80,
         ScreenSize = 0x400
@@ -246,11 +245,7 @@ namespace Android.Content.PM
 
     public class PackageInfo : Java.Lang.Object
     {
-        public string PackageName { get; set; }
-
         public string VersionName { get; set; }
-
-        public int VersionCode { get; set; }
     }
 
     public class ApplicationInfo : Java.Lang.Object
@@ -266,7 +261,7 @@ namespace Android.Content.PM
         public PackageInfo GetPackageInfo(string packageName, int flags)
         {
             var version = Application.Context?.GetType().Assembly.GetName().Version ?? new Version(1, 0);
-            return new PackageInfo { PackageName = packageName, VersionName = version.ToString(3), VersionCode = version.Major };
+            return new PackageInfo { VersionName = version.ToString(3) };
         }
 
         public Intent GetLaunchIntentForPackage(string packageName)

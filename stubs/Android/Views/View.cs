@@ -25,8 +25,6 @@ namespace Android.Views
     {
         public const int NoId = -1;
 
-        private bool _enabled = true;
-
         public View(Context context)
         {
             Context = context;
@@ -55,11 +53,8 @@ namespace Android.Views
 
         public ViewStates Visibility { get; set; }
 
-        public virtual bool Enabled
-        {
-            get => _enabled;
-            set => _enabled = value;
-        }
+        /// <summary>A disabled view ignores taps: the device host checks it before PerformClick.</summary>
+        public bool Enabled { get; set; } = true;
 
         public bool Selected { get; set; }
 
@@ -108,15 +103,11 @@ namespace Android.Views
 
         public event EventHandler<KeyEventArgs> KeyPress;
 
-        /// <summary>A tap: raises Click when the view is enabled; true when a handler ran.</summary>
+        /// <summary>A tap: raises Click; true when a handler ran.</summary>
         public virtual bool PerformClick()
         {
-            if (!Enabled || Click == null)
-            {
-                return false;
-            }
-            Click(this, EventArgs.Empty);
-            return true;
+            Click?.Invoke(this, EventArgs.Empty);
+            return Click != null;
         }
 
         public bool PerformLongClick()
@@ -169,19 +160,14 @@ namespace Android.Views
 
         public virtual View FindViewById(int id) => id == Id && id != NoId ? this : null;
 
-        public T FindViewById<T>(int id) where T : View => FindViewById(id) as T;
+        public T FindViewById<T>(int id) where T : View => (T)FindViewById(id);
 
-        public virtual void SetBackgroundColor(Color color)
-        {
-            BackgroundColor = color;
-        }
+        public void SetBackgroundColor(Color color) => BackgroundColor = color;
 
         public void SetBackgroundResource(int resid) => Background = Resources.GetDrawable(resid);
 
-        public bool GetGlobalVisibleRect(Rect r)
-        {
-            return Visibility == ViewStates.Visible;
-        }
+        /// <summary>Views are not measured: the rect stays empty.</summary>
+        public bool GetGlobalVisibleRect(Rect r) => Visibility == ViewStates.Visible;
 
         public void BringToFront()
         {
@@ -298,9 +284,9 @@ namespace Android.Views
 
         public View GetChildAt(int index) => index >= 0 && index < _children.Count ? _children[index] : null;
 
-        public virtual void AddView(View child) => AddView(child, -1);
+        public void AddView(View child) => AddView(child, -1);
 
-        public virtual void AddView(View child, int index)
+        public void AddView(View child, int index)
         {
             (child.Parent as ViewGroup)?.RemoveView(child);
             child.Parent = this;
@@ -314,7 +300,7 @@ namespace Android.Views
             }
         }
 
-        public virtual void RemoveView(View child)
+        public void RemoveView(View child)
         {
             if (_children.Remove(child))
             {
@@ -331,7 +317,7 @@ namespace Android.Views
             }
         }
 
-        public virtual void RemoveAllViews()
+        public void RemoveAllViews()
         {
             foreach (var child in _children.ToList())
             {
@@ -387,11 +373,8 @@ namespace Android.Views
     /// <summary>The window of an activity or dialog: it holds the content view.</summary>
     public class Window : Java.Lang.Object
     {
-        private readonly Context _context;
-
-        internal Window(Context context)
+        internal Window()
         {
-            _context = context;
         }
 
         public View Content { get; internal set; }
@@ -426,9 +409,7 @@ namespace Android.Views
     public enum MotionEventActions
     {
         Down = 0,
-        Up = 1,
-        Move = 2,
-        Cancel = 3
+        Up = 1
     }
 
     public class MotionEvent : Java.Lang.Object

@@ -38,10 +38,6 @@ namespace Android.Widget
         {
         }
 
-        protected BaseAdapter(IntPtr handle, JniHandleOwnership transfer) : base(handle, transfer)
-        {
-        }
-
         public abstract int Count { get; }
 
         public virtual int ViewTypeCount => 1;
@@ -62,10 +58,6 @@ namespace Android.Widget
     public abstract class BaseAdapter<T> : BaseAdapter
     {
         protected BaseAdapter()
-        {
-        }
-
-        protected BaseAdapter(IntPtr handle, JniHandleOwnership transfer) : base(handle, transfer)
         {
         }
 
@@ -163,10 +155,6 @@ namespace Android.Widget
         }
 
         protected AdapterView(Context context, IAttributeSet attrs) : base(context, attrs)
-        {
-        }
-
-        protected AdapterView(IntPtr handle, JniHandleOwnership transfer) : base(handle, transfer)
         {
         }
 

@@ -25,14 +25,6 @@ namespace Android.Widget
         {
         }
 
-        public TextView(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr)
-        {
-        }
-
-        protected TextView(IntPtr handle, JniHandleOwnership transfer) : base(handle, transfer)
-        {
-        }
-
         public enum BufferType
         {
             Normal,
@@ -193,14 +185,6 @@ namespace Android.Widget
         public EditText(Context context, IAttributeSet attrs) : base(context, attrs)
         {
         }
-
-        public EditText(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr)
-        {
-        }
-
-        protected EditText(IntPtr handle, JniHandleOwnership transfer) : base(handle, transfer)
-        {
-        }
     }
 
     public class Button : TextView
@@ -210,14 +194,6 @@ namespace Android.Widget
         }
 
         public Button(Context context, IAttributeSet attrs) : base(context, attrs)
-        {
-        }
-
-        public Button(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr)
-        {
-        }
-
-        protected Button(IntPtr handle, JniHandleOwnership transfer) : base(handle, transfer)
         {
         }
     }
@@ -247,10 +223,6 @@ namespace Android.Widget
         {
         }
 
-        protected CompoundButton(IntPtr handle, JniHandleOwnership transfer) : base(handle, transfer)
-        {
-        }
-
         /// <summary>Checked state; a change raises CheckedChange.</summary>
         public virtual bool Checked
         {
@@ -274,10 +246,6 @@ namespace Android.Widget
         /// <summary>A tap: toggles the button, then raises Click.</summary>
         public override bool PerformClick()
         {
-            if (!Enabled)
-            {
-                return false;
-            }
             Toggle();
             base.PerformClick();
             return true;
@@ -303,10 +271,6 @@ namespace Android.Widget
         public CheckBox(Context context, IAttributeSet attrs) : base(context, attrs)
         {
         }
-
-        protected CheckBox(IntPtr handle, JniHandleOwnership transfer) : base(handle, transfer)
-        {
-        }
     }
 
     public class Switch : CompoundButton
@@ -316,10 +280,6 @@ namespace Android.Widget
         }
 
         public Switch(Context context, IAttributeSet attrs) : base(context, attrs)
-        {
-        }
-
-        protected Switch(IntPtr handle, JniHandleOwnership transfer) : base(handle, transfer)
         {
         }
     }
@@ -342,10 +302,6 @@ namespace Android.Widget
         }
 
         public RadioButton(Context context, IAttributeSet attrs) : base(context, attrs)
-        {
-        }
-
-        protected RadioButton(IntPtr handle, JniHandleOwnership transfer) : base(handle, transfer)
         {
         }
 

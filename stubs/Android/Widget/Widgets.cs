@@ -20,14 +20,6 @@ namespace Android.Widget
         public FrameLayout(Context context, IAttributeSet attrs) : base(context, attrs)
         {
         }
-
-        public FrameLayout(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr)
-        {
-        }
-
-        protected FrameLayout(IntPtr handle, JniHandleOwnership transfer) : base(handle, transfer)
-        {
-        }
     }
 
     public class LinearLayout : ViewGroup
@@ -37,14 +29,6 @@ namespace Android.Widget
         }
 
         public LinearLayout(Context context, IAttributeSet attrs) : base(context, attrs)
-        {
-        }
-
-        public LinearLayout(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr)
-        {
-        }
-
-        protected LinearLayout(IntPtr handle, JniHandleOwnership transfer) : base(handle, transfer)
         {
         }
     }
@@ -78,10 +62,6 @@ namespace Android.Widget
         }
 
         public ImageView(Context context, IAttributeSet attrs) : base(context, attrs)
-        {
-        }
-
-        protected ImageView(IntPtr handle, JniHandleOwnership transfer) : base(handle, transfer)
         {
         }
 
