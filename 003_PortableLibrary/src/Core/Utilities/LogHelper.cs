@@ -39,6 +39,11 @@ namespace DORVIREN.MINDASuite.Core.Utilities
             Log(LogPriority.Error, area, message);
         }
 
+        public static void Error(string area, Exception exception)
+        {
+            Log(LogPriority.Error, area, exception?.ToString());
+        }
+
         public static void Error(string area, string messageFormat, params object[] args)
         {
             Log(LogPriority.Error, area, messageFormat, args);

@@ -1,0 +1,8 @@
+namespace DORVIREN.MINDAMobile.Core.Domain
+{
+    public enum AppOsType
+    {
+        Android,
+        iOS
+    }
+}
