@@ -1,11 +1,11 @@
 using DORVIREN.MINDAMobile.Core.Domain;
 using DORVIREN.MINDAMobile.Core.Domain.Model;
 using DORVIREN.MINDAMobile.Core.Services;
-using DORVIREN.MINDAMobile.Core.Utilities;
+using DORVIREN.MINDAMobile.Core.ViewModels;
 using DORVIREN.MINDAMobile.Core.WebService.DTO;
 using DORVIREN.MINDASuite.Core.Infrastructure;
 
-namespace DORVIREN.MINDAMobile.Core.ViewModels
+namespace DORVIREN.MINDAMobile.Core.Utilities
 {
     /// <summary>
     /// All reference data required to convert json event data into user readable strings

@@ -39,14 +39,14 @@ namespace DORVIREN.MINDASuite.Core.Utilities
             Log(LogPriority.Error, area, message);
         }
 
-        public static void Error(string area, Exception exception)
-        {
-            Log(LogPriority.Error, area, exception?.ToString());
-        }
-
         public static void Error(string area, string messageFormat, params object[] args)
         {
             Log(LogPriority.Error, area, messageFormat, args);
+        }
+
+        public static void Error(string area, Exception exception)
+        {
+            Log(LogPriority.Error, area, exception?.ToString() ?? "null");
         }
 
         private static ILogService GetLogService()
