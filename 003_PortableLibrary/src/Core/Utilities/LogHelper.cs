@@ -44,6 +44,11 @@ namespace DORVIREN.MINDASuite.Core.Utilities
             Log(LogPriority.Error, area, messageFormat, args);
         }
 
+        public static void Error(string area, Exception exception)
+        {
+            Log(LogPriority.Error, area, exception?.ToString() ?? "null");
+        }
+
         private static ILogService GetLogService()
         {
             var logService = IoC.ContainerSet() ? IoC.Get<ILogService>() : _service;

@@ -6,6 +6,7 @@ using System.Runtime.Serialization;
 using System.Collections.Generic;
 using System.Linq;
 using System.Web;
+using DORVIREN.MINDASuite.Core.Domain;
 using Newtonsoft.Json;
 using Exception = System.Exception;
 

@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.Serialization;
-using DORVIREN.MINDAMobile.Core.AppMappingProfile;
 using Newtonsoft.Json;
 
 namespace DORVIREN.MINDAMobile.Core.WebService.DTO

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
-using DORVIREN.MINDAMobile.Core.AppMappingProfile;
 using DORVIREN.MINDAMobile.Core.Domain;
 using Newtonsoft.Json;
 

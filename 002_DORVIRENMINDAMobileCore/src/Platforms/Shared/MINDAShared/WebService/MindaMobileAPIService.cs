@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using DORVIREN.MINDAMobile.Core.ViewModels;
 using System.Linq;
-using DORVIREN.MINDMapi.Core.WebService.DTO;
 using DORVIREN.MINDAMobile.Core.WebService.DTO;
 using Newtonsoft.Json;
 using System.Threading.Tasks;
