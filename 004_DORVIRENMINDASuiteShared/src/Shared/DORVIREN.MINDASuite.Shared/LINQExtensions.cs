@@ -10,9 +10,9 @@ namespace DORVIREN.MINDASuite.Core.Utilities
         /// </summary>
         /// <typeparam name="TSource">Enumerable type</typeparam>
         /// <param name="source">Input enumerable</param>
-        /// <param name="size">Size of batches to create</param>
+        /// <param name="batchSize">Size of batches to create</param>
         /// <returns>Batched enumerable of enumerations</returns>
-        public static IEnumerable<IEnumerable<TSource>> Batch<TSource>(this IEnumerable<TSource> source, int size)
+        public static IEnumerable<IEnumerable<TSource>> Batch<TSource>(this IEnumerable<TSource> source, int batchSize)
         {
 
             TSource[] bucket = null;
@@ -22,11 +22,11 @@ namespace DORVIREN.MINDASuite.Core.Utilities
             {
                 if (bucket == null)
                 {
-                    bucket = new TSource[size];
+                    bucket = new TSource[batchSize];
                 }
 
                 bucket[count++] = item;
-                if (count != size)
+                if (count != batchSize)
                 {
                     continue;
                 }

@@ -15,4 +15,11 @@ namespace DORVIREN.MINDAMobile.Core.Domain
         Warning,
         Error
     }
+
+    /// <summary>The home-screen card an app tile badge belongs to; values are the card's HomeCardOrderings value.</summary>
+    public enum AppTile
+    {
+        TreatmentsDueAdministration = 10,
+        HeatAlerts = 11
+    }
 }
