@@ -9,7 +9,7 @@ public class SemenBatch
     [PrimaryKey, AutoIncrement]
     public int Id { get; set; }
 
-    public string BullCode { get; set; }
+    public int BullCode { get; set; }
 
     public string BatchCode { get; set; }
 
