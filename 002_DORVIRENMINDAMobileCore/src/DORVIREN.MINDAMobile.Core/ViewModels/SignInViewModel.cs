@@ -92,7 +92,7 @@ namespace DORVIREN.MINDAMobile.Core.ViewModels
                     return SignInResult.NoHerdsOrFarms;
                 }
 
-                _notesDownloadService.DoBackgroundSync(sendFeedback:true); // New farms and herds may contain notifications regarding animal notes
+                _notesDownloadService.DoBackgroundSync(force: true); // New farms and herds may contain notifications regarding animal notes
                 
                 return SignInResult.Success;
             }
