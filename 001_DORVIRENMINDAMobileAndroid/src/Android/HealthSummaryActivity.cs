@@ -280,7 +280,7 @@ namespace DORVIREN.MINDAMobile.Android
                        this.ViewModel.CancelUnsentEdit();
                        this.ExitEventFlowFromSummary();
                    },
-                    onHide: this.EnableInteraction)
+                    onDismiss: this.EnableInteraction)
                     .Show();
                 return;
             }
@@ -435,7 +435,7 @@ namespace DORVIREN.MINDAMobile.Android
             get
             {
                 return DialogContentHelper.Build(ViewModel.InvalidDatesDialog, this,
-                  onHide: this.EnableInteraction);
+                  onDismiss: this.EnableInteraction);
             }
         }
         public AlertDialog CancelEditConfirmation
@@ -448,7 +448,7 @@ namespace DORVIREN.MINDAMobile.Android
                         this.ViewModel.CancelUnsentEdit();
                         this.Finish();
                     },
-                    onHide: this.EnableInteraction);
+                    onDismiss: this.EnableInteraction);
             }
         }
         public AlertDialog DeleteConfirmation
@@ -475,7 +475,7 @@ namespace DORVIREN.MINDAMobile.Android
                        else
                            this.ClearToHome(null, HomeActivity.ResolutionType.Deleted);
                    },
-                    onHide: this.EnableInteraction
+                    onDismiss: this.EnableInteraction
                     );
             }
         }
@@ -539,7 +539,7 @@ namespace DORVIREN.MINDAMobile.Android
             get
             {
                 return DialogContentHelper.Build(this.ViewModel.NoDiagnosisOrTreatmentEnteredDialog, this,
-                  onHide: this.EnableInteraction);
+                  onDismiss: this.EnableInteraction);
             }
         }
 

@@ -202,7 +202,7 @@ namespace DORVIREN.MINDAMobile.Android
 					this.ViewModel.CreateGroupConfirmationDialog,
 					this,
 					(s, e) => this.ViewModel.CreateGroup(),
-					beforeCancel: this.EnableInteraction);
+					onDismiss: this.EnableInteraction);
 
 				CurrentDialog.SetCancelable(false);
 				CurrentDialog.SetCanceledOnTouchOutside(false);

@@ -234,7 +234,7 @@ namespace DORVIREN.MINDAMobile.Android
 						ViewModel.CancelUnsentEdit();
 						this.Finish();
 					},
-					beforeCancel: this.EnableInteraction);
+					onDismiss: this.EnableInteraction);
 			}
 		}
 
@@ -265,7 +265,7 @@ namespace DORVIREN.MINDAMobile.Android
 							this.ClearToHome();
 						}
 					},
-					beforeCancel: this.EnableInteraction);
+					onDismiss: this.EnableInteraction);
 			}
 		}
 	}

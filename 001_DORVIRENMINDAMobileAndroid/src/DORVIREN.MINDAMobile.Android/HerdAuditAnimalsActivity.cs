@@ -217,7 +217,7 @@ namespace DORVIREN.MINDAMobile.Android
 				ViewModel.RemoveAnimalDialog(item), 
 				this, 
 				(s, e) => { ViewModel.RemoveAnimal(item); },
-				beforeCancel: () =>
+				onDismiss: () =>
 				{
 					this.EnableInteraction();
 					this.DialogShownIsNotAutoDismissable = false;
@@ -320,7 +320,7 @@ namespace DORVIREN.MINDAMobile.Android
 							ViewModel.NotFoundEIdDuplicateAnimalDialog, 
 							this, 
 							(s, e) => { }, 
-							beforeCancel: () =>
+							onDismiss: () =>
 							{
 								EnableInteraction();
 								DialogShownIsNotAutoDismissable = false;
@@ -337,7 +337,7 @@ namespace DORVIREN.MINDAMobile.Android
 								ViewModel.SetCurrentAnimal();
 								StartActivity(new Intent(this, typeof(HerdAuditIDNotFoundActivity)));
 							}, 
-							beforeCancel: () =>
+							onDismiss: () =>
 							{
 								EnableInteraction();
 								DialogShownIsNotAutoDismissable = false;

@@ -131,7 +131,7 @@ namespace DORVIREN.MINDAMobile.Android
                             ViewModel.RemoveSavedEventBatch();
                             GoToPreviousScreen();
                         },
-                        retryCallback: EnableInteraction).Show();
+                        onDismiss: EnableInteraction).Show();
                 });
             }
             else

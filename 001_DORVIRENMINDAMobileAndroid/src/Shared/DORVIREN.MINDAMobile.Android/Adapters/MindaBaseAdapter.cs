@@ -2,7 +2,6 @@ using Android.App;
 using Android.Content;
 using Android.Views;
 using Android.Widget;
-using DORVIREN.MINDAMobile.Android.Utilities;
 using DORVIREN.MINDAMobile.Core.ViewModels;
 using System;
 

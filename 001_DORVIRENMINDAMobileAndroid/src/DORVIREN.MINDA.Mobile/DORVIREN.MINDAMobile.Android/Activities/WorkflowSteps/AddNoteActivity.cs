@@ -125,7 +125,7 @@ namespace DORVIREN.MINDAMobile.Android
                 var dialog = DialogContentHelper.Build(
                     ViewModel.CurrentNoteModifiedDialog,
                     this,
-                    onCanceled: () =>
+                    onDismiss: () =>
                     {
                         ViewModel.EditedNoteReceivedUpdate();
                         DialogShownIsNotAutoDismissable = false;
@@ -148,7 +148,7 @@ namespace DORVIREN.MINDAMobile.Android
                 var dialog = DialogContentHelper.Build(
                     ViewModel.CurrentNoteDeletedDialog,
                     this,
-                    onCanceled: () =>
+                    onDismiss: () =>
                     {
                         ViewModel.EditedNoteReceivedUpdate();
                         DialogShownIsNotAutoDismissable = false;
@@ -218,7 +218,7 @@ namespace DORVIREN.MINDAMobile.Android
                         ViewModel.DiscardChanges();
                         Finish();
                     },
-                    onCanceled: () =>
+                    onDismiss: () =>
                     {
                         EnableInteraction();
                     });

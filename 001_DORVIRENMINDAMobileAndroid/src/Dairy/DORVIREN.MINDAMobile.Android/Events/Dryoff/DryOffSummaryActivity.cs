@@ -258,7 +258,7 @@ namespace DORVIREN.MINDAMobile.Android
 					{
 						ViewModel.CancelUnsentEdit();
 						ExitEventFlowFromSummary();
-					}, onCancel: EnableInteraction).Show();
+					}, onDismiss: EnableInteraction).Show();
 					return;
 				}
 				ExitEventFlowFromSummary();
@@ -362,15 +362,15 @@ namespace DORVIREN.MINDAMobile.Android
 			return false;
 		}
 
-		public AlertDialog InvalidDatesDialog => ViewModel.InvalidDatesDialog.Build(this, onCancel: EnableInteraction);
+		public AlertDialog InvalidDatesDialog => ViewModel.InvalidDatesDialog.Build(this, onDismiss: EnableInteraction);
 
-		public AlertDialog NoReasonSelected => ViewModel.NoReasonSelectedDialog.Build(this, onCancel: EnableInteraction);
+		public AlertDialog NoReasonSelected => ViewModel.NoReasonSelectedDialog.Build(this, onDismiss: EnableInteraction);
 		
 		public AlertDialog CancelEditConfirmation => ViewModel.CancelEditConfirmationDialog.Build(this, (s, evt) =>
 												{
 													ViewModel.CancelUnsentEdit();
 													Finish();
-												}, onCancel: EnableInteraction);
+												}, onDismiss: EnableInteraction);
 
 		public AlertDialog DeleteConfirmation => ViewModel.DeleteConfirmationDialog.Build(this, (sender, e) =>
 												{
@@ -384,7 +384,7 @@ namespace DORVIREN.MINDAMobile.Android
 													else
 														ClearToHome(resolution: ResolutionType.Deleted);
 
-												}, onCancel: EnableInteraction);
+												}, onDismiss: EnableInteraction);
 
 		public class DryOffSummaryRowsListAdapter : BaseAdapter<DryOffEventSummaryRowModel>
 		{

@@ -93,7 +93,7 @@ namespace DORVIREN.MINDAMobile.Android
                     EnableOrDisableLookupAndNext();
 
                     BindAddedAnimals();
-                }, onDisplayAction: EnableInteraction).Show();
+                }, onDismiss: EnableInteraction).Show();
             };
 
             AddAnotherCow.Click += (s, e) =>
@@ -194,7 +194,7 @@ namespace DORVIREN.MINDAMobile.Android
                         DiscardViewModel.LogUserConfirmedDeleteFromDialog();
                         BatchViewModel.RemoveSavedEventBatch();
                         Finish();
-                    }, onDisplayAction: EnableInteraction).Show();
+                    }, onDismiss: EnableInteraction).Show();
                 });
             }
             else
@@ -255,7 +255,7 @@ namespace DORVIREN.MINDAMobile.Android
                             {
                                 GoToNextScreen();
                             }
-                        }, onDisplayAction: () =>
+                        }, onDismiss: () =>
                         {
                             EnableInteraction();
                             if (thisDialog == FindAnimalDialog)
@@ -268,7 +268,7 @@ namespace DORVIREN.MINDAMobile.Android
 
                     default:
                         thisDialog = null;
-                        FindAnimalDialog = DialogContentHelper.Build(ViewModel.DialogFor(errorResult.Value), this, onDisplayAction: () =>
+                        FindAnimalDialog = DialogContentHelper.Build(ViewModel.DialogFor(errorResult.Value), this, onDismiss: () =>
                         {
                             EnableInteraction();
                             if (thisDialog == FindAnimalDialog)
@@ -378,7 +378,7 @@ namespace DORVIREN.MINDAMobile.Android
                         BatchViewModel.RemoveDryOffEvent(a.Item.EventId);
                         BindAddedAnimals();
                         EnableOrDisableLookupAndNext();
-                    }, onDisplayAction: () =>
+                    }, onDismiss: () =>
                     {
                         EnableInteraction();
                         DialogShownIsNotAutoDismissable = false;
@@ -417,7 +417,7 @@ namespace DORVIREN.MINDAMobile.Android
                 BatchViewModel.UpdateQuarters(initalState.EventId, lf, rf, lr, rr);
 
                 _findAnimalAdapter.SetData();
-            }, onDisplayAction: () =>
+            }, onDismiss: () =>
             {
                 EnableInteraction();
                 _quartersDialogShown = false;
