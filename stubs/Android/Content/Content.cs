@@ -33,6 +33,8 @@ namespace Android.Content
 
         public Resources.Theme Theme { get; } = new Resources.Theme();
 
+        public AssetManager Assets { get; } = new AssetManager();
+
         public object GetSystemService(string name) => SystemServices.Get(name);
 
         public virtual void StartActivity(Intent intent) => Android.Host.ActivityStack.Start(intent, null, -1);
@@ -233,6 +235,7 @@ namespace Android.Content.PM
     [Flags]
     public enum ConfigChanges
     {
+        Keyboard = 0x10,
         KeyboardHidden = 0x20,
         Orientation = 0x80,
         ScreenSize = 0x400
@@ -246,6 +249,8 @@ namespace Android.Content.PM
     public class PackageInfo : Java.Lang.Object
     {
         public string VersionName { get; set; }
+
+        public int VersionCode { get; set; }
     }
 
     public class ApplicationInfo : Java.Lang.Object
@@ -261,7 +266,7 @@ namespace Android.Content.PM
         public PackageInfo GetPackageInfo(string packageName, int flags)
         {
             var version = Application.Context?.GetType().Assembly.GetName().Version ?? new Version(1, 0);
-            return new PackageInfo { VersionName = version.ToString(3) };
+            return new PackageInfo { VersionName = version.ToString(3), VersionCode = version.Major };
         }
 
         public Intent GetLaunchIntentForPackage(string packageName)

@@ -35,6 +35,12 @@ namespace Android.Content.Res
         }
     }
 
+    /// <summary>The app's Assets folder, copied beside the app.</summary>
+    public class AssetManager : Java.Lang.Object
+    {
+        public Stream Open(string fileName) => File.OpenRead(Path.Combine(Layouts.AppFolder, "Assets", fileName));
+    }
+
     public class ColorStateList : Java.Lang.Object
     {
         public ColorStateList(Color defaultColor)

@@ -19,6 +19,16 @@ namespace Android.Host
         private static Dictionary<string, Type> _viewTypes;
         private static string _folder;
 
+        /// <summary>The folder of the app's assembly (where its Resources and Assets folders are copied).</summary>
+        internal static string AppFolder
+        {
+            get
+            {
+                Load();
+                return Path.GetDirectoryName(_folder);
+            }
+        }
+
         /// <summary>The kind and name of a resource id ("layout", "main"), or null when the app has no such id.</summary>
         public static (string Kind, string Name)? NameOf(int id)
         {
