@@ -2,7 +2,6 @@
 // Android.Host.Popups; the device host presses its buttons (GetButton(...).PerformClick()) or items.
 using Android.Content;
 using Android.Host;
-using Android.OS;
 using Android.Views;
 using Android.Widget;
 

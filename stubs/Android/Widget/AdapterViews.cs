@@ -3,7 +3,6 @@
 // PerformItemClick raises ItemClick, a new selection raises ItemSelected on the next layout pass.
 using Android.Content;
 using Android.Host;
-using Android.Runtime;
 using Android.Util;
 using Android.Views;
 
@@ -34,10 +33,6 @@ namespace Android.Widget
     {
         private event Action Changed;
 
-        protected BaseAdapter()
-        {
-        }
-
         public abstract int Count { get; }
 
         public virtual int ViewTypeCount => 1;
@@ -57,10 +52,6 @@ namespace Android.Widget
 
     public abstract class BaseAdapter<T> : BaseAdapter
     {
-        protected BaseAdapter()
-        {
-        }
-
         public abstract T this[int position] { get; }
 
         public override Java.Lang.Object GetItem(int position) => null;

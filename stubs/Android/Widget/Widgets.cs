@@ -4,7 +4,6 @@ using Android.Content;
 using Android.Graphics;
 using Android.Graphics.Drawables;
 using Android.Host;
-using Android.Runtime;
 using Android.Util;
 using Android.Views;
 using Java.Lang;
