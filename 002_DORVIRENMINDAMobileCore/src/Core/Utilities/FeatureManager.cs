@@ -2,7 +2,6 @@ using System.Linq;
 using JetBrains.Annotations;
 using DORVIREN.MINDAMobile.Core.Domain.Model;
 using DORVIREN.MINDAMobile.Core.ViewModels;
-using DORVIREN.MINDASuite.Core.ViewModels;
 
 namespace DORVIREN.MINDAMobile.Core.Utilities
 {

@@ -12,6 +12,7 @@ namespace DORVIREN.MINDAMobile.Core.Utilities
 		Live,
 		Updated,
         [Description("NAIT")]
-        Nait
+        Nait,
+        NotYetReleased
 	}
 }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using DORVIREN.MINDAMobile.Core.ViewModels;
 using System.Linq;
 using DORVIREN.MINDAMobile.Core.Domain;
-using DORVIREN.MinDASuite.Shared;
 using DORVIREN.MINDAMobile.Core.Utilities;
 using DORVIREN.MINDAMobile.Core.Domain.Model;
 using DORVIREN.MINDAMobile.Core.Domain.QueryPerformanceModels;
@@ -205,7 +204,7 @@ namespace DORVIREN.MINDAMobile.Core
 
             _lastSyncedFeatureDict[animalGroupBPNumber] = lastSyncedFeature;
             NaitEnrolledDict[animalGroupBPNumber] = naitEnrolled;
-            if ((int)lastSyncedFeature >= (int)SyncFeature.RemoveNote)
+            if ((int)lastSyncedFeature >= (int)SyncFeature.Notes)
                 NoteCatgoriesSynced = true;
             else
                 NoteCatgoriesSynced = false;
@@ -251,7 +250,7 @@ namespace DORVIREN.MINDAMobile.Core
         public Guid? EditNoteId { get; set; }
         public DateTime? EditNoteLastModified { get; set; }
         public Boolean NoteCatgoriesSynced { get; set; }
-        public Boolean HasSyncedNotes => (int)LastSyncedFeature >= (int)SyncFeature.RemoveNote || NoteCatgoriesSynced;
+        public Boolean HasSyncedNotes => (int)LastSyncedFeature >= (int)SyncFeature.Notes || NoteCatgoriesSynced;
 
         public HerdAuditWithMembership OriginalHerdAudit { get; set; }
         public HerdAuditWithMembership CurrentHerdAudit { get; set; }

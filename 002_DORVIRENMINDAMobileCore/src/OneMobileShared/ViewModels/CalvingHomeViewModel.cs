@@ -1,13 +1,10 @@
 using DORVIREN.MINDAMobile.Core;
 using DORVIREN.MINDAMobile.Core.Domain;
-using DORVIREN.MINDAMobile.Core.Domain.DomainHelper;
 using DORVIREN.MINDAMobile.Core.Domain.Model;
 using DORVIREN.MINDAMobile.Core.Domain.QueryPerformanceModels;
 using DORVIREN.MINDASuite.Core;
 using DORVIREN.MINDASuite.Core.Infrastructure;
-using DORVIREN.MINDAMobile.Core.InternalMessages;
 using DORVIREN.MINDAMobile.Core.Services;
-using DORVIREN.MINDASuite.Core.Extensions;
 using System;
 using System.Collections.Generic;
 using System.Linq;

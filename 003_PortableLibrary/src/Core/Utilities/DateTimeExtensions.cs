@@ -103,6 +103,18 @@ namespace DORVIREN.MINDASuite.Core.Utilities
             return result;
         }
 
+        public static string GetDateTheWayEliLikesIt(this DateTime dateTime, bool includeTime)
+        {
+            var date = dateTime.GetDateTheWayEliLikesIt();
+            return includeTime ? $"{date} {dateTime:h:mm tt}" : date;
+        }
+
+        /// <summary>Wearable (collar) events from before this are too old to act on.</summary>
+        public static DateTime GetDefaultWearableEventCutOff(this DateTime now)
+        {
+            return now.AddHours(-24);
+        }
+
 
         private static readonly DateTime epoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
 

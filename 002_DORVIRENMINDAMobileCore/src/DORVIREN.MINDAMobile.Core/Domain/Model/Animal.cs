@@ -1,4 +1,3 @@
-using DORVIREN.MINDAMobile.Core.Events.Messages;
 using DORVIREN.MINDAMobile.Core.ViewModels;
 using Newtonsoft.Json;
 using SQLite;
@@ -110,7 +109,7 @@ public class Animal
     {
         var ignoreAndReturn = Events?.OrderByDescending(x => x.EventDate)
             .FirstOrDefault(x => (eventIdToExclude == null || x.Id != eventIdToExclude) &&
-                (x.EventType == EventType.Ai || x.EventType == EventType.NaturalMating))
+                (x.EventType == EventType.DIYMating || x.EventType == EventType.NaturalMating))
             ?.EventDate;
 
         if (LastMatingDate == null || ignoreAndReturn > LastMatingDate) return ignoreAndReturn?.ToLocalTime();

@@ -22,4 +22,8 @@ public class Mating
     public DateTime? PreMatingHeatDate { get; set; }
 
     public MatingType MatingType { get; set; }
+
+    /// <summary>The date the mating is ordered by: its date, else the heat before it.</summary>
+    [Ignore]
+    public DateTime OrderingDate => MatingDate ?? PreMatingHeatDate ?? DateTime.MinValue;
 }

@@ -265,7 +265,7 @@ namespace DORVIREN.MINDAMobile.Core.Services.Query
         }
 
         /// <summary>Saves the event row (not its animals).</summary>
-        public virtual void Update(AnimalEvent animalEvent)
+        public override void Update(AnimalEvent animalEvent)
         {
             using (new QueryServiceLocker(_lock, ToString()))
             {
@@ -423,7 +423,7 @@ namespace DORVIREN.MINDAMobile.Core.Services.Query
         #region Deleting
 
         /// <summary>Deletes an event with its animals and links; a temporary tag MINDA has is also deleted there on the next upload.</summary>
-        public virtual void Delete(AnimalEvent animalEvent)
+        public override void Delete(AnimalEvent animalEvent)
         {
             using (new QueryServiceLocker(_lock, ToString()))
             {

@@ -60,14 +60,6 @@ namespace DORVIREN.MINDAMobile.Core.Services.Query
             }
         }
 
-        public virtual void Update(AnimalNote note)
-        {
-            using (new QueryServiceLocker(_lock, ToString()))
-            {
-                _connection.Update(note);
-            }
-        }
-
         /// <summary>Saves a note written or changed on the device, new or not.</summary>
         public virtual void SaveAnimalNote(AnimalNote note)
         {

@@ -74,22 +74,6 @@ namespace DORVIREN.MINDAMobile.Core.Services.Query
 
         #region Checklists
 
-        public virtual void Add(Checklist checklist)
-        {
-            using (new QueryServiceLocker(_lock, ToString()))
-            {
-                _connection.Insert(checklist, typeof(Checklist));
-            }
-        }
-
-        public virtual void Update(Checklist checklist)
-        {
-            using (new QueryServiceLocker(_lock, ToString()))
-            {
-                _connection.InsertOrReplace(checklist, typeof(Checklist));
-            }
-        }
-
         /// <summary>Saves the checklist and makes its animals exactly <paramref name="memberships"/>.</summary>
         public virtual void Update(Checklist checklist, List<ChecklistMembership> memberships)
         {

@@ -27,7 +27,7 @@ namespace DORVIREN.MINDAMobile.Core.Services.Query
         }
 
         /// <summary>Saves the treatment, new or changed.</summary>
-        public virtual void Update(CommonTreatment commonTreatment)
+        public override void Update(CommonTreatment commonTreatment)
         {
             using (new QueryServiceLocker(_lock, ToString()))
             {
@@ -36,14 +36,6 @@ namespace DORVIREN.MINDAMobile.Core.Services.Query
                     commonTreatment.Id = Guid.NewGuid();
                 }
                 _connection.InsertOrReplace(commonTreatment);
-            }
-        }
-
-        public virtual void Delete(CommonTreatment commonTreatment)
-        {
-            using (new QueryServiceLocker(_lock, ToString()))
-            {
-                _connection.Delete<CommonTreatment>(commonTreatment.Id);
             }
         }
     }

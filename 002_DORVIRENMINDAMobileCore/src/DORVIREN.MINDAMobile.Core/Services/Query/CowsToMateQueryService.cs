@@ -45,19 +45,11 @@ namespace DORVIREN.MINDAMobile.Core.Services.Query
             }
         }
 
-        public virtual void Add(CowToMate cowToMate)
+        public override void Add(CowToMate cowToMate)
         {
             using (new QueryServiceLocker(_lock, ToString()))
             {
                 _connection.InsertOrReplace(cowToMate);
-            }
-        }
-
-        public virtual void Delete(CowToMate cowToMate)
-        {
-            using (new QueryServiceLocker(_lock, ToString()))
-            {
-                _connection.Delete<CowToMate>(cowToMate.AnimalKey);
             }
         }
 

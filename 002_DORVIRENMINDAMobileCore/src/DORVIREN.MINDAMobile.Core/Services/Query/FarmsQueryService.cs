@@ -49,8 +49,6 @@ namespace DORVIREN.MINDAMobile.Core.Services.Query
             }
         }
 
-        public virtual void Update(Farm farm) => UpdateFarm(farm);
-
         /// <summary>Saves the farm, new or changed.</summary>
         public virtual void UpdateFarm(Farm farm)
         {

@@ -5,6 +5,7 @@ using DORVIREN.MINDAMobile.Core.Domain;
 using DORVIREN.MINDAMobile.Core.Domain.Model;
 using DORVIREN.MINDAMobile.Core.Domain.QueryPerformanceModels;
 using DORVIREN.MINDAMobile.Core.ViewModels;
+using DORVIREN.MINDASuite.Core.Utilities;
 using SQLite;
 
 namespace DORVIREN.MINDAMobile.Core.Services.Query
@@ -69,7 +70,7 @@ namespace DORVIREN.MINDAMobile.Core.Services.Query
             }
         }
 
-        public virtual void Add(Group group)
+        public override void Add(Group group)
         {
             using (new QueryServiceLocker(_lock, ToString()))
             {
@@ -100,7 +101,7 @@ namespace DORVIREN.MINDAMobile.Core.Services.Query
         }
 
         /// <summary>Saves the group; when MINDA gave it a new id, its animals and interest follow.</summary>
-        public virtual void Update(Group group)
+        public override void Update(Group group)
         {
             using (new QueryServiceLocker(_lock, ToString()))
             {

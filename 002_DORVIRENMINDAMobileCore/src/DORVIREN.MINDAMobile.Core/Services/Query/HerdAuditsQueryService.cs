@@ -77,22 +77,6 @@ namespace DORVIREN.MINDAMobile.Core.Services.Query
             }
         }
 
-        public virtual void Add(HerdAudit herdAudit)
-        {
-            using (new QueryServiceLocker(_lock, ToString()))
-            {
-                _connection.Insert(herdAudit, typeof(HerdAudit));
-            }
-        }
-
-        public virtual void Update(HerdAudit herdAudit)
-        {
-            using (new QueryServiceLocker(_lock, ToString()))
-            {
-                _connection.InsertOrReplace(herdAudit, typeof(HerdAudit));
-            }
-        }
-
         /// <summary>An audit MINDA has never had goes; one it has is marked deleted for upload.</summary>
         public virtual void Delete(string animalGroupBPNumber, Guid herdAuditId)
         {

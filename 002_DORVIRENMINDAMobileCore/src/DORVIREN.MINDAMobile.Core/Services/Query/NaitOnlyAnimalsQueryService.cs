@@ -28,14 +28,6 @@ namespace DORVIREN.MINDAMobile.Core.Services.Query
             }
         }
 
-        public virtual void Add(NaitOnlyAnimal naitOnlyAnimal)
-        {
-            using (new QueryServiceLocker(_lock, ToString()))
-            {
-                _connection.Insert(naitOnlyAnimal);
-            }
-        }
-
         public virtual bool EIDExists(string eid, string animalGroupBPNumber)
         {
             using (new QueryServiceLocker(_lock, ToString()))

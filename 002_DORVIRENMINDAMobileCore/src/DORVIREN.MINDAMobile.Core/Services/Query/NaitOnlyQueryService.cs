@@ -46,7 +46,7 @@ namespace DORVIREN.MINDAMobile.Core.Services.Query
         }
 
         /// <summary>Saves the event row (not its EIDs).</summary>
-        public virtual void Update(NaitOnlyEvent naitOnlyEvent)
+        public override void Update(NaitOnlyEvent naitOnlyEvent)
         {
             using (new QueryServiceLocker(_lock, ToString()))
             {
@@ -130,7 +130,7 @@ namespace DORVIREN.MINDAMobile.Core.Services.Query
             }
         }
 
-        public virtual void Delete(NaitOnlyEvent naitOnlyEvent)
+        public override void Delete(NaitOnlyEvent naitOnlyEvent)
         {
             DeleteEvents(new List<Guid> { naitOnlyEvent.Id });
         }

@@ -38,7 +38,7 @@ namespace DORVIREN.MINDAMobile.Core.Services.Query
         }
 
         /// <summary>Saves the cover as the paddock's cover for its day, in place of any other.</summary>
-        public virtual void Update(PastureCover pastureCover)
+        public override void Update(PastureCover pastureCover)
         {
             using (new QueryServiceLocker(_lock, ToString()))
             {

@@ -34,13 +34,5 @@ namespace DORVIREN.MINDAMobile.Core.Services.Query
                 _connection.Execute($"UPDATE {nameof(SemenBatch)} SET {nameof(SemenBatch.LastUsed)} = ?", DateTime.Now);
             }
         }
-
-        public virtual void Delete(SemenBatch semenBatch)
-        {
-            using (new QueryServiceLocker(_lock, ToString()))
-            {
-                _connection.Delete<SemenBatch>(semenBatch.Id);
-            }
-        }
     }
 }

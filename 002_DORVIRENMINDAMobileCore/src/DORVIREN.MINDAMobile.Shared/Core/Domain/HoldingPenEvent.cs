@@ -9,6 +9,38 @@ namespace DORVIREN.MINDAMobile.Core.Domain
     /// <summary>An event held in MINDA's holding pen, waiting to be approved, edited or deleted.</summary>
     public class HoldingPenEvent
     {
+        public HoldingPenEvent()
+        {
+        }
+
+        public HoldingPenEvent(HoldingPenEvent original)
+        {
+            Id = original.Id;
+            AnimalGroupBpNumber = original.AnimalGroupBpNumber;
+            AnimalKey = original.AnimalKey;
+            EventType = original.EventType;
+            LandingPageType = original.LandingPageType;
+            Date = original.Date;
+            RecordedTime = original.RecordedTime;
+            Version = original.Version;
+            FinalValidationStatus = original.FinalValidationStatus;
+            Status = original.Status;
+            StatusDescription = original.StatusDescription;
+            AutoApprovable = original.AutoApprovable;
+            SourceId = original.SourceId;
+            Submitter = original.Submitter;
+            LastEditedId = original.LastEditedId;
+            LastEditedSubmitter = original.LastEditedSubmitter;
+            EventData = original.EventData;
+            HerdLocked = original.HerdLocked;
+            ActionAtTime = original.ActionAtTime;
+            UploadStatus = original.UploadStatus;
+            AnimalWasEdited = original.AnimalWasEdited;
+            SerialisedWarnings = original.SerialisedWarnings;
+            SerialisedErrors = original.SerialisedErrors;
+            SerialisedHistoricalManagementNumbers = original.SerialisedHistoricalManagementNumbers;
+        }
+
         [PrimaryKey]
         public Guid Id { get; set; }
 

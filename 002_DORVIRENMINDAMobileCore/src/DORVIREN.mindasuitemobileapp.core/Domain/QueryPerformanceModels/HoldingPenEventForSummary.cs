@@ -1,8 +1,7 @@
 using System;
-using static DORVIREN.MINDAMobile.Core.Utilities.StringUtils;
 
 namespace DORVIREN.MINDAMobile.Core.Domain.QueryPerformanceModels;
-public class HoldingPenEventForSummary
+public class HoldingPenEventForSummary : HoldingPenEvent
 {
     public bool IsProcessing { get; set; }
     public Guid EventId { get; set; }

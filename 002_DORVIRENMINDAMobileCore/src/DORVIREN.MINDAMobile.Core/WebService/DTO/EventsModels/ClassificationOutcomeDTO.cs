@@ -5,5 +5,6 @@ public enum RemovalTypeDTO
 {
     Culled,
     Died,
-    Sold
+    Sold,
+    Transfer
 }

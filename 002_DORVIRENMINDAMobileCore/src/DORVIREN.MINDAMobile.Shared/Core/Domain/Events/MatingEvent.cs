@@ -38,13 +38,13 @@ namespace DORVIREN.MINDAMobile.Core.Domain.Events
             {
                 switch (contract.ContractMatingType.Value)
                 {
-                    case MINDAContracts.Core.Dto.ContractMatingType.Standard:
+                    case ContractMatingType.Standard:
                         warnings += $"{(string.IsNullOrEmpty(warnings) ? string.Empty : Environment.NewLine)}DORVIREN contract cow";
                         break;
-                    case MINDAContracts.Core.Dto.ContractMatingType.Shed:
+                    case ContractMatingType.Shed:
                         warnings += $"{(string.IsNullOrEmpty(warnings) ? string.Empty : Environment.NewLine)}DORVIREN SR contract cow";
                         break;
-                    case MINDAContracts.Core.Dto.ContractMatingType.EmbryoTransfer:
+                    case ContractMatingType.EmbryoTransfer:
                         warnings += $"{(string.IsNullOrEmpty(warnings) ? string.Empty : Environment.NewLine)}DORVIREN ET recipient cow";
                         break;
                 }

@@ -8,12 +8,12 @@ using DORVIREN.MINDAMobile.Core.Domain.Events;
 using DORVIREN.MINDAMobile.Core.Domain.QueryPerformanceModels;
 
 using SQLiteNetExtensions.Extensions;
-using DORVIREN.MINDAMobile.Shared.Infrastructure;
 
 namespace DORVIREN.MINDAMobile.Core.Services.Query
 {
     public class HealthRecordsQueryService : QueryServiceBase<HealthRecord>
     {
+        AutoMapperManager AutoMapper => DORVIREN.MINDASuite.Core.Infrastructure.IoC.Get<AutoMapperManager>();
 
         readonly string TAG = $"{MobileAppConstants.TAG} {nameof(HealthRecordsQueryService)}";
 

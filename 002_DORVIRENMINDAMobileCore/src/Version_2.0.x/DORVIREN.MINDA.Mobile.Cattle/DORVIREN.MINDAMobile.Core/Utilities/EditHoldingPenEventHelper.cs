@@ -4,12 +4,10 @@ using System.Linq;
 using AutoMapper;
 using DORVIREN.MINDAMobile.Core.Domain;
 using DORVIREN.MINDAMobile.Core.Domain.Events;
-using DORVIREN.MINDAMobile.Core.Events.Health;
 using DORVIREN.MINDAMobile.Core.Utilities.HoldingPenDataTranslator;
 using DORVIREN.MINDAMobile.Core.ViewModels;
 using DORVIREN.MINDAMobile.Core.WebService;
 using DORVIREN.MINDAMobile.Core.WebService.DTO;
-using DORVIREN.MINDAMobile.Shared.Infrastructure;
 using DORVIREN.MINDASuite.Core.Infrastructure;
 using Newtonsoft.Json;
 
@@ -331,7 +329,7 @@ namespace DORVIREN.MINDAMobile.Core.Utilities
 
         public static string MapNaitOnlyEid(this HoldingPenEventModel holdingPenEvent) => holdingPenEvent.EventType switch
         {
-            HoldingPenEventType.NaitOnlyRegister or HoldingPenEventType.NaitOnlyRemove or HoldingPenEventType.NaitOnlyFeederCalf => JsonConvert
+            HoldingPenEventType.NaitOnlyRegister or HoldingPenEventType.NaitOnlyRemoval or HoldingPenEventType.NaitOnlyFeederCalf => JsonConvert
                 .DeserializeObject<Dictionary<string, object>>(holdingPenEvent.EventData).TryGetValue("Eid", out object eid) && eid != null ? eid.ToString()
                 : null,
             _ => ""
