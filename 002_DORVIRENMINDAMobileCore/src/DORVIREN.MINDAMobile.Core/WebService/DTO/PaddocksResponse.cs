@@ -6,7 +6,7 @@ namespace DORVIREN.MINDAMobile.Core.WebService.DTO
     [DataContract]
     public class PaddocksResponse
     {
-        [DataMember(Name = "paddocksField")]
+        [DataMember]
         public List<PaddockDTO> Paddocks { get; set; }
     }
 }
