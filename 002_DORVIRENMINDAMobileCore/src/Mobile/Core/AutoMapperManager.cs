@@ -11,7 +11,7 @@ namespace DORVIREN.MINDAMobile.Core
 
         public AutoMapperManager()
         {
-            var configuration = new MapperConfiguration(cfg => cfg.AddProfile<EventMappingProfile>());
+            var configuration = new MapperConfiguration(cfg => cfg.AddProfile<AppMappingProfile.EventMappingProfile>());
             Mapper = configuration.CreateMapper();
         }
     }
