@@ -66,9 +66,9 @@ namespace DORVIREN.MINDAMobile.Core.WebService.DTO
         {
             return type switch
             {
-                RemovalType.Culled => RemovalTypeDTO.Culled,
-                RemovalType.Sold => RemovalTypeDTO.Sold,
-                RemovalType.Died => RemovalTypeDTO.Died,
+                Domain.RemovalType.Culled => RemovalTypeDTO.Culled,
+                Domain.RemovalType.Sold => RemovalTypeDTO.Sold,
+                Domain.RemovalType.Died => RemovalTypeDTO.Died,
                 _ => throw new System.ArgumentOutOfRangeException($"Can't map removal type ({type}) to DTO"),
             };
         }
@@ -77,9 +77,9 @@ namespace DORVIREN.MINDAMobile.Core.WebService.DTO
         {
             return type switch
             {
-                RemovalTypeDTO.Culled => RemovalType.Culled,
-                RemovalTypeDTO.Sold => RemovalType.Sold,
-                RemovalTypeDTO.Died => RemovalType.Died,
+                RemovalTypeDTO.Culled => Domain.RemovalType.Culled,
+                RemovalTypeDTO.Sold => Domain.RemovalType.Sold,
+                RemovalTypeDTO.Died => Domain.RemovalType.Died,
                 _ => throw new System.ArgumentOutOfRangeException($"Can't map removal type DTO({type}) to type"),
             };
         }

@@ -50,11 +50,11 @@ namespace DORVIREN.MINDAMobile.Core.WebService.DTO
         {
             switch (type)
             {
-                case RemovalType.Culled:
+                case Domain.RemovalType.Culled:
                     return RemovalTypeDTO.Culled;
-                case RemovalType.Sold:
+                case Domain.RemovalType.Sold:
                     return RemovalTypeDTO.Sold;
-                case RemovalType.Died:
+                case Domain.RemovalType.Died:
                     return RemovalTypeDTO.Died;
                 default:
                     throw new System.ArgumentOutOfRangeException($"Can't map removal type ({type.ToString()}) to DTO");
@@ -66,11 +66,11 @@ namespace DORVIREN.MINDAMobile.Core.WebService.DTO
             switch (type)
             {
                 case RemovalTypeDTO.Culled:
-                    return RemovalType.Culled;
+                    return Domain.RemovalType.Culled;
                 case RemovalTypeDTO.Sold:
-                    return RemovalType.Sold;
+                    return Domain.RemovalType.Sold;
                 case RemovalTypeDTO.Died:
-                    return RemovalType.Died;
+                    return Domain.RemovalType.Died;
                 default:
                     throw new System.ArgumentOutOfRangeException($"Can't map removal type DTO({type.ToString()}) to type");
             }
