@@ -1,5 +1,6 @@
 using System;
 using DORVIREN.MINDAMobile.Core.Domain;
+using DORVIREN.MINDAMobile.Core.Domain.Model;
 using DORVIREN.MINDAMobile.Core.ViewModels;
 using DORVIREN.MINDASuite.Core.Services;
 using DORVIREN.MINDASuite.Core.Utilities;
@@ -212,6 +213,20 @@ namespace DORVIREN.MINDAMobile.Core.Services
         {
             get => _settingsService.GetBoolean(nameof(MilkWithholdingDryCowSwitchSetting), false);
             set => _settingsService.SetBoolean(nameof(MilkWithholdingDryCowSwitchSetting), value);
+        }
+
+        /// <summary>Dry off marks all four quarters treated unless the user chose otherwise.</summary>
+        public bool DryOffAutomaticallySelectAllQuarters
+        {
+            get => _settingsService.GetBoolean(nameof(DryOffAutomaticallySelectAllQuarters), true);
+            set => _settingsService.SetBoolean(nameof(DryOffAutomaticallySelectAllQuarters), value);
+        }
+
+        /// <summary>The unit the user last gave a foetus's age in.</summary>
+        public PregnancyDiagnosisInterval PregnancyDiagnosisAgeUnit
+        {
+            get => (PregnancyDiagnosisInterval)_settingsService.GetInt(nameof(PregnancyDiagnosisAgeUnit), (int)PregnancyDiagnosisInterval.Week);
+            set => _settingsService.SetInt(nameof(PregnancyDiagnosisAgeUnit), (int)value);
         }
 
         /// <summary>The lowest tag number the user hands out in the selected herd.</summary>

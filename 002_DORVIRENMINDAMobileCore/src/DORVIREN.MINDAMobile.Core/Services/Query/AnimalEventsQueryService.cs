@@ -56,6 +56,8 @@ namespace DORVIREN.MINDAMobile.Core.Services.Query
 
         public virtual List<DryOffEvent> GetAllDryOffEvents(string animalGroupBPNumber) => GetAllOfType<DryOffEvent>(animalGroupBPNumber, EventType.DryOff);
 
+        public virtual List<AssignEidEvent> GetAllAssignEidEvents(string animalGroupBPNumber) => GetAllOfType<AssignEidEvent>(animalGroupBPNumber, EventType.AssignEid);
+
         /// <summary>The tag events of the herd, leaving out <paramref name="excludeEventId"/> (the one being edited).</summary>
         public virtual List<TagEvent> GetAllTagEvents(string animalGroupBPNumber, Guid? excludeEventId = null)
         {

@@ -263,6 +263,27 @@ namespace DORVIREN.MINDAMobile.Core.Services.Query
 
         #region Animals
 
+        /// <summary>Saves an animal checked (or unchecked) on a checklist in use.</summary>
+        public virtual void SaveCheckedStatusForAnimal(Guid checklistId, Guid membershipId, string animalGroupBPNumber, string userId, bool isChecked)
+        {
+            var now = DateTime.Now;
+            using (new QueryServiceLocker(_lock, ToString()))
+            {
+                var membership = _connection.Table<ChecklistMembership>()
+                    .Where(x => x.Id == membershipId && x.ChecklistId == checklistId && x.AnimalGroupBPNumber == animalGroupBPNumber)
+                    .FirstOrDefault();
+                if (membership == null || membership.Checked == isChecked)
+                {
+                    return;
+                }
+
+                membership.Checked = isChecked;
+                membership.LastCheckedChangedByUserId = membership.LastModifiedByUserId = userId;
+                membership.LastCheckedChangedDate = membership.LastModifiedDate = now;
+                _connection.Update(membership);
+            }
+        }
+
         public virtual void AddAnimal(string animalGroupBPNumber, Guid membershipId, int animalKey, Guid checklistId, string userId)
         {
             var now = DateTime.Now;

@@ -1,5 +1,7 @@
 using System.Collections.Generic;
+using System.Linq;
 using DORVIREN.MINDAMobile.Core.Domain;
+using DORVIREN.MINDAMobile.Core.Domain.QueryPerformanceModels;
 using SQLite;
 
 namespace DORVIREN.MINDAMobile.Core.Services.Query
@@ -33,6 +35,17 @@ namespace DORVIREN.MINDAMobile.Core.Services.Query
             using (new QueryServiceLocker(_lock, ToString()))
             {
                 return _connection.Table<NaitOnlyAnimal>().Where(x => x.AnimalGroupBPNumber == animalGroupBPNumber && x.EId == eid).Count() > 0;
+            }
+        }
+
+        /// <summary>The herd's NAIT-only animals (those a removal can be recorded for).</summary>
+        public virtual List<NaitOnlyAnimalWithSelection> GetAllAvailable(string animalGroupBPNumber)
+        {
+            using (new QueryServiceLocker(_lock, ToString()))
+            {
+                return _connection.Table<NaitOnlyAnimal>().Where(x => x.AnimalGroupBPNumber == animalGroupBPNumber).ToList()
+                    .Select(x => new NaitOnlyAnimalWithSelection(x))
+                    .ToList();
             }
         }
     }

@@ -81,7 +81,7 @@ namespace DORVIREN.MINDAMobile.Core.Infrastructure
             {
                 if (!context.LastSyncStatus.HasSyncedFeature(herd.AnimalGroupBPNumber, SyncFeature.Removal))
                 {
-                    var syncFeature = context.NaitDetails.GetForHerd(herd.AnimalGroupBPNumber) == null ? SyncFeature.Herd : SyncFeature.EidAllocation;
+                    var syncFeature = context.NaitDetails.GetForHerd(herd.AnimalGroupBPNumber) == null ? SyncFeature.PreRemoval : SyncFeature.PreRemoval;
                     context.LastSyncStatus.Add(herd.AnimalGroupBPNumber, syncFeature);
 
                     if (settings.CurrentSection == MindaSection.Removal && herd.AnimalGroupBPNumber == settings.SelectedHerdBPNumber)
