@@ -56,6 +56,8 @@ namespace DORVIREN.MINDAMobile.Core.Services.Query
 
         public virtual List<DryOffEvent> GetAllDryOffEvents(string animalGroupBPNumber) => GetAllOfType<DryOffEvent>(animalGroupBPNumber, EventType.DryOff);
 
+        public virtual List<AssignEidEvent> GetAllAssignEidEvents(string animalGroupBPNumber) => GetAllOfType<AssignEidEvent>(animalGroupBPNumber, EventType.AssignEid);
+
         /// <summary>The tag events of the herd, leaving out <paramref name="excludeEventId"/> (the one being edited).</summary>
         public virtual List<TagEvent> GetAllTagEvents(string animalGroupBPNumber, Guid? excludeEventId = null)
         {
@@ -265,7 +267,7 @@ namespace DORVIREN.MINDAMobile.Core.Services.Query
         }
 
         /// <summary>Saves the event row (not its animals).</summary>
-        public virtual void Update(AnimalEvent animalEvent)
+        public override void Update(AnimalEvent animalEvent)
         {
             using (new QueryServiceLocker(_lock, ToString()))
             {
@@ -423,7 +425,7 @@ namespace DORVIREN.MINDAMobile.Core.Services.Query
         #region Deleting
 
         /// <summary>Deletes an event with its animals and links; a temporary tag MINDA has is also deleted there on the next upload.</summary>
-        public virtual void Delete(AnimalEvent animalEvent)
+        public override void Delete(AnimalEvent animalEvent)
         {
             using (new QueryServiceLocker(_lock, ToString()))
             {
