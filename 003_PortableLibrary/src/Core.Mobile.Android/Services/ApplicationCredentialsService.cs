@@ -2,7 +2,6 @@ using Android.Accounts;
 using Android.App;
 using Android.Content;
 using Android.Util;
-using DORVIREN.MINDASuite.Core.Domain;
 using DORVIREN.MINDASuite.Core.Services;
 using DORVIREN.MINDASuite.Core.Utilities;
 

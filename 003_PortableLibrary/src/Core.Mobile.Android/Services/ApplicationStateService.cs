@@ -11,7 +11,6 @@ using Android.App;
 using System;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
-using DORVIREN.MINDASuite.Core.Domain;
 using DORVIREN.MINDASuite.Core.Utilities;
 
 namespace DORVIREN.MINDASuite.Core.Android.Services

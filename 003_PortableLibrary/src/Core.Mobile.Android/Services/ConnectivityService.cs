@@ -1,7 +1,6 @@
 using Android.Net;
 using Android.App;
 using System;
-using DORVIREN.MINDASuite.Core.Domain;
 using DORVIREN.MINDASuite.Core.Services;
 using DORVIREN.MINDASuite.Core.Utilities;
 

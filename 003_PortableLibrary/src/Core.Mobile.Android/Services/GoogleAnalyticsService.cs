@@ -1,7 +1,6 @@
 using Android.Content.PM;
 using Com.Google.Analytics.Tracking.Android;
 using Android.App;
-using DORVIREN.MINDASuite.Core.Domain;
 using DORVIREN.MINDASuite.Core.Services;
 using DORVIREN.MINDASuite.Core.Utilities;
 using System;

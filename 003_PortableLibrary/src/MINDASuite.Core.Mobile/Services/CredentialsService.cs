@@ -9,7 +9,6 @@ using Android.Accounts;
 using Android.App;
 using Android.OS;
 using Android.Util;
-using DORVIREN.MINDASuite.Core.Domain;
 using DORVIREN.MINDASuite.Core.Services;
 using DORVIREN.MINDASuite.Core.Utilities;
 

@@ -3,7 +3,6 @@ using Android.App;
 using Android.Content.PM;
 using Android.Graphics;
 using Android.Views;
-using DORVIREN.MINDAMobile.Android.Listeners;
 using DORVIREN.MINDAMobile.Core.Utilities;
 
 namespace DORVIREN.MINDAMobile.Android

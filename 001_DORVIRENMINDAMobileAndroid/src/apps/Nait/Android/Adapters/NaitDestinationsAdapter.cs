@@ -2,8 +2,6 @@ using Android.App;
 using Android.Content;
 using Android.Views;
 using Android.Widget;
-using DORVIREN.MINDAMobile.Android.Controls;
-using DORVIREN.MINDAMobile.Android.ViewHolder;
 using DORVIREN.MINDAMobile.Android.Views;
 using DORVIREN.MINDAMobile.Core.Domain.Model;
 using DORVIREN.MINDAMobile.Core.ViewModels;

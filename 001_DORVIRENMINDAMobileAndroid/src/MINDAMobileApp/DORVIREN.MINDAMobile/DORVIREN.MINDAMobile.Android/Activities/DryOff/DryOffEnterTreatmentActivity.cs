@@ -4,7 +4,6 @@ using Android.Runtime;
 using Android.Views;
 using DORVIREN.MINDAMobile.Core.Domain;
 using DORVIREN.MINDAMobile.Core.ViewModels;
-using DORVIREN.MINDASuite.Core.Domain;
 using DORVIREN.MINDASuite.Core.Infrastructure;
 using System;
 
