@@ -3,11 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using DORVIREN.MINDAMobile.Core.Domain;
 using DORVIREN.MINDAMobile.Core.Domain.Model;
-using DORVIREN.MINDAMobile.Core.Domain.OnlineDTO;
 using DORVIREN.MINDAMobile.Core.Services;
 using DORVIREN.MINDAMobile.Core.Utilities;
-using DORVIREN.MINDAMobile.Core.Utilities.Connection;
-using DORVIREN.MINDAMobile.Core.Utilities.Connection.DTO;
 using DORVIREN.MINDASuite.Core.Infrastructure;
 using DORVIREN.MINDASuite.Core.Utilities;
 

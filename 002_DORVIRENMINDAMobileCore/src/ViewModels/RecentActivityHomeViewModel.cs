@@ -2,8 +2,6 @@ using DORVIREN.MINDAMobile.Core.Domain;
 using DORVIREN.MINDAMobile.Core.Domain.Model;
 using DORVIREN.MINDAMobile.Core.Domain.QueryPerformanceModels;
 using DORVIREN.MINDAMobile.Core.Services;
-using DORVIREN.MINDAMobile.Core.Utilities.Connection;
-using DORVIREN.MINDAMobile.Core.Utilities.Connection.DTO;
 using DORVIREN.MINDASuite.Core.Infrastructure;
 using DORVIREN.MINDASuite.Core.Utilities;
 using System;

@@ -1,7 +1,6 @@
 using DORVIREN.MINDAMobile.Core.Domain;
 using DORVIREN.MINDAMobile.Core.Domain.Model;
 using DORVIREN.MINDAMobile.Core.Domain.QueryPerformanceModels;
-using DORVIREN.MINDAMobile.Core.Model.Abstract;
 using DORVIREN.MINDAMobile.Core.Services;
 using DORVIREN.MINDASuite.Core.Infrastructure;
 using DORVIREN.MINDASuite.Core.Utilities;

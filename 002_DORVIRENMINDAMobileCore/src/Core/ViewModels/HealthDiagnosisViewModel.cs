@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using DORVIREN.MINDAMobile.Core.Domain;
 using DORVIREN.MINDAMobile.Core.Domain.Events;
-using DORVIREN.MINDASuite.Core.ObjectModel;
 
 namespace DORVIREN.MINDAMobile.Core.ViewModels
 {

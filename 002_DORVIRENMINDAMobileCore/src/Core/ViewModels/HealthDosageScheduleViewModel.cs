@@ -4,8 +4,6 @@ using System.Linq;
 using DORVIREN.MINDAMobile.Core.Domain.Events;
 using DORVIREN.MINDAMobile.Core.Domain.Model;
 using DORVIREN.MINDASuite.Core;
-using DORVIREN.MINDASuite.Core.Localization;
-using DORVIREN.MINDASuite.Core.ObjectModel;
 using DORVIREN.MINDASuite.Core.Utilities;
 
 namespace DORVIREN.MINDAMobile.Core.ViewModels

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using DORVIREN.MINDASuite.Core.Infrastructure;
 using DORVIREN.MINDASuite.Core;
 using DORVIREN.MINDAMobile.Core.Services;
-using DORVIREN.MINDAMobile.Core.Services.Databases;
 using DORVIREN.MINDAMobile.Core.Domain.Model;
 using DORVIREN.MINDAMobile.Core.Domain;
 

@@ -1,7 +1,5 @@
 using DORVIREN.MINDAMobile.Core.Domain;
-using DORVIREN.MINDAMobile.Core.Resources.Localisation;
 using DORVIREN.MINDAMobile.Core.Services;
-using DORVIREN.MINDAMobile.Core.Services.Data;
 using DORVIREN.MINDASuite.Core.Infrastructure;
 using DORVIREN.MINDASuite.Core.Utilities;
 using System;

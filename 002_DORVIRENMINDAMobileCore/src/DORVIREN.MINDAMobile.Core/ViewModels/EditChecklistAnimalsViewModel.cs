@@ -1,7 +1,6 @@
 using DORVIREN.MINDAMobile.Core.Domain;
 using DORVIREN.MINDAMobile.Core.Services;
 using DORVIREN.MINDASuite.Core;
-using DORVIREN.MINDASuite.Core.MVVM;
 using System.Linq;
 using static DORVIREN.MINDAMobile.Core.Domain.Checklist;
 

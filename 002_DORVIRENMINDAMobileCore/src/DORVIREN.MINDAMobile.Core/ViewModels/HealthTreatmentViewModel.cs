@@ -2,7 +2,6 @@ using DORVIREN.MINDAMobile.Core.Domain.Events;
 using DORVIREN.MINDAMobile.Core.Domain;
 using DORVIREN.MINDAMobile.Core.Domain.Model;
 using DORVIREN.MINDAMobile.Core.Domain.QueryPerformanceModels;
-using DORVIREN.MINDAMobile.Core.Extensions;
 using DORVIREN.MINDAMobile.Core.Services;
 using DORVIREN.MINDASuite.Core.Utilities;
 using System;

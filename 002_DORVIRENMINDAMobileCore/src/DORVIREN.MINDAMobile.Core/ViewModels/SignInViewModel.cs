@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using DORVIREN.MINDASuite.Core;
 using DORVIREN.MINDAMobile.Core.Domain;
 using DORVIREN.MINDASuite.Core.Utilities;
-using DORVIREN.MINDASuite.Core.Utilities.Exceptions;
 using DORVIREN.MINDAMobile.Core.Services;
 using DORVIREN.MINDAMobile.Core.WebService;
 

@@ -1,6 +1,5 @@
 using DORVIREN.MINDASuite.Core;
 using DORVIREN.MINDASuite.Core.Infrastructure;
-using DORVIREN.MINDASuite.Core.Utilities.Exceptions;
 using DORVIREN.MINDAMobile.Core.Domain;
 using DORVIREN.MINDAMobile.Core.Domain.Model;
 using DORVIREN.MINDAMobile.Core.Services;

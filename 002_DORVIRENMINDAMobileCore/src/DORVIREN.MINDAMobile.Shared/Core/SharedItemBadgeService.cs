@@ -1,15 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using DORVIREN.MINDAMobile.Core.Data;
 using DORVIREN.MINDAMobile.Core.Domain;
 using DORVIREN.MINDAMobile.Core.Domain.Model;
 using DORVIREN.MINDAMobile.Core.ViewModels;
 using DORVIREN.MINDAMobile.Core.WebService;
 using DORVIREN.MINDASuite.Core.Infrastructure;
-using DORVIREN.MINDAMobile.Core.CompositeViewModels;
 using DORVIREN.MINDAMobile.Core.Services;
-using DORVIREN.MINDASuite.Core.CommsService;
 
 namespace DORVIREN.MINDAMobile.Core.Services
 {

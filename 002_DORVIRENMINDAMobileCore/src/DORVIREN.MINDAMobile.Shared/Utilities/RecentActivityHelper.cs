@@ -1,7 +1,6 @@
 using DORVIREN.MINDAMobile.Core.Domain;
 using DORVIREN.MINDAMobile.Core.Domain.Model;
 using DORVIREN.MINDAMobile.Core.Domain.QueryPerformanceModels;
-using DORVIREN.MINDAMobile.Core.Resources;
 using DORVIREN.MINDAMobile.Core.Services;
 using DORVIREN.MINDAMobile.Core.ViewModels;
 using DORVIREN.MINDAMobile.Core.WebService.DTO;

@@ -4,7 +4,6 @@ using System.Runtime.InteropServices.ObjectiveC;
 using System.Collections.Generic;
 using DORVIREN.MINDASuite.Core.Utilities;
 using DORVIREN.MINDAMobile.Core.Domain;
-using DORVIREN.MINDASuite.Shared.Models;
 using DORVIREN.MINDAMobile.Core.Domain.Model;
 
 using DORVIREN.MINDAMobile.Core.Services;

@@ -2,8 +2,6 @@ using System;
 using System.Runtime.InteropServices.ObjectiveC;
 using DORVIREN.MINDASuite.Core.Utilities;
 using DORVIREN.MINDAMobile.Core.Domain;
-using DORVIREN.MINDASuite.Shared.Models;
-using DORVIREN.MINDAMobile.Core.Domain.Event.Data;
 using DORVIREN.MINDAMobile.Core.Domain.Model;
 
 using DORVIREN.MINDAMobile.Core.Services;

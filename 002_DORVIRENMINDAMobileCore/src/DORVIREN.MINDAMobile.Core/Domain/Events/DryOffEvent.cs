@@ -1,5 +1,4 @@
 using DORVIREN.MINDAMobile.Core.Domain.Model;
-using DORVIREN.MINDAMobile.Core.Services.AnimalEvent;
 using DORVIREN.MINDAMobile.Core.Utilities;
 using System.Runtime.Serialization;
 

@@ -1,4 +1,3 @@
-using DORVIREN.MINDAMobile.Core.Events.Messages;
 using DORVIREN.MINDAMobile.Core.ViewModels;
 using Newtonsoft.Json;
 using SQLite;

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Collections.Generic;
 using DORVIREN.MINDAMobile.Core.Domain.Model;
-using DORVIREN.MINDAMobile.Shared.Infrastructure;
 
 namespace DORVIREN.MINDAMobile.Core.Services.Query
 {

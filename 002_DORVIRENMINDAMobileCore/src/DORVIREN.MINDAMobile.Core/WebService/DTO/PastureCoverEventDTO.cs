@@ -1,4 +1,3 @@
-using DORVIREN.MINDAMobile.Core.AppMappingProfile;
 using System.Runtime.Serialization;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;

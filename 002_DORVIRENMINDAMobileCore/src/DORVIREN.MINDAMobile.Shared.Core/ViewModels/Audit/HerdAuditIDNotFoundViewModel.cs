@@ -1,7 +1,6 @@
 using System;
 using System.Threading;
 using DORVIREN.MINDAMobile.Core.Domain;
-using DORVIREN.MINDAMobile.Core.Domain.Dynamic;
 using DORVIREN.MINDAMobile.Core.Services;
 using DORVIREN.MINDASuite.Core;
 using DORVIREN.MINDASuite.Core.Infrastructure;

@@ -1,7 +1,6 @@
 using System;
 using DORVIREN.MINDAMobile.Core.Utilities;
 using Newtonsoft.Json;
-using DORVIREN.MINDAMobile.Core.Utilities.Extensions;
 
 namespace DORVIREN.MINDAMobile.Core.Domain.QueryPerformanceModels;
 public class HistoricAnimal

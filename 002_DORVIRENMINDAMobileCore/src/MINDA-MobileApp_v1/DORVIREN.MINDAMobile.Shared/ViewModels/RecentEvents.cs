@@ -4,7 +4,6 @@ using DORVIREN.MINDAMobile.Core.Domain.Events;
 using DORVIREN.MINDAMobile.Core.Domain.Model;
 using DORVIREN.MINDAMobile.Core.Domain.QueryPerformanceModels;
 using DORVIREN.MINDAMobile.Core.Services;
-using DORVIREN.MINDASuite.Core.Helpers;
 using DORVIREN.MINDASuite.Core.Utilities;
 using System;
 using System.Collections.Generic;

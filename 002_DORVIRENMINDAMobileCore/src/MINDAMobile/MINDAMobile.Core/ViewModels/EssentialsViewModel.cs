@@ -1,10 +1,5 @@
-using DORVIREN.MINDAMobile.Core.Api;
 using DORVIREN.MINDAMobile.Core.Domain;
-using DORVIREN.MINDAMobile.Core.Domain.Extensions;
 using DORVIREN.MINDAMobile.Core.Domain.Model;
-using DORVIREN.MINDAMobile.Core.Extensions;
-using DORVIREN.MINDAMobile.Core.Localisation;
-using DORVIREN.MINDAMobile.Core.Messages;
 using DORVIREN.MINDAMobile.Core.Services;
 using DORVIREN.MINDASuite.Core;
 using DORVIREN.MINDASuite.Core.Infrastructure;

@@ -1,6 +1,5 @@
 using DORVIREN.MINDAMobile.Core.Domain;
 using DORVIREN.MINDAMobile.Core.Domain.Events;
-using DORVIREN.MINDAMobile.Core.Domain.Export;
 using DORVIREN.MINDAMobile.Core.Services;
 using DORVIREN.MINDASuite.Core.Infrastructure;
 using System;

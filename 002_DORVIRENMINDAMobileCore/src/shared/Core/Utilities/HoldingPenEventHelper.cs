@@ -1,5 +1,4 @@
 using DORVIREN.MINDASuite.Core.Utilities;
-using DORVIREN.MINDAMobile.Core.Abstract;
 using DORVIREN.MINDAMobile.Core.Domain;
 using DORVIREN.MINDAMobile.Core.Domain.Model;
 using DORVIREN.MINDAMobile.Core.Domain.QueryPerformanceModels;

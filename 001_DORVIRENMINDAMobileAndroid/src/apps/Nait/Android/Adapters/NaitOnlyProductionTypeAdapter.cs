@@ -7,7 +7,6 @@ using System;
 using System.Collections.Generic;
 using DORVIREN.MINDASuite.Core.Utilities;
 using DORVIREN.MINDAMobile.Core.Domain.Model;
-using DORVIREN.MINDAMobile.Android.Extensions;
 using DORVIREN.MINDAMobile.Core.ViewModels;
 using Android.App;
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using DORVIREN.MINDAMobile.Core.Domain;
 using DORVIREN.MINDAMobile.Core.Domain.Model;
-using DORVIREN.MINDAMobile.Core.Domain.Model.Tags;
 using DORVIREN.MINDAMobile.Core.WebService.DTO;
 using DORVIREN.MINDASuite.Core.Utilities;
 using Newtonsoft.Json;

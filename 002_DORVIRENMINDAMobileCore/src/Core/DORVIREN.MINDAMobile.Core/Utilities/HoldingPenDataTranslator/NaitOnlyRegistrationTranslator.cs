@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using DORVIREN.MINDAMobile.Core.Domain;
-using DORVIREN.MINDAMobile.Core.Domain.Model.Tags;
 using DORVIREN.MINDAMobile.Core.WebService.DTO;
 using DORVIREN.MINDASuite.Core.Utilities;
 using Newtonsoft.Json;

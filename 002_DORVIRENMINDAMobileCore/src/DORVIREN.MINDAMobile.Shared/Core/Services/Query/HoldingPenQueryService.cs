@@ -5,7 +5,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using DORVIREN.MINDASuite.Core.Utilities;
-using DORVIREN.MINDAMobile.Shared.Infrastructure;
 
 namespace DORVIREN.MINDAMobile.Core.Services.Query
 {

@@ -2,10 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using DORVIREN.MINDAMobile.Core.Constants;
 using DORVIREN.MINDAMobile.Core.Domain;
-using DORVIREN.MINDAMobile.Core.ViewModels.Helpers;
-using DORVIREN.MINDAMobile.Shared.Infrastructure;
 using DORVIREN.MINDASuite.Core.Utilities;
 using Newtonsoft.Json;
 using SQLite;

@@ -8,7 +8,6 @@ using SQLiteNetExtensions.Extensions;
 using DORVIREN.MINDASuite.Core.Utilities;
 using DORVIREN.MINDAMobile.Core.Utilities;
 using DORVIREN.MINDAMobile.Core.WebService.DTO;
-using DORVIREN.MINDAMobile.Shared.Infrastructure;
 
 namespace DORVIREN.MINDAMobile.Core.Services.Query
 {

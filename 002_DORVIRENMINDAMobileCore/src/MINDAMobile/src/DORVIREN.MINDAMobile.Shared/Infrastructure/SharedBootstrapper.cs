@@ -20,8 +20,6 @@ using static DORVIREN.MINDAMobile.Core.Utilities.ReferenceDataHelper;
 using DORVIREN.MINDASuite.Core.Infrastructure;
 using DORVIREN.MINDASuite.Core.Utilities;
 using DORVIREN.MINDASuite.Core.WebService;
-using DORVIREN.MINDAMobile.Shared.Infrastructure;
-using DORVIREN.MINDAMobile.Shared.Services;
 using ICSharpCode.SharpZipLib.Zip;
 using DORVIREN.MINDAMobile.Core;
 

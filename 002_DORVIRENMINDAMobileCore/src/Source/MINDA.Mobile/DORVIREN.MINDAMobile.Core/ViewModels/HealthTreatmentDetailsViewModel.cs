@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Collections.Generic;
 using DORVIREN.MINDAMobile.Core.WebService.DTO;
-using DORVIREN.MINDAMobile.Core.ViewModels.Models;
 using DORVIREN.MINDAMobile.Core.Domain.Model;
 using DORVIREN.MINDAMobile.Core.Domain.Events;
 using DORVIREN.MINDASuite.Core;

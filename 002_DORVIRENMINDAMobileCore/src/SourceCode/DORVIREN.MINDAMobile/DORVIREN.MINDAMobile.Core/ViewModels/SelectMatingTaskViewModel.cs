@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using DORVIREN.MINDAMobile.Core.Domain;
 using DORVIREN.MINDAMobile.Core.Domain.Model;
-using DORVIREN.MINDAMobile.Core.Enums;
 using DORVIREN.MINDAMobile.Core.Services;
 using System.Linq;
 using DORVIREN.MINDAMobile.Core.Domain.Events;

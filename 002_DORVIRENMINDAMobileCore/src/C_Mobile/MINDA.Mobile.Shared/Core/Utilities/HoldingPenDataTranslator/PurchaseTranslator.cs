@@ -1,6 +1,4 @@
 using DORVIREN.MINDAMobile.Core.Domain;
-using DORVIREN.MINDAMobile.Core.Utilities.AnimalSearch;
-using DORVIREN.MINDAMobile.Core.Utilities.StringValues;
 using DORVIREN.MINDASuite.Core.Utilities;
 
 namespace DORVIREN.MINDAMobile.Core.Utilities.HoldingPenDataTranslator
