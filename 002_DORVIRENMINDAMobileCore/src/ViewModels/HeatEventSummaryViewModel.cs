@@ -1,6 +1,7 @@
 using DORVIREN.MINDAMobile.Core.Domain;
 using DORVIREN.MINDAMobile.Core.Domain.Events;
 using DORVIREN.MINDAMobile.Core.Services;
+using DORVIREN.MINDAMobile.Core.Utilities;
 using DORVIREN.MINDASuite.Core;
 using DORVIREN.MINDASuite.Core.Utilities;
 

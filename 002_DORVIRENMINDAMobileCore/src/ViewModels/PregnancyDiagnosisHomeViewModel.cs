@@ -230,7 +230,7 @@ namespace DORVIREN.MINDAMobile.Core.ViewModels
 
         public string GetLabelText(PregnancyDiagnosisInterval ageUnit)
         {
-            if (ageUnit == PregnancyDiagnosisInterval.Days)
+            if (ageUnit == PregnancyDiagnosisInterval.Day)
             {
                 if (EndDays == null)
                     return $"{StartDays} days";

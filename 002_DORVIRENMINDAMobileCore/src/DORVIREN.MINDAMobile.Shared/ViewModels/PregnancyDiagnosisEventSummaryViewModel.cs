@@ -178,7 +178,7 @@ namespace DORVIREN.MINDAMobile.Core.ViewModels
                 TroubleshootingSupportService.Instance.RecordEvent(EventCategory.HerdAudit,
                     $"{EventCategory.PregnancyDiagnosis}", "finish");
             }
-            else if (IsEventFromLookup && _session.AddEventStatus != AddAnimalEventStatus.AddNewEvent)
+            else if (IsEventFromLookup && _session.AddEventStatus != AddEventStatus.Create)
             {
                 TroubleshootingSupportService.Instance.RecordEvent(EventCategory.Lookup,
                     $"{EventCategory.PregnancyDiagnosis}", "finish");

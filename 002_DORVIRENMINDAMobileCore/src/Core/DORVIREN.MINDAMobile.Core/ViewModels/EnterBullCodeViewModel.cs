@@ -78,10 +78,7 @@ namespace DORVIREN.MINDAMobile.Core.ViewModels
 
             switch (ChosenProduct)
             {
-                case Product.AlphaFreeze:
-                case Product.AlphaGene:
-                case Product.AlphaStar:
-                case Product.Crossbred:
+                case Product alpha when alpha.IsAlpha():
                     FavouriteBatches = allBatches.Where(x => IsDORVIRENBullCode(x.BullCode)).ToList();
                     break;
 

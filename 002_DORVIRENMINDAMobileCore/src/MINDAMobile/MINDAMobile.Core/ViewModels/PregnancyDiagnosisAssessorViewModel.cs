@@ -100,11 +100,11 @@ namespace DORVIREN.MINDAMobile.Core.ViewModels
 
             if (Assessor.Length < MIN_LENGTH)
             {
-                ValidationMessage = $"{nameof(AnimalDamAssessmentEvent.Assessor)} must be at least {MIN_LENGTH} characters";
+                ValidationMessage = $"{nameof(PregnancyDiagnosisEventData.Assessor)} must be at least {MIN_LENGTH} characters";
             }
             else if (!DomainHelper.BirthIDPrefixRegex.IsMatch(Assessor))
             {
-                ValidationMessage = nameof(AnimalDamAssessmentEvent.Assessor) + " must be a valid participant code";
+                ValidationMessage = nameof(PregnancyDiagnosisEventData.Assessor) + " must be a valid participant code";
             }
             else
                 ValidationMessage = string.Empty;

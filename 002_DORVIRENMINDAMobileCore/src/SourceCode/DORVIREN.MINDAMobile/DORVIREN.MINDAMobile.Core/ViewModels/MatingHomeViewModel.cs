@@ -7,7 +7,6 @@ using DORVIREN.MINDASuite.Core.Domain;
 using DORVIREN.MINDASuite.Core.Infrastructure;
 using DORVIREN.MINDASuite.Core.Services;
 using DORVIREN.MINDASuite.Core.Utilities;
-using Microsoft.Maui.ApplicationModel;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -13,7 +13,6 @@ using DORVIREN.MINDAMobile.Core.Utilities;
 using DORVIREN.MINDASuite.Core.Infrastructure;
 using DORVIREN.MINDASuite.Core.Services;
 using DORVIREN.MINDASuite.Core.Utilities;
-using Microsoft.Maui.ApplicationModel;
 
 namespace DORVIREN.MINDAMobile.Core.ViewModels
 {

@@ -140,7 +140,7 @@ namespace DORVIREN.MINDAMobile.Core.ViewModels
 		public void SelectCalvingEvent(CalvingEvent calvingEvent)
 		{
 			_session.CurrentEvent = calvingEvent;
-			_session.CurrentCalvingDam = _dataContext.Animals.Get(calvingEvent.AssociatedAnimals.First().AnimalKey, syncState:true, includeDetails:false);
+			_session.CurrentCalvingDam = _dataContext.Animals.Get(calvingEvent.AssociatedAnimals.First().AnimalKey, getChildren: true, getEvents: false);
 		    _session.IsResolvingTempTag = true;
 
 			DamIsInHerd = _session.CurrentCalvingDam != null;
