@@ -142,7 +142,7 @@ namespace DORVIREN.MINDAMobile.Core.ViewModels
         Animal GetAnimalUsingSessionEventFromLookupAnimalKey()
         {
             int? animalKey = _session.AddEventAnimalKey;
-            if (animalKey != null) return _dataContext.Animals.Get(animalKey.GetValueOrDefault(), includeCalvings: true, includeEvents: true);
+            if (animalKey != null) return _dataContext.Animals.Get(animalKey.GetValueOrDefault(), getChildren: true, getEvents: true);
             return null;
         }
         public virtual string Title => "Animal";
@@ -285,16 +285,16 @@ namespace DORVIREN.MINDAMobile.Core.ViewModels
             {
                 case LookupScope.Tag:
                     if (string.IsNullOrEmpty(CowNumber)) return null;
-                    return _dataContext.Animals.GetByTag(_session.CurrentHerd.AnimalGroupBPNumber, int.Parse(CowNumber), includeCalvings: true);
+                    return _dataContext.Animals.GetByTag(_session.CurrentHerd.AnimalGroupBPNumber, int.Parse(CowNumber), recursive: true);
                 case LookupScope.BirthId:
                     if (string.IsNullOrEmpty(BirthID)) return null;
-                    return _dataContext.Animals.GetByBirthId(_session.CurrentHerd.AnimalGroupBPNumber, BirthID, includeCalvings: true);
+                    return _dataContext.Animals.GetByBirthId(_session.CurrentHerd.AnimalGroupBPNumber, BirthID, recursive: true);
                 case LookupScope.Eid:
                     if (string.IsNullOrEmpty(Eid)) return null;
-                    return _dataContext.Animals.GetByEId(_session.CurrentHerd.AnimalGroupBPNumber, Eid, includeCalvings: true);
+                    return _dataContext.Animals.GetByEId(_session.CurrentHerd.AnimalGroupBPNumber, Eid, recursive: true);
                 case LookupScope.AhbId:
                     if (string.IsNullOrEmpty(AhbID)) return null;
-                    return _dataContext.Animals.GetByAhbId(_session.CurrentHerd.AnimalGroupBPNumber, AhbID, includeCalvings: true);
+                    return _dataContext.Animals.GetByAhbId(_session.CurrentHerd.AnimalGroupBPNumber, AhbID, recursive: true);
                 default:
                     return null;
             }

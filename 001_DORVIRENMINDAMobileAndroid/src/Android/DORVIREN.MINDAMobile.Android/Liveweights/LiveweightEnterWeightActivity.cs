@@ -100,7 +100,7 @@ namespace DORVIREN.MINDAMobile.Android
             if (!ViewModel.CanNext)
                 return;
 
-            if (ViewModel.ValidationResult == WeightValidationResult.Unusual)
+            if (ViewModel.ValidationResult == WeightValidationResult.InvalidFormat)
             {
                 DialogContentHelper.Build(ViewModel.InvalidWeightDialog, this, (EventHandler<global::Android.Content.DialogClickEventArgs>?)null, (EventHandler<global::Android.Content.DialogClickEventArgs>?)null, EnableInteraction).Show();
             }
