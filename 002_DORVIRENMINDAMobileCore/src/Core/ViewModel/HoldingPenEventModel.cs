@@ -1,6 +1,5 @@
 using DORVIREN.MINDAMobile.Core.Domain;
 using DORVIREN.MINDAMobile.Core.Domain.QueryPerformanceModels;
-using DORVIREN.MINDAMobile.Core.Model;
 using DORVIREN.MINDAMobile.Core.Services;
 using DORVIREN.MINDAMobile.Core.Utilities;
 using DORVIREN.MINDAMobile.Core.WebService.DTO;
@@ -9,7 +8,6 @@ using DORVIREN.MINDASuite.Core.Utilities;
 using Newtonsoft.Json;
 using System.Collections.Generic;
 using static DORVIREN.MINDAMobile.Core.Utilities.HoldingPenEventHelper;
-using static Microsoft.Maui.ApplicationModel.Permissions;
 
 namespace DORVIREN.MINDAMobile.Core.ViewModels
 {

@@ -69,7 +69,7 @@ namespace DORVIREN.MINDAMobile.Core.ViewModels
 
         public void ResetMindaSection()
         {
-            if (_settings.CurrentSection != MindaSection.Main)
+            if (_settings.CurrentSection != MindaSection.Lookup)
             {
                 _settings.CurrentSection = MindaSection.Lookup;
             }

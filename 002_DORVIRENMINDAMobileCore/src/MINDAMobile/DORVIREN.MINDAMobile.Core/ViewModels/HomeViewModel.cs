@@ -85,7 +85,6 @@ namespace DORVIREN.MINDAMobile.Core.ViewModels
                             return "No farm available";
                         }
                         return $"{CurrentFarm.Name} {CurrentFarm.OwnerName}";
-                    case MindaSection.Herd:
                     default:
                         if (CurrentHerd == null)
                         {

@@ -155,7 +155,7 @@ namespace DORVIREN.MINDAMobile.Core.ViewModels.Lookup
 
         public void ClearReturnHomeSetting()
         {
-            if (_settings.CurrentSection == MindaSection.Home)
+            if (_settings.CurrentSection == MindaSection.Lookup)
             {
                 _session.ForceHomeNavigationDiscard = false;
             }
@@ -174,7 +174,7 @@ namespace DORVIREN.MINDAMobile.Core.ViewModels.Lookup
         {
             _session.AddEventStatus = AddEventStatus.None;
             // only reset the current section if we have not already navigated to an event workflow
-            if (_settings.CurrentSection != MindaSection.Home && _settings.CurrentSection != MindaSection.HerdAudit)
+            if (_settings.CurrentSection != MindaSection.Lookup && _settings.CurrentSection != MindaSection.HerdAudit)
                 _settings.CurrentSection = _settings.PreviousSection;
         }
 

@@ -7,7 +7,7 @@ using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using static DORVIREN.MINDAMobile.Core.Utilities.HoldingPenDataTranslator.HoldingPenEventHelper;
+using static DORVIREN.MINDAMobile.Core.Utilities.HoldingPenEventHelper;
 using System.Text.RegularExpressions;
 
 namespace DORVIREN.MINDAMobile.Core.Utilities.HoldingPenDataTranslator
