@@ -6,7 +6,6 @@ using DORVIREN.MINDASuite.Core.Infrastructure;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Microsoft.AppCenter.Crashes;
 using System.Threading;
 
 namespace DORVIREN.MINDAMobile.Core.ViewModels
@@ -38,7 +37,7 @@ namespace DORVIREN.MINDAMobile.Core.ViewModels
             FilteredHerdAudits = new List<HerdAuditModel>();
         }
 
-        public Model.Herd CurrentHerd => _session.CurrentHerd;
+        public Herd CurrentHerd => _session.CurrentHerd;
         public string HerdAuditsDownloadedMessage => CurrentHerd?.HerdAuditsLastDownloadedDisplay ?? string.Empty;
 
         public System.Action ItemsChanged;
