@@ -48,6 +48,7 @@ namespace DORVIREN.MINDAMobile.Core.ViewModels
         #endregion
 
         private List<HerdAuditAnimalModel> _allAnimals = new List<HerdAuditAnimalModel>();
+        private ApplicationSettings AqmUser => aqm;
 
         public bool HasLoadedAnimals { get; private set; }
 

@@ -37,6 +37,7 @@ namespace DORVIREN.MINDAMobile.Core.ViewModels
         public readonly int UncheckedScrollOffset = 5; //Purely for aesthetics
 
         private bool _updatingFromSync;
+        private ApplicationSettings Settings => aqm;
 
         public readonly DialogContent DiscardDialog = new DialogContent
         {
@@ -728,12 +729,12 @@ namespace DORVIREN.MINDAMobile.Core.ViewModels
             {
                 if (LastEidScanAnimalKey == checklistAnimalModel.AnimalKey)
                 {
-                    item = (checklistAnimalModel.Checked ? ScanResult.CheckedAutomatically : ScanResult.CheckedManually);
+                    item = (checklistAnimalModel.Checked ? ScanResult.DuplicateChecked : ScanResult.DuplicateUnchecked);
                     LastEidScanAnimalKey = null;
                 }
                 else
                 {
-                    item = (checklistAnimalModel.Checked ? ScanResult.AlreadyChecked : ScanResult.AddToChecklist);
+                    item = (checklistAnimalModel.Checked ? ScanResult.Checked : ScanResult.Unchecked);
                     LastEidScanAnimalKey = checklistAnimalModel.AnimalKey;
                 }
             }
