@@ -11,7 +11,6 @@ using DORVIREN.MINDAMobile.Core.Utilities;
 using DORVIREN.MINDAMobile.Core.ViewModels;
 using DORVIREN.MINDAMobile.Core.WebService;
 using DORVIREN.MINDAMobile.Core.WebService.DTO;
-using DORVIREN.MINDAMobile.Shared.Infrastructure;
 using DORVIREN.MINDASuite.Core.Infrastructure;
 using DORVIREN.MINDASuite.Core.Services;
 using DORVIREN.MINDASuite.Core.Utilities;

@@ -4,12 +4,10 @@ using System.Linq;
 using AutoMapper;
 using DORVIREN.MINDAMobile.Core.Domain;
 using DORVIREN.MINDAMobile.Core.Domain.Events;
-using DORVIREN.MINDAMobile.Core.Events.Health;
 using DORVIREN.MINDAMobile.Core.Utilities.HoldingPenDataTranslator;
 using DORVIREN.MINDAMobile.Core.ViewModels;
 using DORVIREN.MINDAMobile.Core.WebService;
 using DORVIREN.MINDAMobile.Core.WebService.DTO;
-using DORVIREN.MINDAMobile.Shared.Infrastructure;
 using DORVIREN.MINDASuite.Core.Infrastructure;
 using Newtonsoft.Json;
 
