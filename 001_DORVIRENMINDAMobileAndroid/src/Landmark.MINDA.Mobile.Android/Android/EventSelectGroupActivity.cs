@@ -13,7 +13,6 @@ using DORVIREN.MINDAMobile.Core;
 using DORVIREN.MINDAMobile.Core.Domain;
 using DORVIREN.MINDAMobile.Core.ViewModels;
 using DORVIREN.MINDASuite.Core.Android;
-using DORVIREN.MINDASuite.Core.Extensions;
 using DORVIREN.MINDASuite.Core.Infrastructure;
 using DORVIREN.MINDASuite.Core.Utilities;
 

@@ -9,7 +9,6 @@ using Android.Views;
 using Android.Widget;
 using DORVIREN.MINDAMobile.Android.Adapters;
 using DORVIREN.MINDAMobile.Core;
-using DORVIREN.MINDAMobile.Core.ApiClient;
 using DORVIREN.MINDAMobile.Core.Domain;
 using DORVIREN.MINDAMobile.Core.Services;
 using DORVIREN.MINDAMobile.Core.Utilities;

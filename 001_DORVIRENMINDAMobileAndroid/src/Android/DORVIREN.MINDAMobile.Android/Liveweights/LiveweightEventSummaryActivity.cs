@@ -4,16 +4,10 @@ using Android.Content;
 using Android.Content.PM;
 using Android.OS;
 using Android.Widget;
-using DORVIREN.MINDAMobile.Core.Analytics;
 using Android.Views;
-using DORVIREN.MINDAMobile.Core.Domain.Requests;
 using System.Threading;
 using DORVIREN.MINDASuite.Core.Android;
-using DORVIREN.MINDAMobile.Core.Domain.DataStorage;
-using DORVIREN.MINDAMobile.Core.Constants;
-using DORVIREN.MINDAMobile.Core.Domain.Services;
 using DORVIREN.MINDAMobile.Core.ViewModels;
-using DORVIREN.MINDAMobile.Android.Application;
 
 namespace DORVIREN.MINDAMobile.Android
 {

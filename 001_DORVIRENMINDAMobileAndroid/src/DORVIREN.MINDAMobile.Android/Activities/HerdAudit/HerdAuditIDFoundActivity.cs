@@ -9,7 +9,6 @@ using Android.Views;
 using Android.Views.InputMethods;
 using Android.Widget;
 using DORVIREN.MINDAMobile.Android.Activities.AddEvent;
-using DORVIREN.MINDAMobile.Android.Factories;
 using DORVIREN.MINDAMobile.Core.ViewModels;
 using DORVIREN.MINDASuite.Core.Android;
 using System;

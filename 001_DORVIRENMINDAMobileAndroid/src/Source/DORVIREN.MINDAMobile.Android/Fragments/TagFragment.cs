@@ -12,7 +12,6 @@ using DORVIREN.MINDAMobile.Core.Services;
 using DORVIREN.MINDAMobile.Core.Utilities;
 using DORVIREN.MINDAMobile.Core.ViewModels;
 using DORVIREN.MINDASuite.Core.Infrastructure;
-using DORVIREN.MINDASuite.Shared;
 
 namespace DORVIREN.MINDAMobile.Android.Fragments
 {
