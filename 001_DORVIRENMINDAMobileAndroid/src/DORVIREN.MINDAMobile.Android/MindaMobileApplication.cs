@@ -8,7 +8,7 @@ using DORVIREN.MINDAMobile.Android.Infrastructure;
 using DORVIREN.MINDAMobile.Android.Services;
 using DORVIREN.MINDAMobile.Core.Domain;
 using DORVIREN.MINDAMobile.Core.Services;
-using DORVIREN.MINDASuite.Core.Android.Services;
+using LogService = DORVIREN.MINDASuite.Core.Android.Services.LogService;
 using DORVIREN.MINDASuite.Core.Infrastructure;
 using DORVIREN.MINDASuite.Core.Services;
 using TinyIoC;

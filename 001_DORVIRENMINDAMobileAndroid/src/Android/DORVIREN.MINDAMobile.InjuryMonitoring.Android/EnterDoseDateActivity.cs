@@ -7,7 +7,6 @@ using Android.Widget;
 using DORVIREN.MINDAMobile.Core.ViewModels;
 using DORVIREN.MINDASuite.Core.Android;
 using DialogContentHelper = DORVIREN.MINDASuite.Core.Android.DialogContentHelper;
-using EnableDisableButtonsHelper = DORVIREN.MINDASuite.Core.Android.EnableDisableButtonsHelper;
 
 namespace DORVIREN.MINDAMobile.Android
 {

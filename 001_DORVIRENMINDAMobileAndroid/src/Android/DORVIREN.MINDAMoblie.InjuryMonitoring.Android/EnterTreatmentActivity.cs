@@ -11,10 +11,8 @@ using DORVIREN.MINDAMobile.Core.Domain;
 using DORVIREN.MINDAMobile.Core.ViewModels;
 using DORVIREN.MINDASuite.Core.Utilities;
 using Newtonsoft.Json;
-using ActionListener = DORVIREN.MINDASuite.Core.Android.ActionListener;
 using ApplicationTaskExecutor = DORVIREN.MINDASuite.Core.Tasks.ApplicationTaskExecutor;
 using DialogContentHelper = DORVIREN.MINDASuite.Core.Android.DialogContentHelper;
-using EnableDisableButtonsHelper = DORVIREN.MINDASuite.Core.Android.EnableDisableButtonsHelper;
 
 namespace DORVIREN.MINDAMobile.Android
 {

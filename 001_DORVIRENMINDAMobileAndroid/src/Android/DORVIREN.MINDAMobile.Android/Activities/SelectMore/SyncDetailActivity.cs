@@ -17,10 +17,10 @@ using Android.Graphics;
 using Android.Content.Res;
 using static Android.Resource;
 using static Android.Resource.Attribute;
-using ViewModelBase = DORVIREN.MINDAMobile.Core.ViewModels.ViewModelBase;
 using DORVIREN.MINDAMobile.Core.Services;
 using Android.Transitions;
 using System.Timers;
+using Timer = System.Timers.Timer;
 
 namespace DORVIREN.MINDAMobile.Android.Activities.SelectMore
 {
