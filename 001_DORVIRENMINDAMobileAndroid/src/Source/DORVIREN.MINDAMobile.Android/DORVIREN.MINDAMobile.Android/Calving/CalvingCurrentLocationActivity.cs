@@ -4,12 +4,7 @@ using Android.Content.PM;
 using Android.OS;
 using Android.Views;
 using Android.Widget;
-using DORVIREN.MINDAMobile.Android.Activities.Holdings;
-using DORVIREN.MINDAMobile.Android.Activities.Resolution.Calvings;
-using DORVIREN.MINDAMobile.Android.Listeners;
-using DORVIREN.MINDAMobile.Android.VoiceRecognition;
 using DORVIREN.MINDAMobile.Core.Domain;
-using DORVIREN.MINDAMobile.Core.Resources;
 using DORVIREN.MINDAMobile.Core.Utilities;
 using DORVIREN.MINDAMobile.Core.ViewModels;
 
