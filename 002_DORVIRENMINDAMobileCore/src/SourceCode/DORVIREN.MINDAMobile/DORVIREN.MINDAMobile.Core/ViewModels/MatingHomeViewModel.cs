@@ -1,7 +1,6 @@
 using DORVIREN.MINDAMobile.Core.Domain;
 using DORVIREN.MINDAMobile.Core.Domain.Events;
 using DORVIREN.MINDAMobile.Core.Domain.Model;
-using DORVIREN.MINDAMobile.Core.Enums;
 using DORVIREN.MINDAMobile.Core.Services;
 using DORVIREN.MINDASuite.Core.Domain;
 using DORVIREN.MINDASuite.Core.Infrastructure;
