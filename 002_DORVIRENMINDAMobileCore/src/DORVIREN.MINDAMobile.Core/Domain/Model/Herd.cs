@@ -59,6 +59,9 @@ public class Herd
     public string GroupsLastDownloadedDisplay => Display(GroupsLastDownloaded);
 
     [Ignore]
+    public string ChecklistsLastDownloadedDisplay => Display(ChecklistsLastDownloaded);
+
+    [Ignore]
     public string HoldingPenLastDownloadedDisplay => Display(HoldingPenLastDownloaded);
 
     [Ignore]

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using DORVIREN.MINDAMobile.Core.Domain;
+using DORVIREN.MINDAMobile.Core.ViewModels;
 using SQLite;
 
 namespace DORVIREN.MINDAMobile.Core.Services.Query
@@ -20,6 +21,19 @@ namespace DORVIREN.MINDAMobile.Core.Services.Query
         }
 
         #region Reading
+
+        /// <summary>The herd's checklists not deleted, each with how many animals it has and how many of them are checked.</summary>
+        public virtual List<ChecklistModel> GetAllForHerd(string animalGroupBPNumber)
+        {
+            using (new QueryServiceLocker(_lock, ToString()))
+            {
+                var animals = _connection.Table<ChecklistMembership>().Where(x => x.AnimalGroupBPNumber == animalGroupBPNumber && !x.Deleted).ToList()
+                    .ToLookup(x => x.ChecklistId);
+                return _connection.Table<Checklist>().Where(x => x.AnimalGroupBPNumber == animalGroupBPNumber && !x.Deleted).ToList()
+                    .Select(x => new ChecklistModel(x, animals[x.Id].Count(), animals[x.Id].Count(a => a.Checked)))
+                    .ToList();
+            }
+        }
 
         public virtual Checklist GetChecklistById(Guid id)
         {

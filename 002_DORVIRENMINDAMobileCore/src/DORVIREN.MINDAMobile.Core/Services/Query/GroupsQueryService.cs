@@ -42,6 +42,18 @@ namespace DORVIREN.MINDAMobile.Core.Services.Query
             }
         }
 
+        /// <summary>The herd's groups of the type whose names start with <paramref name="name"/> (any case).</summary>
+        public virtual List<Group> GetAllStartsWithNameByType(string name, SetType type, string animalGroupBPNumber)
+        {
+            var start = name?.Trim() ?? string.Empty;
+            using (new QueryServiceLocker(_lock, ToString()))
+            {
+                return _connection.Table<Group>().Where(x => x.AnimalGroupBPNumber == animalGroupBPNumber && x.Type == type).ToList()
+                    .Where(x => (x.Name ?? string.Empty).Trim().StartsWith(start, StringComparison.OrdinalIgnoreCase))
+                    .ToList();
+            }
+        }
+
         public virtual bool GroupExists(Guid groupId, string animalGroupBPNumber) => Get(groupId, animalGroupBPNumber) != null;
 
         /// <summary>The herd's groups with their animal counts and whether the user marked them as favourites.</summary>

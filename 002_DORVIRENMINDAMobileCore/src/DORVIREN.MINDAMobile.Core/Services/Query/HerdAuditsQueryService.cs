@@ -184,6 +184,35 @@ namespace DORVIREN.MINDAMobile.Core.Services.Query
             }
         }
 
+        /// <summary>
+        /// Puts back the audit and its animals as they were before the user started editing it: animals added meanwhile go,
+        /// those taken off come back; animals taken off before (left out of <paramref name="originalHerdAudit"/>) stay off.
+        /// </summary>
+        public virtual void DiscardEditedHerdAudit(Guid herdAuditId, HerdAuditWithMembership originalHerdAudit, string animalGroupBPNumber)
+        {
+            if (originalHerdAudit == null || originalHerdAudit.Id != herdAuditId || originalHerdAudit.AnimalGroupBPNumber != animalGroupBPNumber)
+            {
+                return;
+            }
+
+            var originalIds = (originalHerdAudit.Animals ?? new List<HerdAuditMembership>()).Select(x => x.Id).ToHashSet();
+            using (new QueryServiceLocker(_lock, ToString()))
+            {
+                _connection.RunInTransaction(() =>
+                {
+                    _connection.InsertOrReplace(new HerdAudit(originalHerdAudit), typeof(HerdAudit));
+                    foreach (var added in Memberships(herdAuditId, true).Where(x => !originalIds.Contains(x.Id)))
+                    {
+                        _connection.Delete<HerdAuditMembership>(added.Id);
+                    }
+                    foreach (var membership in originalHerdAudit.Animals ?? new List<HerdAuditMembership>())
+                    {
+                        _connection.InsertOrReplace(new HerdAuditMembership(membership) { Scanned = membership.Scanned }, typeof(HerdAuditMembership));
+                    }
+                });
+            }
+        }
+
         #region Animals
 
         /// <summary>Adds an animal the audit found.</summary>
