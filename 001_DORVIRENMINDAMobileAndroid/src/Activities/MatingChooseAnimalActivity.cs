@@ -6,7 +6,6 @@ using Android.Content;
 using Android.Content.PM;
 using Android.Views;
 using Android.Widget;
-using DORVIREN.MINDAMobile.Android.Controls;
 using DORVIREN.MINDAMobile.Core.Events;
 using System;
 using System.Collections.Generic;

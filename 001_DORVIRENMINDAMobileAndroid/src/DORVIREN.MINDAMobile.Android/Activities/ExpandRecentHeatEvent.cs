@@ -5,7 +5,6 @@ using Android.Views;
 using Android.Widget;
 using DORVIREN.MINDAMobile.Android.Adapters;
 using DORVIREN.MINDAMobile.Core.ViewModels;
-using DORVIREN.MINDASuite.Core.Android.Controls;
 using System;
 
 namespace DORVIREN.MINDAMobile.Android

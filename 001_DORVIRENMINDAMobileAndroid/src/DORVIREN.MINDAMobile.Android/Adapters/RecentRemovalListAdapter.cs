@@ -8,7 +8,6 @@ using Android.Widget;
 using DORVIREN.MINDAMobile.Core.Domain;
 using DORVIREN.MINDAMobile.Core.Utilities;
 using DORVIREN.MINDAMobile.Core.ViewModels;
-using DORVIREN.MINDASuite.Core.Android.RecyclerViewBinder;
 using System.Collections.Generic;
 using System.Linq;
 

@@ -8,7 +8,6 @@ using Android.Views;
 using Android.Widget;
 using DORVIREN.MINDAMobile.Core.Utilities;
 using DORVIREN.MINDAMobile.Core.ViewModels;
-using DORVIREN.MINDASuite.Core.Android.RecyclerViewBinder;
 using DORVIREN.MINDASuite.Core.Utilities;
 
 namespace DORVIREN.MINDAMobile.Android.Adapters

@@ -1,9 +1,5 @@
 using DORVIREN.MINDAMobile.Android.Adapters;
-using DORVIREN.MINDAMobile.Android.Events;
-using DORVIREN.MINDAMobile.Android.Extensions;
-using DORVIREN.MINDAMobile.Core.Domain.Entities;
 using DORVIREN.MINDAMobile.Core.ViewModels;
-using DORVIREN.MINDAMobile.Core.ViewModels.Workflows;
 using Android.App;
 using Android.Views;
 using Android.Widget;

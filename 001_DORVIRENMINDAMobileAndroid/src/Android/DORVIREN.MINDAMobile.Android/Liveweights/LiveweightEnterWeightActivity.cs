@@ -8,9 +8,7 @@ using Android.Views.InputMethods;
 using Android.Text;
 using DORVIREN.MINDASuite.Core.Android;
 using DORVIREN.MINDAMobile.Core.Domain;
-using DORVIREN.MINDAMobile.Core.Domain.Services;
 using DORVIREN.MINDAMobile.Core.ViewModels;
-using DORVIREN.MINDAMobile.Core.ViewModels.Analytics;
 
 namespace DORVIREN.MINDAMobile.Android
 {

@@ -4,8 +4,6 @@ using Android.Content;
 using Android.Content.PM;
 using Android.OS;
 using Android.Widget;
-using DORVIREN.MINDAMobile.Android.Analytics;
-using DORVIREN.MINDAMobile.Core.Analytics;
 using DORVIREN.MINDAMobile.Core.ViewModels;
 using DORVIREN.MINDASuite.Core.Android;
 

@@ -3,7 +3,6 @@ using Android.Content.PM;
 using Android.Views;
 using Android.Widget;
 using DORVIREN.MINDAMobile.Android.Adapters;
-using DORVIREN.MINDAMobile.Android.Extensions;
 using DORVIREN.MINDAMobile.Core.ViewModels;
 
 namespace DORVIREN.MINDAMobile.Android

@@ -6,8 +6,6 @@ using Android.Views;
 using Android.Widget;
 using DORVIREN.MINDAMobile.Android.Adapters;
 using DORVIREN.MINDAMobile.Core;
-using DORVIREN.MINDAMobile.Core.Analytics;
-using DORVIREN.MINDAMobile.Core.Extensions;
 using DORVIREN.MINDAMobile.Core.ViewModels;
 using DORVIREN.MINDASuite.Core.Android;
 

@@ -7,7 +7,6 @@ using Android.Runtime;
 using Android.Views;
 using Android.Widget;
 using DORVIREN.MINDAMobile.Android.Adapters;
-using DORVIREN.MINDAMobile.Core.Analytics;
 using DORVIREN.MINDAMobile.Core.Domain;
 using DORVIREN.MINDAMobile.Core.ViewModels;
 

@@ -5,10 +5,7 @@ using Android.App;
 using Android.Content;
 using Android.Views;
 using Android.Widget;
-using DORVIREN.MINDAMobile.Android.ActivityHelpers;
-using DORVIREN.MINDAMobile.Core.Constants;
 using DORVIREN.MINDAMobile.Core.Domain;
-using DORVIREN.MINDAMobile.Core.Languages;
 using DORVIREN.MINDAMobile.Core.Utilities;
 using DORVIREN.MINDAMobile.Core.ViewModels;
 

@@ -6,9 +6,6 @@ using Android.Content;
 using Android.Views;
 using Android.Widget;
 using DORVIREN.MINDAMobile.Core.ViewModels;
-using DORVIREN.MINDAMobile.Core.Languages;
-using DORVIREN.MINDAMobile.Core.Views;
-using DORVIREN.MINDAMobile.Core.Constants;
 using DORVIREN.MINDAMobile.Core.Utilities;
 using DORVIREN.MINDAMobile.Core.Domain;
 

@@ -6,7 +6,6 @@ using Android.Views;
 using Android.Widget;
 using DORVIREN.MINDAMobile.Android.Adapters;
 using DORVIREN.MINDAMobile.Core.ViewModels;
-using DORVIREN.MINDASuite.Shared;
 using static DORVIREN.MINDAMobile.Core.ViewModels.ExpectedCalfViewModelBase;
 using DORVIREN.MINDAMobile.Core.Domain;
 

@@ -1,4 +1,3 @@
-using DORVIREN.MINDAMobile.Android.Controls;
 using DORVIREN.MINDAMobile.Android.Views;
 using DORVIREN.MINDAMobile.Core.ViewModels;
 using System;
@@ -6,7 +5,6 @@ using Android.Runtime;
 using Android.Views;
 using AndroidX.RecyclerView.Widget;
 using Android.Widget;
-using DORVIREN.MINDAMobile.Android.ViewHolder;
 
 namespace DORVIREN.MINDAMobile.Android.Adapters
 {

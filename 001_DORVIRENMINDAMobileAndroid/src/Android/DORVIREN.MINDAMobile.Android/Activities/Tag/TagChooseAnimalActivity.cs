@@ -1,11 +1,9 @@
 using Android.App;
 using Android.Content;
 using Android.Content.PM;
-using DORVIREN.MINDAMobile.Core.ViewModels.AnimalWizards;
 using Android.Widget;
 using DORVIREN.MINDAMobile.Core.ViewModels;
 using System.Collections.Generic;
-using DORVIREN.MINDASuite.Core.Widgets.Lookups;
 using DORVIREN.MINDAMobile.Android.Adapters;
 using System.Linq;
 using Android.Runtime;

@@ -6,7 +6,6 @@ using Android.Views;
 using Android.Views.InputMethods;
 using Android.Widget;
 using DORVIREN.MINDAMobile.Android.Adapters;
-using DORVIREN.MINDAMobile.Android.Layouts;
 using DORVIREN.MINDAMobile.Core.ViewModels;
 using DORVIREN.MINDASuite.Core.Android;
 using DORVIREN.MINDASuite.Core.Android.Utilities;

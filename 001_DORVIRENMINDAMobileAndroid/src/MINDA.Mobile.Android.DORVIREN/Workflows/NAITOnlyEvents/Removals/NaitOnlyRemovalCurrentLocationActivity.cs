@@ -4,7 +4,6 @@ using Android.Content.PM;
 using Android.Text;
 using Android.Views;
 using Android.Widget;
-using Core.Mobile.Android;
 using DORVIREN.MINDAMobile.Core.Domain;
 using DORVIREN.MINDAMobile.Core.ViewModels;
 using DORVIREN.MINDASuite.Core.Android;

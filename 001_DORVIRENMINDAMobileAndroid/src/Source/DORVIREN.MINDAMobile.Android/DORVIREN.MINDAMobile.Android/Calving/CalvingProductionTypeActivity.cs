@@ -2,9 +2,7 @@ using Android.App;
 using Android.Content.PM;
 using Android.Views;
 using Android.Widget;
-using DORVIREN.MINDAMobile.Android.Activities.Farms;
 using DORVIREN.MINDAMobile.Core.Domain;
-using DORVIREN.MINDAMobile.Core.Resources;
 using DORVIREN.MINDAMobile.Core.Utilities;
 using DORVIREN.MINDAMobile.Core.ViewModels;
 

@@ -3,22 +3,17 @@ using Android.Views;
 using Android.OS;
 using Android.Widget;
 using DORVIREN.MINDAMobile.Android.Adapters;
-using DORVIREN.MINDAMobile.Android.AppFragments;
 using DORVIREN.MINDAMobile.Android.Fragments;
-using DORVIREN.MINDAMobile.Android.Utilities;
 using DORVIREN.MINDAMobile.Core;
 using DORVIREN.MINDAMobile.Core.Domain;
 using DORVIREN.MINDAMobile.Core.ViewModels;
 using DORVIREN.MINDAMobile.Core.Domain.Model;
 using System.Collections.Generic;
-using DORVIREN.MINDAMobile.Android.Extensions;
 using DORVIREN.MINDAMobile.Android.Activities;
 using DORVIREN.MINDAMobile.Core.Utilities;
 using AndroidX.RecyclerView.Widget;
-using DORVIREN.MINDAMobile.Android.Controls;
 using DORVIREN.MINDAMobile.Android.Views;
 using Android.App;
-using DORVIREN.MINDAMobile.Android.ViewHolder;
 
 namespace DORVIREN.MINDAMobile.Android.Adapters
 {
