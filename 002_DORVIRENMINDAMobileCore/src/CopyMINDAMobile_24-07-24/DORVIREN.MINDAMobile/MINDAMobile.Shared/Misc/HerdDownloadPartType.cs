@@ -7,7 +7,8 @@ namespace DORVIREN.MINDAMobile.Core
     {
         [Description("Animals page")]
         AnimalPages,
-        /// <summary>The name older screens use for the animal pages.</summary>
+        /// <summary>The name older screens use for the animal pages (an alias: lists of the parts take each value once).</summary>
+        [Description("Animals page")]
         DAU = AnimalPages,
         [Description("Temporary tags")]
         TemporaryTags,

@@ -114,7 +114,7 @@ namespace DORVIREN.MINDAMobile.Core
 
         public static List<HerdDownloadPart> BuildInital()
         {
-            return EnumUtil.ToList<HerdDownloadPartType>().Select(x => new HerdDownloadPart(x)).ToList();
+            return EnumUtil.ToList<HerdDownloadPartType>().Distinct().Select(x => new HerdDownloadPart(x)).ToList();
         }
     }
 
