@@ -2,21 +2,15 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using DORVIREN.MINDAMobile.Core.CompositeViewModels;
-using DORVIREN.MINDAMobile.Core.Data;
-using DORVIREN.MINDAMobile.Core.Data.Providers;
 using DORVIREN.MINDAMobile.Core.Domain;
-using DORVIREN.MINDAMobile.Core.Domain.Interface;
 using DORVIREN.MINDAMobile.Core.Domain.Model;
 using DORVIREN.MINDAMobile.Core.Utilities;
 using DORVIREN.MINDAMobile.Core.ViewModels;
 using DORVIREN.MINDAMobile.Core.WebService;
 using DORVIREN.MINDAMobile.Core.WebService.DTO;
-using DORVIREN.MINDASuite.Core.CommsService;
 using DORVIREN.MINDASuite.Core.Infrastructure;
 using DORVIREN.MINDASuite.Core.Services;
 using DORVIREN.MINDASuite.Core.Utilities;
-using Microsoft.Maui.Storage;
 
 namespace DORVIREN.MINDAMobile.Core.Services
 {

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using DORVIREN.MINDASuite.Core.Domain;
 using DORVIREN.MINDASuite.Core.Services;
 using DORVIREN.MINDASuite.Core.Utilities;
 using DORVIREN.MINDASuite.Core.WebService.DTO;

@@ -13,6 +13,8 @@ using DORVIREN.MINDASuite.Core.Infrastructure;
 using DORVIREN.MINDASuite.Core.Services;
 using DORVIREN.MINDASuite.Core.Utilities;
 
+using SetType = DORVIREN.MINDAMobile.Core.Domain.SetType;
+
 namespace DORVIREN.MINDAMobile.Core.Services;
 
 public class DownloadService : BackgroundWorker

@@ -17,6 +17,7 @@ using DORVIREN.MINDASuite.Core.Utilities;
 
 using CalvingEventDTO = DORVIREN.MINDAMobile.Core.WebService.CalvingEventDTO;
 using EventType = DORVIREN.MINDAMobile.Core.Domain.EventType;
+using SetType = DORVIREN.MINDAMobile.Core.Domain.SetType;
 using GiveDoseEventDTO = DORVIREN.MINDAMobile.Core.WebService.DTO.GiveDoseEventDTO;
 using PerformanceModels = DORVIREN.MINDAMobile.Core.Domain.QueryPerformanceModels;
 
@@ -318,8 +319,7 @@ namespace DORVIREN.MINDAMobile.Core.Services
                                 }
 
                                 break;
-                            case GroupUploadedResponseCode.NotSet:
-                            case GroupUploadedResponseCode.Failed:
+                            case GroupUploadedResponseCode.Fail:
                                 group.Status = GroupStatus.ReadyForUpload;
                                 _dataContext.Groups.Update(group);
                                 OnUploadFail();
@@ -417,7 +417,7 @@ namespace DORVIREN.MINDAMobile.Core.Services
                                     var uploadStartTime = DateTime.Now;
                                     if (await UploadSyncAsync(singleChecklist))
                                     {
-                                        SetBatchedChecklistStatus(new() { singleChecklist }, ChecklistStatus.Uploaded, ChecklistStatus.Uploading, uploadStartTime);
+                                        SetBatchedChecklistStatus(new[] { singleChecklist }, ChecklistStatus.Uploaded, ChecklistStatus.Uploading, uploadStartTime);
                                         successfulUploads++;
                                         TroubleshootingSupportService.Instance.RecordEvent(EventCategory.Checklists,
                                             tryResolveConflict ? "New checklist uploaded" : "Edited checklist uploaded");
@@ -690,7 +690,7 @@ namespace DORVIREN.MINDAMobile.Core.Services
                                 var uploadStartTime = DateTime.Now;
                                 if (await UploadSyncAsync(singleHerdAudit, uploadStartTime))
                                 {
-                                    SetBatchedHerdAuditStatus(new() { singleHerdAudit }, HerdAuditStatus.Uploaded, HerdAuditStatus.Uploading, uploadStartTime);
+                                    SetBatchedHerdAuditStatus(new[] { singleHerdAudit }, HerdAuditStatus.Uploaded, HerdAuditStatus.Uploading, uploadStartTime);
                                     successfulUploads++;
                                     TroubleshootingSupportService.Instance.RecordEvent(EventCategory.HerdAudit,
                                         tryResolveConflict ? "New herd audit uploaded" : "Edited herd audit uploaded");
@@ -1185,7 +1185,7 @@ namespace DORVIREN.MINDAMobile.Core.Services
                     responseType = typeof(NaitOnlyFeederCalfDTO);
                     endPoint = DORVIREN.MINDAMobile.Core.WebService.MindaMobileAPIService.EndPoints.PutNaitOnlyFeederCalf.Replace("animalGroupBPNumber", holdingPenEvent.AnimalGroupBpNumber);
                     break;
-                case HoldingPenLandingPageType.HoldingPenException:
+                case HoldingPenLandingPageType.Unknown:
                 default:
                     return HoldingPenUploadResponse.OtherFailure;
             }
@@ -1522,7 +1522,7 @@ namespace DORVIREN.MINDAMobile.Core.Services
                         _session.CurrentHoldingPenDetailBatch.FirstEvent.StatusDescription = "Processing";
                         _session.CurrentHoldingPenDetailBatch.FirstEvent.FinalValidationStatus = null;
                         _session.CurrentHoldingPenDetailBatch.FirstEvent.Status =
-                            (HoldingPenEventStatus)HoldingPenEventStatus.Processing;
+                            (int)HoldingPenStatus.Processing;
 
                         _dataContext.HoldingPen.MarkEventsAsUploaded(new List<Guid> { holdingPenEvent.Id },
                             animalGroupBPNumber);

@@ -22,7 +22,12 @@ namespace DORVIREN.MINDAMobile.Core.Domain
         DoseDue,
 
         [Description("Wearable Heat")]
-        WearableHeat
+        WearableHeat,
+
+        [Description("Release Notes")]
+        ReleaseNotes,
+
+        Message
     }
 
     public enum TemporaryTagColor

@@ -385,7 +385,7 @@ namespace DORVIREN.MINDAMobile.Core.WebService
                     return null;
                 else
                 {
-                    if (groupUploadedResponse.ResponseCode != GroupUploadedResponse.Code.Success || groupUploadedResponse.Error != null)
+                    if (groupUploadedResponse.ResponseCode != GroupUploadedResponseCode.Success || groupUploadedResponse.Error != null)
                         LogHelper.Error(nameof(PutGroupAsync), $"{groupUploadedResponse.ResponseCode}: {groupUploadedResponse.Error}", null, null);                   
 
                     return groupUploadedResponse;
