@@ -1,4 +1,5 @@
 using DORVIREN.MINDAMobile.Core.Domain;
+using DORVIREN.MINDAMobile.Core.Services;
 using DORVIREN.MINDASuite.Core.Infrastructure;
 
 namespace DORVIREN.MINDAMobile.Core.ViewModels

@@ -11,7 +11,6 @@ using DORVIREN.MINDAMobile.Core.WebService.DTO;
 using DORVIREN.MINDASuite.Core.Infrastructure;
 using DORVIREN.MINDASuite.Core.Services;
 using DORVIREN.MINDASuite.Core.Utilities;
-using Microsoft.Maui.Storage;
 
 namespace DORVIREN.MINDAMobile.Core.Services
 {

@@ -274,6 +274,12 @@ namespace DORVIREN.MINDAMobile.Core.Services
             return _settingsService.GetBoolean(NotificationKey(type, style), true);
         }
 
+        /// <summary>As above, for a home tile that may have no notification type (then off).</summary>
+        public bool GetNotificationSetting(HerdNotificationSettingType? type, HerdNotificationSettingStyle style)
+        {
+            return type.HasValue && GetNotificationSetting(type.Value, style);
+        }
+
         public void SetNotificationSetting(HerdNotificationSettingType type, HerdNotificationSettingStyle style, bool value)
         {
             _settingsService.SetBoolean(NotificationKey(type, style), value);
@@ -294,6 +300,12 @@ namespace DORVIREN.MINDAMobile.Core.Services
         public bool GetNotificationSettingForHerd(HerdNotificationSettingType type, string animalGroupBPNumber)
         {
             return _settingsService.GetBoolean($"Notification_{type}_Herd_{animalGroupBPNumber}", true);
+        }
+
+        /// <summary>As above, for a home tile that may have no notification type (then off).</summary>
+        public bool GetNotificationSettingForHerd(HerdNotificationSettingType? type, string animalGroupBPNumber)
+        {
+            return type.HasValue && GetNotificationSettingForHerd(type.Value, animalGroupBPNumber);
         }
 
         public void SetNotificationSettingForHerd(HerdNotificationSettingType type, bool value, string animalGroupBPNumber, bool logging = true)

@@ -20,7 +20,7 @@ namespace DORVIREN.MINDAMobile.Core.ViewModels
         private ApplicationSession _session => IoC.Get<ApplicationSession>();
         private UploadService _uploadService;
         public bool CanActionEvents => _session.CurrentHerd.EditPermission;
-        public bool AnimalUnknown => _detailEvent.AnimalSummaryType != SummaryString.Known;
+        public bool AnimalUnknown => _detailEvent.AnimalSummaryType != SummaryString.HasId;
         private EventSummaryReferenceData _referenceData => _session.HoldingPenReferenceData;
         public string Title => HoldingPenEventHelper.GetEventDetailTitle(_detailEvent);
         public string NextText => "Edit";

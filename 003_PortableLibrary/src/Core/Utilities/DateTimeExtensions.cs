@@ -109,6 +109,40 @@ namespace DORVIREN.MINDASuite.Core.Utilities
             return includeTime ? $"{date} {dateTime:h:mm tt}" : date;
         }
 
+        /// <summary>As GetDifferenceString, but a difference of less than a day is told in hours or minutes.</summary>
+        public static string GetDifferenceStringWithHours(this DateTime date, DateTime referenceDate, string pastString,
+                                                          string futureString, bool plural = true)
+        {
+            var difference = (referenceDate - date).Duration();
+            if (difference.TotalHours >= 24)
+            {
+                return date.GetDifferenceString(referenceDate, pastString, futureString, plural);
+            }
+
+            var amount = difference.TotalHours >= 1 ? (int)difference.TotalHours : Math.Max(1, (int)difference.TotalMinutes);
+            var units = difference.TotalHours >= 1 ? "hour" : "minute";
+            var best = referenceDate > date ? pastString : futureString;
+            if (plural && amount > 1)
+            {
+                units += "s";
+            }
+
+            return string.IsNullOrWhiteSpace(best) ? $"{amount} {units}" : $"{amount} {units} {best}";
+        }
+
+        /// <summary>The dairy season (starting 1 June) the date falls in, by the year it starts.</summary>
+        public static int GetSeason(this DateTime date)
+        {
+            return date.Month < 6 ? date.Year - 1 : date.Year;
+        }
+
+        /// <summary>Today, Yesterday, or the weekday and date, e.g. Monday 23rd October 2023.</summary>
+        public static string GetTheDateTheWayRecentActivitiesNeedsIt(this DateTime dateTime)
+        {
+            var date = dateTime.GetDateTheWayEliLikesIt();
+            return date == "Today" || date == "Yesterday" ? date : $"{dateTime:dddd} {date}";
+        }
+
         /// <summary>Wearable (collar) events from before this are too old to act on.</summary>
         public static DateTime GetDefaultWearableEventCutOff(this DateTime now)
         {

@@ -70,6 +70,10 @@ public class Herd
     [Ignore]
     public string AnimalNotesLastDownloadedDisplay => Display(AnimalNotesLastDownloadTime);
 
+    /// <summary>The herd's animals were last downloaded long enough ago to download them again (as for a farm's paddocks).</summary>
+    [Ignore]
+    public bool ShouldRefresh => LastDownloaded < DateTime.Now.AddHours(-8);
+
     private static string Display(DateTime lastDownloaded)
     {
         if (lastDownloaded.Date == DateTime.MinValue)

@@ -87,7 +87,7 @@ namespace DORVIREN.MINDAMobile.Core.ViewModels
 
 		public bool DoesTabRequireSync()
 		{
-			return _session.LastSyncedFeature < SyncFeature.ListNotes;
+			return _session.LastSyncedFeature < SyncFeature.Notes;
 		}
 
 		public DialogContent RequiredToSyncFeatureDialog

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using DORVIREN.MINDAMobile.Core.Components;
 using DORVIREN.MINDAMobile.Core.Services;
 using DORVIREN.MINDAMobile.Core.Utilities;
 using DORVIREN.MINDASuite.Core.Infrastructure;

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using DORVIREN.MINDAMobile.Core.Domain;
+using DORVIREN.MINDAMobile.Core.Services;
 using DORVIREN.MINDAMobile.Core.Domain.Model;
 
 namespace DORVIREN.MINDAMobile.Core.ViewModels;
