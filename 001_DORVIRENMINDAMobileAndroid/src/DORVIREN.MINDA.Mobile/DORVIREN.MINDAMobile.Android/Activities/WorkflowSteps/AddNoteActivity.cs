@@ -5,8 +5,6 @@ using Android.Content.PM;
 using Android.Graphics;
 using Android.Views;
 using Android.Widget;
-using DORVIREN.MINDAMobile.Core.Constants;
-using DORVIREN.MINDAMobile.Core.Repositories;
 using DORVIREN.MINDAMobile.Core.ViewModels;
 using DORVIREN.MINDASuite.Core.Android;
 
