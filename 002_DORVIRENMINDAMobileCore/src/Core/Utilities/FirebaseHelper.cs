@@ -3,8 +3,6 @@ using System.Text.RegularExpressions;
 using DORVIREN.MINDAMobile.Core.Domain;
 using DORVIREN.MINDAMobile.Core.ViewModels;
 using DORVIREN.MINDASuite.Core.Utilities;
-using Microsoft.AppCenter;
-using Microsoft.AppCenter.Analytics;
 
 namespace DORVIREN.MINDAMobile.Core.Utilities
 {
