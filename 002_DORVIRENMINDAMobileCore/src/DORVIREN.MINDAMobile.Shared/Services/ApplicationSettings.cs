@@ -1,5 +1,6 @@
 using System;
 using DORVIREN.MINDAMobile.Core.Domain;
+using DORVIREN.MINDAMobile.Core.Domain.Model;
 using DORVIREN.MINDAMobile.Core.ViewModels;
 using DORVIREN.MINDASuite.Core.Services;
 using DORVIREN.MINDASuite.Core.Utilities;
@@ -214,6 +215,20 @@ namespace DORVIREN.MINDAMobile.Core.Services
             set => _settingsService.SetBoolean(nameof(MilkWithholdingDryCowSwitchSetting), value);
         }
 
+        /// <summary>Dry off marks all four quarters treated unless the user chose otherwise.</summary>
+        public bool DryOffAutomaticallySelectAllQuarters
+        {
+            get => _settingsService.GetBoolean(nameof(DryOffAutomaticallySelectAllQuarters), true);
+            set => _settingsService.SetBoolean(nameof(DryOffAutomaticallySelectAllQuarters), value);
+        }
+
+        /// <summary>The unit the user last gave a foetus's age in.</summary>
+        public PregnancyDiagnosisInterval PregnancyDiagnosisAgeUnit
+        {
+            get => (PregnancyDiagnosisInterval)_settingsService.GetInt(nameof(PregnancyDiagnosisAgeUnit), (int)PregnancyDiagnosisInterval.Week);
+            set => _settingsService.SetInt(nameof(PregnancyDiagnosisAgeUnit), (int)value);
+        }
+
         /// <summary>The lowest tag number the user hands out in the selected herd.</summary>
         public int TagRangeMinimumForHerd
         {
@@ -274,6 +289,12 @@ namespace DORVIREN.MINDAMobile.Core.Services
             return _settingsService.GetBoolean(NotificationKey(type, style), true);
         }
 
+        /// <summary>As above, for a home tile that may have no notification type (then off).</summary>
+        public bool GetNotificationSetting(HerdNotificationSettingType? type, HerdNotificationSettingStyle style)
+        {
+            return type.HasValue && GetNotificationSetting(type.Value, style);
+        }
+
         public void SetNotificationSetting(HerdNotificationSettingType type, HerdNotificationSettingStyle style, bool value)
         {
             _settingsService.SetBoolean(NotificationKey(type, style), value);
@@ -294,6 +315,12 @@ namespace DORVIREN.MINDAMobile.Core.Services
         public bool GetNotificationSettingForHerd(HerdNotificationSettingType type, string animalGroupBPNumber)
         {
             return _settingsService.GetBoolean($"Notification_{type}_Herd_{animalGroupBPNumber}", true);
+        }
+
+        /// <summary>As above, for a home tile that may have no notification type (then off).</summary>
+        public bool GetNotificationSettingForHerd(HerdNotificationSettingType? type, string animalGroupBPNumber)
+        {
+            return type.HasValue && GetNotificationSettingForHerd(type.Value, animalGroupBPNumber);
         }
 
         public void SetNotificationSettingForHerd(HerdNotificationSettingType type, bool value, string animalGroupBPNumber, bool logging = true)

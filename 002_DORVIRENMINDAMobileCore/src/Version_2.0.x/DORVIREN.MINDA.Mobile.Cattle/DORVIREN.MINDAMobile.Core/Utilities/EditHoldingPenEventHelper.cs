@@ -329,7 +329,7 @@ namespace DORVIREN.MINDAMobile.Core.Utilities
 
         public static string MapNaitOnlyEid(this HoldingPenEventModel holdingPenEvent) => holdingPenEvent.EventType switch
         {
-            HoldingPenEventType.NaitOnlyRegister or HoldingPenEventType.NaitOnlyRemove or HoldingPenEventType.NaitOnlyFeederCalf => JsonConvert
+            HoldingPenEventType.NaitOnlyRegister or HoldingPenEventType.NaitOnlyRemoval or HoldingPenEventType.NaitOnlyFeederCalf => JsonConvert
                 .DeserializeObject<Dictionary<string, object>>(holdingPenEvent.EventData).TryGetValue("Eid", out object eid) && eid != null ? eid.ToString()
                 : null,
             _ => ""
