@@ -42,7 +42,7 @@ public class HoldingPenDownloadService
 
     /// <param name="animalGroupBPNumber">The herd; the selected herd when null.</param>
     /// <param name="userTriggered">The user asked for the sync, so it is recorded as their action.</param>
-    /// <param name="ignoreIfActionNeedsDoing">Skip the sync while an approve, delete or edit of the herd's events is still on its way to MINDA.</param>
+    /// <param name="ignoreIfActionNeedsDoing">Skip the sync while an edit of the herd's events is still to be sent to MINDA (it would be overwritten).</param>
     public void DoBackgroundSync(string animalGroupBPNumber = null, bool userTriggered = false, bool ignoreIfActionNeedsDoing = false)
     {
         ThreadHelper.RunOnBackgroundThread(async () =>
@@ -59,9 +59,9 @@ public class HoldingPenDownloadService
             return false;
         }
 
-        if (ignoreIfActionNeedsDoing && _dataContext.HoldingPen.GetEventCount(animalGroupBPNumber) < _dataContext.HoldingPen.GetEventVersionsForHerd(animalGroupBPNumber).Count)
+        if (ignoreIfActionNeedsDoing && _dataContext.HoldingPen.GetAllForHerd(animalGroupBPNumber).Any(x => x.UploadStatus != HoldingPenUploadStatus.Uploaded))
         {
-            LogHelper.Info(_classname, "Holding pen sync skipped: an action on its events is still being sent");
+            LogHelper.Info(_classname, "Holding pen sync skipped: an edit of its events is still to be sent");
             return false;
         }
 
