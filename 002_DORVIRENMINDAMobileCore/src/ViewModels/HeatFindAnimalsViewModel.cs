@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using DORVIREN.MINDAMobile.Core.Domain;
+using static DORVIREN.MINDAMobile.Core.Domain.DomainHelper;
 using DORVIREN.MINDAMobile.Core.Domain.Model;
 using DORVIREN.MINDAMobile.Core.Services;
 using DORVIREN.MINDASuite.Core.Utilities;
