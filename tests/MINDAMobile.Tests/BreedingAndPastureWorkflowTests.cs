@@ -18,6 +18,7 @@ namespace MINDAMobile.Tests;
 /// The calving, mating, heat, pregnancy diagnosis and pasture cover workflows through their view models,
 /// resolved from the app's container the way SharedBootstrapper registers them, on a SQLite file of their own.
 /// </summary>
+// The app's container and IoC are static: tests that set them up run one at a time.
 [Collection("App container")]
 public class BreedingAndPastureWorkflowTests : IDisposable
 {
@@ -49,6 +50,7 @@ public class BreedingAndPastureWorkflowTests : IDisposable
         _container.Register<IDatabaseDefinition>(database);
         _container.Register<ISettingsService>(new MemorySettings());
         _container.Register<ILogService>(new NoLog());
+        // The phone registers its analytics providers; these tests record with none.
         _container.Register<IEnumerable<IAnalyticsProvider>>(Array.Empty<IAnalyticsProvider>());
         _container.Register<ApplicationSettings>().AsSingleton();
         _container.Register<DataContext>().AsSingleton();
