@@ -251,7 +251,7 @@ public class NaitOnlyRemovalAnimalViewModel
 
     public List<NaitOnlyRegisteredEidViewModel> FilterUnassignedEids()
     {
-        return this.Scope == AssignEidScope.EID
+        return this.Scope == AssignEidScope.Eid
             ? FilterSortByEid(_eidViewModelList, this.Eid)
             : FilterSortByVisualId(_eidViewModelList, this.VisualId);
     }
@@ -428,12 +428,12 @@ public class NaitOnlyRemovalAnimalViewModel
         {
             if (LastEidScanned == match.EidText)
             {
-                result = match.Selected ? NaitOnlyScanResult.UndoneSelected : NaitOnlyScanResult.UndoneToggled;
+                result = match.Selected ? NaitOnlyScanResult.DuplicateChecked : NaitOnlyScanResult.DuplicateUnchecked;
                 LastEidScanned = null; //undone, can't undo again unless we scan something else
             }
             else
             {
-                result = match.Selected ? NaitOnlyScanResult.AlreadySelected : NaitOnlyScanResult.Toggled;
+                result = match.Selected ? NaitOnlyScanResult.Checked : NaitOnlyScanResult.Unchecked;
                 LastEidScanned = match.EidText; //scanned new, can undo if needed
             }
         }

@@ -344,12 +344,12 @@ namespace DORVIREN.MINDAMobile.Core.ViewModels
             {
                 if (LastEidScanned == searchResult.EidText)
                 {
-                    result = searchResult.Selected ? NaitOnlyScanResult.AlreadyOnToDeselect : NaitOnlyScanResult.AlreadyOnToReselect;
+                    result = searchResult.Selected ? NaitOnlyScanResult.DuplicateChecked : NaitOnlyScanResult.DuplicateUnchecked;
                     LastEidScanned = null;
                 }
                 else
                 {
-                    result = searchResult.Selected ? NaitOnlyScanResult.Selected : NaitOnlyScanResult.Deselected;
+                    result = searchResult.Selected ? NaitOnlyScanResult.Checked : NaitOnlyScanResult.Unchecked;
                     LastEidScanned = searchResult.EidText;
                 }
             }

@@ -246,7 +246,7 @@ public class NaitOnlySummaryViewModel
             return;
         }
 
-        TroubleshootingSupportService.Instance.RecordEvent(Category: EventCategory.NaitOnly, Message: "Event animal count", Value: Event.AssociatedEids.Count.ToString());
+        TroubleshootingSupportService.Instance.RecordEvent(EventCategory.NaitOnly, "Event animal count", Event.AssociatedEids.Count.ToString());
         Event.UpdateData();
 
         EditHoldingPenEventHelper.UpdateWithChangesFromNaitOnlyEvent(_session.CurrentEditHoldingPenEvent, Event);
@@ -324,7 +324,7 @@ public class NaitOnlySummaryViewModel
 
     public void DeleteEvent()
     {
-        TroubleshootingSupportService.Instance.RecordEvent(Category: EventCategory.NaitOnly, Message: $"Delete {_session.CurrentNaitOnlyEventType.Description()}", Value: $"{_session.CurrentNaitOnlyEvent.AssociatedEids.Count} animals");
+        TroubleshootingSupportService.Instance.RecordEvent(EventCategory.NaitOnly, $"Delete {_session.CurrentNaitOnlyEventType.Description()}", $"{_session.CurrentNaitOnlyEvent.AssociatedEids.Count} animals");
         _dataContext.NaitOnly.Delete(_session.CurrentNaitOnlyEvent);
         ClearNaitOnlySession();
     }
@@ -335,7 +335,7 @@ public class NaitOnlySummaryViewModel
 
     public void UpdateUnsentEvent()
     {
-        TroubleshootingSupportService.Instance.RecordEvent(Category: EventCategory.NaitOnly, Message: $"{_session.CurrentNaitOnlyEventType.Description()} event animal eid count", Value: Event.AssociatedEids.Count.ToString());
+        TroubleshootingSupportService.Instance.RecordEvent(EventCategory.NaitOnly, $"{_session.CurrentNaitOnlyEventType.Description()} event animal eid count", Event.AssociatedEids.Count.ToString());
         if (Event.UnsentEditId.HasValue && Event.UnsentEditId.Value != Event.Id)
         {
             _dataContext.NaitOnly.DeleteEvents(new List<Guid> { Event.UnsentEditId.Value });
@@ -353,7 +353,7 @@ public class NaitOnlySummaryViewModel
 
     public virtual void CompleteEvent()
     {
-        TroubleshootingSupportService.Instance.RecordEvent(Category: EventCategory.NaitOnly, Message: $"Finish {_session.CurrentNaitOnlyEventType.Description()}", Value: $"{_session.CurrentNaitOnlyEvent.AssociatedEids.Count} animals");
+        TroubleshootingSupportService.Instance.RecordEvent(EventCategory.NaitOnly, $"Finish {_session.CurrentNaitOnlyEventType.Description()}", $"{_session.CurrentNaitOnlyEvent.AssociatedEids.Count} animals");
         _dataContext.NaitOnly.CompleteEvent(_session.CurrentNaitOnlyEvent);
 
         // Clear the "show the introduction again" flag if we got through an introduction
@@ -444,11 +444,11 @@ public class NaitOnlySummaryViewModel
     {
         if (IsEditingHoldingPen)
         {
-            TroubleshootingSupportService.Instance.RecordEvent(Category: EventCategory.HoldingPen, Message: $"{NaitOnlyType.Description()} edit", Value: fieldEdited);
+            TroubleshootingSupportService.Instance.RecordEvent(EventCategory.HoldingPen, $"{NaitOnlyType.Description()} edit", fieldEdited);
         }
         else
         {
-            TroubleshootingSupportService.Instance.RecordEvent(Category: EventCategory.NaitOnly, Message: "Summary edit", Value: fieldEdited);
+            TroubleshootingSupportService.Instance.RecordEvent(EventCategory.NaitOnly, "Summary edit", fieldEdited);
         }
     }
 
