@@ -5,8 +5,6 @@ using Android.Content.PM;
 using Android.Graphics;
 using Android.Views;
 using Android.Widget;
-using DORVIREN.MINDAMobile.Core.Constants;
-using DORVIREN.MINDAMobile.Core.Repositories;
 using DORVIREN.MINDAMobile.Core.ViewModels;
 using DORVIREN.MINDASuite.Core.Android;
 
@@ -125,7 +123,7 @@ namespace DORVIREN.MINDAMobile.Android
                 var dialog = DialogContentHelper.Build(
                     ViewModel.CurrentNoteModifiedDialog,
                     this,
-                    onCanceled: () =>
+                    onDismiss: () =>
                     {
                         ViewModel.EditedNoteReceivedUpdate();
                         DialogShownIsNotAutoDismissable = false;
@@ -148,7 +146,7 @@ namespace DORVIREN.MINDAMobile.Android
                 var dialog = DialogContentHelper.Build(
                     ViewModel.CurrentNoteDeletedDialog,
                     this,
-                    onCanceled: () =>
+                    onDismiss: () =>
                     {
                         ViewModel.EditedNoteReceivedUpdate();
                         DialogShownIsNotAutoDismissable = false;
@@ -218,7 +216,7 @@ namespace DORVIREN.MINDAMobile.Android
                         ViewModel.DiscardChanges();
                         Finish();
                     },
-                    onCanceled: () =>
+                    onDismiss: () =>
                     {
                         EnableInteraction();
                     });
