@@ -4,7 +4,6 @@ using Android.OS;
 using Android.Widget;
 using DORVIREN.MINDAMobile.Android.Adapters;
 using DORVIREN.MINDAMobile.Android.Fragments;
-using DORVIREN.MINDAMobile.Android.Utilities;
 using DORVIREN.MINDAMobile.Core;
 using DORVIREN.MINDAMobile.Core.Domain;
 using DORVIREN.MINDAMobile.Core.ViewModels;
