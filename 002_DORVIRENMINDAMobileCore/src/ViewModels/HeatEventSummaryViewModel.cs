@@ -18,7 +18,7 @@ namespace DORVIREN.MINDAMobile.Core.ViewModels
 
         public bool IsEventFromHerdAudit => _settings.PreviousSection == MindaSection.HerdAudit;
 
-        public bool IsEventFromLookup => _settings.PreviousSection == MindaSection.Lookup;
+        private bool IsEventFromLookup => _settings.PreviousSection == MindaSection.Lookup;
 
         #region Display
 

@@ -21,7 +21,7 @@ namespace DORVIREN.MINDAMobile.Core.ViewModels
 
         public bool IsEventFromHerdAudit => _settings.PreviousSection == MindaSection.HerdAudit;
 
-        public bool IsEventFromLookup => _settings.PreviousSection == MindaSection.Lookup;
+        private bool IsEventFromLookup => _settings.PreviousSection == MindaSection.Lookup;
 
         /// <summary>Whether the herd still has temp tags to resolve.</summary>
         public bool TempTagsRemaining => _dataContext.AnimalEvents.GetTempTagCalvingEvents(_session.CurrentHerd.AnimalGroupBPNumber).Any();

@@ -11,8 +11,8 @@ namespace DORVIREN.MINDAMobile.Core.ViewModels
     /// </summary>
     public abstract class ExpectedCalfViewModelBase : AnimalEventStepBaseViewModel<CalvingEvent>
     {
-        public const string EMPTY_VALUE = "-";
-        public const string NotSyncedText = "Please sync app";
+        private const string EMPTY_VALUE = "-";
+        private const string NotSyncedText = "Please sync app";
         private const string SEXED_SEMEN_CODE = "SXD";
 
         protected ExpectedCalfViewModelBase(DataContext dataContext, ApplicationSettings settings) : base(dataContext, settings)
