@@ -326,7 +326,7 @@ public class BreedingAndPastureWorkflowTests : IDisposable
         connection.CreateTable<HoldingPenEvent>();
     }
 
-    /// <summary>The app's database on a file of the test's own, dates kept as text as on the phone.</summary>
+    /// <summary>The app's database on a file of the test's own, opened as the phone opens it.</summary>
     private sealed class TestDatabase : IDatabaseDefinition
     {
         public TestDatabase(string path)
@@ -338,7 +338,7 @@ public class BreedingAndPastureWorkflowTests : IDisposable
 
         public SQLiteConnection CreateDatabaseConnection()
         {
-            return new SQLiteConnection(DatabasePath, storeDateTimeAsTicks: false);
+            return new SQLiteConnection(new SQLiteConnectionString(DatabasePath, SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.Create, false, null, null, null, null, "yyyy'-'MM'-'dd'T'HH':'mm':'ss'.'fffffffzz"));
         }
     }
 
