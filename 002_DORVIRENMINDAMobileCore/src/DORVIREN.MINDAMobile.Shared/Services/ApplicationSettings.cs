@@ -284,9 +284,10 @@ namespace DORVIREN.MINDAMobile.Core.Services
             set => _settingsService.SetBoolean(nameof(SeenNotificationOnboardingDialog), value);
         }
 
-        public bool GetNotificationSetting(HerdNotificationSettingType type, HerdNotificationSettingStyle style)
+        /// <summary>Whether notifications of <paramref name="type"/> are on in <paramref name="style"/>; none are for no type (a tile without notifications).</summary>
+        public bool GetNotificationSetting(HerdNotificationSettingType? type, HerdNotificationSettingStyle style)
         {
-            return _settingsService.GetBoolean(NotificationKey(type, style), true);
+            return type != null && _settingsService.GetBoolean(NotificationKey(type.Value, style), true);
         }
 
         public void SetNotificationSetting(HerdNotificationSettingType type, HerdNotificationSettingStyle style, bool value)
@@ -305,10 +306,10 @@ namespace DORVIREN.MINDAMobile.Core.Services
             _settingsService.SetTimeSpan(NotificationKey(type, style), value);
         }
 
-        /// <summary>Whether notifications of <paramref name="type"/> are on for one herd.</summary>
-        public bool GetNotificationSettingForHerd(HerdNotificationSettingType type, string animalGroupBPNumber)
+        /// <summary>Whether notifications of <paramref name="type"/> are on for one herd (never for no type).</summary>
+        public bool GetNotificationSettingForHerd(HerdNotificationSettingType? type, string animalGroupBPNumber)
         {
-            return _settingsService.GetBoolean($"Notification_{type}_Herd_{animalGroupBPNumber}", true);
+            return type != null && _settingsService.GetBoolean($"Notification_{type}_Herd_{animalGroupBPNumber}", true);
         }
 
         public void SetNotificationSettingForHerd(HerdNotificationSettingType type, bool value, string animalGroupBPNumber, bool logging = true)

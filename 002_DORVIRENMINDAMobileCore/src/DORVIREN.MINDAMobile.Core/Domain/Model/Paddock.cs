@@ -12,9 +12,9 @@ public class Paddock
 
     public string Name { get; set; }
 
-    public int WalkOrder { get; set; }
+    public int? WalkOrder { get; set; }
 
-    public decimal Area { get; set; }
+    public decimal? Area { get; set; }
 
     public bool InRotation { get; set; }
 }

@@ -154,6 +154,12 @@ namespace DORVIREN.MINDAMobile.Core.Services.Query
             }
         }
 
+        public virtual void SetStatus(Group group, GroupStatus status)
+        {
+            group.Status = status;
+            SetStatus(group.Id, group.AnimalGroupBPNumber, status);
+        }
+
         public virtual void SetStatuses(IEnumerable<Group> groups, GroupStatus status)
         {
             using (new QueryServiceLocker(_lock, ToString()))

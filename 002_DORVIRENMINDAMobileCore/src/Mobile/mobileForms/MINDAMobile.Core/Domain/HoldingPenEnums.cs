@@ -52,6 +52,8 @@ namespace DORVIREN.MINDAMobile.Core.Domain
         [Description("NAIT only - feeder calf")]
         NaitOnlyFeederCalf = 22,
         Unknown = 23,
-        RunWithBull = 24
+        RunWithBull = 24,
+        [Description("Holding pen exception")]
+        HoldingPenException = 25
     }
 }

@@ -16,10 +16,21 @@ namespace DORVIREN.MINDAMobile.Core.Domain
         Error
     }
 
-    /// <summary>The home-screen card an app tile badge belongs to; values are the card's HomeCardOrderings value.</summary>
+    /// <summary>The home-screen card an app tile notification counts on; numbered as <see cref="HomeCardOrderings"/>.</summary>
     public enum AppTile
     {
-        TreatmentsDueAdministration = 10,
-        HeatAlerts = 11
+        TreatmentsDueAdministration = (int)HomeCardOrderings.TreatmentsDueAdministration,
+        HeatAlerts = (int)HomeCardOrderings.HeatAlerts,
+    }
+
+    /// <summary>
+    /// The home-screen cards that carry a badge, numbered as the section each opens (the home screen passes the
+    /// tapped section's number as the tile).
+    /// </summary>
+    public enum HomeCardOrderings
+    {
+        TreatmentsDueAdministration = (int)ViewModels.MindaSection.Health,
+        HeatAlerts = (int)ViewModels.MindaSection.Heat,
+        Conditions = (int)ViewModels.MindaSection.HoldingPen
     }
 }

@@ -22,7 +22,12 @@ namespace DORVIREN.MINDAMobile.Core.Domain
         DoseDue,
 
         [Description("Wearable Heat")]
-        WearableHeat
+        WearableHeat,
+
+        Message,
+
+        [Description("Release Notes")]
+        ReleaseNotes
     }
 
     public enum TemporaryTagColor
