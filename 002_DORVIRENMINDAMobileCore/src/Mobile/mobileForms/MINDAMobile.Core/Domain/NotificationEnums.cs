@@ -24,10 +24,10 @@ namespace DORVIREN.MINDAMobile.Core.Domain
         [Description("Wearable Heat")]
         WearableHeat,
 
-        [Description("Release Notes")]
-        ReleaseNotes,
+        Message,
 
-        Message
+        [Description("Release Notes")]
+        ReleaseNotes
     }
 
     public enum TemporaryTagColor
