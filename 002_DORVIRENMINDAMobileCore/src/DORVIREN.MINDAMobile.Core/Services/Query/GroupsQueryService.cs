@@ -154,7 +154,11 @@ namespace DORVIREN.MINDAMobile.Core.Services.Query
             }
         }
 
-        public virtual void SetStatus(Group group, GroupStatus status) => SetStatus(group.Id, group.AnimalGroupBPNumber, status);
+        public virtual void SetStatus(Group group, GroupStatus status)
+        {
+            group.Status = status;
+            SetStatus(group.Id, group.AnimalGroupBPNumber, status);
+        }
 
         public virtual void SetStatuses(IEnumerable<Group> groups, GroupStatus status)
         {
