@@ -134,7 +134,7 @@ namespace DORVIREN.MINDAMobile.Core.ViewModels
                 var animalsInGroup = _dataContext.Animals.GetWithIds(animalKeys);
                 foreach (AnimalWithIds a in huit)
                 {
-                    if (animalsInGroup.Contains(a))
+                    if (animalsInGroup.Any(x => x.AnimalKey == a.AnimalKey))
                         return true;
                 }
                 return false;
