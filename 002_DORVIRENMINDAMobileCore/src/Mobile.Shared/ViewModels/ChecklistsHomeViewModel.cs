@@ -26,7 +26,7 @@ namespace DORVIREN.MINDAMobile.Core.ViewModels
             _filteredChecklists = new List<ChecklistModel>();
         }
 
-        public Herd CurrentHerd => _session.CurrentHerd;
+        private Herd CurrentHerd => _session.CurrentHerd;
 
         public bool HasLoadedChecklists { get; set; }
 
@@ -52,7 +52,7 @@ namespace DORVIREN.MINDAMobile.Core.ViewModels
 
         public string ChecklistsDownloadedMessage => CurrentHerd?.ChecklistsLastDownloadedDisplay ?? string.Empty;
 
-        public int UnsentChecklistsCount => _allChecklists.Count(x => x.Status != ChecklistStatus.Uploaded);
+        private int UnsentChecklistsCount => _allChecklists.Count(x => x.Status != ChecklistStatus.Uploaded);
 
         public string UnsentChecklistsMessage
         {
