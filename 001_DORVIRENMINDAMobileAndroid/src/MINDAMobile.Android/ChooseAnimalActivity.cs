@@ -5,25 +5,16 @@ using Android.Content.PM;
 using Android.Views;
 using Android.Views.InputMethods;
 using Android.Widget;
-using DORVIREN.MINDAMobile.Core.Analytics;
-using DORVIREN.MINDAMobile.Core.Caching;
 using DORVIREN.MINDASuite.Core.Utilities;
 using DORVIREN.MINDAMobile.Core.Events;
-using DORVIREN.MINDAMobile.Core.Foundation;
 using DORVIREN.MINDAMobile.Core.Services;
-using DORVIREN.MINDAMobile.Core.Services.Bluetooth;
 using DORVIREN.MINDAMobile.Core.ViewModels;
-using DORVIREN.MINDASuite.Core.Utilities.Bluetooth;
-using DORVIREN.MINDASuite.Shared.DM.Constants;
 using ConfigChanges = Android.Content.PM.ConfigChanges;
 using LayoutDirection = Android.Views.LayoutDirection;
 using DORVIREN.MINDASuite.Core.Android;
-using DORVIREN.MINDASuite.Shared.DM;
-using DORVIREN.MINDASuite.Shared.DM.Enumerations;
 using Activity = Android.App.Activity;
 using AlertDialog = Android.App.AlertDialog;
 using DORVIREN.MINDAMobile.Core;
-using DORVIREN.MINDASuite.Shared.Constants;
 using System.Linq;
 
 namespace DORVIREN.MINDAMobile.Android

@@ -6,7 +6,6 @@ using Android.Widget;
 using DORVIREN.MINDAMobile.Core.Domain;
 using DORVIREN.MINDAMobile.Core.ViewModels;
 using DORVIREN.MINDASuite.Core.Android;
-using DORVIREN.MINDASuite.Core.Android.Controls;
 using System;
 using System.Collections.Generic;
 using System.Linq;

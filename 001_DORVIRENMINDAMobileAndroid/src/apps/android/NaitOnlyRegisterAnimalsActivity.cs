@@ -11,10 +11,7 @@ using Android.Views.InputMethods;
 using Android.Widget;
 
 using DORVIREN.MINDAMobile.Android.Adapters;
-using DORVIREN.MINDAMobile.Android.Events;
-using DORVIREN.MINDAMobile.Core.Domain.Entities;
 using DORVIREN.MINDAMobile.Core.Events;
-using DORVIREN.MINDAMobile.Core.ViewModels.Workflows;
 using DORVIREN.MINDAMobile.Core.ViewModels;
 using DORVIREN.MINDASuite.Core.Android;
 

@@ -13,9 +13,6 @@ using DORVIREN.MINDAMobile.Core.Domain;
 using Xamarin.Android.Net;
 
 using DORVIREN.MINDAMobile.Core.Services;
-using DORVIREN.MINDAMobile.Core.ViewModels.Listings;
-using DORVIREN.MINDAMobile.Core.Widgets;
-using DORVIREN.MINDAMobile.Core.Widgets.Lookups;
 using DORVIREN.MINDASuite.Core;
 using DORVIREN.MINDAMobile.Core.Utilities;
 using DORVIREN.MINDASuite.Core.Android;

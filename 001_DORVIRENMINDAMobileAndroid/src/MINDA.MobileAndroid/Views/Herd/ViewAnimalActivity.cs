@@ -10,7 +10,6 @@ using Android.Views;
 using Android.Widget;
 using DORVIREN.MINDAMobile.Android.Activities.AddEvent;
 using DORVIREN.MINDAMobile.Android.Adapters;
-using DORVIREN.MINDAMobile.Android.Attributes;
 using DORVIREN.MINDAMobile.Android.Utils;
 using DORVIREN.MINDAMobile.Core.Domain;
 using DORVIREN.MINDAMobile.Core.Events;

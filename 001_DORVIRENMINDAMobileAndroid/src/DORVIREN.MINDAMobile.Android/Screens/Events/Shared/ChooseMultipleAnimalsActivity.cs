@@ -13,7 +13,6 @@ using System.Linq;
 using Android.Views;
 using Android.Views.InputMethods;
 using Android.Runtime;
-using DORVIREN.MINDAMobile.Core.Services.Interface;
 
 namespace DORVIREN.MINDAMobile.Android
 {

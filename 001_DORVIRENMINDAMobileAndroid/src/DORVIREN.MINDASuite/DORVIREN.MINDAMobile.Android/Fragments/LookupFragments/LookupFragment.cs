@@ -18,7 +18,6 @@ using DORVIREN.MINDAMobile.Core.Services;
 using DORVIREN.MINDAMobile.Core.Domain;
 using DORVIREN.MINDAMobile.Core.Events;
 using DORVIREN.MINDAMobile.Core.Domain.Model;
-using DORVIREN.MINDAMobile.Shared;
 
 namespace DORVIREN.MINDAMobile.Android.Fragments
 {

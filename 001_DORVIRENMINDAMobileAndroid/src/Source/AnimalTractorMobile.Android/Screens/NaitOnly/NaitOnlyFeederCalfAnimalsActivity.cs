@@ -9,7 +9,6 @@ using DORVIREN.MINDAMobile.Core.Events;
 using DORVIREN.MINDAMobile.Core.ViewModels;
 using DORVIREN.MINDASuite.Core.Android;
 using DORVIREN.MINDAMobile.Android.Adapters;
-using DORVIREN.MINDAMobile.Android.Helpers;
 using Android.Text;
 
 namespace DORVIREN.MINDAMobile.Android {

@@ -18,11 +18,8 @@ using DORVIREN.MINDAMobile.Core.Domain;
 using DORVIREN.MINDAMobile.Core.Services;
 using DORVIREN.MINDAMobile.Core.ViewModels;
 using DORVIREN.MINDASuite.Core.Android;
-using DORVIREN.MINDASuite.Core.Android.In_App_Tutorial;
 using DORVIREN.MINDASuite.Core.Android.Utilities;
-using DORVIREN.MINDASuite.Core.ServiceInterfaces.Logging;
 using DORVIREN.MINDASuite.Core.Utilities;
-using DORVIREN.MINDASuite.Core.Utilities.IntentExtensions;
 
 #endregion
 
