@@ -16,21 +16,10 @@ namespace DORVIREN.MINDAMobile.Core.Domain
         Error
     }
 
-    /// <summary>The home-screen card an app tile notification counts on; numbered as <see cref="HomeCardOrderings"/>.</summary>
+    /// <summary>The home-screen card an app tile notification counts on; numbered as <see cref="ViewModels.HomeCardOrderings"/>.</summary>
     public enum AppTile
     {
-        TreatmentsDueAdministration = (int)HomeCardOrderings.TreatmentsDueAdministration,
-        HeatAlerts = (int)HomeCardOrderings.HeatAlerts,
-    }
-
-    /// <summary>
-    /// The home-screen cards that carry a badge, numbered as the section each opens (the home screen passes the
-    /// tapped section's number as the tile).
-    /// </summary>
-    public enum HomeCardOrderings
-    {
-        TreatmentsDueAdministration = (int)ViewModels.MindaSection.Health,
-        HeatAlerts = (int)ViewModels.MindaSection.Heat,
-        Conditions = (int)ViewModels.MindaSection.HoldingPen
+        TreatmentsDueAdministration = (int)ViewModels.HomeCardOrderings.TreatmentsDueAdministration,
+        HeatAlerts = (int)ViewModels.HomeCardOrderings.HeatAlerts,
     }
 }
