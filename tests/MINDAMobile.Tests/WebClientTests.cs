@@ -1,5 +1,6 @@
 using DORVIREN.MINDAMobile.Core.Domain;
 using DORVIREN.MINDAMobile.Core.Domain.Events;
+using DORVIREN.MINDAMobile.Core.Events;
 using DORVIREN.MINDAMobile.Core.Services;
 using DORVIREN.MINDAMobile.Core.ViewModels;
 using Xunit;
@@ -40,8 +41,9 @@ namespace MINDAMobile.Tests
             var app = await SignedInAsync("aroha.ngata", "Totara2026");
             var dataContext = app.Get<DataContext>();
 
-            Assert.True(await app.Get<DownloadService>().DownloadAnimalsSyncAsync("3208871"));
+            Assert.True(await ChooseHerdAsync(app, "3208871"));
 
+            Assert.Equal("3208871", app.Get<ApplicationSettings>().SelectedHerdBPNumber);
             Assert.Equal(new[] { 700201, 700202, 700203, 700204 }, dataContext.Animals.GetAnimalKeysForAnimalsInHerd("3208871").OrderBy(k => k));
             Assert.Empty(dataContext.Animals.GetAnimalKeysForAnimalsInHerd(KowhaiFlats));
             var rata = dataContext.Animals.Get(700202);
@@ -54,7 +56,7 @@ namespace MINDAMobile.Tests
         {
             var app = await SignedInAsync("sam.walker", "Kowhai2026");
             var dataContext = app.Get<DataContext>();
-            await app.Get<DownloadService>().DownloadAnimalsSyncAsync(KowhaiFlats);
+            Assert.True(await ChooseHerdAsync(app, KowhaiFlats));
 
             var daisy = new AssociatedCow(dataContext.Animals.Get(700101)) { Id = Guid.NewGuid(), Status = EventStatus.ReadyForUpload };
             var summary = app.Get<HeatEventSummaryViewModel>();
@@ -79,6 +81,18 @@ namespace MINDAMobile.Tests
             Assert.Equal(HoldingPenEventType.Heat, held.EventType);
             Assert.Equal(700101, held.AnimalKey);
             Assert.Equal(DateTime.Today, held.Date.LocalDateTime.Date);
+        }
+
+        /// <summary>Chooses a herd on the home screen, which downloads it when it has no animals yet.</summary>
+        private static async Task<bool> ChooseHerdAsync(TestApp app, string animalGroupBPNumber)
+        {
+            var loaded = new TaskCompletionSource<AnimalsLoadedEventArgs>();
+            var home = app.Get<HomeViewModel>();
+            home.AnimalsLoadComplete += (s, e) => loaded.TrySetResult(e);
+            home.SelectHerd(animalGroupBPNumber);
+            var result = await loaded.Task.WaitAsync(TimeSpan.FromMinutes(1));
+            app.WaitForBackgroundWork();
+            return result.AnimalsLoaded && result.AnimalGroupBpNumber == animalGroupBPNumber;
         }
 
         private static async Task<TestApp> SignedInAsync(string username, string password)
