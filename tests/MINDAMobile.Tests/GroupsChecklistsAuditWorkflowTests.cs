@@ -470,3 +470,12 @@ public class GroupsChecklistsAuditWorkflowTests : IDisposable
         public void SetTimeSpan(string settingName, TimeSpan value) => _values[settingName] = value;
     }
 }
+
+/// <summary>
+/// The workflow tests swap the app's one static container (IoC): their collection runs on its own, after the others,
+/// so no other test's container is swapped in while a view model resolves the session.
+/// </summary>
+[CollectionDefinition("App container", DisableParallelization = true)]
+public class AppContainerCollection
+{
+}
