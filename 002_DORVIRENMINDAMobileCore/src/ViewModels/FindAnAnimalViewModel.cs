@@ -430,7 +430,7 @@ namespace DORVIREN.MINDAMobile.Core.ViewModels
                 case EventType.PregnancyDiagnosis:
                     var pregDiagEvent = AutoMapper.Mapper.Map<PregnancyDiagnosisEvent>(eventToCheck);
                     string pregDiagResult = pregDiagEvent.Data.DiagnosisDisplay.ToLowerInvariant();
-                    if (pregDiagEvent.Data.Diagnosis == PregnancyResult.Pregnant && pregDiagEvent.Data.Age != null)
+                    if (pregDiagEvent.Data.Diagnosis == Domain.PregnancyDiagnosis.Pregnant && pregDiagEvent.Data.Age != null)
                         pregDiagResult = $"{pregDiagEvent.Data.AgeDisplay} {pregDiagResult}";
                     return FormatDialogMessage(DuplicateEventDialog, date, pregDiagResult);
                 case EventType.Calving:

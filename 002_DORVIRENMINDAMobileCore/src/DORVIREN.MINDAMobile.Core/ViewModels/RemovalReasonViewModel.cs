@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using DORVIREN.MINDAMobile.Core.Domain;
 using DORVIREN.MINDAMobile.Core.Domain.Events;
+using DORVIREN.MINDAMobile.Core.Domain.Model;
 using DORVIREN.MINDAMobile.Core.Services;
 
 namespace DORVIREN.MINDAMobile.Core.ViewModels

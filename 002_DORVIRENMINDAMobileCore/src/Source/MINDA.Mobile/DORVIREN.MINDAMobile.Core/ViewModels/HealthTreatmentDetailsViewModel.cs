@@ -102,12 +102,12 @@ namespace DORVIREN.MINDAMobile.Core.ViewModels
 				_originalEvent = EditHoldingPenEventHelper.
 					ToAnimalEvent<HealthEvent>(_session.CurrentEditHoldingPenEvent, _session.HoldingPenReferenceData);
 				_originalEvent.UpdateData();
-				_uneditedEvent = HealthEvent.CopyFrom(BatchEventWithData, deepCopy: false, keepExistingId: false);
+				_uneditedEvent = HealthEvent.CopyFrom(BatchEventWithData, false, false);
 			}
 			else if (_session.IsEditingUnsent)
 			{
 				_originalEvent = (HealthEvent)_session.CurrentUnsentEvent;
-				_uneditedEvent = HealthEvent.CopyFrom(BatchEventWithData, deepCopy: false, keepExistingId: false);
+				_uneditedEvent = HealthEvent.CopyFrom(BatchEventWithData, false, false);
 			}
 		}
 
