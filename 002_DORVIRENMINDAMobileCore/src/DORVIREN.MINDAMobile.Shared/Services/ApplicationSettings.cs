@@ -1,5 +1,6 @@
 using System;
 using DORVIREN.MINDAMobile.Core.Domain;
+using DORVIREN.MINDAMobile.Core.Domain.Model;
 using DORVIREN.MINDAMobile.Core.ViewModels;
 using DORVIREN.MINDASuite.Core.Services;
 using DORVIREN.MINDASuite.Core.Utilities;
@@ -214,6 +215,20 @@ namespace DORVIREN.MINDAMobile.Core.Services
             set => _settingsService.SetBoolean(nameof(MilkWithholdingDryCowSwitchSetting), value);
         }
 
+        /// <summary>Dry off marks all four quarters treated unless the user chose otherwise.</summary>
+        public bool DryOffAutomaticallySelectAllQuarters
+        {
+            get => _settingsService.GetBoolean(nameof(DryOffAutomaticallySelectAllQuarters), true);
+            set => _settingsService.SetBoolean(nameof(DryOffAutomaticallySelectAllQuarters), value);
+        }
+
+        /// <summary>The unit the user last gave a foetus's age in.</summary>
+        public PregnancyDiagnosisInterval PregnancyDiagnosisAgeUnit
+        {
+            get => (PregnancyDiagnosisInterval)_settingsService.GetInt(nameof(PregnancyDiagnosisAgeUnit), (int)PregnancyDiagnosisInterval.Week);
+            set => _settingsService.SetInt(nameof(PregnancyDiagnosisAgeUnit), (int)value);
+        }
+
         /// <summary>The lowest tag number the user hands out in the selected herd.</summary>
         public int TagRangeMinimumForHerd
         {
@@ -269,9 +284,10 @@ namespace DORVIREN.MINDAMobile.Core.Services
             set => _settingsService.SetBoolean(nameof(SeenNotificationOnboardingDialog), value);
         }
 
-        public bool GetNotificationSetting(HerdNotificationSettingType type, HerdNotificationSettingStyle style)
+        /// <summary>Whether notifications of <paramref name="type"/> are on in <paramref name="style"/>; none are for no type (a tile without notifications).</summary>
+        public bool GetNotificationSetting(HerdNotificationSettingType? type, HerdNotificationSettingStyle style)
         {
-            return _settingsService.GetBoolean(NotificationKey(type, style), true);
+            return type != null && _settingsService.GetBoolean(NotificationKey(type.Value, style), true);
         }
 
         public void SetNotificationSetting(HerdNotificationSettingType type, HerdNotificationSettingStyle style, bool value)
@@ -290,10 +306,10 @@ namespace DORVIREN.MINDAMobile.Core.Services
             _settingsService.SetTimeSpan(NotificationKey(type, style), value);
         }
 
-        /// <summary>Whether notifications of <paramref name="type"/> are on for one herd.</summary>
-        public bool GetNotificationSettingForHerd(HerdNotificationSettingType type, string animalGroupBPNumber)
+        /// <summary>Whether notifications of <paramref name="type"/> are on for one herd (never for no type).</summary>
+        public bool GetNotificationSettingForHerd(HerdNotificationSettingType? type, string animalGroupBPNumber)
         {
-            return _settingsService.GetBoolean($"Notification_{type}_Herd_{animalGroupBPNumber}", true);
+            return type != null && _settingsService.GetBoolean($"Notification_{type}_Herd_{animalGroupBPNumber}", true);
         }
 
         public void SetNotificationSettingForHerd(HerdNotificationSettingType type, bool value, string animalGroupBPNumber, bool logging = true)

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using DORVIREN.MINDAMobile.Core.Domain;
+using DORVIREN.MINDAMobile.Core.ViewModels;
 using SQLite;
 
 namespace DORVIREN.MINDAMobile.Core.Services.Query
@@ -20,6 +21,19 @@ namespace DORVIREN.MINDAMobile.Core.Services.Query
         }
 
         #region Reading
+
+        /// <summary>The herd's checklists not deleted, each with how many animals it has and how many of them are checked.</summary>
+        public virtual List<ChecklistModel> GetAllForHerd(string animalGroupBPNumber)
+        {
+            using (new QueryServiceLocker(_lock, ToString()))
+            {
+                var animals = _connection.Table<ChecklistMembership>().Where(x => x.AnimalGroupBPNumber == animalGroupBPNumber && !x.Deleted).ToList()
+                    .ToLookup(x => x.ChecklistId);
+                return _connection.Table<Checklist>().Where(x => x.AnimalGroupBPNumber == animalGroupBPNumber && !x.Deleted).ToList()
+                    .Select(x => new ChecklistModel(x, animals[x.Id].Count(), animals[x.Id].Count(a => a.Checked)))
+                    .ToList();
+            }
+        }
 
         public virtual Checklist GetChecklistById(Guid id)
         {
@@ -262,6 +276,27 @@ namespace DORVIREN.MINDAMobile.Core.Services.Query
         #endregion
 
         #region Animals
+
+        /// <summary>Saves an animal checked (or unchecked) on a checklist in use.</summary>
+        public virtual void SaveCheckedStatusForAnimal(Guid checklistId, Guid membershipId, string animalGroupBPNumber, string userId, bool isChecked)
+        {
+            var now = DateTime.Now;
+            using (new QueryServiceLocker(_lock, ToString()))
+            {
+                var membership = _connection.Table<ChecklistMembership>()
+                    .Where(x => x.Id == membershipId && x.ChecklistId == checklistId && x.AnimalGroupBPNumber == animalGroupBPNumber)
+                    .FirstOrDefault();
+                if (membership == null || membership.Checked == isChecked)
+                {
+                    return;
+                }
+
+                membership.Checked = isChecked;
+                membership.LastCheckedChangedByUserId = membership.LastModifiedByUserId = userId;
+                membership.LastCheckedChangedDate = membership.LastModifiedDate = now;
+                _connection.Update(membership);
+            }
+        }
 
         public virtual void AddAnimal(string animalGroupBPNumber, Guid membershipId, int animalKey, Guid checklistId, string userId)
         {

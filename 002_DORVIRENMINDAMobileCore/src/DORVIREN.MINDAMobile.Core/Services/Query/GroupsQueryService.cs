@@ -42,6 +42,18 @@ namespace DORVIREN.MINDAMobile.Core.Services.Query
             }
         }
 
+        /// <summary>The herd's groups of the type whose names start with <paramref name="name"/> (any case).</summary>
+        public virtual List<Group> GetAllStartsWithNameByType(string name, SetType type, string animalGroupBPNumber)
+        {
+            var start = name?.Trim() ?? string.Empty;
+            using (new QueryServiceLocker(_lock, ToString()))
+            {
+                return _connection.Table<Group>().Where(x => x.AnimalGroupBPNumber == animalGroupBPNumber && x.Type == type).ToList()
+                    .Where(x => (x.Name ?? string.Empty).Trim().StartsWith(start, StringComparison.OrdinalIgnoreCase))
+                    .ToList();
+            }
+        }
+
         public virtual bool GroupExists(Guid groupId, string animalGroupBPNumber) => Get(groupId, animalGroupBPNumber) != null;
 
         /// <summary>The herd's groups with their animal counts and whether the user marked them as favourites.</summary>
@@ -140,6 +152,12 @@ namespace DORVIREN.MINDAMobile.Core.Services.Query
                 _connection.Execute($"UPDATE \"{nameof(Group)}\" SET {nameof(Group.Status)} = ? WHERE {nameof(Group.Id)} = ? AND {nameof(Group.AnimalGroupBPNumber)} = ?",
                     status, groupId, animalGroupBPNumber);
             }
+        }
+
+        public virtual void SetStatus(Group group, GroupStatus status)
+        {
+            group.Status = status;
+            SetStatus(group.Id, group.AnimalGroupBPNumber, status);
         }
 
         public virtual void SetStatuses(IEnumerable<Group> groups, GroupStatus status)
