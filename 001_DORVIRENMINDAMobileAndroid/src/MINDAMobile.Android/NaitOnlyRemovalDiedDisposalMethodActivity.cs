@@ -7,7 +7,6 @@ using Android.Widget;
 using DORVIREN.MINDAMobile.Android.Adapters;
 using DORVIREN.MINDAMobile.Core.Domain;
 using DORVIREN.MINDAMobile.Core.ViewModels;
-using DORVIREN.MINDAMobile.Shared.Helpers;
 
 namespace DORVIREN.MINDAMobile.Android
 {

@@ -6,14 +6,10 @@ using Android.OS;
 using Android.Views;
 using Android.Widget;
 using DORVIREN.MINDAMobile.Android.Adapters;
-using DORVIREN.MINDAMobile.Core.Analytics;
 using DORVIREN.MINDAMobile.Core.Domain;
-using DORVIREN.MINDAMobile.Core.Domain.DataStorage;
 using DORVIREN.MINDAMobile.Core.Domain.Events;
-using DORVIREN.MINDAMobile.Core.Domain.Services;
 using DORVIREN.MINDAMobile.Core.ViewModels;
 using DORVIREN.MINDASuite.Core.Android;
-using DORVIREN.MINDAMobile.Android.Application;
 using System;
 using System.Linq;
 
