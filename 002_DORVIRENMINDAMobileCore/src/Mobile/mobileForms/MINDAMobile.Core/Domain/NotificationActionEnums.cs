@@ -16,10 +16,10 @@ namespace DORVIREN.MINDAMobile.Core.Domain
         Error
     }
 
-    /// <summary>The home-screen card an app tile badge belongs to; values are the card's HomeCardOrderings value.</summary>
+    /// <summary>The home-screen card an app tile notification counts on; numbered as <see cref="ViewModels.HomeCardOrderings"/>.</summary>
     public enum AppTile
     {
-        TreatmentsDueAdministration = 10,
-        HeatAlerts = 11
+        TreatmentsDueAdministration = (int)ViewModels.HomeCardOrderings.TreatmentsDueAdministration,
+        HeatAlerts = (int)ViewModels.HomeCardOrderings.HeatAlerts,
     }
 }
