@@ -11,7 +11,6 @@ using DORVIREN.MINDAMobile.Core.Domain;
 using DORVIREN.MINDAMobile.Core.ViewModels;
 using DORVIREN.MINDASuite.Core.Utilities;
 using Newtonsoft.Json;
-using ApplicationTaskExecutor = DORVIREN.MINDASuite.Core.Tasks.ApplicationTaskExecutor;
 using DialogContentHelper = DORVIREN.MINDASuite.Core.Android.DialogContentHelper;
 
 namespace DORVIREN.MINDAMobile.Android

@@ -7,7 +7,6 @@ using DORVIREN.MINDAMobile.Core.Domain;
 using DORVIREN.MINDAMobile.Core.Services;
 using DORVIREN.MINDAMobile.Core.Utilities;
 using DORVIREN.MINDAMobile.Core.ViewModels;
-using DORVIREN.MINDAMobile.Shared.Infrastructure;
 using DORVIREN.MINDASuite.Core;
 using DORVIREN.MINDASuite.Core.Android;
 using DORVIREN.MINDASuite.Core.Infrastructure;
@@ -23,7 +22,6 @@ using Android.Text;
 using Android.Views;
 using Android.Widget;
 using AndroidX.RecyclerView.Widget;
-using DORVIREN.MINDAMobile.Android.Resources;
 using DORVIREN.MINDAMobile.Core.Events;
 
 namespace DORVIREN.MINDAMobile.Android.Fragments

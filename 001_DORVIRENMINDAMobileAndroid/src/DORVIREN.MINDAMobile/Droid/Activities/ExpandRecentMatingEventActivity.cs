@@ -5,7 +5,6 @@ using Android.Widget;
 using DORVIREN.MINDAMobile.Android.Adapters;
 using DORVIREN.MINDAMobile.Core.ViewModels;
 using System;
-using WorkflowStepBaseActivity = DORVIREN.MINDAMobile.Android.Activities.WorkflowStepBaseActivity;
 
 namespace DORVIREN.MINDAMobile.Android
 {

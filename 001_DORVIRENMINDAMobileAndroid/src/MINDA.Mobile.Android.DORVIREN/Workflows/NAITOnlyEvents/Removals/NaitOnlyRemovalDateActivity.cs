@@ -5,8 +5,6 @@ using Android.Content.PM;
 using Android.OS;
 using Android.Text;
 using Android.Widget;
-using Core.Mobile.Android;
-using DTO = DORVIREN.MINDAMobile.Core.DataTransferObjects;
 using DORVIREN.MINDAMobile.Core.Domain;
 using DORVIREN.MINDAMobile.Core.ViewModels;
 using DORVIREN.MINDASuite.Core.Android;
