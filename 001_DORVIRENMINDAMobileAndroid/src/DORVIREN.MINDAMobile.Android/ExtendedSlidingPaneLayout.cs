@@ -36,7 +36,7 @@ public class ExtendedSlidingPaneLayout : SlidingPaneLayout
         }
         catch (Exception ex)
         {
-            LogHelper.Error(nameof(ExtendedSlidingPaneLayout), new($"Error in {nameof(OnTouchEvent)}. [ChildCount={ChildCount}][RawPosition=({e!.RawX},{e!.RawY})]", ex));
+            LogHelper.Error(nameof(ExtendedSlidingPaneLayout), new Exception($"Error in {nameof(OnTouchEvent)}. [ChildCount={ChildCount}][RawPosition=({e!.RawX},{e!.RawY})]", ex));
             return false;
         }
     }

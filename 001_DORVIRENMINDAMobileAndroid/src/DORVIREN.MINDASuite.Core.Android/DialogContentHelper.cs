@@ -14,7 +14,7 @@ namespace DORVIREN.MINDASuite.Core.Android
         /// <param name="onDismiss">Called when the dialog goes away, whichever way it is closed.</param>
         /// <param name="onShow">Called when the dialog is shown.</param>
         public static AlertDialog Build(
-            this DialogContent content,
+            DialogContent content,
             Context context,
             EventHandler<DialogClickEventArgs> positiveButtonCallback = null,
             EventHandler<DialogClickEventArgs> negativeButtonCallback = null,
@@ -67,6 +67,24 @@ namespace DORVIREN.MINDASuite.Core.Android
             dialog.SetOnShowListener(new OnShowListener(onShow));
 
             return dialog;
+        }
+    }
+
+    /// <summary>
+    /// <see cref="DialogContentHelper.Build"/> called on the content itself; a class of its own, as a
+    /// <c>using static DialogContentHelper</c> imports extension methods only as extensions.
+    /// </summary>
+    public static class DialogContentExtensions
+    {
+        public static AlertDialog Build(
+            this DialogContent content,
+            Context context,
+            EventHandler<DialogClickEventArgs> positiveButtonCallback = null,
+            EventHandler<DialogClickEventArgs> negativeButtonCallback = null,
+            Action onDismiss = null,
+            Action onShow = null)
+        {
+            return DialogContentHelper.Build(content, context, positiveButtonCallback, negativeButtonCallback, onDismiss, onShow);
         }
     }
 }

@@ -95,7 +95,7 @@ namespace DORVIREN.MINDAMobile.Android
                     break;
                 case DialogDismissedState.HoldingPenDownloadAuthorizationFailed:
                     MindaApplication.HoldingPenDownloadService.DoBackgroundSync(userTriggered: true);
-                    ClearToHome(refreshLevel: HomeActivity.ResolutionType.Refresh);
+                    ClearToHome(resolutionType: HomeActivity.ResolutionType.Refresh);
                     return;
                 default:
                     EnableActionSwitch();

@@ -6,6 +6,7 @@ using Android.Content.PM;
 using Android.OS;
 using Android.Text;
 using Android.Views;
+using Android.Views.InputMethods;
 using Android.Widget;
 using DORVIREN.MINDAMobile.Android.Adapters;
 using DORVIREN.MINDAMobile.Core.Domain;

@@ -8,13 +8,22 @@ using DORVIREN.MINDASuite.Core.Utilities;
 
 namespace DORVIREN.MINDAMobile.Android.Adapters
 {
-    /// <summary>The holding pen's events by type: the type, how many animals, errors and warnings; a check when selected.</summary>
+    /// <summary>The holding pen's events by type: the type, how many animals, errors and warnings; checkable in action mode.</summary>
     public class HoldingPenSummaryListAdapter
         : GenericGroupedListAdapter<GenericSectionModel<HoldingPenHomeEventModel>, HoldingPenHomeEventModel, TextRowViewHolder<HoldingPenHomeEventModel>>
     {
+        private bool _actionable;
+
         public HoldingPenSummaryListAdapter(Activity context, List<GenericSectionModel<HoldingPenHomeEventModel>> sections, Action<HoldingPenHomeEventModel> onItemClicked)
             : base(context, sections, onItemClicked)
         {
+        }
+
+        /// <summary>In action mode each row shows its check box.</summary>
+        public void SetActionable(bool actionable)
+        {
+            _actionable = actionable;
+            NotifyDataSetChanged();
         }
 
         protected override GenericListItemViewHolder<HoldingPenHomeEventModel> CreateItemViewHolder()
@@ -30,7 +39,7 @@ namespace DORVIREN.MINDAMobile.Android.Adapters
             {
                 var summary = row.RowModel.Item;
                 row.Bind(summary.LandingPageType.Description(), HoldingPenCounts.Describe(summary.AnimalCount, summary.ErrorCount, summary.WarningCount));
-                row.Check.Visibility = summary.IsChecked ? ViewStates.Visible : ViewStates.Gone;
+                row.Check.Visibility = _actionable ? ViewStates.Visible : ViewStates.Gone;
                 row.Check.Checked = summary.IsChecked;
             }
         }

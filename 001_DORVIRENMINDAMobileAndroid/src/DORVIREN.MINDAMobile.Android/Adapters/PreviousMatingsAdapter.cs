@@ -15,7 +15,7 @@ namespace DORVIREN.MINDAMobile.Android.Adapters
     {
         private readonly Activity _activity;
         private readonly List<PreviousMatingRowModel> _matings;
-        private readonly PregnancyDiagnosisInterval _ageUnit;
+        private PregnancyDiagnosisInterval _ageUnit;
         private readonly bool _selectable;
 
         public PreviousMatingsAdapter(Activity activity, List<PreviousMatingRowModel> matings, PregnancyDiagnosisInterval ageUnit, bool selectable)
@@ -24,6 +24,13 @@ namespace DORVIREN.MINDAMobile.Android.Adapters
             _matings = matings;
             _ageUnit = ageUnit;
             _selectable = selectable;
+        }
+
+        /// <summary>Relabels the tiles in the unit the diagnosis's age is now given in.</summary>
+        public void SetAgeUnit(PregnancyDiagnosisInterval ageUnit)
+        {
+            _ageUnit = ageUnit;
+            NotifyDataSetChanged();
         }
 
         public override PreviousMatingRowModel this[int position] => _matings[position];

@@ -81,7 +81,7 @@ namespace DORVIREN.MINDAMobile.Android.Fragments
                 {
 				    ViewModel.LoadRecentEvents ();
 				    _activity.SafeRunOnUiThread(() => {
-					    ((view.FindViewById<ListView> (Resource.Id.pregnancy_diagnosis_recent_list).Adapter as RecentPregnancyDiagnosisListAdapter).SetData (ViewModel.RecentEvents));
+					    (view.FindViewById<ListView> (Resource.Id.pregnancy_diagnosis_recent_list).Adapter as RecentPregnancyDiagnosisListAdapter).SetData (ViewModel.RecentEvents);
 					    view.FindViewById<TextView> (Resource.Id.pregnancy_diagnosis_unsent_count).Text = ViewModel.UnsentEventsMessage;
 					    view.FindViewById (Resource.Id.pregnantdiagnosis_recents_desc).Visibility = ViewStates.Gone;
 					    view.FindViewById (Resource.Id.pregnantdiagnosis_recents_normal).Visibility = ViewStates.Visible;

@@ -78,7 +78,7 @@ namespace DORVIREN.MINDAMobile.Android.Fragments
 				ViewModel.LoadRecentEvents ();
 				_activity.SafeRunOnUiThread (() => {
 					view.FindViewById<TextView>(Resource.Id.pregnancy_diagnosis_unsent_count).Text = ViewModel.UnsentEventsMessage;
-					((view.FindViewById<ListView> (Resource.Id.pregnancy_diagnosis_recent_list).Adapter as RecentRemovalListAdapter).SetData (ViewModel.RecentEvents.SelectMany (x => x.Removals).ToList ()));
+					(view.FindViewById<ListView> (Resource.Id.pregnancy_diagnosis_recent_list).Adapter as RecentRemovalListAdapter).SetData (ViewModel.RecentEvents.SelectMany (x => x.Removals).ToList ());
 					view.FindViewById (Resource.Id.pregnantdiagnosis_recents_desc).Visibility = ViewStates.Gone;
 					view.FindViewById (Resource.Id.pregnantdiagnosis_recents_normal).Visibility = ViewStates.Visible;
 				});

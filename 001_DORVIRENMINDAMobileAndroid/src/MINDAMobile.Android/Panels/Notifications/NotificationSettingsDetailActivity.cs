@@ -13,16 +13,13 @@ using DORVIREN.MINDAMobile.Android.Views;
 using DORVIREN.MINDAMobile.Core.Services;
 using DORVIREN.MINDAMobile.Core.Utilities;
 using DORVIREN.MINDAMobile.Core.ViewModels;
-using DORVIREN.MINDAMobile.Shared.Services;
 using DORVIREN.MINDASuite.Core.Android;
 using DORVIREN.MINDASuite.Core.Utilities;
-using DORVIREN.MINDASuite.Core.ViewModels;
 using CheckBox = Android.Widget.CheckBox;
 using CompoundButton = Android.Widget.CompoundButton;
 using GenericModalViewWithImageDialog = DORVIREN.MINDAMobile.Android.Components.GenericModalViewWithImageDialog;
 using ListView = Android.Widget.ListView;
 using System.Threading;
-using DORVIREN.MINDAMobile.Shared;
 using DORVIREN.MINDAMobile.Core.Domain;
 
 namespace DORVIREN.MINDAMobile.Android

@@ -7,7 +7,6 @@ using Android.Views;
 using DORVIREN.MINDAMobile.Core.Domain;
 using DORVIREN.MINDAMobile.Core.Utilities;
 using DORVIREN.MINDAMobile.Core.ViewModels;
-using DORVIREN.MINDAMobile.Shared.Resources;
 
 namespace DORVIREN.MINDAMobile.Android
 {

@@ -8,7 +8,6 @@ using Android.Views.InputMethods;
 using Android.Widget;
 using DORVIREN.MINDAMobile.Core.Utilities;
 using DORVIREN.MINDAMobile.Core.ViewModels;
-using DORVIREN.MINDAMobile.Shared.Resources;
 
 namespace DORVIREN.MINDAMobile.Android
 {

@@ -9,7 +9,6 @@ using Android.Views.InputMethods;
 using Android.Widget;
 using DORVIREN.MINDAMobile.Core.Utilities;
 using DORVIREN.MINDAMobile.Core.ViewModels;
-using DORVIREN.MINDAMobile.Shared.Resources;
 using DORVIREN.MINDASuite.Core.Android;
 using Color = Android.Graphics.Color;
 

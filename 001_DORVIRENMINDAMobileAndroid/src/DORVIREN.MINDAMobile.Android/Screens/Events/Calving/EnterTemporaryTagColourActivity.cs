@@ -6,7 +6,6 @@ using DORVIREN.MINDAMobile.Android.Adapters;
 using DORVIREN.MINDAMobile.Core.Domain;
 using DORVIREN.MINDAMobile.Core.Utilities;
 using DORVIREN.MINDAMobile.Core.ViewModels;
-using DORVIREN.MINDAMobile.Shared.Resources;
 using DORVIREN.MINDASuite.Core.Utilities;
 
 namespace DORVIREN.MINDAMobile.Android

@@ -11,17 +11,11 @@ using Android.Views;
 using Android.Views.InputMethods;
 using Android.Widget;
 using AutoMapper;
-using DORVIREN.MINDAMobile.Android.Messaging;
-using DORVIREN.MINDAMobile.Core.Analytics;
-using DORVIREN.MINDAMobile.Core.Content;
 using DORVIREN.MINDAMobile.Core.Domain;
-using DORVIREN.MINDAMobile.Core.Domain.Content;
 using DORVIREN.MINDAMobile.Core.Domain.Events;
 using DORVIREN.MINDAMobile.Core.ViewModels;
 using DORVIREN.MINDASuite.Core.Android;
-using DORVIREN.MINDASuite.Core.Domain.Content;
 using DORVIREN.MINDASuite.Core.Infrastructure;
-using DORVIREN.MINDASuite.Core.ViewModels;
 using static DORVIREN.MINDAMobile.Android.HomeActivity;
 using static DORVIREN.MINDAMobile.Core.ViewModels.DryOffEventSummaryViewModel;
 using static System.String;
@@ -230,7 +224,7 @@ namespace DORVIREN.MINDAMobile.Android
 			if (ViewModel.IsEventFromHerdAudit)
 				ClearToHerdAudit();
 			else
-				ClearToHome(resolution: ResolutionType.Completed);
+				ClearToHome(resolutionType: ResolutionType.Completed);
 
 			Session.CurrentEventBatch = null;
 		}
@@ -382,7 +376,7 @@ namespace DORVIREN.MINDAMobile.Android
 													if (ViewModel.IsEventFromHerdAudit)
 														ClearToHerdAudit();
 													else
-														ClearToHome(resolution: ResolutionType.Deleted);
+														ClearToHome(resolutionType: ResolutionType.Deleted);
 
 												}, onDismiss: EnableInteraction);
 

@@ -6,16 +6,10 @@ using Android.Runtime;
 using Android.Views;
 using Android.Widget;
 using AutoMapper;
-using DORVIREN.MINDAMobile.Android.Messaging;
-using DORVIREN.MINDAMobile.Core.Analytics;
-using DORVIREN.MINDAMobile.Core.Content;
 using DORVIREN.MINDAMobile.Core.Domain;
-using DORVIREN.MINDAMobile.Core.Domain.Content;
 using DORVIREN.MINDAMobile.Core.Domain.Events;
 using DORVIREN.MINDAMobile.Core.ViewModels;
-using DORVIREN.MINDASuite.Core.Domain.Content;
 using DORVIREN.MINDASuite.Core.Infrastructure;
-using DORVIREN.MINDASuite.Core.ViewModels;
 using static DORVIREN.MINDAMobile.Core.ViewModels.DryOffEventSummaryViewModel;
 
 namespace DORVIREN.MINDAMobile.Android

@@ -5,6 +5,7 @@ using Android.OS;
 using Android.Views;
 using Android.Views.InputMethods;
 using DORVIREN.MINDAMobile.Core;
+using DORVIREN.MINDAMobile.Core.Domain;
 using DORVIREN.MINDAMobile.Core.Events;
 using DORVIREN.MINDAMobile.Core.Services;
 using DORVIREN.MINDAMobile.Core.ViewModels;
@@ -112,7 +113,7 @@ namespace DORVIREN.MINDAMobile.Android
             InteractionEnabled = false;
         }
 
-        public void HideKeyboard(View view, HideSoftInputFlags flags = 0)
+        public void HideKeyboard(View view = null, HideSoftInputFlags flags = 0)
         {
             view = view ?? CurrentFocus;
 
@@ -129,6 +130,15 @@ namespace DORVIREN.MINDAMobile.Android
         #endregion
 
         #region Navigation
+
+        /// <summary>Opens the animal's lookup on the given tab.</summary>
+        protected void StartLookup(int animalKey, Tab tab)
+        {
+            var intent = new Intent(this, typeof(ViewAnimalActivity));
+            intent.PutExtra(MobileAppConstants.ANIMAL_KEY, animalKey.ToString());
+            intent.PutExtra(MobileAppConstants.TAB_INDEX, (int)tab);
+            StartActivity(intent);
+        }
 
         /// <summary>
         /// Goes back to the home screen, closing the screens above it. The tab to show in the section and how the

@@ -6,12 +6,10 @@ using Android.Util;
 using Android.Views;
 using Android.Widget;
 using DORVIREN.MINDAMobile.Android.Adapters;
-using DORVIREN.MINDAMobile.Android.TabbedNavigation;
 using DORVIREN.MINDAMobile.Core.Domain;
 using DORVIREN.MINDAMobile.Core.Domain.Model;
 using DORVIREN.MINDAMobile.Core.Utilities;
 using DORVIREN.MINDAMobile.Core.ViewModels;
-using DORVIREN.MINDASuite.Core.Service;
 using System.Linq;
 using Exception = System.Exception;
 

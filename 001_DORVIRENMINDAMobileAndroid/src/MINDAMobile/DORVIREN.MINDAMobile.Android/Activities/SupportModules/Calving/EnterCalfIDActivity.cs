@@ -11,15 +11,12 @@ using Android.Views;
 using Android.Widget;
 using DORVIREN.MINDAMobile.Core.Domain;
 using DORVIREN.MINDAMobile.Core.Domain.Model;
-using DORVIREN.MINDAMobile.Core.Domain.TypeConverters;
 using DORVIREN.MINDAMobile.Core.Services;
 using DORVIREN.MINDAMobile.Core.Utilities;
 using DORVIREN.MINDAMobile.Core.ViewModels;
 using DORVIREN.MINDASuite.Core.Android;
-using DORVIREN.MINDASuite.Core.Service;
 using System;
 using Trace = System.Diagnostics.Trace;
-using DORVIREN.MINDAMobile.Shared;
 
 namespace DORVIREN.MINDAMobile.Android
 {

@@ -3,6 +3,7 @@ using Android.App;
 using Android.Content;
 using Android.Content.PM;
 using Android.Net;
+using Uri = Android.Net.Uri;
 using Android.OS;
 using Android.Text;
 using Android.Text.Method;
