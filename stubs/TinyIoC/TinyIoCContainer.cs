@@ -125,21 +125,14 @@ namespace TinyIoC
 
         public IEnumerable<T> ResolveAll<T>() where T : class
         {
-            List<Registration> registrations;
-
-            lock (_lock)
-            {
-                registrations = _registrations.TryGetValue(typeof(T), out var list) ? list.ToList() : new List<Registration>();
-            }
-
-            return registrations.Select(r => (T)Create(typeof(T), r, NamedParameterOverloads.Default)).ToList();
+            return ResolveAllOf(typeof(T)).Cast<T>().ToList();
         }
 
         public bool CanResolve(Type type, ResolveOptions options)
         {
             lock (_lock)
             {
-                if (_registrations.ContainsKey(type))
+                if (_registrations.ContainsKey(type) || IsEnumerable(type))
                 {
                     return true;
                 }
@@ -192,6 +185,11 @@ namespace TinyIoC
                 {
                     registration = list.FirstOrDefault();
                 }
+            }
+
+            if (registration == null && IsEnumerable(type))
+            {
+                return ResolveAllOf(type.GetGenericArguments()[0]);
             }
 
             if (registration == null)
@@ -277,6 +275,30 @@ namespace TinyIoC
             }
 
             throw new TinyIoCResolutionException(type, lastError);
+        }
+
+        private System.Collections.IList ResolveAllOf(Type type)
+        {
+            List<Registration> registrations;
+
+            lock (_lock)
+            {
+                registrations = _registrations.TryGetValue(type, out var list) ? list.ToList() : new List<Registration>();
+            }
+
+            var all = (System.Collections.IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(type));
+
+            foreach (var registration in registrations)
+            {
+                all.Add(Create(type, registration, NamedParameterOverloads.Default));
+            }
+
+            return all;
+        }
+
+        private static bool IsEnumerable(Type type)
+        {
+            return type.IsGenericType && type.GetGenericTypeDefinition() == typeof(IEnumerable<>);
         }
 
         private static bool IsConstructable(Type type)
