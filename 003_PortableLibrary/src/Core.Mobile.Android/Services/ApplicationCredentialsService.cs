@@ -4,6 +4,7 @@ using Android.Content;
 using Android.Util;
 using DORVIREN.MINDASuite.Core.Services;
 using DORVIREN.MINDASuite.Core.Utilities;
+using DORVIREN.MINDASuite.Core.Domain;
 
 namespace DORVIREN.MINDASuite.Core.Android.Services
 {

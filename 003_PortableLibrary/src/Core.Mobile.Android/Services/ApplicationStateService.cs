@@ -12,6 +12,7 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 using DORVIREN.MINDASuite.Core.Utilities;
+using DORVIREN.MINDASuite.Core.Domain;
 
 namespace DORVIREN.MINDASuite.Core.Android.Services
 {

@@ -3,6 +3,7 @@ using Android.App;
 using System;
 using DORVIREN.MINDASuite.Core.Services;
 using DORVIREN.MINDASuite.Core.Utilities;
+using DORVIREN.MINDASuite.Core.Domain;
 
 namespace DORVIREN.MINDASuite.Core.Android.Services
 {

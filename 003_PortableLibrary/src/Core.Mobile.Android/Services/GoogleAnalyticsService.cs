@@ -5,6 +5,7 @@ using DORVIREN.MINDASuite.Core.Services;
 using DORVIREN.MINDASuite.Core.Utilities;
 using System;
 using Java.Lang;
+using DORVIREN.MINDASuite.Core.Domain;
 
 namespace DORVIREN.MINDASuite.Core.Android.Services
 {

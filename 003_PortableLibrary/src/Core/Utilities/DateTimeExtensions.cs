@@ -1,4 +1,5 @@
 using System;
+using DORVIREN.MINDASuite.Core.Domain;
 
 namespace DORVIREN.MINDASuite.Core.Utilities
 {

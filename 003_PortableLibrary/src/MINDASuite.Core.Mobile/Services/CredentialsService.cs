@@ -11,6 +11,7 @@ using Android.OS;
 using Android.Util;
 using DORVIREN.MINDASuite.Core.Services;
 using DORVIREN.MINDASuite.Core.Utilities;
+using DORVIREN.MINDASuite.Core.Domain;
 
 namespace DORVIREN.MINDASuite.Core.Android.Services
 {

@@ -14,6 +14,7 @@ using DORVIREN.MINDAMobile.Core.Utilities;
 using AndroidX.RecyclerView.Widget;
 using DORVIREN.MINDAMobile.Android.Views;
 using Android.App;
+using DORVIREN.MINDAMobile.Android.Utilities;
 
 namespace DORVIREN.MINDAMobile.Android.Adapters
 {

@@ -6,6 +6,7 @@ using DORVIREN.MINDAMobile.Core.Domain;
 using DORVIREN.MINDAMobile.Core.ViewModels;
 using DORVIREN.MINDASuite.Core.Infrastructure;
 using System;
+using DORVIREN.MINDASuite.Core.Domain;
 
 namespace DORVIREN.MINDAMobile.Android
 {
