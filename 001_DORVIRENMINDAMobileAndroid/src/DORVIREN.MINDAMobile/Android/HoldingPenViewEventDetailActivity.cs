@@ -10,7 +10,6 @@ using Android.Widget;
 using DORVIREN.MINDAMobile.Android.Adapters;
 using DORVIREN.MINDAMobile.Android.Utils;
 using DORVIREN.MINDAMobile.Core;
-using DORVIREN.MINDAMobile.Core.Configuration;
 using DORVIREN.MINDAMobile.Core.Domain;
 using DORVIREN.MINDAMobile.Core.Utilities;
 using DORVIREN.MINDAMobile.Core.ViewModels;

@@ -9,13 +9,11 @@ using Android.Views;
 using Android.Widget;
 using DORVIREN.MINDAMobile.Android.Adapters;
 using DORVIREN.MINDAMobile.Core;
-using DORVIREN.MINDAMobile.Core.ApiClient;
 using DORVIREN.MINDAMobile.Core.Domain;
 using DORVIREN.MINDAMobile.Core.Services;
 using DORVIREN.MINDAMobile.Core.Utilities;
 using DORVIREN.MINDAMobile.Core.ViewModels;
 using DORVIREN.MINDASuite.Core.Infrastructure;
-using DORVIREN.MINDAMobile.Core.Tasks;
 
 namespace DORVIREN.MINDAMobile.Android.Fragments
 {

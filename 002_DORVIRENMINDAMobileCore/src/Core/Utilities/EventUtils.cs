@@ -10,7 +10,7 @@ namespace DORVIREN.MINDAMobile.Core.Utilities
     [PublicAPI]
     public static class EventUtils
     {
-        public static List<T> GetApplicableEvents<T>(IEnumerable<T> allEvents) where T : AnimalEvent
+        public static List<T> GetApplicableEvents<T>(this IEnumerable<T> allEvents) where T : AnimalEvent
         {
             return allEvents.GroupBy(x => x.AssociatedAnimals.FirstOrDefault()?.AnimalKey).Select(x => x.OrderBy(e => e.CreatedDate).Last()).ToList();
         }

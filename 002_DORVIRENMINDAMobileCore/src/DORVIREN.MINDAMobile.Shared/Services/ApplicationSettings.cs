@@ -290,12 +290,6 @@ namespace DORVIREN.MINDAMobile.Core.Services
             return type != null && _settingsService.GetBoolean(NotificationKey(type.Value, style), true);
         }
 
-        /// <summary>As above, for a home tile that may have no notification type (then off).</summary>
-        public bool GetNotificationSetting(HerdNotificationSettingType? type, HerdNotificationSettingStyle style)
-        {
-            return type.HasValue && GetNotificationSetting(type.Value, style);
-        }
-
         public void SetNotificationSetting(HerdNotificationSettingType type, HerdNotificationSettingStyle style, bool value)
         {
             _settingsService.SetBoolean(NotificationKey(type, style), value);
@@ -316,12 +310,6 @@ namespace DORVIREN.MINDAMobile.Core.Services
         public bool GetNotificationSettingForHerd(HerdNotificationSettingType? type, string animalGroupBPNumber)
         {
             return type != null && _settingsService.GetBoolean($"Notification_{type}_Herd_{animalGroupBPNumber}", true);
-        }
-
-        /// <summary>As above, for a home tile that may have no notification type (then off).</summary>
-        public bool GetNotificationSettingForHerd(HerdNotificationSettingType? type, string animalGroupBPNumber)
-        {
-            return type.HasValue && GetNotificationSettingForHerd(type.Value, animalGroupBPNumber);
         }
 
         public void SetNotificationSettingForHerd(HerdNotificationSettingType type, bool value, string animalGroupBPNumber, bool logging = true)

@@ -203,7 +203,7 @@ namespace DORVIREN.MINDAMobile.Core.ViewModels
 			{
 				TroubleshootingSupportService.Instance.RecordEvent(EventCategory.HerdAudit, $"{EventCategory.NaitMovement}", "finish");
 			}
-			else if (IsEventFromLookup && _session.AddEventStatus != AddEventFromLookupStatus.None)
+			else if (IsEventFromLookup && _session.AddEventStatus != AddEventStatus.None)
 			{
 				TroubleshootingSupportService.Instance.RecordEvent(EventCategory.Lookup, $"{EventCategory.NaitMovement}", "finish");
 			}

@@ -15,7 +15,6 @@ using DORVIREN.MINDAMobile.Core.Domain.Events;
 using DORVIREN.MINDAMobile.Core.ViewModels;
 using Newtonsoft.Json;
 using DORVIREN.MINDASuite.Core.Android;
-using Core.Utilities.Extension;
 
 namespace DORVIREN.MINDAMobile.Android
 {

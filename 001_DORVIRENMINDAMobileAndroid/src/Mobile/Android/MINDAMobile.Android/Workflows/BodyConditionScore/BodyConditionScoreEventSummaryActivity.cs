@@ -5,7 +5,6 @@ using Android.Content.PM;
 using Android.OS;
 using Android.Views;
 using Android.Widget;
-using Core.Utilities.Extension;
 using DORVIREN.MINDAMobile.Core;
 using DORVIREN.MINDAMobile.Core.Domain;
 using DORVIREN.MINDAMobile.Core.Utilities;
