@@ -24,10 +24,10 @@ namespace DORVIREN.MINDAMobile.Core.Domain
         [Description("Wearable Heat")]
         WearableHeat,
 
-        Message,
-
         [Description("Release Notes")]
-        ReleaseNotes
+        ReleaseNotes,
+
+        Message
     }
 
     public enum TemporaryTagColor
