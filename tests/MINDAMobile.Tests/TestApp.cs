@@ -81,7 +81,7 @@ namespace MINDAMobile.Tests
             typeof(RecentActivity), typeof(RecentActivityData),
         };
 
-        private sealed class Database : IDatabaseDefinition
+        internal sealed class Database : IDatabaseDefinition
         {
             public Database(string path) => DatabasePath = path;
 
@@ -90,7 +90,7 @@ namespace MINDAMobile.Tests
             public SQLiteConnection CreateDatabaseConnection() => new SQLiteConnection(DatabasePath);
         }
 
-        private sealed class Settings : ISettingsService
+        internal sealed class Settings : ISettingsService
         {
             private readonly Dictionary<string, object> _values = new Dictionary<string, object>();
 
@@ -118,7 +118,7 @@ namespace MINDAMobile.Tests
             public void SetTimeSpan(string settingName, TimeSpan value) => Set(settingName, value);
         }
 
-        private sealed class Online : IConnectivityComponent
+        internal sealed class Online : IConnectivityComponent
         {
             public ConnectionType ConnectionType => ConnectionType.Wifi;
 
@@ -129,7 +129,7 @@ namespace MINDAMobile.Tests
             }
         }
 
-        private sealed class Log : ILogService
+        internal sealed class Log : ILogService
         {
             public void Write(LogPriority level, string area, string format, params string[] args)
             {
@@ -144,7 +144,7 @@ namespace MINDAMobile.Tests
         /// Runs background work on the thread pool under a synchronization context that counts it, async
         /// continuations included, so a test can wait until all of it is done.
         /// </summary>
-        private sealed class BackgroundThreads : ThreadHelper
+        internal sealed class BackgroundThreads : ThreadHelper
         {
             private readonly Counter _counter = new Counter();
 
