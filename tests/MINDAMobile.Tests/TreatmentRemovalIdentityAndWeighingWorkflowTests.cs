@@ -124,6 +124,44 @@ namespace MINDAMobile.Tests
         }
 
         [Fact]
+        public void Cows_ticked_in_a_group_join_a_health_treatment_and_those_already_on_it_are_set_apart()
+        {
+            var group = new Group { Id = Guid.NewGuid(), Name = "Milkers", AnimalGroupBPNumber = Herd, Type = SetType.PickYourOwn };
+            _data.Groups.CreateGroupFromAnimalKeys(group, new List<int> { 101, 102, 103, 900 });
+            _app.Get<HealthHomeViewModel>().StartHealthEvent();
+            Choose(_app.Get<BatchFindAnAnimalViewModel>(), 101);
+            _app.Get<HealthBatchViewModel>().AddEventToBatch();
+            _session.CurrentGroupId = group.Id;
+
+            var select = _app.Get<HealthEventSelectGroupAnimalsViewModel>();
+            select.LoadAnimals();
+            Assert.Equal(("Milkers", "1 already added", 0), (select.GroupName, select.AnimalsAlreadyAddedDisplay, select.ErrorAnimalsCount));
+            select.ToggleFilteredAnimalsSelected(select.FilteredAnimalSections.OfType<SelectAllSectionModel>().Single());
+            Assert.Equal("3 selected", select.AnimalCountDisplay);
+            select.FilterText = "90";
+            select.Filter(false, false);
+            select.ToggleSelection(select.FilteredAnimalSections.Single().Items.Cast<SelectGroupAnimalModel>().Single());
+            select.AddSelectedAnimalsWithAllQuarters();
+
+            var batch = _session.CurrentEventBatch.GetEventsAsType<HealthEvent>();
+            Assert.Equal(new[] { 101, 102, 103 }, batch.Select(x => x.AssociatedAnimals.Single().AnimalKey).OrderBy(x => x));
+            Assert.All(batch.Where(x => x.AssociatedAnimals[0].AnimalKey != 101), x => Assert.True(x.Data.IsLFAffected && x.Data.IsRRAffected));
+
+            select.FilterText = "";
+            select.LoadAnimals();
+            var added = select.FilteredAnimalSections.First().Items.Cast<SelectGroupAnimalModel>().ToList();
+            Assert.Equal(new[] { 101, 102, 103 }, added.Select(x => x.AnimalKey));
+            select.RemoveAnimalFromEvent(added[0]);
+            Assert.Equal(2, _session.CurrentEventBatch.Events.Count);
+
+            _app.Get<DryOffHomeViewModel>().StartDryOffEvent();
+            var dryOff = _app.Get<DryOffEventSelectGroupAnimalsViewModel>();
+            dryOff.LoadAnimals();
+            Assert.Equal(1, dryOff.ErrorAnimalsCount);
+            Assert.DoesNotContain(900, dryOff.FilteredAnimalSections.SelectMany(x => x.Items).Cast<SelectGroupAnimalModel>().Where(x => x.Selectable).Select(x => x.AnimalKey));
+        }
+
+        [Fact]
         public void A_first_dose_before_the_treatment_date_is_moved_to_it_before_the_treatment_is_saved()
         {
             _app.Get<HealthHomeViewModel>().StartHealthEvent();
