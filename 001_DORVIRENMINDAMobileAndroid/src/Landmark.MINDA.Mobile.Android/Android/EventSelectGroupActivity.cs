@@ -278,8 +278,8 @@ namespace DORVIREN.MINDAMobile.Android
                     _groupsAdapter = new GroupsListAdapter(
                         this,
                         sections,
-                        onClickAction: Groups_ItemClicked,
-                        emptyListMessageGetter: () => ViewModel.EmptySectionMessage);
+                        onItemClicked: Groups_ItemClicked,
+                        getEmptySectionMessage: () => ViewModel.EmptySectionMessage);
 
                     GroupsList.SetAdapter(_groupsAdapter);
                 }

@@ -7,6 +7,7 @@ using Android.Views;
 using Android.Views.InputMethods;
 using Android.Widget;
 using DORVIREN.MINDAMobile.Android.Activities.AddEvent;
+using DORVIREN.MINDAMobile.Android.Activities.HerdAudit;
 using DORVIREN.MINDAMobile.Core.ViewModels;
 using System;
 using DORVIREN.MINDASuite.Core.Android;

@@ -6,6 +6,7 @@ using global::Android.OS;
 using global::Android.Views;
 using global::Android.Views.InputMethods;
 using global::Android.Widget;
+using Activities.HerdAudit;
 using Core;
 using Core.Domain;
 using Core.Services;

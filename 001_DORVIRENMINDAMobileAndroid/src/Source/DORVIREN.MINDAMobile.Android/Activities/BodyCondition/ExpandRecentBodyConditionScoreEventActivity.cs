@@ -39,7 +39,7 @@ namespace DORVIREN.MINDAMobile.Android
         {
             if (FeatureManager.IsOtherFeatureEnabled(OtherFeature.BodyConditionScoreBreakdown))
             {
-                ShowBreakdownDetails();
+                ShowBreakdownDetails(null);
             }
         }
     }
