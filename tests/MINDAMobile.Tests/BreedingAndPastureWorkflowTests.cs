@@ -33,7 +33,7 @@ public class BreedingAndPastureWorkflowTests : IDisposable
 
     public BreedingAndPastureWorkflowTests()
     {
-        var database = new TestDatabase(Path.Combine(_folder, "minda.db"));
+        var database = new TestApp.Database(Path.Combine(_folder, "minda.db"));
         using (var connection = database.CreateDatabaseConnection())
         {
             CreateTables(connection);
@@ -48,8 +48,8 @@ public class BreedingAndPastureWorkflowTests : IDisposable
 
         IoC.SetContainer(_container);
         _container.Register<IDatabaseDefinition>(database);
-        _container.Register<ISettingsService>(new MemorySettings());
-        _container.Register<ILogService>(new NoLog());
+        _container.Register<ISettingsService>(new TestApp.Settings());
+        _container.Register<ILogService>(new TestApp.Log());
         // The phone registers its analytics providers; these tests record with none.
         _container.Register<IEnumerable<IAnalyticsProvider>>(Array.Empty<IAnalyticsProvider>());
         _container.Register<ApplicationSettings>().AsSingleton();
@@ -326,50 +326,4 @@ public class BreedingAndPastureWorkflowTests : IDisposable
         connection.CreateTable<HoldingPenEvent>();
     }
 
-    /// <summary>The app's database on a file of the test's own, opened as the phone opens it.</summary>
-    private sealed class TestDatabase : IDatabaseDefinition
-    {
-        public TestDatabase(string path)
-        {
-            DatabasePath = path;
-        }
-
-        public string DatabasePath { get; }
-
-        public SQLiteConnection CreateDatabaseConnection()
-        {
-            return new SQLiteConnection(new SQLiteConnectionString(DatabasePath, SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.Create, false, null, null, null, null, "yyyy'-'MM'-'dd'T'HH':'mm':'ss'.'fffffffzz"));
-        }
-    }
-
-    /// <summary>The device log; these tests do not read it.</summary>
-    private sealed class NoLog : ILogService
-    {
-        public void Write(LogPriority level, string area, string format, params string[] args)
-        {
-        }
-
-        public void Write(LogPriority level, string area, string str)
-        {
-        }
-    }
-
-    /// <summary>The device's settings store, in memory.</summary>
-    private sealed class MemorySettings : ISettingsService
-    {
-        private readonly Dictionary<string, object> _values = new();
-
-        private T Get<T>(string name, T defaultValue) => _values.TryGetValue(name, out var value) ? (T)value : defaultValue;
-
-        public bool GetBoolean(string settingName, bool defaultValue) => Get(settingName, defaultValue);
-        public void SetBoolean(string settingName, bool value) => _values[settingName] = value;
-        public string GetString(string settingName, string defaultValue) => Get(settingName, defaultValue);
-        public void SetString(string settingName, string value) => _values[settingName] = value;
-        public int GetInt(string settingName, int defaultValue) => Get(settingName, defaultValue);
-        public void SetInt(string settingName, int value) => _values[settingName] = value;
-        public DateTime GetDateTime(string settingName, DateTime defaultValue) => Get(settingName, defaultValue);
-        public void SetDateTime(string settingName, DateTime value) => _values[settingName] = value;
-        public TimeSpan GetTimeSpan(string settingName, TimeSpan defaultValue) => Get(settingName, defaultValue);
-        public void SetTimeSpan(string settingName, TimeSpan value) => _values[settingName] = value;
-    }
 }

@@ -87,7 +87,8 @@ namespace MINDAMobile.Tests
 
             public string DatabasePath { get; }
 
-            public SQLiteConnection CreateDatabaseConnection() => new SQLiteConnection(DatabasePath);
+            // Opened as the phone opens it (AndroidDatabaseDefinition).
+            public SQLiteConnection CreateDatabaseConnection() => new SQLiteConnection(new SQLiteConnectionString(DatabasePath, SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.Create, false, null, null, null, null, "yyyy'-'MM'-'dd'T'HH':'mm':'ss'.'fffffffzz"));
         }
 
         internal sealed class Settings : ISettingsService
