@@ -2,15 +2,14 @@ using System;
 using Android.App;
 using Android.Content;
 using Android.Content.PM;
-using Android.Views;
 using Android.Widget;
 using DORVIREN.MINDAMobile.Core.ViewModels;
 
-namespace DORVIREN.MINDAMobile.Android
+namespace DORVIREN.MINDAMobile.Android.Activities.HerdAudit
 {
     /// <summary>
-    /// What a herd audit is, before the user names one; "do not show again" is kept in the session (the audit's
-    /// summary saves it for the device once an audit is finished).
+    /// Shown before a new herd audit until the user asks not to see it again: what a herd audit is and that its group
+    /// is fixed once an animal is recorded. Next goes on to the audit's name.
     /// </summary>
     [Activity(Label = "Introduction", ConfigurationChanges = ConfigChanges.Orientation, ScreenOrientation = ScreenOrientation.Portrait)]
     public class HerdAuditIntroductionActivity : WorkflowStepBaseActivity
@@ -18,9 +17,10 @@ namespace DORVIREN.MINDAMobile.Android
         public HerdAuditIntroductionViewModel ViewModel { get; set; }
 
         protected override string ScreenTitle => ViewModel.ScreenTitle;
+
         protected override bool ShowAnimalHeader => false;
 
-        private CheckBox DoNotShowCheckbox => FindViewById<CheckBox>(Resource.Id.chkHerdAuditIntroduction);
+        private CheckBox DoNotShowCheckBox => FindViewById<CheckBox>(Resource.Id.herdAuditDoNotShowCheckBox);
 
         public HerdAuditIntroductionActivity() : base(Resource.Layout.HerdAuditIntroductionScreen)
         {
@@ -31,14 +31,9 @@ namespace DORVIREN.MINDAMobile.Android
             ForceHideDiscard = true;
             base.Initialise();
 
-            Done.Visibility = ViewStates.Gone;
+            FindViewById<TextView>(Resource.Id.herdAuditIntroductionMessage).Text = ViewModel.IntroductionMessage;
+            FindViewById<TextView>(Resource.Id.herdAuditDoNotShowMessage).Text = ViewModel.DoNotShowMessage;
             Next.Click += NextButton_Click;
-
-            FindViewById<TextView>(Resource.Id.lblHerdAuditIntroduction).Text = ViewModel.IntroductionMessage;
-            FindViewById<TextView>(Resource.Id.donotshowmessage).Text = ViewModel.DoNotShowMessage;
-
-            FindViewById(Resource.Id.layoutHerdAuditIntroduction).Click += (sender, e) => DoNotShowCheckbox.Toggle();
-            DoNotShowCheckbox.CheckedChange += (sender, e) => ViewModel.SaveShowIntroductionScreenToSession(!e.IsChecked);
         }
 
         private void NextButton_Click(object sender, EventArgs e)
@@ -49,6 +44,7 @@ namespace DORVIREN.MINDAMobile.Android
             }
 
             DisableInteraction();
+            ViewModel.SaveShowIntroductionScreenToSession(!DoNotShowCheckBox.Checked);
             StartActivity(new Intent(this, typeof(HerdAuditNameActivity)));
         }
     }

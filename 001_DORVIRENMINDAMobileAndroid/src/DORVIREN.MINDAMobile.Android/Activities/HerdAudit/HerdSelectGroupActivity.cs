@@ -1,12 +1,16 @@
 using Android.App;
+using Android.Content;
 using Android.Content.PM;
 using DORVIREN.MINDAMobile.Core.ViewModels;
 using DORVIREN.MINDASuite.Core.Android;
 using DORVIREN.MINDASuite.Core.Infrastructure;
 
-namespace DORVIREN.MINDAMobile.Android
+namespace DORVIREN.MINDAMobile.Android.Activities.HerdAudit
 {
-    /// <summary>The group a new herd audit checks; once chosen the audit's animals are scanned against it.</summary>
+    /// <summary>
+    /// The group a herd audit checks: picking one with animals makes it the audit's group and goes on to the audit's
+    /// animals; a group with none says so.
+    /// </summary>
     [Activity(Label = "Select group", ScreenOrientation = ScreenOrientation.Portrait, ConfigurationChanges = ConfigChanges.Orientation)]
     public class HerdSelectGroupActivity : EventSelectGroupActivity
     {
@@ -32,7 +36,7 @@ namespace DORVIREN.MINDAMobile.Android
             }
 
             ViewModel.SelectGroup(selectedGroup);
-            StartActivity(typeof(HerdAuditAnimalsActivity));
+            StartActivity(new Intent(this, typeof(HerdAuditAnimalsActivity)));
         }
     }
 }
