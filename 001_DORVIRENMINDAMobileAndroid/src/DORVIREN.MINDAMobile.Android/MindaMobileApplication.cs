@@ -11,6 +11,7 @@ using DORVIREN.MINDAMobile.Core.Services;
 using LogService = DORVIREN.MINDASuite.Core.Android.Services.LogService;
 using DORVIREN.MINDASuite.Core.Infrastructure;
 using DORVIREN.MINDASuite.Core.Services;
+using DORVIREN.MINDASuite.Core.Utilities;
 using TinyIoC;
 
 namespace DORVIREN.MINDAMobile.Android
@@ -22,6 +23,10 @@ namespace DORVIREN.MINDAMobile.Android
     [Application(Label = "MINDA")]
     public class MindaMobileApplication : Application
     {
+        /// <summary>The app as a client of the MINDA sign-in server.</summary>
+        private const string OAuthClientId = "minda-mobile";
+        private const string OAuthClientSecret = "minda-mobile-secret";
+
         public MindaMobileApplication(IntPtr handle, JniHandleOwnership transfer) : base(handle, transfer)
         {
         }
@@ -58,6 +63,8 @@ namespace DORVIREN.MINDAMobile.Android
 
             TinyIoCContainer.Current.Register<ILogService, LogService>().AsSingleton();
             new AndroidBootstrapper().Run();
+            // The shared bootstrapper names the OAuth client by type only; the app's credentials make it.
+            TinyIoCContainer.Current.Register(new OAuth2Client(OAuthClientId, OAuthClientSecret));
 
             DownloadService = IoC.Get<DownloadService>();
             UploadService = IoC.Get<UploadService>();

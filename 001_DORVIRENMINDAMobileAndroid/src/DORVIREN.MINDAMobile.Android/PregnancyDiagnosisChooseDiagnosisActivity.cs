@@ -214,7 +214,7 @@ namespace DORVIREN.MINDAMobile.Android
                 troubleshootingSupportService.RecordEvent(
                     EventCategory.Fertility,
                     "Tapped diagnosis with age entered", 
-                    additionalFields: new Dictionary<string, string>
+                    extraData: new Dictionary<string, string>
                     {
                         { "Herd", Session.CurrentHerd.AnimalGroupBPNumber },
                         { "Animal", ViewModel.Event.AssociatedAnimals.First().AnimalDisplayID },

@@ -113,7 +113,7 @@ namespace DORVIREN.MINDAMobile.Android
 
             if (ViewModel.ChecklistCompleted)
             {
-                ViewModel.MarkCompleted(isCompleted: false);
+                ViewModel.MarkCompleted(completed: false);
             }
             else
             {

@@ -2,7 +2,7 @@ using DORVIREN.MINDAMobile.Core.Domain;
 
 namespace DORVIREN.MINDAMobile.Android.Utils
 {
-    /// <summary>The icons shown beside groups and checklists, by the kind of set they are.</summary>
+    /// <summary>The icons shown beside groups (by the kind of set they are) and checklists (by their type).</summary>
     public static class IconHelper
     {
         public static int GetImageResource(SetType type)
@@ -21,6 +21,19 @@ namespace DORVIREN.MINDAMobile.Android.Utils
                     return Resource.Drawable.set_split_master;
                 default:
                     return Resource.Drawable.set_permanent;
+            }
+        }
+
+        public static int GetImageResource(ChecklistType type)
+        {
+            switch (type)
+            {
+                case ChecklistType.Job:
+                    return Resource.Drawable.checklist_job;
+                case ChecklistType.ClearForSale:
+                    return Resource.Drawable.checklist_clear_for_sale;
+                default:
+                    return Resource.Drawable.checklist_animal;
             }
         }
     }

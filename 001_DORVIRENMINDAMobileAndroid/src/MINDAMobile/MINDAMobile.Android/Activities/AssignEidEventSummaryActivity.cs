@@ -13,14 +13,11 @@ namespace DORVIREN.MINDAMobile.Android
 	using DORVIREN.MINDAMobile.Android.Adapters;
 	using DORVIREN.MINDAMobile.Core.Domain;
 	using DORVIREN.MINDAMobile.Core.Domain.Events;
-	using DORVIREN.MINDAMobile.Core.Logic;
 	using DORVIREN.MINDAMobile.Core.ViewModels;
 	using DORVIREN.MINDASuite.Core.Android;
 	using Newtonsoft.Json;
 	using AlertDialog = global::Android.App.AlertDialog;
 	using Debug = System.Diagnostics.Debug;
-	using ILogger = DORVIREN.MINDASuite.Core.Logging.ILogger;
-	using TextStyle = DORVIREN.MINDAMobile.Core.Utilities.TextStyle;
 
 	[Activity(Label = "Summary", ScreenOrientation = ScreenOrientation.Portrait, ConfigurationChanges = ConfigChanges.Orientation)]
 	public class AssignEidEventSummaryActivity : WorkflowStepBaseActivity, IEventSummaryActivity

@@ -10,11 +10,9 @@ namespace DORVIREN.MINDAMobile.Android
 	using global::Android.Content.PM;
 	using global::Android.Views;
 	using global::Android.Widget;
-	using DORVIREN.MINDAMobile.Android.CustomDialogs;
 	using DORVIREN.MINDAMobile.Android.Services;
 	using DORVIREN.MINDAMobile.Core;
 	using DORVIREN.MINDAMobile.Core.Events;
-	using DORVIREN.MINDAMobile.Core.Security;
 	using DORVIREN.MINDAMobile.Core.Services;
 	using DORVIREN.MINDAMobile.Core.ViewModels;
 
