@@ -12,6 +12,7 @@ using Android.Views;
 using Android.Views.InputMethods;
 using Android.Widget;
 using DORVIREN.MINDAMobile.Core;
+using DORVIREN.MINDAMobile.Core.Domain;
 using DORVIREN.MINDAMobile.Core.Domain.Model;
 using DORVIREN.MINDAMobile.Core.ViewModels;
 using Exception = Java.Lang.Exception;

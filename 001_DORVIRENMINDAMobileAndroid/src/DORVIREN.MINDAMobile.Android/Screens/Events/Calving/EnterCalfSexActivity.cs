@@ -11,7 +11,7 @@ using DORVIREN.MINDASuite.Core.Utilities;
 namespace DORVIREN.MINDAMobile.Android
 {
 	[Activity(Label = "Calf sex", ConfigurationChanges = ConfigChanges.Orientation | ConfigChanges.ScreenSize, ScreenOrientation = ScreenOrientation.Portrait)]
-	[NavigationScreen(Core.Utilities.EventScreen.EnterCalfSex)]
+	[NavigationScreen(Core.Utilities.EventScreen.CalvingCalfSex)]
 	public class EnterCalfSexActivity : CalvingWorkflowStepBaseActivity<CalfSexViewModel>
 	{
 		protected override string ScreenTitle

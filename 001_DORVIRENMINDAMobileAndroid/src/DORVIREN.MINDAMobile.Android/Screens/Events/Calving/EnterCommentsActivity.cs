@@ -9,14 +9,14 @@ using Android.Widget;
 using DORVIREN.MINDAMobile.Android.Adapters;
 using DORVIREN.MINDAMobile.Core.Domain;
 using DORVIREN.MINDAMobile.Core.Domain.Model;
+using DORVIREN.MINDAMobile.Core.Utilities;
 using DORVIREN.MINDAMobile.Core.ViewModels;
-using DORVIREN.MINDAMobile.Shared.Resources;
 using DORVIREN.MINDASuite.Core.Utilities;
 
 namespace DORVIREN.MINDAMobile.Android
 {
 	[Activity(Label = "Comments", ConfigurationChanges = ConfigChanges.Orientation | ConfigChanges.ScreenSize, ScreenOrientation = ScreenOrientation.Portrait)]
-	[NavigationScreen(Core.Utilities.EventScreen.EnterComments)]
+	[NavigationScreen(Core.Utilities.EventScreen.CalvingComments)]
 	public class EnterCommentsActivity : CalvingWorkflowStepBaseActivity<CommentsViewModel>
 	{
 		private List<BirthingCode> _selectedItems;
@@ -43,7 +43,7 @@ namespace DORVIREN.MINDAMobile.Android
 			{
 				// Set button text to done
 				var nextButton = FindViewById<Button>(Resource.Id.NextButton);
-				nextButton.Text = Resources.CommonText.DoneButtonLabel;
+				nextButton.Text = CommonText.DoneButtonLabel;
 			}
 
 			var commentsList = EnumUtil.ToList<BirthingCode>();

@@ -11,7 +11,7 @@ using DORVIREN.MINDAMobile.Core.ViewModels;
 namespace DORVIREN.MINDAMobile.Android
 {
 	[Activity(Label = "Animal", ConfigurationChanges = ConfigChanges.Orientation | ConfigChanges.ScreenSize, ScreenOrientation = ScreenOrientation.Portrait, WindowSoftInputMode = SoftInput.AdjustResize)]
-	[NavigationScreen(Core.Utilities.EventScreen.EnterCowNumber)]
+	[NavigationScreen(Core.Utilities.EventScreen.CalvingAnimal)]
 	public class EnterCowNumberActivity : ChooseSingleAnimalActivity
 	{
 		public override string LookupTrackingLabel =>

@@ -12,7 +12,7 @@ using DORVIREN.MINDAMobile.Core.ViewModels;
 namespace DORVIREN.MINDAMobile.Android
 {
 	[Activity(Label = "Notes", ConfigurationChanges = ConfigChanges.Orientation | ConfigChanges.ScreenSize, ScreenOrientation = ScreenOrientation.Portrait)]
-	[NavigationScreen(Core.Utilities.EventScreen.EnterNotes)]
+	[NavigationScreen(Core.Utilities.EventScreen.CalvingNotes)]
 	public class EnterNotesActivity : CalvingWorkflowStepBaseActivity<NotesViewModel>
 	{
 		protected override string ScreenTitle
@@ -37,7 +37,7 @@ namespace DORVIREN.MINDAMobile.Android
 			{
 				// Set button text to done
 				var nextButton = FindViewById<Button>(Resource.Id.NextButton);
-				nextButton.Text = Resources.CommonText.DoneButtonLabel;
+				nextButton.Text = CommonText.DoneButtonLabel;
 			}
 
 			var notesTextArea = FindViewById<EditText>(Resource.Id.Notes);

@@ -15,7 +15,7 @@ using Color = Android.Graphics.Color;
 namespace DORVIREN.MINDAMobile.Android
 {
 	[Activity(Label = "Temporary ID", ConfigurationChanges = ConfigChanges.Orientation | ConfigChanges.ScreenSize, ScreenOrientation = ScreenOrientation.Portrait)]
-	[NavigationScreen(Core.Utilities.EventScreen.EnterTemporaryTagNumber)]
+	[NavigationScreen(Core.Utilities.EventScreen.CalvingTempTagId)]
 	public class EnterTemporaryTagActivity : CalvingWorkflowStepBaseActivity<TempTagIdViewModel>
 	{
 		protected override string ScreenTitle
@@ -40,7 +40,7 @@ namespace DORVIREN.MINDAMobile.Android
 			{
 				// Set button text to done
 				var nextButton = FindViewById<Button>(Resource.Id.NextButton);
-				nextButton.Text = Resources.CommonText.DoneButtonLabel;
+				nextButton.Text = CommonText.DoneButtonLabel;
 			}
 
 			var tempTagEditText = FindViewById<EditText>(Resource.Id.TemporaryIdText);

@@ -11,7 +11,7 @@ using DORVIREN.MINDASuite.Core.Utilities;
 namespace DORVIREN.MINDAMobile.Android
 {
 	[Activity(Label = "Tag colour", ConfigurationChanges = ConfigChanges.Orientation | ConfigChanges.ScreenSize, ScreenOrientation = ScreenOrientation.Portrait)]
-	[NavigationScreen(Core.Utilities.EventScreen.EnterTemporaryTagColour)]
+	[NavigationScreen(Core.Utilities.EventScreen.CalvingTempTagColour)]
 	public class EnterTemporaryTagColourActivity : CalvingWorkflowStepBaseActivity<TempTagColourViewModel>
 	{
 		protected override string ScreenTitle

@@ -11,7 +11,7 @@ using DORVIREN.MINDASuite.Core.Android;
 namespace DORVIREN.MINDAMobile.Android
 {
 	[Activity(Label = "Resolve temp tag", ConfigurationChanges = ConfigChanges.Orientation | ConfigChanges.ScreenSize, ScreenOrientation = ScreenOrientation.Portrait)]
-	[NavigationScreen(Core.Utilities.EventScreen.ResolveTemporaryTagList)]
+	[NavigationScreen(Core.Utilities.EventScreen.CalvingResolveTempTag)]
 	public class ResolveTempTagActivity : WorkflowStepBaseActivity
 	{
 		protected override bool ShowAnimalHeader =>

@@ -16,7 +16,7 @@ using Exception = System.Exception;
 namespace DORVIREN.MINDAMobile.Android
 {
     [Activity(Label = "Assistance", ScreenOrientation = ScreenOrientation.Portrait, ConfigurationChanges = global::Android.Content.PM.ConfigChanges.Orientation | global::Android.Content.PM.ConfigChanges.KeyboardHidden | global::Android.Content.PM.ConfigChanges.ScreenSize)]
-    [NavigationScreen(EventScreen.EnterAssistance)]
+    [NavigationScreen(EventScreen.CalvingAssistance)]
     public class EnterAssistanceActivity : CalvingWorkflowStepBaseActivity<AssistanceViewModel>
     {
         protected override string ScreenTitle

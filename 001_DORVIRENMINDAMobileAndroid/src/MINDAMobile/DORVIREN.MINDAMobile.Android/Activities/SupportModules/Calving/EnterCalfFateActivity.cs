@@ -25,7 +25,7 @@ using Dialog = Android.App.Dialog;
 namespace DORVIREN.MINDAMobile.Android
 {
     [Activity(Label = "Calf fate", ScreenOrientation = ScreenOrientation.Portrait, ConfigurationChanges = global::Android.Content.PM.ConfigChanges.Orientation | global::Android.Content.PM.ConfigChanges.KeyboardHidden | global::Android.Content.PM.ConfigChanges.ScreenSize)]
-    [NavigationScreen(EventScreen.EnterCalfFate)]
+    [NavigationScreen(EventScreen.CalvingCalfFate)]
     public class EnterCalfFateActivity : CalvingWorkflowStepBaseActivity<CalfFateViewModel>
     {
         protected override string ScreenTitle

@@ -21,7 +21,7 @@ using Trace = System.Diagnostics.Trace;
 namespace DORVIREN.MINDAMobile.Android
 {
     [Activity(Label = "Calf ID", ScreenOrientation = ScreenOrientation.Portrait, ConfigurationChanges = global::Android.Content.PM.ConfigChanges.Orientation | global::Android.Content.PM.ConfigChanges.KeyboardHidden | global::Android.Content.PM.ConfigChanges.ScreenSize)]
-    [NavigationScreen(EventScreen.EnterCalfID)]
+    [NavigationScreen(EventScreen.CalvingCalfBirthId)]
     public class EnterCalfIDActivity : CalvingWorkflowStepBaseActivity<CalfIdViewModel>
     {
         private EditText BirthIdPrefix => FindViewById<EditText>(Resource.Id.prefixtext);
