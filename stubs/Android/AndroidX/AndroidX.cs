@@ -19,6 +19,17 @@ namespace AndroidX.SlidingPaneLayout.Widget
         {
         }
 
+        /// <summary>Whether the side pane is slid open.</summary>
+        public bool IsOpen { get; private set; }
+
+        public bool OpenPane() => IsOpen = true;
+
+        public bool ClosePane()
+        {
+            IsOpen = false;
+            return true;
+        }
+
         public virtual bool OnInterceptTouchEvent(MotionEvent ev) => false;
     }
 }

@@ -9,6 +9,8 @@ namespace Android.Content
 {
     public abstract class Context : Java.Lang.Object
     {
+        public const string AlarmService = "alarm";
+        public const string ConnectivityService = "connectivity";
         public const string InputMethodService = "input_method";
         public const string NotificationService = "notification";
         public const string PowerService = "power";
@@ -37,6 +39,17 @@ namespace Android.Content
 
         public object GetSystemService(string name) => SystemServices.Get(name);
 
+        /// <summary>The preferences file of this name (kept in the app's data folder).</summary>
+        public ISharedPreferences GetSharedPreferences(string name, FileCreationMode mode) => SharedPreferences.Get(name);
+
+        /// <summary>The app's folder on external storage (a folder under the app's data folder).</summary>
+        public Java.IO.File GetExternalFilesDir(string type)
+        {
+            var folder = Path.Combine(Android.Host.AppData.Folder, "external", type ?? "");
+            Directory.CreateDirectory(folder);
+            return new Java.IO.File(folder);
+        }
+
         public virtual void StartActivity(Intent intent) => Android.Host.ActivityStack.Start(intent, null, -1);
 
         public void StartActivity(Type activityType) => StartActivity(new Intent(this, activityType));
@@ -56,6 +69,7 @@ namespace Android.Content
     [Flags]
     public enum ActivityFlags
     {
+        GrantReadUriPermission = 0x00000001,
         ClearTop = 0x04000000,
         NewTask = 0x10000000,
         SingleTop = 0x20000000,
@@ -65,7 +79,15 @@ namespace Android.Content
     public class Intent : Java.Lang.Object
     {
         public const string ActionView = "android.intent.action.VIEW";
+        public const string ActionSend = "android.intent.action.SEND";
+        public const string ActionSendMultiple = "android.intent.action.SEND_MULTIPLE";
+        public const string CategoryDefault = "android.intent.category.DEFAULT";
         public const string CategoryLauncher = "android.intent.category.LAUNCHER";
+        public const string ExtraEmail = "android.intent.extra.EMAIL";
+        public const string ExtraHtmlText = "android.intent.extra.HTML_TEXT";
+        public const string ExtraStream = "android.intent.extra.STREAM";
+        public const string ExtraSubject = "android.intent.extra.SUBJECT";
+        public const string ExtraText = "android.intent.extra.TEXT";
 
         public Intent()
         {
@@ -92,6 +114,9 @@ namespace Android.Content
 
         public string Action { get; set; }
 
+        /// <summary>The MIME type of the intent's data (SetType).</summary>
+        public string Type { get; set; }
+
         public Android.Net.Uri Data { get; set; }
 
         public ActivityFlags Flags { get; set; }
@@ -109,6 +134,12 @@ namespace Android.Content
         public Intent SetData(Android.Net.Uri data)
         {
             Data = data;
+            return this;
+        }
+
+        public Intent SetType(string type)
+        {
+            Type = type;
             return this;
         }
 
@@ -142,6 +173,12 @@ namespace Android.Content
 
         public Intent PutExtra(string name, int value) => Put(name, value);
 
+        public Intent PutExtra(string name, string[] value) => Put(name, value);
+
+        public Intent PutExtra(string name, IParcelable value) => Put(name, value);
+
+        public Intent PutParcelableArrayListExtra(string name, IList<IParcelable> value) => Put(name, value);
+
         public void RemoveExtra(string name) => Extras?.Remove(name);
 
         public string GetStringExtra(string name) => Extras?.GetString(name);
@@ -167,6 +204,30 @@ namespace Android.Content
         private Bundle EnsureExtras() => Extras ??= new Bundle();
 
         public override string ToString() => $"Intent {{ act={Action} cmp={Component?.Name} dat={Data} }}";
+    }
+
+    public enum FileCreationMode
+    {
+        Private = 0
+    }
+
+    public interface ISharedPreferences
+    {
+        bool Contains(string key);
+        bool GetBoolean(string key, bool defValue);
+        int GetInt(string key, int defValue);
+        long GetLong(string key, long defValue);
+        string GetString(string key, string defValue);
+        ISharedPreferencesEditor Edit();
+    }
+
+    public interface ISharedPreferencesEditor
+    {
+        ISharedPreferencesEditor PutBoolean(string key, bool value);
+        ISharedPreferencesEditor PutInt(string key, int value);
+        ISharedPreferencesEditor PutLong(string key, long value);
+        ISharedPreferencesEditor PutString(string key, string value);
+        void Apply();
     }
 
     public abstract class BroadcastReceiver : Java.Lang.Object
@@ -213,7 +274,8 @@ namespace Android.Content
                         Context.InputMethodService => new Android.Views.InputMethods.InputMethodManager(),
                         Context.NotificationService => new NotificationManager(),
                         Context.PowerService => new PowerManager(),
-                        "connectivity" => new Android.Net.ConnectivityManager(),
+                        Context.ConnectivityService => new Android.Net.ConnectivityManager(),
+                        Context.AlarmService => new AlarmManager(),
                         _ => null
                     };
                     _services[name] = service;

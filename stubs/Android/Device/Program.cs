@@ -10,7 +10,7 @@ namespace DeviceHost
     {
         private const string Usage = "usage: Device [APP.dll] [--api URL] [--data DIR]\n"
             + "  APP.dll     the app assembly (default: MINDAMobile.Android.dll beside the host)\n"
-            + "  --api URL   base URL of the MINDA API and sign-in server (sets MINDA_API_URL and MINDA_STS_URL)\n"
+            + "  --api URL   base URL of the MINDA API and sign-in server (sets MINDA_API_URL, MINDA_STS_URL and MINDA_WEB_URL)\n"
             + "  --data DIR  the app's data folder (ANDROID_APP_DATA; default: a new temp folder)";
 
         public static int Main(string[] args)
@@ -121,6 +121,7 @@ namespace DeviceHost
             {
                 System.Environment.SetEnvironmentVariable("MINDA_API_URL", api);
                 System.Environment.SetEnvironmentVariable("MINDA_STS_URL", api);
+                System.Environment.SetEnvironmentVariable("MINDA_WEB_URL", api);
             }
             data ??= System.Environment.GetEnvironmentVariable("ANDROID_APP_DATA");
             data = Path.GetFullPath(data ?? Directory.CreateTempSubdirectory("android-device-").FullName);

@@ -69,6 +69,11 @@ namespace Android.Graphics.Drawables
 
         public virtual bool IsStateful => false;
 
+        /// <summary>Opacity, 0 (clear) to 255 (opaque).</summary>
+        public int Alpha { get; private set; } = 255;
+
+        public void SetAlpha(int alpha) => Alpha = alpha;
+
         public void SetBounds(int left, int top, int right, int bottom)
         {
         }

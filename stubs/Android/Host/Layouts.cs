@@ -142,6 +142,11 @@ namespace Android.Host
             {
                 view.Enabled = false;
             }
+            var background = element.Attribute(AndroidNs + "background")?.Value;
+            if (background != null)
+            {
+                SetBackground(view, background);
+            }
             var tag = element.Attribute(AndroidNs + "tag")?.Value;
             if (tag != null)
             {
@@ -163,6 +168,21 @@ namespace Android.Host
             if (view is CompoundButton button && element.Attribute(AndroidNs + "checked")?.Value == "true")
             {
                 button.Checked = true;
+            }
+        }
+
+        /// <summary>android:background: a drawable ("@drawable/NAME") or a colour ("@color/NAME", "#RRGGBB").</summary>
+        private static void SetBackground(View view, string value)
+        {
+            if (value.StartsWith("@drawable/"))
+            {
+                view.Background = new Android.Graphics.Drawables.Drawable { Name = Reference(value) };
+                return;
+            }
+            var color = value.StartsWith("@color/") ? Value("color", Reference(value)) : value;
+            if (color != null && color.StartsWith("#"))
+            {
+                view.SetBackgroundColor(Android.Graphics.Color.ParseColor(color));
             }
         }
 

@@ -137,6 +137,16 @@ namespace Java.Util.Concurrent
 
 namespace Java.IO
 {
+    public class File : Java.Lang.Object
+    {
+        public File(string pathname)
+        {
+            AbsolutePath = Path.GetFullPath(pathname);
+        }
+
+        public string AbsolutePath { get; }
+    }
+
     public class IOException : Java.Lang.Exception
     {
         public IOException(string message) : base(message)

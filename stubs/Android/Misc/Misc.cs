@@ -1,5 +1,5 @@
 // Stand-in of the Android host: small framework classes (Android.Resource ids, Manifest
-// permissions, Provider.Settings actions, Uri, connectivity that always reports online).
+// permissions, Provider.Settings actions, Uri, connectivity that always reports online, FileProvider).
 namespace Android
 {
     public static class Resource
@@ -31,6 +31,7 @@ namespace Android.Provider
 {
     public static class Settings
     {
+        public const string ActionBluetoothSettings = "android.settings.BLUETOOTH_SETTINGS";
         public const string ActionApplicationSettings = "android.settings.APPLICATION_SETTINGS";
         public const string ActionApplicationDetailsSettings = "android.settings.APPLICATION_DETAILS_SETTINGS";
         public const string ExtraAppPackage = "android.provider.extra.APP_PACKAGE";
@@ -39,7 +40,7 @@ namespace Android.Provider
 
 namespace Android.Net
 {
-    public sealed class Uri : Java.Lang.Object
+    public sealed class Uri : Java.Lang.Object, Android.OS.IParcelable
     {
         private readonly string _value;
 
@@ -59,6 +60,32 @@ namespace Android.Net
     public class ConnectivityManager : Java.Lang.Object
     {
         public NetworkInfo ActiveNetworkInfo { get; } = new NetworkInfo();
+
+        /// <summary>The default network (Wi-Fi) is there from the start: the callback hears it is available.</summary>
+        public void RegisterDefaultNetworkCallback(NetworkCallback networkCallback)
+        {
+            Android.Host.UiThread.Post(() => networkCallback.OnAvailable(Network.Default));
+        }
+
+        public class NetworkCallback : Java.Lang.Object
+        {
+            public virtual void OnAvailable(Network network)
+            {
+            }
+
+            public virtual void OnLost(Network network)
+            {
+            }
+        }
+    }
+
+    public sealed class Network : Java.Lang.Object
+    {
+        internal static readonly Network Default = new Network();
+
+        private Network()
+        {
+        }
     }
 
     public class NetworkInfo : Java.Lang.Object
@@ -73,5 +100,17 @@ namespace Android.Transitions
 {
     public class Transition : Java.Lang.Object
     {
+    }
+}
+
+namespace AndroidX.Core.Content
+{
+    /// <summary>Shares a file as a content:// URI of the app's file provider.</summary>
+    public static class FileProvider
+    {
+        public static Android.Net.Uri GetUriForFile(Android.Content.Context context, string authority, Java.IO.File file)
+        {
+            return Android.Net.Uri.Parse("content://" + authority + "/" + System.Uri.EscapeDataString(file.AbsolutePath.TrimStart('/')).Replace("%2F", "/"));
+        }
     }
 }

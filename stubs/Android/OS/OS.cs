@@ -64,6 +64,11 @@ namespace Android.OS
         {
         }
 
+        /// <summary>The stand-in has one looper, the UI thread's.</summary>
+        public Handler(Looper looper)
+        {
+        }
+
         public bool Post(Action action)
         {
             UiThread.Post(action);
@@ -77,7 +82,21 @@ namespace Android.OS
         }
     }
 
+    /// <summary>The UI thread's message loop (the stand-in has no other).</summary>
+    public sealed class Looper : Java.Lang.Object
+    {
+        private Looper()
+        {
+        }
+
+        public static Looper MainLooper { get; } = new Looper();
+    }
+
     public interface IBinder
+    {
+    }
+
+    public interface IParcelable
     {
     }
 

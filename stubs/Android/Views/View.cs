@@ -73,7 +73,16 @@ namespace Android.Views
         /// <summary>Views are not measured on the stand-in: positions are 0.</summary>
         public int Top => 0;
 
-        public int ScrollY => 0;
+        /// <summary>The scrolled position of the view's content (ScrollTo sets it).</summary>
+        public int ScrollX { get; private set; }
+
+        public int ScrollY { get; private set; }
+
+        public void ScrollTo(int x, int y)
+        {
+            ScrollX = x;
+            ScrollY = y;
+        }
 
         public bool IsFocused { get; private set; }
 
