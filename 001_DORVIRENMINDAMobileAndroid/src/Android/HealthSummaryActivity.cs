@@ -387,9 +387,9 @@ namespace DORVIREN.MINDAMobile.Android
             }
             else
             {
-                if (Session.AddEventStatus == AddEventStatus.Entery)
+                if (Session.AddEventStatus == AddEventStatus.Create)
                 {
-                    Session.AddEventStatus = AddEventStatus.AddOther_Health;
+                    Session.AddEventStatus = AddEventStatus.CreateSuccesiveEvent;
                 }
 
                 this.ViewModel.FinishEvent(true, true);

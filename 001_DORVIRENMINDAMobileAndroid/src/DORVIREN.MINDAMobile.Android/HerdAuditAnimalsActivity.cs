@@ -314,7 +314,7 @@ namespace DORVIREN.MINDAMobile.Android
 				}
 				else if (errorResult == FindCowResult.DuplicateAnimal)
 				{
-					if (lastUsedScope == LookupScope.EIDSearch)
+					if (lastUsedScope == LookupScope.Eid)
 					{
 						CurrentDialog = DialogContentHelper.Build(
 							ViewModel.NotFoundEIdDuplicateAnimalDialog, 

@@ -86,7 +86,7 @@ namespace DORVIREN.MINDAMobile.Android
 
             switch (dismissedState)
             {
-                case DialogDismissedState.Completed:
+                case DialogDismissedState.Success:
                     if (!ViewModel.HasAnyHoldingPenEvents)
                     {
                         Finish();

@@ -216,7 +216,7 @@ namespace DORVIREN.MINDAMobile.Android
             {
                 DisableInteraction();
                 ChecklistNameViewModel.ChecklistNameResult result = ViewModel.CheckName();
-                if (result == ChecklistNameViewModel.ChecklistNameResult.RESULT_OK)
+                if (result == ChecklistNameViewModel.ChecklistNameResult.Valid)
                 {
                     if (IsEditing)
                     {

@@ -92,7 +92,7 @@ namespace DORVIREN.MINDAMobile.Android.Adapters
             view.FindViewById<TextView>(Resource.Id.groupNameTextView).Text = item.Value;
             view.FindViewById(Resource.Id.details_arrow).Visibility = ViewStates.Gone;
             var removeButton = view.FindViewById(Resource.Id.remove_row);
-            removeButton.Visibility = item.Type == SetType.Custom ? ViewStates.Visible : ViewStates.Gone;
+            removeButton.Visibility = item.Type == SetType.PickYourOwn ? ViewStates.Visible : ViewStates.Gone;
             removeButton.Click += (sender, e) => InvokeCommand(this, RemoveCommand, item);
             return view;
         }

@@ -74,7 +74,7 @@ namespace DORVIREN.MINDAMobile.Android.Adapters
             {
                 if (group.Interested)
                 {
-                    if (group.Type == SetType.AnimalGroup)
+                    if (group.Type == SetType.PickYourOwn)
                     {
                         itemHolder.Edit.Visibility = ViewStates.Visible;
                     }

@@ -76,7 +76,7 @@ namespace DORVIREN.MINDAMobile.Android.Adapters
                     mismatchLayout.Visibility = ViewStates.Visible;
                     break;
 
-                case HerdAuditAnimalState.ExtraAnimalInGroup:
+                case HerdAuditAnimalState.NotInGroup:
                     notInGroupLabel.Text = "Not in group";
                     notInGroupLayout.Visibility = ViewStates.Visible;
                     break;

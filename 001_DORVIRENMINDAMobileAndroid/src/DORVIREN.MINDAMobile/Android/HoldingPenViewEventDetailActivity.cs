@@ -441,13 +441,13 @@ namespace DORVIREN.MINDAMobile.Android
             switch (dismissedState)
             {
                 //Approved
-                case DialogDismissedState.Approved:
+                case DialogDismissedState.Success:
                     ViewModel.MarkAsResolved();
                     Finish();
                     break;
 
                 //Edited
-                case DialogDismissedState.Edited:
+                case DialogDismissedState.SuccessEdit:
                     ViewModel.DiscardEdit();
                     MindaApplication.HoldingPenDownloadService.DoBackgroundSync(ignoreIfActionNeedsDoing: true);
                     ClearToHome(resolutionType: HomeActivity.ResolutionType.Refresh);
@@ -460,13 +460,13 @@ namespace DORVIREN.MINDAMobile.Android
                     break;
 
                 //Error
-                case DialogDismissedState.Failed:
+                case DialogDismissedState.FailEdit:
                     ViewModel.DiscardEdit();
                     RefreshUIComponents();
                     break;
 
-                case DialogDismissedState.No:
-                case DialogDismissedState.Cancelled:
+                case DialogDismissedState.CancelEdit:
+                case DialogDismissedState.Cancel:
                     RefreshUIComponents();
                     break;
             }

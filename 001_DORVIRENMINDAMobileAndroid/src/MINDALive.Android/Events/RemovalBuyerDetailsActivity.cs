@@ -200,13 +200,13 @@ namespace DORVIREN.MINDAMobile.Android
         {
             switch (ViewModel.ValidationResult)
             {
-                case RemovalValidationResult.ParticipantCode:
+                case RemovalValidationResult.ParticipantCodeInvalid:
                     FocusTextbox(ParticipantCode);
                     break;
-                case RemovalValidationResult.RegionCode:
+                case RemovalValidationResult.RegionCodeInvalid:
                     FocusTextbox(RegionCode);
                     break;
-                case RemovalValidationResult.HerdCode:
+                case RemovalValidationResult.HerdCodeInvalid:
                     FocusTextbox(HerdCode);
                     break;
             }

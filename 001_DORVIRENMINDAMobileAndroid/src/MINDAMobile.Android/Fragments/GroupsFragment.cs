@@ -151,7 +151,7 @@ namespace DORVIREN.MINDAMobile.Android.Fragments
                 return;
             Transitioning = true;
 
-            if (selectedGroup.Type == SetType.PYO) {
+            if (selectedGroup.Type == SetType.PickYourOwn) {
                 ViewModel.EditGroup(selectedGroup);
             } else {
                 ViewModel.ViewGroup(selectedGroup);

@@ -222,17 +222,17 @@ namespace DORVIREN.MINDAMobile.Android
         {
             switch (ViewModel.ValidationResult)
             {
-                case TagValidationResult.InvalidLength:
+                case TagValidationResult.InvalidFormat:
                     DialogContentHelper.Build(ViewModel.InvalidTagDialog, this, null, null, () => EnableInteraction()).Show();
 
                     break;
 
-                case TagValidationResult.AlreadyInUse:
+                case TagValidationResult.AlreadyUsed:
                     DialogContentHelper.Build(ViewModel.TagAlreadyInUseDialog, this, null, null, () => EnableInteraction()).Show();
 
                     break;
 
-                case TagValidationResult.InUseByPendingEvent:
+                case TagValidationResult.AlreadyUsedOnPendingEvent:
                     DialogContentHelper.Build(ViewModel.TagAlreadyAssignedInPendingEventDialog, this, (s, e) =>
                     {
                         SaveAndNext();

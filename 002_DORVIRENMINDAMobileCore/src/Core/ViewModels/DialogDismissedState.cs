@@ -7,6 +7,8 @@ namespace DORVIREN.MINDAMobile.Core.ViewModels
         PartialSuccess,
         SuccessEdit,
         FailEdit,
-        CancelEdit
+        CancelEdit,
+        Deleted,
+        HoldingPenDownloadAuthorizationFailed
     }
 }

@@ -9,5 +9,7 @@ namespace DORVIREN.MINDAMobile.Core.ViewModels
         ExistsInSession,
         ExistsOnDevice,
         EidIntendedForAnotherAnimal,
+        DuplicateAgainstSelectedAnimals,
+        Warning,
     }
 }

@@ -234,7 +234,7 @@ namespace DORVIREN.MINDAMobile.Android
                 var result = ViewModel.CheckName();
                 switch (result)
                 {
-                    case HerdAuditNameViewModel.HerdAuditNameResult.Unique:
+                    case HerdAuditNameViewModel.HerdAuditNameResult.Valid:
                         if (!IsEdit)
                         {
                             ViewModel.ClearSelectedGroupCache();

@@ -517,7 +517,7 @@ namespace DORVIREN.MINDAMobile.Android
                     return;
                 }
 
-                if (groupRow.Type != SetType.Group)
+                if (groupRow.Type != SetType.PickYourOwn)
                 {
                     return;
                 }
@@ -871,7 +871,7 @@ namespace DORVIREN.MINDAMobile.Android
                 return;
             }
 
-            FindAnimalViewModel.Scope = LookupScope.CurrentHerd;
+            FindAnimalViewModel.Scope = LookupScope.Eid;
             FindAnimalViewModel.Eid = eid;
 
             var foundAnimal = FindAnimalViewModel.GetFindAnimalResult();

@@ -171,14 +171,14 @@ namespace DORVIREN.MINDAMobile.Android.Fragments
                 ViewModel.GetSession().IsNavagatingHome = false;
             }
 
-            if (ViewModel.GetSession().AddEventStatus == AddEventStatus.SAVE_DONE)
+            if (ViewModel.GetSession().AddEventStatus == AddEventStatus.Delete)
             {
                 if (ViewModel.AddAnimalToRecentAnimals(ViewModel.GetSession().AddEventAnimalKey.Value))
                 {
                     var intent = new Intent(_activity, typeof(ViewAnimalActivity));
                     intent.PutExtra(MobileAppConstants.ANIMAL_KEY, ViewModel.GetSession().AddEventAnimalKey.ToString());
                     ViewModel.GetSession().AddEventAnimalKey = null;
-                    ViewModel.GetSession().AddEventStatus = AddEventStatus.NONE;
+                    ViewModel.GetSession().AddEventStatus = AddEventStatus.None;
 
                     StartActivity(intent);
                 }
@@ -524,7 +524,7 @@ namespace DORVIREN.MINDAMobile.Android.Fragments
 
             _activity.SafeRunOnUiThread(() =>
             {
-                ChangeScope(LookupScope.EID);
+                ChangeScope(LookupScope.Eid);
                 _eid.Text = e.Eid;
                 CloseDialog();
                 ShowRecentAnimals();
@@ -566,9 +566,9 @@ namespace DORVIREN.MINDAMobile.Android.Fragments
                 else if (_scopeBirthId.Checked)
                     ViewModel.Scope = LookupScope.BirthId;
                 else if (_scopeEid.Checked)
-                    ViewModel.Scope = LookupScope.EID;
+                    ViewModel.Scope = LookupScope.Eid;
                 else if (_scopeAhbId.Checked)
-                    ViewModel.Scope = LookupScope.AHBID;
+                    ViewModel.Scope = LookupScope.AhbId;
 
                 if (scopeChanged != ViewModel.Scope)
                 {
@@ -649,10 +649,10 @@ namespace DORVIREN.MINDAMobile.Android.Fragments
                         else
                             FocusTextbox(_birthIdPrefix);
                         break;
-                    case LookupScope.EID:
+                    case LookupScope.Eid:
                         FocusTextbox(_eid);
                         break;
-                    case LookupScope.AHBID:
+                    case LookupScope.AhbId:
                         if (!string.IsNullOrEmpty(_ahbIdSequence.Text))
                             FocusTextbox(_ahbIdSequence);
                         else if (!string.IsNullOrEmpty(_ahbIdYear.Text))
@@ -810,7 +810,7 @@ namespace DORVIREN.MINDAMobile.Android.Fragments
                     _scopeBirthId.Checked = false;
                 }
 
-                if (ViewModel.Scope == LookupScope.EID)
+                if (ViewModel.Scope == LookupScope.Eid)
                 {
                     _layoutEid.Visibility = ViewStates.Visible;
                     _scopeEid.SetTextColor(Resources.GetColor(Resource.Color.textPrimary));
@@ -829,7 +829,7 @@ namespace DORVIREN.MINDAMobile.Android.Fragments
                     _scopeEid.Checked = false;
                 }
 
-                if (ViewModel.Scope == LookupScope.AHBID)
+                if (ViewModel.Scope == LookupScope.AhbId)
                 {
                     _layoutAhbId.Visibility = ViewStates.Visible;
                     _scopeAhbId.SetTextColor(Resources.GetColor(Resource.Color.textPrimary));

@@ -146,12 +146,12 @@ namespace DORVIREN.MINDAMobile.Android
                 ViewModel.SetBreakdownItemState(item.State);
                 switch (item.State)
                 {
-                    case HerdAuditAnimalState.Unread:
-                    case HerdAuditAnimalState.InAuditNotInMob:
+                    case HerdAuditAnimalState.Matched:
+                    case HerdAuditAnimalState.Mismatched:
                         var detailIntent = new Intent(this, typeof(HerdAuditFoundBreakdownActivity));
                         StartActivity(detailIntent);
                         break;
-                    case HerdAuditAnimalState.NotInAudit:
+                    case HerdAuditAnimalState.NotFound:
                         var defaultIntent = new Intent(this, typeof(HerdAuditNotFoundBreakdownActivity));
                         StartActivity(defaultIntent);
                         break;
@@ -159,7 +159,7 @@ namespace DORVIREN.MINDAMobile.Android
                         var mobIntent = new Intent(this, typeof(HerdAuditNotInGroupBreakdownActivity));
                         StartActivity(mobIntent);
                         break;
-                    case HerdAuditAnimalState.WrongOpenGroup:
+                    case HerdAuditAnimalState.NotInAudit:
                         var wrongMobIntent = new Intent(this, typeof(HerdAuditNotInAuditBreakdownActivity));
                         StartActivity(wrongMobIntent);
                         break;

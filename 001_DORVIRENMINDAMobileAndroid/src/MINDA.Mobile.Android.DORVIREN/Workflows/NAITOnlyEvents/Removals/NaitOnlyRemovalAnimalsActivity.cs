@@ -230,7 +230,7 @@ namespace DORVIREN.MINDAMobile.Android
                 AssignEidScope existingScope = ViewModel.Scope;
                 if (ScopeBirthId.Checked)
                 {
-                    ViewModel.Scope = AssignEidScope.BirthID;
+                    ViewModel.Scope = AssignEidScope.BirthId;
                 }
                 else if (ScopeEid.Checked)
                 {
@@ -253,7 +253,7 @@ namespace DORVIREN.MINDAMobile.Android
         {
             SafeRunOnUiThread(() =>
             {
-                if (ViewModel.Scope == AssignEidScope.BirthID)
+                if (ViewModel.Scope == AssignEidScope.BirthId)
                 {
                     LayoutBirthId.Visibility = ViewStates.Visible;
                     ScopeBirthId.SetTextColor(Resources.GetColor(Resource.Color.white));

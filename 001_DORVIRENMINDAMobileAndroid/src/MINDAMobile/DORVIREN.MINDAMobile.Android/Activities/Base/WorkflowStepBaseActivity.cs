@@ -251,13 +251,13 @@ namespace DORVIREN.MINDAMobile.Android
             Session.ForceHomeNavigationSaved = false;
             if (Session.CurrentGroupId != null)
             {
-                if (Session.CurrentGroupMode == GroupAnimalScreenMode.NewGroup)
+                if (Session.CurrentGroupMode == GroupAnimalScreenMode.Create)
                 {
                     IoC.Get<DataContext>().Groups.Delete((Guid)Session.CurrentGroupId, Session.CurrentHerd.AnimalGroupBPNumber);
                     Session.CurrentGroupId = null;
                     Session.CurrentGroupOriginalAnimals = null;
                 }
-                else if (Session.CurrentGroupMode == GroupAnimalScreenMode.EditGroup)
+                else if (Session.CurrentGroupMode == GroupAnimalScreenMode.Edit)
                 {
                 }
             }
@@ -272,7 +272,7 @@ namespace DORVIREN.MINDAMobile.Android
                 }
                 Settings.PreviousSectionElement = MindaSectionElement.NotSet;
                 Settings.PreviousSection = MindaSection.Home;
-                Session.AddEventStatus = AddEventStatus.NotSet;
+                Session.AddEventStatus = AddEventStatus.None;
 
                 if (Session.CurrentNaitOnlyEvent != null)
                 {

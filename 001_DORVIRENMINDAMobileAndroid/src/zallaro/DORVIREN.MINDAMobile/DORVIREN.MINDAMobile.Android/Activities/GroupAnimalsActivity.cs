@@ -100,7 +100,7 @@ namespace DORVIREN.MINDAMobile.Android
                 RemoveAddLayout.Visibility = ViewStates.Gone;
             }
 
-            if (ViewModel.Mode == GroupAnimalScreenMode.EDIT)
+            if (ViewModel.Mode == GroupAnimalScreenMode.Edit)
             {
                 HomeNavigationButton.Click -= base.HomeNavigation_Click;
                 HomeNavigationButton.Click += this.HomeNavigation_Click;
@@ -125,7 +125,7 @@ namespace DORVIREN.MINDAMobile.Android
 
         private void HomeNavigation_Click(object sender, EventArgs e)
         {
-            if (InteractionEnabled && ViewModel.Mode == GroupAnimalScreenMode.EDIT)
+            if (InteractionEnabled && ViewModel.Mode == GroupAnimalScreenMode.Edit)
             {
                 if (ViewModel.HaveUnsavedChanges)
                 {
@@ -171,7 +171,7 @@ namespace DORVIREN.MINDAMobile.Android
 
         protected override void OnPause()
         {
-            if (ViewModel.Mode != GroupAnimalScreenMode.CREATE)
+            if (ViewModel.Mode != GroupAnimalScreenMode.Create)
             {
                 MindaApplication.DownloadService.EditedGroupDownloaded -= ViewModel.UpdateGroupFromDownload;
             }
@@ -280,7 +280,7 @@ namespace DORVIREN.MINDAMobile.Android
             }
             else
             {
-                if (ViewModel.Mode != GroupAnimalScreenMode.CREATE)
+                if (ViewModel.Mode != GroupAnimalScreenMode.Create)
                 {
                     ViewModel.ClearGroupFromSession();
                 }
@@ -335,7 +335,7 @@ namespace DORVIREN.MINDAMobile.Android
         {
             ThreadPool.QueueUserWorkItem(w => ViewModel.LoadAnimals(_shouldClearHistory));
 
-            if (ViewModel.Mode != GroupAnimalScreenMode.CREATE)
+            if (ViewModel.Mode != GroupAnimalScreenMode.Create)
             {
                 ViewModel.UpdateGroupFromDownload();
                 MindaApplication.DownloadService.EditedGroupDownloaded += ViewModel.UpdateGroupFromDownload;
@@ -345,8 +345,8 @@ namespace DORVIREN.MINDAMobile.Android
 
             Back.Text = ViewModel.BackText;
 
-            ForceShowDiscard = Session.CurrentGroupMode == GroupAnimalScreenMode.CREATE || Session.CurrentGroupMode == GroupAnimalScreenMode.EDIT;
-            ForceHideDiscard = Session.CurrentGroupMode == GroupAnimalScreenMode.VIEW;
+            ForceShowDiscard = Session.CurrentGroupMode == GroupAnimalScreenMode.Create || Session.CurrentGroupMode == GroupAnimalScreenMode.Edit;
+            ForceHideDiscard = Session.CurrentGroupMode == GroupAnimalScreenMode.ViewOnly;
 
             base.OnResume();
         }
@@ -485,7 +485,7 @@ namespace DORVIREN.MINDAMobile.Android
             Back.Text = ViewModel.BackText;
         }
 
-        protected override bool ShouldAutofocusInput => ViewModel.Mode == GroupAnimalScreenMode.CREATE;
+        protected override bool ShouldAutofocusInput => ViewModel.Mode == GroupAnimalScreenMode.Create;
 
         protected override bool ShouldReloadInputsOnResume => false;
     }

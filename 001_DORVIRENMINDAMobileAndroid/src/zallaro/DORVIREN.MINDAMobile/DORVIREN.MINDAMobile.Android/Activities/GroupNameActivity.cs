@@ -66,7 +66,7 @@ namespace DORVIREN.MINDAMobile.Android
                 DisableInteraction();
                 var result = ViewModel.CheckName();
 
-                if (result == GroupNameViewModel.GroupNameResult.VALID_NAME)
+                if (result == GroupNameViewModel.GroupNameResult.Valid)
                 {
                     ViewModel.CreateGroup();
                     var intent = new Intent(this, typeof(GroupAnimalsActivity));
