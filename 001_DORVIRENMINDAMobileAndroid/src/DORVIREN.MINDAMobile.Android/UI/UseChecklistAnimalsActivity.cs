@@ -365,15 +365,15 @@ namespace DORVIREN.MINDAMobile.Android
 
         protected override void RespondToScanResult(ScanResult result, string eid)
         {
-            if (result != ScanResult.NoEidMatchesFound)
+            if (result != ScanResult.Ignore)
             {
                 CloseDialog();
             }
 
             switch(result)
             {
-                case ScanResult.EidAlreadyScanned:
-                case ScanResult.EidAlreadyCheckedNotFound:
+                case ScanResult.Checked:
+                case ScanResult.DuplicateChecked:
 
                     CurrentDialog = ViewModel.EidUncheckDialog.Build(this, (s, evt) =>
                     {
@@ -381,7 +381,7 @@ namespace DORVIREN.MINDAMobile.Android
                         ViewModel.ToggleEidSelection(animal);
                         ListScrollItem = animal;
 
-                        if (result == ScanResult.EidAlreadyCheckedNotFound)
+                        if (result == ScanResult.DuplicateChecked)
                         {
                             ViewModel.LogScannedAnimalRetoggled();
                         }
@@ -396,8 +396,8 @@ namespace DORVIREN.MINDAMobile.Android
                     CurrentDialog.Show();
                     return;
 
-                case ScanResult.EidScanToUncheck:
-                case ScanResult.EidScanToUncheckNotFound:
+                case ScanResult.Unchecked:
+                case ScanResult.DuplicateUnchecked:
 
                     EnableInteraction();
 
@@ -413,7 +413,7 @@ namespace DORVIREN.MINDAMobile.Android
                         GetListScrollPosition();
                     }
 
-                    if (result == ScanResult.EidScanToUncheckNotFound)
+                    if (result == ScanResult.DuplicateUnchecked)
                     {
                         ViewModel.LogScannedAnimalRetoggled();
                     }

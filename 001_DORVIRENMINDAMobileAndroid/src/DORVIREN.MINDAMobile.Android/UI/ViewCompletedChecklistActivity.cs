@@ -125,8 +125,8 @@ namespace DORVIREN.MINDAMobile.Android
 
         protected override void RespondToScanResult(ScanResult result, string eid)
         {
-            if (result == ScanResult.EidScanToUncheck || result == ScanResult.EidAlreadyScanned ||
-                result == ScanResult.EidScanToUncheckNotFound || result == ScanResult.EidAlreadyCheckedNotFound)
+            if (result == ScanResult.Unchecked || result == ScanResult.Checked ||
+                result == ScanResult.DuplicateUnchecked || result == ScanResult.DuplicateChecked)
             {
                 CloseDialog();
 

@@ -538,7 +538,7 @@ namespace DORVIREN.MINDAMobile.Android
 
         protected void RespondToScanResult(NaitOnlyScanResult result, string eid)
         {
-            if (result != NaitOnlyScanResult.NoMatchFound)
+            if (result != NaitOnlyScanResult.Ignore)
             {
                 // CloseDialog will change the view to allow user input
                 CloseDialog();
@@ -546,8 +546,8 @@ namespace DORVIREN.MINDAMobile.Android
 
             switch (result)
             {
-                case NaitOnlyScanResult.AlreadySelected:
-                case NaitOnlyScanResult.TimeGateTriggered:
+                case NaitOnlyScanResult.Checked:
+                case NaitOnlyScanResult.DuplicateChecked:
 
                     // Show the dialog to check if the user wants to de-select the eid
                     ListScrollItem = ViewModel.SearchScannedEid(eid);
@@ -576,7 +576,7 @@ namespace DORVIREN.MINDAMobile.Android
                             (s, evt) =>
                             {
                                 ViewModel.ToggleEidSelection(ListScrollItem, IsEditingUnsent);
-                                if (result == NaitOnlyScanResult.TimeGateTriggered)
+                                if (result == NaitOnlyScanResult.DuplicateChecked)
                                 {
                                     ViewModel.LogScannedAnimalRetoggled();
                                 }
@@ -593,8 +593,8 @@ namespace DORVIREN.MINDAMobile.Android
                     FindAnimalDialog.Show();
                     break;
 
-                case NaitOnlyScanResult.NewAnimalOnDevice:
-                case NaitOnlyScanResult.ReselectAnimalOnDevice:
+                case NaitOnlyScanResult.Unchecked:
+                case NaitOnlyScanResult.DuplicateUnchecked:
 
                     EnableInteraction();
 
@@ -609,7 +609,7 @@ namespace DORVIREN.MINDAMobile.Android
                     {
                         // Select the animal
                         ViewModel.ToggleEidSelection(ListScrollItem, IsEditingUnsent);
-                        if (result == NaitOnlyScanResult.ReselectAnimalOnDevice)
+                        if (result == NaitOnlyScanResult.DuplicateUnchecked)
                         {
                             ViewModel.LogScannedAnimalRetoggled();
                         }
@@ -620,7 +620,7 @@ namespace DORVIREN.MINDAMobile.Android
 
                     break;
 
-                case NaitOnlyScanResult.AnimalDoesntExistOnDevice:
+                case NaitOnlyScanResult.NotInTagBucket:
                     DialogShownIsNotAutoDismissable = true;
 
                     FindAnimalDialog = DialogContentHelper.Build(
@@ -636,7 +636,7 @@ namespace DORVIREN.MINDAMobile.Android
                     FindAnimalDialog.Show();
                     break;
 
-                case NaitOnlyScanResult.AnimalExistsInHerdOtherAnimal:
+                case NaitOnlyScanResult.AlreadyAssigned:
                     FindAnimalDialog = DialogContentHelper.Build(
                         ViewModel.EidExistsInHerdOtherAnimalDialog,
                         this,
@@ -649,7 +649,7 @@ namespace DORVIREN.MINDAMobile.Android
                     FindAnimalDialog.Show();
                     break;
 
-                case NaitOnlyScanResult.AnimalExistsOnDeviceOtherAnimal:
+                case NaitOnlyScanResult.AlreadyRegistered:
                     FindAnimalDialog = DialogContentHelper.Build(
                         ViewModel.EidExistsOnDeviceOtherAnimalDialog,
                         this,

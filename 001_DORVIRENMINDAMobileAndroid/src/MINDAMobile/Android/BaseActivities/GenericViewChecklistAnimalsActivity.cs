@@ -372,10 +372,10 @@ namespace DORVIREN.MINDAMobile.Android
 
         protected virtual void RespondToScanResult(ScanResult result, string eid)
         {
-            if (result != ScanResult.None) CloseDialog();
+            if (result != ScanResult.Ignore) CloseDialog();
             switch (result)
             {
-                case ScanResult.UnknownEid:
+                case ScanResult.NotInHerd:
                     DialogShownIsNotAutoDismissable = true;
                     CurrentDialog = ViewModel.EidAnimalNotFoundDialog(eid).Build(this, null, null,
                         () =>
@@ -386,13 +386,13 @@ namespace DORVIREN.MINDAMobile.Android
                     CurrentDialog.Show();
                     break;
 
-                case ScanResult.WrongChecklist:
+                case ScanResult.NotInChecklist:
                     CurrentDialog = ViewModel.EidNotInChecklistDialog.Build(this, null, null, EnableInteraction);
                     CurrentDialog.Show();
                     break;
 
-                case ScanResult.ConfirmUncheck:
-                case ScanResult.ConfirmUncheckRetoggledAnimal:
+                case ScanResult.Checked:
+                case ScanResult.DuplicateChecked:
                     CurrentDialog = ViewModel.EidUncheckDialog.Build(this,
                         (s, evt) =>
                              {
@@ -401,7 +401,7 @@ namespace DORVIREN.MINDAMobile.Android
                                  ViewModel.ToggleEidSelection(animalData);
                                  ListScrollItem = animalData;
 
-                                 if (result == ScanResult.ConfirmUncheckRetoggledAnimal)
+                                 if (result == ScanResult.DuplicateChecked)
                                  {
                                      ViewModel.LogScannedAnimalRetoggled();
                                  }
@@ -413,14 +413,14 @@ namespace DORVIREN.MINDAMobile.Android
                     CurrentDialog.Show();
                     break;
 
-                case ScanResult.Checked:
-                case ScanResult.BackToListToCheckTheAnimal:
+                case ScanResult.Unchecked:
+                case ScanResult.DuplicateUnchecked:
                     EnableInteraction();
 
                     var animalModel = ViewModel.SearchScannedEid(eid);
 
                     ViewModel.ToggleEidSelection(animalModel);
-                    if (result == ScanResult.BackToListToCheckTheAnimal)
+                    if (result == ScanResult.DuplicateUnchecked)
                         ViewModel.LogScannedAnimalRetoggled();
                     UpdateActionButtons();
 

@@ -378,13 +378,13 @@ namespace DORVIREN.MINDAMobile.Android
         protected void RespondToScanResult(NaitOnlyScanResult result, string eid)
         {
             // Close popups that were in-progress
-            if (result != NaitOnlyScanResult.NotInStock)
+            if (result != NaitOnlyScanResult.Ignore)
                 CloseDialog();
             
             switch (result)
             {
-                case NaitOnlyScanResult.InStockSelectedInHerd:
-                case NaitOnlyScanResult.InStockSelectedInHoldingPen:
+                case NaitOnlyScanResult.DuplicateChecked:
+                case NaitOnlyScanResult.Checked:
                     ListScrollItem = ViewModel.SearchScannedEid(eid);
 
                     if (IsEditingHoldingPenEvent)
@@ -405,7 +405,7 @@ namespace DORVIREN.MINDAMobile.Android
                     (_, _) =>
                     {
                         ViewModel.ToggleEidSelection(ListScrollItem, IsEditingUnsent);
-                        if (result == NaitOnlyScanResult.InStockSelectedInHerd)
+                        if (result == NaitOnlyScanResult.DuplicateChecked)
                         {
                             ViewModel.LogScannedAnimalRetoggled();
                         }
@@ -420,9 +420,9 @@ namespace DORVIREN.MINDAMobile.Android
                     
                     FindAnimalDialog.Show();
                     break;
-                case NaitOnlyScanResult.InStockNotSelectedFound:
-                case NaitOnlyScanResult.InStockNotSelectedDuplicate:
-                case NaitOnlyScanResult.InStockNotSelectedNotFound:
+                case NaitOnlyScanResult.Unchecked:
+                case NaitOnlyScanResult.DuplicateUnchecked:
+                case NaitOnlyScanResult.NotInTagBucket:
                     EnableInteraction();
                     ListScrollItem = ViewModel.SearchScannedEid(eid);
                     if (IsEditingHoldingPenEvent)
@@ -433,7 +433,7 @@ namespace DORVIREN.MINDAMobile.Android
                     else
                     {
                         ViewModel.ToggleEidSelection(ListScrollItem, IsEditingUnsent);
-                        if (result == NaitOnlyScanResult.InStockNotSelectedDuplicate)
+                        if (result == NaitOnlyScanResult.DuplicateUnchecked)
                         {
                             ViewModel.LogScannedAnimalRetoggled();
                         }
@@ -441,13 +441,13 @@ namespace DORVIREN.MINDAMobile.Android
                         ScrollToSelectedRow();
                     }
                     break;
-                case NaitOnlyScanResult.SoldOrLost:
+                case NaitOnlyScanResult.AlreadyAssigned:
                     DialogShownIsNotAutoDismissable = true;
                     FindAnimalDialog = DialogContentHelper.Build(ViewModel.EidExistsInHerdOtherAnimalDialog, this, null, null,
                         () => { DialogShownIsNotAutoDismissable = false; EnableInteraction(); }, null);
                     FindAnimalDialog.Show();
                     break;
-                case NaitOnlyScanResult.AlreadyInList:
+                case NaitOnlyScanResult.AlreadyRegistered:
                     FindAnimalDialog = DialogContentHelper.Build(ViewModel.EidExistsOnDeviceOtherAnimalDialog, this, null, null,
                         EnableInteraction, null);
                     FindAnimalDialog.Show();

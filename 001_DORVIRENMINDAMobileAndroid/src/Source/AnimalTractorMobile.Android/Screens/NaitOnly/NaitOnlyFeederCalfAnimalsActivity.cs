@@ -420,13 +420,13 @@ namespace DORVIREN.MINDAMobile.Android {
 
         protected void RespondToScanResult(NaitOnlyScanResult result, string eid) {
 
-            if(result != NaitOnlyScanResult.Notavailable) {
+            if(result != NaitOnlyScanResult.Ignore) {
                 CloseDialog();
             }
 
             switch(result) {
-                case NaitOnlyScanResult.UnSelect:
-                case NaitOnlyScanResult.ReUnselect:
+                case NaitOnlyScanResult.Checked:
+                case NaitOnlyScanResult.DuplicateChecked:
                     ListScrollItem = ViewModel.SearchScannedEid(eid);
                     if (IsEditingHoldingPenEvent) {
                         FindAnimalDialog = DialogContentHelper.Build(
@@ -445,7 +445,7 @@ namespace DORVIREN.MINDAMobile.Android {
                             this,
                             (s, evt)=> {
                                 ViewModel.ToggleEidSelection(ListScrollItem, IsEditingUnsent);
-                                if(result == NaitOnlyScanResult.ReUnselect) {
+                                if(result == NaitOnlyScanResult.DuplicateChecked) {
                                     ViewModel.LogScannedAnimalRetoggled();
                                 }
                                 UpdateUIState();
@@ -458,8 +458,8 @@ namespace DORVIREN.MINDAMobile.Android {
                     FindAnimalDialog.Show();
                     return;
 
-                case NaitOnlyScanResult.Select:
-                case NaitOnlyScanResult.ReSelect:
+                case NaitOnlyScanResult.Unchecked:
+                case NaitOnlyScanResult.DuplicateUnchecked:
                     EnableInteraction();
                     ListScrollItem = ViewModel.SearchScannedEid(eid);
                     if (IsEditingHoldingPenEvent) {
@@ -467,7 +467,7 @@ namespace DORVIREN.MINDAMobile.Android {
                     }
                     else {
                         ViewModel.ToggleEidSelection(ListScrollItem, IsEditingUnsent);
-                        if (result == NaitOnlyScanResult.ReSelect) {
+                        if (result == NaitOnlyScanResult.DuplicateUnchecked) {
                             ViewModel.LogScannedAnimalRetoggled();
                         }
 
@@ -476,7 +476,7 @@ namespace DORVIREN.MINDAMobile.Android {
                     }
                     return;
 
-                case NaitOnlyScanResult.NotFound:
+                case NaitOnlyScanResult.NotInTagBucket:
                     DialogShownIsNotAutoDismissable = true;
                     FindAnimalDialog = DialogContentHelper.Build(
                         ViewModel.EidAnimalNotFoundDialog(eid),
@@ -491,7 +491,7 @@ namespace DORVIREN.MINDAMobile.Android {
                     FindAnimalDialog.Show();
                     return;
 
-                case NaitOnlyScanResult.EditOtherHerd:
+                case NaitOnlyScanResult.AlreadyAssigned:
                     FindAnimalDialog = DialogContentHelper.Build(
                         ViewModel.EidExistsInHerdOtherAnimalDialog,
                         this,
@@ -502,7 +502,7 @@ namespace DORVIREN.MINDAMobile.Android {
                     FindAnimalDialog.Show();
                     return;
 
-                case NaitOnlyScanResult.EditOtherDevice:
+                case NaitOnlyScanResult.AlreadyRegistered:
 
                     FindAnimalDialog = DialogContentHelper.Build(
                         ViewModel.EidExistsOnDeviceOtherAnimalDialog,
