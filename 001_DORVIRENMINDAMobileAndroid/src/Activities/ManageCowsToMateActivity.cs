@@ -149,14 +149,14 @@ namespace DORVIREN.MINDAMobile.Android
             {
                 var myList = new List<FindCowResult>();
                 myList.Add(FindCowResult.CowIsDead);
-                myList.Add(FindCowResult.CowIsBull);
+                myList.Add(FindCowResult.IsMale);
                 return base.PrioritisedErrorResults.Concat(myList).ToList();
             }
         }
 
         protected override bool IsDialogDismissable(FindCowResult result)
         {
-            if (result.HasFlag(FindCowResult.AnimalAlreadyExists) || result.HasFlag(FindCowResult.CowNotInCurrentProperty) ||
+            if (result.HasFlag(FindCowResult.AlreadyAdded) || result.HasFlag(FindCowResult.CowNotInCurrentProperty) ||
                 result.HasFlag(FindCowResult.CowRecordAlreadyInEvent))
             {
                 return false;

@@ -259,10 +259,10 @@ namespace DORVIREN.MINDAMobile.Android
 				return new List<FindCowResult>
 				{
 					FindCowResult.SINo,
-					FindCowResult.CowIdNotFound,
+					FindCowResult.NotFound,
 					FindCowResult.NotInThisList,
 					FindCowResult.InHoldingPen,
-					FindCowResult.DuplicateAnimal
+					FindCowResult.DuplicateEvent
 				};
 			}
 		}
@@ -286,7 +286,7 @@ namespace DORVIREN.MINDAMobile.Android
 			}
 			else
 			{
-				if (errorResult == FindCowResult.CowIdNotFound)
+				if (errorResult == FindCowResult.NotFound)
 				{
 					ViewModel.SetCurrentAnimal();
 					StartActivity(new Intent(this, typeof(HerdAuditIDNotFoundActivity)));
@@ -312,7 +312,7 @@ namespace DORVIREN.MINDAMobile.Android
 					thisDialog = FindAnimalDialog;
 					FindAnimalDialog.Show();
 				}
-				else if (errorResult == FindCowResult.DuplicateAnimal)
+				else if (errorResult == FindCowResult.DuplicateEvent)
 				{
 					if (lastUsedScope == LookupScope.Eid)
 					{

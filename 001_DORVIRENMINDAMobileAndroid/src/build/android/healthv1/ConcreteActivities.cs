@@ -343,7 +343,7 @@ namespace DORVIREN.MINDAMobile.Android
             {
                 var results = new List<FindCowResult>
                 {
-                    FindCowResult.DuplicateInBatch,
+                    FindCowResult.AlreadyInBatch,
                 };
                 return base.PrioritisedErrorResults.Concat(results).ToList();
             }

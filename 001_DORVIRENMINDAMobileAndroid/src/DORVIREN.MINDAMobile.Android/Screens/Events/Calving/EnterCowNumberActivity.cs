@@ -50,7 +50,7 @@ namespace DORVIREN.MINDAMobile.Android
 				var results = new List<Core.ViewModels.FindCowResult>
 				{
 					Core.ViewModels.FindCowResult.TagMismatch,
-					Core.ViewModels.FindCowResult.NoHerdSelected
+					Core.ViewModels.FindCowResult.NoHerd
 				};
 				return base.PrioritisedErrorResults.Concat(results).ToList();
 			}

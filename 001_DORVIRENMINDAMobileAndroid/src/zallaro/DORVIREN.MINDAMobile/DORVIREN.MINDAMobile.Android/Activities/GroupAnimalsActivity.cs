@@ -260,7 +260,7 @@ namespace DORVIREN.MINDAMobile.Android
 
         protected List<FindCowResult> FinishAnywayErrorResults => new List<FindCowResult>()
         {
-            FindCowResult.CANNOT_FIND_COW
+            FindCowResult.NotFound
         };
 
 
@@ -447,14 +447,14 @@ namespace DORVIREN.MINDAMobile.Android
         {
             get
             {
-                List<FindCowResult> groupErrors = new List<FindCowResult>() { FindCowResult.CANNOT_FIND_COW };
+                List<FindCowResult> groupErrors = new List<FindCowResult>() { FindCowResult.NotFound };
                 return base.PrioritisedErrorResults.Concat(groupErrors).ToList();
             }
         }
 
         protected override bool IsDialogDismissable(FindCowResult result)
         {
-            if (result.HasFlag(FindCowResult.ANIMAL_ALREADY_ADDED) ||
+            if (result.HasFlag(FindCowResult.AlreadyAdded) ||
                 result.HasFlag(FindCowResult.ANIMAL_ALREADY_ADDED_PENDING_SOLD) ||
                 result.HasFlag(FindCowResult.ANIMAL_ALREADY_ADDED_FOR_SALE_CATTLE_ONLY))
             {
