@@ -506,7 +506,7 @@ namespace DORVIREN.MINDAMobile.Android
                 this.EnableInteraction();
                 _quartersDialog = null;
                 DORVIREN.MINDAMobile.Core.Services.TroubleshootingSupportService.Instance.RecordEvent(
-                        DORVIREN.MINDAMobile.Core.Services.EventCategory.UserNavigation,
+                        DORVIREN.MINDAMobile.Core.Services.EventCategory.Health,
                         "Quarters edited from holding pen",
                         BatchViewModel.GetQuartersAnalyticsLabel(initalState.EventId));
             });

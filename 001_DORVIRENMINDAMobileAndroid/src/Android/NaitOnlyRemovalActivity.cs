@@ -154,7 +154,7 @@ namespace DORVIREN.MINDAMobile.Android
             if (model.RemovalGroup != null)
             {
                 group = model.RemovalGroup;
-                if ((group.Status == EventStatus.Failed || group.Status == EventStatus.CannotRecover) && FeatureManager.IsOtherFeatureEnabled(OtherFeature.EnableEditUnsent))
+                if (group.Status == EventStatus.ReadyForUpload && FeatureManager.IsOtherFeatureEnabled(OtherFeature.EnableEditUnsent))
                 {
                     isEditing = true;
                     logEntry = "Edit unsent event";
@@ -180,7 +180,7 @@ namespace DORVIREN.MINDAMobile.Android
                 intent.PutExtra("IsEditingUnsent", true);
                 StartActivity(intent);
             }
-            else if(group.Status == EventStatus.Success)
+            else if(group.Status == EventStatus.Uploaded)
             {
                 Session.CurrentNaitOnlyEvent = (NaitOnlyEvent)NaitOnlyRemovalEvent.CopyFrom(group.Event);
                 Session.CurrentNaitOnlyEventType = NaitOnlyType.NaitOnlyRemoval;
@@ -191,7 +191,7 @@ namespace DORVIREN.MINDAMobile.Android
 
             TroubleshootingSupportService
                 .Instance
-                .RecordEvent(EventCategory.ViewRecentRemovalEvent,
+                .RecordEvent(EventCategory.NaitOnly,
                     logEntry);
         }
 

@@ -104,7 +104,7 @@ namespace DORVIREN.MINDAMobile.Android
 			intent.PutExtra(MobileAppConstants.TAB_INDEX, (int)this.ApsTab);
 
 			TroubleshootingSupportService.Instance.RecordEvent(
-				EventCategory.AnimalLookup, "Lookup animal row", null, null, null);
+				EventCategory.HerdAudit, "Lookup animal row", null, null, null);
 			StartActivity(intent);
 		}
 

@@ -212,7 +212,7 @@ namespace DORVIREN.MINDAMobile.Android
                     TroubleshootingSupportService.Instance;
 
                 troubleshootingSupportService.RecordEvent(
-                    EventCategory.Fertility,
+                    EventCategory.PregnancyDiagnosis,
                     "Tapped diagnosis with age entered", 
                     extraData: new Dictionary<string, string>
                     {
@@ -340,7 +340,7 @@ namespace DORVIREN.MINDAMobile.Android
                     EventDate = Session.CurrentEvent.EventDate,
                     EventType = Session.CurrentEvent.EventType,
                     Id = Guid.NewGuid(),
-                    Status = EventStatus.PendingUpload,
+                    Status = EventStatus.ReadyForUpload,
                 };
             }
 

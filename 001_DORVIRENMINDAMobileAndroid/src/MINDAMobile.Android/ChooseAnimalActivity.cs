@@ -812,7 +812,7 @@ namespace DORVIREN.MINDAMobile.Android
             {
                 ViewModel.HasComeFromLookup = true;
                 StartLookup(ViewModel.CurrentAnimalKey, ApsTab);
-                TroubleshootingSupportService.Instance.RecordEvent(EventCategory.Navigation, "View details", LookupTrackingLabel);
+                TroubleshootingSupportService.Instance.RecordEvent(EventCategory.Lookup, "View details", LookupTrackingLabel);
             }
             else
             {

@@ -259,7 +259,7 @@ namespace DORVIREN.MINDAMobile.Android
             result.PutExtra(MobileAppConstants.ANIMAL_KEY, animalKey.ToString());
             result.PutExtra(MobileAppConstants.TAB_INDEX, (int)ApsTab);
             TroubleshootingSupportService.Instance.RecordEvent(
-                EventCategory.APP,
+                EventCategory.Checklists,
                 "Lookup animal row"
             );
             StartActivity(result);

@@ -142,8 +142,7 @@ namespace DORVIREN.MINDAMobile.Android
             {
                 group = model.RegisterGroup;
 
-                if ((group.Status == Core.Domain.EventStatus.New ||
-                    group.Status == Core.Domain.EventStatus.Error) &&
+                if ((group.Status == Core.Domain.EventStatus.ReadyForUpload) &&
                     FeatureManager.IsOtherFeatureEnabled(Core.Utilities.OtherFeature.UploadRecentEvents))
                 {
                     shouldEditEvent = true;
@@ -171,7 +170,7 @@ namespace DORVIREN.MINDAMobile.Android
 
 				StartActivity(intent);
             }
-            else if (group.Status == Core.Domain.EventStatus.Complete)
+            else if (group.Status == Core.Domain.EventStatus.Uploaded)
             {
                 Session.CurrentNaitOnlyEvent = Core.Domain.NaitOnlyRegisterEvent.CopyFrom(group.Event);
                 Session.CurrentNaitOnlyEventType = Core.Domain.NaitOnlyType.RegisterOnly;
@@ -181,7 +180,7 @@ namespace DORVIREN.MINDAMobile.Android
 				StartActivity(intent);
 			}
 
-			TroubleshootingSupportService.Instance.RecordEvent(EventCategory.RecentEvents, action);
+			TroubleshootingSupportService.Instance.RecordEvent(EventCategory.NaitOnly, action);
 		}
 
 		protected override void OnResume()

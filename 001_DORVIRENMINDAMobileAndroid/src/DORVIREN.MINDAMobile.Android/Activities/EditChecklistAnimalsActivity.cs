@@ -75,7 +75,7 @@ namespace DORVIREN.MINDAMobile.Android
             }
             else
             {
-                TroubleshootingSupportService.Instance.RecordEvent(EventCategory.ANALYTICS, "Checklist name edit clicked: no changes since last save", null);
+                TroubleshootingSupportService.Instance.RecordEvent(EventCategory.Checklists, "Checklist name edit clicked: no changes since last save", null);
                 ShouldClearHistoryOnResume = true;
                 Intent intent = new Intent(this, typeof(ChecklistNameActivity));
                 intent.PutExtra("editingName", true);

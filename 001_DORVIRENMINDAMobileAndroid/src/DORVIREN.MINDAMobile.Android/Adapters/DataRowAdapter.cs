@@ -135,7 +135,7 @@ namespace DORVIREN.MINDAMobile.Android.Adapters
 				{
 					var i = new global::Android.Content.Intent(Activity, typeof(ViewAnimalActivity));
 					i.PutExtra(MobileAppConstants.ANIMAL_KEY, animalDataRowModel.AnimalKey.Value.ToString());
-					TroubleshootingSupportService.Instance.RecordEvent(EventCategory.Navigation, "View details");
+					TroubleshootingSupportService.Instance.RecordEvent(EventCategory.Lookup, "View details");
 					Activity.StartActivityForResult(i, 1);
 				};
 			}

@@ -74,13 +74,12 @@ namespace DORVIREN.MINDAMobile.Android.Adapters
                 case EventStatus.Failed:
                     view.FindViewById<TextView>(Resource.Id.uxDestinationSummary).SetTextColor(_context.Resources.GetColor(Resource.Color.error));
                     break;
-                case EventStatus.InProgress:
+                case EventStatus.Uploading:
                     (view.FindViewById<ImageView>(Resource.Id.uxExportedIcon)).Visibility = ViewStates.Invisible;
                     (view.FindViewById<ProgressBar>(Resource.Id.uxSyncCircle)).Visibility = ViewStates.Visible;
                     break;
 
-                case EventStatus.Completed:
-                case EventStatus.Exported:
+                case EventStatus.Uploaded:
                     if (FeatureManager.IsOtherFeatureEnabled(OtherFeature.ShowSDSLATag))
                     {
                         (view.FindViewById<ImageView>(Resource.Id.uxExportedIcon)).Visibility = ViewStates.Gone;

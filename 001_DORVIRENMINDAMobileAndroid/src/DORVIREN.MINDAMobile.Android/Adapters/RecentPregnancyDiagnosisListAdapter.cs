@@ -92,15 +92,14 @@ namespace DORVIREN.MINDAMobile.Android.Adapters
 
             switch (fc.Status)
             {
-                case EventStatus.InProgress:
+                case EventStatus.Uploading:
                     (view.FindViewById<ImageView>(Resource.Id.uxExportedIcon)).Visibility = ViewStates.Invisible;
                     (view.FindViewById<ProgressBar>(Resource.Id.uxSyncCircle)).Visibility = ViewStates.Visible;
                     break;
                 case EventStatus.Failed:
                     view.FindViewById<TextView>(Resource.Id.uxDiagnosisSummary).SetTextColor(_context.Resources.GetColor(Resource.Color.error));
                     break;
-                case EventStatus.Completed:
-                case EventStatus.Exported:
+                case EventStatus.Uploaded:
                     if (FeatureManager.IsOtherFeatureEnabled(OtherFeature.ShowSDSLATag))
                     {
                         (view.FindViewById<ImageView>(Resource.Id.uxPhotoIcon)).Visibility = ViewStates.Visible;

@@ -81,12 +81,11 @@ namespace DORVIREN.MINDAMobile.Android.Adapters
                     view.FindViewById<TextView>(Resource.Id.uxRemovalType).SetTextColor(_context.Resources.GetColor(Resource.Color.error));
                     view.FindViewById<TextView>(Resource.Id.uxRemovalReason).SetTextColor(_context.Resources.GetColor(Resource.Color.error));
                     break;
-                case EventStatus.InProgress:
+                case EventStatus.Uploading:
                     (view.FindViewById<ImageView>(Resource.Id.uxExportedIcon)).Visibility = ViewStates.Gone;
                     (view.FindViewById<ProgressBar>(Resource.Id.uxSyncCircle)).Visibility = ViewStates.Visible;
                     break;
-                case EventStatus.Completed:
-                case EventStatus.Exported:
+                case EventStatus.Uploaded:
                     if (FeatureManager.IsOtherFeatureEnabled(OtherFeature.ShowSDSLATag))
                     {
                         (view.FindViewById<ImageView>(Resource.Id.uxExportedIcon)).Visibility = ViewStates.Gone;

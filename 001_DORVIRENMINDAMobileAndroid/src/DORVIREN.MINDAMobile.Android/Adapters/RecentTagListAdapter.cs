@@ -72,13 +72,12 @@ namespace DORVIREN.MINDAMobile.Android.Adapters
             {
                 switch (tag.Status)
                 {
-                    case EventStatus.InProgress:
+                    case EventStatus.Uploading:
                         view.FindViewById<TextView>(Resource.Id.uxNewTag).SetTextColor(_context.Resources.GetColor(Resource.Color.secondary));
                         view.FindViewById<TextView>(Resource.Id.uxTagScheme).SetTextColor(_context.Resources.GetColor(Resource.Color.secondary));
                         (view.FindViewById<ProgressBar>(Resource.Id.uxSyncCircle)).Visibility = ViewStates.Visible;
                         break;
-                    case EventStatus.Completed:
-                    case EventStatus.Exported:
+                    case EventStatus.Uploaded:
                         view.FindViewById<TextView>(Resource.Id.uxNewTag).SetTextColor(_context.Resources.GetColor(Resource.Color.secondary));
                         view.FindViewById<TextView>(Resource.Id.uxTagScheme).SetTextColor(_context.Resources.GetColor(Resource.Color.secondary));
                         (view.FindViewById<RelativeLayout>(Resource.Id.uxItemContainer)).SetBackgroundResource(Resource.Drawable.blue_grey_cell_border_bottom);

@@ -100,7 +100,7 @@ namespace DORVIREN.MINDAMobile.Android.Fragments
             var item = (view.FindViewById<ListView>(Resource.Id.pregnancy_diagnosis_recent_list).Adapter as RecentPregnancyDiagnosisListAdapter)[e.Position];
             if (item is RecoveredPregnancyDiagnosisGroupModel recovered)
             {
-                TroubleshootingSupportService.Instance.RecordEvent(EventCategory.Other, "Edit recovered event");
+                TroubleshootingSupportService.Instance.RecordEvent(EventCategory.PregnancyDiagnosis, "Edit recovered event");
                 ViewModel.BeginEditRecoveredEvent(recovered);
 
                 var pregnancyintent = new Intent(_activity, typeof(PregnancyDiagnosisEventSummaryActivity));
@@ -109,7 +109,7 @@ namespace DORVIREN.MINDAMobile.Android.Fragments
             }
             else if (FeatureManager.IsOtherFeatureEnabled(OtherFeature.DataEntry) && item.Status.IsEditable())
             {
-                TroubleshootingSupportService.Instance.RecordEvent(EventCategory.Other, "Edit unsent event");
+                TroubleshootingSupportService.Instance.RecordEvent(EventCategory.PregnancyDiagnosis, "Edit unsent event");
 				
                 ViewModel.BeginEditEvent(item);
 
@@ -119,7 +119,7 @@ namespace DORVIREN.MINDAMobile.Android.Fragments
             }
             else
             {
-                TroubleshootingSupportService.Instance.RecordEvent(EventCategory.Other, "View event group");
+                TroubleshootingSupportService.Instance.RecordEvent(EventCategory.PregnancyDiagnosis, "View event group");
                 Intent PregnancyDiagnosisintent = new Intent(_activity, typeof(ExpandRecentPregnancyDiagnosisEventActivity));
 				
                 Session.CurrentEventBatch = new EventBatch

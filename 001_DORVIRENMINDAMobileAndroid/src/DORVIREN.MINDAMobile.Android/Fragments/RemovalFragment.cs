@@ -94,10 +94,10 @@ namespace DORVIREN.MINDAMobile.Android.Fragments
             Transitioning = true;
             var item = (view.FindViewById<ListView>(Resource.Id.pregnancy_diagnosis_recent_list).Adapter as RecentRemovalListAdapter)[e.Position];
 
-            if (item.Status == EventStatus.Draft && FeatureManager.IsOtherFeatureEnabled(OtherFeature.DataEntry))
+            if (item.Status.IsEditable() && FeatureManager.IsOtherFeatureEnabled(OtherFeature.DataEntry))
             {
        
-                TroubleshootingSupportService.Instance.RecordEvent(EventCategory.OtherRemoval, "Edit unsent event");
+                TroubleshootingSupportService.Instance.RecordEvent(EventCategory.Removal, "Edit unsent event");
                 ViewModel.BeginEditEvent(item);
                 
                 var removalintent = new Intent(_activity, typeof(RemovalEventSummaryActivity));
@@ -106,7 +106,7 @@ namespace DORVIREN.MINDAMobile.Android.Fragments
             }
             else if (item.MultiAnimal)
             {
-                TroubleshootingSupportService.Instance.RecordEvent (EventCategory.OtherRemoval, "View event group");
+                TroubleshootingSupportService.Instance.RecordEvent (EventCategory.Removal, "View event group");
 				
                 var actualEventId = item.EventId;
                 Intent removalintent = new Intent (_activity, typeof(ExpandRecentRemovalEventActivity));

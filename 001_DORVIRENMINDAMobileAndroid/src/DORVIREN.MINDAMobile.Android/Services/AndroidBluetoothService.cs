@@ -108,14 +108,14 @@ namespace DORVIREN.MINDAMobile.Android.Services
             switch (e.NewStatus)
             {
                 case WandConnectionStatus.Connected:
-                    TroubleshootingSupportService.Instance.RecordEvent(EventCategory.WandEvent, _newConnection ? "Connected" : "Reconnected", e.WandName);
+                    TroubleshootingSupportService.Instance.RecordEvent(EventCategory.EidReader, _newConnection ? "Connected" : "Reconnected", e.WandName);
                     break;
                 case WandConnectionStatus.Disconnected:
                 case WandConnectionStatus.Aborted:
                     var connectDurationSeconds = Convert.ToInt64((DateTime.Now - _connectedTimestamp).TotalSeconds);
                     string abortReason = e.NewStatus == WandConnectionStatus.Disconnected ? "Disconnected" : "Connection failed";
-                    TroubleshootingSupportService.Instance.RecordEvent(EventCategory.WandEvent, "Seconds connected", connectDurationSeconds.ToString());
-                    TroubleshootingSupportService.Instance.RecordEvent(EventCategory.WandEvent, abortReason, e.WandName);
+                    TroubleshootingSupportService.Instance.RecordEvent(EventCategory.EidReader, "Seconds connected", connectDurationSeconds.ToString());
+                    TroubleshootingSupportService.Instance.RecordEvent(EventCategory.EidReader, abortReason, e.WandName);
                     break;
             }
         }

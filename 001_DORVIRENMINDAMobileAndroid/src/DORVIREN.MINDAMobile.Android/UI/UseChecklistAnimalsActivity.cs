@@ -175,7 +175,7 @@ namespace DORVIREN.MINDAMobile.Android
                     _shouldClearHistoryOnResume = true;
 
                     // Log that editing the checklist was requested
-                    TroubleshootingSupportService.Instance.RecordEvent(EventCategory.Audit, "Checklist edited");
+                    TroubleshootingSupportService.Instance.RecordEvent(EventCategory.Checklists, "Checklist edited");
 
                     StartActivity(new Intent(this, typeof(EditChecklistAnimalsActivity)));
 
@@ -195,7 +195,7 @@ namespace DORVIREN.MINDAMobile.Android
             _shouldClearHistoryOnResume = true;
 
             // Log that editing the checklist was requested
-            TroubleshootingSupportService.Instance.RecordEvent(EventCategory.Audit, "Checklist edited");
+            TroubleshootingSupportService.Instance.RecordEvent(EventCategory.Checklists, "Checklist edited");
 
             StartActivity(new Intent(this, typeof(EditChecklistAnimalsActivity)));
         }
@@ -243,7 +243,7 @@ namespace DORVIREN.MINDAMobile.Android
             DisableInteraction();
 
             // Log that a create groups was requested
-            TroubleshootingSupportService.Instance.RecordEvent(EventCategory.Audit, "Create groups");
+            TroubleshootingSupportService.Instance.RecordEvent(EventCategory.Checklists, "Create groups");
 
             if (ViewModel.CanDiscardChanges())
             {

@@ -101,7 +101,7 @@ namespace DORVIREN.MINDAMobile.Android.Fragments
             var recoveredItem = selectedItem as RecoveredAssignEidBatchModel;
             if (recoveredItem != null)
             {
-                TroubleshootingSupportService.Instance.RecordEvent(EventCategory.AssignEid_Actions, "Edit recovered event");
+                TroubleshootingSupportService.Instance.RecordEvent(EventCategory.AssignEid, "Edit recovered event");
                 ViewModel.BeginEditRecoveredEvent(recoveredItem);
                 
                 var intent = new Intent(_activity, typeof(AssignEidEventSummaryActivity));
@@ -112,7 +112,7 @@ namespace DORVIREN.MINDAMobile.Android.Fragments
 
             if (FeatureManager.IsOtherFeatureEnabled(OtherFeature.EditEvents) && selectedItem.Status.IsEditable())
             {
-                TroubleshootingSupportService.Instance.RecordEvent(EventCategory.AssignEid_Actions, "Edit unsent event");
+                TroubleshootingSupportService.Instance.RecordEvent(EventCategory.AssignEid, "Edit unsent event");
                 ViewModel.BeginEditEvent(selectedItem);
               
                 var intent = new Intent(_activity, typeof(AssignEidEventSummaryActivity));
@@ -122,7 +122,7 @@ namespace DORVIREN.MINDAMobile.Android.Fragments
                 return;
             }
 
-            TroubleshootingSupportService.Instance.RecordEvent(EventCategory.AssignEid_Actions, "View event group");
+            TroubleshootingSupportService.Instance.RecordEvent(EventCategory.AssignEid, "View event group");
             
             var startIntent = new Intent(_activity, typeof(ExpandRecentAssignEidEventActivity));
             Session.CurrentEventBatch = new EventBatch { Events = selectedItem.Events.Cast<AnimalEvent>().ToList() };

@@ -99,7 +99,7 @@ namespace DORVIREN.MINDAMobile.Android.Fragments
             var recoveredItem = selectedItem as RecoveredBodyConditionScoreBatchModel;
             if (recoveredItem != null)
             {
-                TroubleshootingSupportService.Instance.RecordEvent(EventCategory.BodyConditionScore_Actions, "Edit recovered event");
+                TroubleshootingSupportService.Instance.RecordEvent(EventCategory.BodyConditionScore, "Edit recovered event");
 
                 ViewModel.BeginEditRecoveredEvent(recoveredItem);
                 
@@ -111,7 +111,7 @@ namespace DORVIREN.MINDAMobile.Android.Fragments
 
             if (FeatureManager.IsOtherFeatureEnabled(OtherFeature.EditEvents) && selectedItem.Status.IsEditable())
             {
-                TroubleshootingSupportService.Instance.RecordEvent(EventCategory.BodyConditionScore_Actions, "Edit unsent event");
+                TroubleshootingSupportService.Instance.RecordEvent(EventCategory.BodyConditionScore, "Edit unsent event");
 
                 ViewModel.BeginEditEvent(selectedItem);
 
@@ -122,7 +122,7 @@ namespace DORVIREN.MINDAMobile.Android.Fragments
                 return;
             }
 
-            TroubleshootingSupportService.Instance.RecordEvent(EventCategory.BodyConditionScore_Actions, "View event group");
+            TroubleshootingSupportService.Instance.RecordEvent(EventCategory.BodyConditionScore, "View event group");
             var intent = new Intent(_activity, typeof(ExpandRecentBodyConditionScoreEventActivity));
             Session.CurrentEventBatch = new EventBatch { Events = selectedItem.Events.Cast<AnimalEvent>().ToList() };
             StartActivity(intent);

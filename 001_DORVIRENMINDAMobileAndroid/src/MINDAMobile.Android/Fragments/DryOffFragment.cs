@@ -95,19 +95,19 @@ namespace DORVIREN.MINDAMobile.Android.Fragments
 
             var recoveredModel = item as RecoveredDryOffEventBatchViewModel;
             if (recoveredModel != null) {
-                TroubleshootingSupportService.Instance.RecordEvent(EventCategory.UserAction, "Edit recovered event");
+                TroubleshootingSupportService.Instance.RecordEvent(EventCategory.DryOff, "Edit recovered event");
                 ViewModel.BeginEditRecoveredEvent(recoveredModel);
                 var savePage = new Intent(_activity, typeof(DryOffSummaryActivity));
                 savePage.PutExtra("IsEditingUnsent", true);
                 StartActivity(savePage);
             } else if (item.Status.IsEditable() && FeatureManager.IsOtherFeatureEnabled(OtherFeature.UnsentAnimalEvent)) {
-                TroubleshootingSupportService.Instance.RecordEvent(EventCategory.UserAction, "Edit unsent event");
+                TroubleshootingSupportService.Instance.RecordEvent(EventCategory.DryOff, "Edit unsent event");
                 ViewModel.BeginEditEvent(item);
                 var savePage = new Intent(_activity, typeof(DryOffSummaryActivity));
                 savePage.PutExtra("IsEditingUnsent", true);
                 StartActivity(savePage);
             } else {
-                TroubleshootingSupportService.Instance.RecordEvent(EventCategory.UserAction, "View event group");
+                TroubleshootingSupportService.Instance.RecordEvent(EventCategory.DryOff, "View event group");
                 ViewModel.SelectEventBatch(item.Events);
 
                 StartActivity(new Intent(_activity, typeof(DryOffViewEventDetailActivity)));

@@ -105,7 +105,7 @@ namespace DORVIREN.MINDAMobile.Android.Fragments
             var unsentBatchModel = item as RecoveredLiveweightBatchModel;
             if (unsentBatchModel != null)
             {
-                TroubleshootingSupportService.Instance.RecordEvent(EventCategory.Screens, "Edit recovered event");
+                TroubleshootingSupportService.Instance.RecordEvent(EventCategory.Liveweight, "Edit recovered event");
 
                 ViewModel.BeginEditRecoveredEvent(unsentBatchModel);
 
@@ -118,7 +118,7 @@ namespace DORVIREN.MINDAMobile.Android.Fragments
 
             if (FeatureManager.IsOtherFeatureEnabled(OtherFeature.SendUnsentEventsEnabled) && item.Status.IsEditable())
             {
-                TroubleshootingSupportService.Instance.RecordEvent(EventCategory.Screens, "Edit unsent event");
+                TroubleshootingSupportService.Instance.RecordEvent(EventCategory.Liveweight, "Edit unsent event");
 
                 ViewModel.BeginEditEvent(item);
 
@@ -132,7 +132,7 @@ namespace DORVIREN.MINDAMobile.Android.Fragments
                 return;
             }
 
-            TroubleshootingSupportService.Instance.RecordEvent(EventCategory.Screens, "View event group");
+            TroubleshootingSupportService.Instance.RecordEvent(EventCategory.Liveweight, "View event group");
 
             var expandGroupActivity = new Intent(_activity, typeof(ExpandRecentLiveweightEventActivity));
             Session.CurrentEventBatch = new EventBatch() { Events = item.Events.Cast<AnimalEvent>().ToList() };

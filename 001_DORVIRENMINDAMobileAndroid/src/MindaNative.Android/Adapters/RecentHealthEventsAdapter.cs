@@ -107,17 +107,16 @@ namespace DORVIREN.MINDAMobile.Android.Adapters
 
             switch (item.Status)
             {
-                case EventStatus.NotSent:
+                case EventStatus.Uploading:
                     view.FindViewById<ImageView>(Resource.Id.ScouredImageView).Visibility = ViewStates.Invisible;
                     view.FindViewById<ProgressBar>(Resource.Id.HealthEventSendingProgressBar).Visibility = ViewStates.Visible;
                     break;
-                case EventStatus.Saved:
+                case EventStatus.ReadyForUpload:
                     view.FindViewById<TextView>(Resource.Id.EventSummaryTextView).Enabled =
                         view.FindViewById<TextView>(Resource.Id.TreatmentsTextView).Enabled = true;
                     break;
                 //successful
-                case EventStatus.SentToDB:
-                case EventStatus.ValidatedUpdated:
+                case EventStatus.Uploaded:
                     if ((item.EventType == EventType.CalvingScoured || item.EventType == EventType.CalvingExtremelyScoured) && FeatureManager.IsOtherFeatureEnabled(OtherFeature.TargetMating))
                     {
                         view.FindViewById<ImageView>(Resource.Id.ScouredImageView).Visibility = ViewStates.Gone;

@@ -62,8 +62,7 @@ namespace DORVIREN.MINDAMobile.Android.Adapters
             view.FindViewById<RelativeLayout>(Resource.Id.EventLayout).SetBackgroundColor(Color.White);
             switch (item.Status)
             {
-                case EventStatus.SentToDB:
-                case EventStatus.ValidatedUpdated:
+                case EventStatus.Uploaded:
                     if (FeatureManager.IsOtherFeatureEnabled(OtherFeature.TargetMating))
                         view.FindViewById<ImageView>(Resource.Id.CyclicalImageView).Visibility = ViewStates.Visible;
                     else if (item.MultiAnimal)
@@ -73,10 +72,10 @@ namespace DORVIREN.MINDAMobile.Android.Adapters
                     }
                     break;
                 //During send            
-                case EventStatus.NotSent:
+                case EventStatus.Uploading:
                     view.FindViewById<ProgressBar>(Resource.Id.HealthEventSendingProgressBar).Visibility = ViewStates.Visible;
                     break;
-                case EventStatus.Saved:
+                case EventStatus.ReadyForUpload:
                     view.FindViewById<TextView>(Resource.Id.tvHeatResult).SetTextColor(_context.Resources.GetColor(Resource.Color.colour_heat_result_updated));
                     if (item.MultiAnimal)
                     {

@@ -87,16 +87,15 @@ namespace DORVIREN.MINDAMobile.Android.Adapters
             switch (item.Status)
             {
                 //try again
-                case EventStatus.NotSent:
+                case EventStatus.Uploading:
                     view.FindViewById<ImageView>(Resource.Id.ScouredImageView).Visibility = ViewStates.Invisible;
                     view.FindViewById<ProgressBar>(Resource.Id.HealthEventSendingProgressBar).Visibility = ViewStates.Visible;
                     break;
                 //update
-                case EventStatus.Saved:
+                case EventStatus.ReadyForUpload:
                     view.FindViewById<TextView>(Resource.Id.AverageWeightTextView).SetTextColor(_context.Resources.GetColor(Resource.Color.colour_heat_result_updated));
                     break;
-                case EventStatus.SentToDB:
-                case EventStatus.ValidatedUpdated:
+                case EventStatus.Uploaded:
                     if (FeatureManager.IsOtherFeatureEnabled(OtherFeature.TargetMating))
                     {
                         view.FindViewById<ImageView>(Resource.Id.CyclicalImageView).Visibility = ViewStates.Visible;

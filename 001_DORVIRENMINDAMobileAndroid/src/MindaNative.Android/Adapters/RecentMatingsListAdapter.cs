@@ -49,7 +49,7 @@ namespace DORVIREN.MINDAMobile.Android.Adapters
             else
                 view.FindViewById<LinearLayout>(Resource.Id.llDate).Visibility = ViewStates.Gone;
             //Make sure we can't edit anything until we're done
-            if (item.Event.Status == EventStatus.NotSent)
+            if (item.Event.Status == EventStatus.Uploading)
             {
                 view.FindViewById<ImageView>(Resource.Id.ScouredImageView).Visibility = ViewStates.Invisible;
                 view.FindViewById<ProgressBar>(Resource.Id.HealthEventSendingProgressBar).Visibility = ViewStates.Visible;
@@ -83,7 +83,7 @@ namespace DORVIREN.MINDAMobile.Android.Adapters
             else
                 view.FindViewById<LinearLayout>(Resource.Id.DetailsLayout).Visibility = ViewStates.Gone;
 
-            var textColour = item.Event.Status == EventStatus.Saved ? _context.Resources.GetColor(Resource.Color.colour_heat_result_updated) : _context.Resources.GetColor(Resource.Color.colour_heat_result_default);
+            var textColour = item.Event.Status == EventStatus.ReadyForUpload ? _context.Resources.GetColor(Resource.Color.colour_heat_result_updated) : _context.Resources.GetColor(Resource.Color.colour_heat_result_default);
 
             view.FindViewById<TextView>(Resource.Id.BullsTextView).SetTextColor(textColour);
             view.FindViewById<TextView>(Resource.Id.EventTypeTextView).SetTextColor(textColour);

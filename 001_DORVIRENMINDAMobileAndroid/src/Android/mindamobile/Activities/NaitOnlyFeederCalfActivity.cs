@@ -122,7 +122,7 @@ namespace DORVIREN.MINDAMobile.Android
             if (model.FeederCalfGroup != null)
             {
                 group = model.FeederCalfGroup;
-                if ((group.Status == EventStatus.Incomplete || group.Status == EventStatus.Error_Pausing) && FeatureManager.IsOtherFeatureEnabled(OtherFeature.BackonMobile))
+                if (group.Status == EventStatus.ReadyForUpload && FeatureManager.IsOtherFeatureEnabled(OtherFeature.BackonMobile))
                 {
                     editSent = true;
                     troubleshootingInfo = "Edit unsent event - feeder calf";
@@ -147,13 +147,13 @@ namespace DORVIREN.MINDAMobile.Android
                 editIntent.PutExtra("IsEditingUnsent", true);
                 StartActivity(editIntent);
             }
-            else if (group.Status == EventStatus.Sent)
+            else if (group.Status == EventStatus.Uploaded)
             {
                 Session.CurrentNaitOnlyEvent = NaitOnlyFeederCalfEvent.CopyFrom(group.Event);
                 var intent = new global::Android.Content.Intent(this, typeof(ExpandRecentNaitOnlyFeederCalfEventActivity));
                 StartActivity(intent);
             }
-            TroubleshootingSupportService.Instance.RecordEvent(EventCategory.NaitRecentEventOpened, troubleshootingInfo);
+            TroubleshootingSupportService.Instance.RecordEvent(EventCategory.NaitOnly, troubleshootingInfo);
         }
 
         protected override void OnResume()

@@ -319,11 +319,11 @@ namespace DORVIREN.MINDAMobile.Android.Fragments
 
 			Transitioning = true;
 
-			if (recentEvent.Status == EventStatus.Unsent || recentEvent.Status == EventStatus.Error)
+			if (recentEvent.Status.IsEditable())
 			{
 				if (FeatureManager.IsOtherFeatureEnabled(OtherFeature.EditUnsentEvents))
 				{
-					TroubleshootingSupportService.Instance.RecordEvent(EventCategory.Customization, "Edit unsent event");
+					TroubleshootingSupportService.Instance.RecordEvent(EventCategory.Calving, "Edit unsent event");
 
 					ViewModel.BeginEditEvent(recentEvent);
 					var intent = new Intent(_activity, typeof(CalvingEventSummaryActivity));

@@ -78,13 +78,13 @@ namespace DORVIREN.MINDAMobile.Android.Activities.AddEvent
                 if (ViewModel.IsEventFromHerdAudit)
                 {
                     TroubleshootingSupportService.Instance.RecordEvent(
-                        EventCategory.ActiveIndividualAnimal,
+                        EventCategory.HerdAudit,
                         $"Add {item} event from herd audit");
                 }
                 else
                 {
                     TroubleshootingSupportService.Instance.RecordEvent(
-                        EventCategory.UserAction,
+                        EventCategory.Lookup,
                         $"Add {item} event from lookup");
                 }
 

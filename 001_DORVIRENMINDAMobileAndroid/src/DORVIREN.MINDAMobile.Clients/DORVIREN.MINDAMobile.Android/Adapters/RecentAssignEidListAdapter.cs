@@ -117,15 +117,15 @@ namespace DORVIREN.MINDAMobile.Android.Adapters
 
             switch (item.Status)
             {
-                case EventStatus.Sending:
+                case EventStatus.Uploading:
                     unsentIndicatorButton.Visibility = ViewStates.Invisible;
                     sendingIndicatorProgressBar.Visibility = ViewStates.Visible;
                     break;
                 case EventStatus.Failed:
                     summaryText.SetTextColor(_context.Resources.GetColor(Resource.Color.colorRedLight));
                     break;
-                case EventStatus.Saved:
-                case EventStatus.Unsent:
+                case EventStatus.ReadyForUpload:
+                case EventStatus.EditingUnsent:
                     if (FeatureManager.IsOtherFeatureEnabled(OtherFeature.OutboxNotificationBadge))
                     {
                         unsentOutboxIndicatorButton.Visibility = ViewStates.Visible;

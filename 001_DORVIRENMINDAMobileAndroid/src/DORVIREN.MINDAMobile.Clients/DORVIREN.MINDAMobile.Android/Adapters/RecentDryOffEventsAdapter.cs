@@ -119,15 +119,15 @@ namespace DORVIREN.MINDAMobile.Android.Adapters
 
             switch (item.Status)
             {
-                case EventStatus.Sending:
+                case EventStatus.Uploading:
                     unsentIndicatorButton.Visibility = ViewStates.Invisible;
                     sendingIndicatorProgressBar.Visibility = ViewStates.Visible;
                     break;
                 case EventStatus.Failed:
                     animalDetailsText.Enabled = treatmentLabel.Enabled = true;
                     break;
-                case EventStatus.Saved:
-                case EventStatus.Unsent:
+                case EventStatus.ReadyForUpload:
+                case EventStatus.EditingUnsent:
                     if (FeatureManager.IsOtherFeatureEnabled(OtherFeature.OutboxNotificationBadge))
                     {
                         unsentIndicatorButton.Visibility = ViewStates.Gone;

@@ -182,16 +182,16 @@ namespace DORVIREN.MINDAMobile.Android
                     DisableInteraction();
                     DialogShownIsNotAutoDismissable = true;
 
-                    TroubleshootingSupportService.Instance.RecordEvent(EventCategory.SelectAnimals, $"{_analyticsPrefix}: Remove animal from {_checklistOrEventText}");
+                    TroubleshootingSupportService.Instance.RecordEvent(EventCategory.SelectGroup, $"{_analyticsPrefix}: Remove animal from {_checklistOrEventText}");
 
                     CurrentDialog = DialogContentHelper.Build(ViewModel.RemoveAnimalDialog(command.PrimaryIdentifier), this, (s, evt) =>
                     {
                         ViewModel.RemoveAnimalFromEvent(command);
                         _animalsAdapter.SetData();
-                        TroubleshootingSupportService.Instance.RecordEvent(EventCategory.SelectAnimals, $"{_analyticsPrefix}: Remove animal from {_checklistOrEventText}: removed");
+                        TroubleshootingSupportService.Instance.RecordEvent(EventCategory.SelectGroup, $"{_analyticsPrefix}: Remove animal from {_checklistOrEventText}: removed");
                     }, (s, evt) =>
                     {
-                        TroubleshootingSupportService.Instance.RecordEvent(EventCategory.SelectAnimals, $"{_analyticsPrefix}: Remove animal from {_checklistOrEventText}: cancelled");
+                        TroubleshootingSupportService.Instance.RecordEvent(EventCategory.SelectGroup, $"{_analyticsPrefix}: Remove animal from {_checklistOrEventText}: cancelled");
                     }, () =>
                     {
                         EnableInteraction();
@@ -472,7 +472,7 @@ namespace DORVIREN.MINDAMobile.Android
         private void GoNext()
         {
             _session.EventGroupsAdded++;
-            TroubleshootingSupportService.Instance.RecordEvent(EventCategory.SelectAnimals, $"{_analyticsPrefix}: Total groups added", _session.EventGroupsAdded.ToString());
+            TroubleshootingSupportService.Instance.RecordEvent(EventCategory.SelectGroup, $"{_analyticsPrefix}: Total groups added", _session.EventGroupsAdded.ToString());
             
             ViewModel.AnalyticsRemovedFromEvent();
             ViewModel.AnalyticsSelectedForEvent();
@@ -495,7 +495,7 @@ namespace DORVIREN.MINDAMobile.Android
             intent.PutExtra(MobileAppConstants.ANIMAL_KEY, animalKey.ToString());
             intent.PutExtra(MobileAppConstants.TAB_INDEX, (int)ViewModel.SelectTab(_session.CurrentEventType));
 
-            TroubleshootingSupportService.Instance.RecordEvent(EventCategory.SelectAnimals, $"{_analyticsPrefix}: Lookup animal row");
+            TroubleshootingSupportService.Instance.RecordEvent(EventCategory.SelectGroup, $"{_analyticsPrefix}: Lookup animal row");
 
             StartActivity(intent);
         }

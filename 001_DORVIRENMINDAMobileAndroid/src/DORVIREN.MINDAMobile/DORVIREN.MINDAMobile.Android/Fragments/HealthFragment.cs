@@ -369,7 +369,7 @@ namespace DORVIREN.MINDAMobile.Android.Fragments
             intent.PutExtra(MobileAppConstants.TAB_INDEX, (int)Tab.Health);
 
             var tabTitle = ((HealthTab)Host.CurrentTab).Description();
-            TroubleshootingSupportService.Instance.RecordEvent(EventCategory.VIEWERROR, $"{tabTitle}: Lookup animal row");
+            TroubleshootingSupportService.Instance.RecordEvent(EventCategory.Health, $"{tabTitle}: Lookup animal row");
             StartActivity(intent);
         }
 
@@ -683,7 +683,7 @@ namespace DORVIREN.MINDAMobile.Android.Fragments
 
             HealthActionModel healthListItem = actionsAdapter[e.Position];
 
-            TroubleshootingSupportService.Instance.RecordEvent(EventCategory.VIEWERROR, "View treatment plan group");
+            TroubleshootingSupportService.Instance.RecordEvent(EventCategory.Health, "View treatment plan group");
 
             string eventToHighlight = healthListItem.HealthPlanId.ToString();
             Intent intent = new Intent(_activity, typeof(HealthViewPlanDetailActivity));
@@ -711,7 +711,7 @@ namespace DORVIREN.MINDAMobile.Android.Fragments
 
             if (recentHealthEvent is RecoveredHealthEventBatchViewModel recovered)
             {
-                TroubleshootingSupportService.Instance.RecordEvent(EventCategory.VIEWERROR, "Edit recovered event");
+                TroubleshootingSupportService.Instance.RecordEvent(EventCategory.Health, "Edit recovered event");
 
                 if (recentHealthEvent.EventType == EventType.DryOff)
                 {
@@ -734,7 +734,7 @@ namespace DORVIREN.MINDAMobile.Android.Fragments
             {
                 if (recentHealthEvent.EventType == EventType.Treatment)
                 {
-                    TroubleshootingSupportService.Instance.RecordEvent(EventCategory.VIEWERROR, "Edit unsent event");
+                    TroubleshootingSupportService.Instance.RecordEvent(EventCategory.Health, "Edit unsent event");
 
                     ViewModel.BeginEditEvent(recentHealthEvent);
 
@@ -744,7 +744,7 @@ namespace DORVIREN.MINDAMobile.Android.Fragments
                 }
                 else if (recentHealthEvent.EventType == EventType.DryOff)
                 {
-                    TroubleshootingSupportService.Instance.RecordEvent(EventCategory.VIEWERROR, "Edit unsent event - dry off");
+                    TroubleshootingSupportService.Instance.RecordEvent(EventCategory.Health, "Edit unsent event - dry off");
 
                     ViewModel.BeginEditDryOffEvent(recentHealthEvent);
 
@@ -757,7 +757,7 @@ namespace DORVIREN.MINDAMobile.Android.Fragments
             {
                 if (recentHealthEvent.EventType == EventType.Treatment)
                 {
-                    TroubleshootingSupportService.Instance.RecordEvent(EventCategory.VIEWERROR, "View event group");
+                    TroubleshootingSupportService.Instance.RecordEvent(EventCategory.Health, "View event group");
 
                     ViewModel.SelectEventBatch(recentHealthEvent.Events);
                     Intent intent = new Intent(_activity, typeof(HealthViewEventDetailActivity));
@@ -765,7 +765,7 @@ namespace DORVIREN.MINDAMobile.Android.Fragments
                 }
                 else if (recentHealthEvent.EventType == EventType.DryOff)
                 {
-                    TroubleshootingSupportService.Instance.RecordEvent(EventCategory.VIEWERROR, "View event group - dry off");
+                    TroubleshootingSupportService.Instance.RecordEvent(EventCategory.Health, "View event group - dry off");
 
                     ViewModel.SelectEventBatch(recentHealthEvent.Events);
                     Intent intent = new Intent(_activity, typeof(DryOffViewEventDetailActivity));

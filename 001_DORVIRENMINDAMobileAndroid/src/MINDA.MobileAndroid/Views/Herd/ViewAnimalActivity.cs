@@ -266,7 +266,7 @@ namespace DORVIREN.MINDAMobile.Android
                 }
                 else
                 {
-                    TroubleshootingSupportService.Instance.RecordEvent(EventCategory.UI, "View tab", ((TabCore)Host.CurrentTab).ToString());
+                    TroubleshootingSupportService.Instance.RecordEvent(EventCategory.Lookup, "View tab", ((TabCore)Host.CurrentTab).ToString());
 
                     RecordScreenView();
 
@@ -533,7 +533,7 @@ namespace DORVIREN.MINDAMobile.Android
                 // screen is shown the second time. This seems to de-risk this edge case.
                 DialogShownIsNotAutoDismissable = true;
 
-                TroubleshootingSupportService.Instance.RecordEvent(EventCategory.UI, "Remove animal from group");
+                TroubleshootingSupportService.Instance.RecordEvent(EventCategory.Lookup, "Remove animal from group");
 
                 var confirm = ViewModel.EssentialsViewModel.RemoveAnimalDialog(groupRow.Group.Name);
 
@@ -546,7 +546,7 @@ namespace DORVIREN.MINDAMobile.Android
                     ReloadUI(scroll, essentialsAdapter);
                 }, delegate
                 {
-                    TroubleshootingSupportService.Instance.RecordEvent(EventCategory.UI, "Remove animal from group: cancelled");
+                    TroubleshootingSupportService.Instance.RecordEvent(EventCategory.Lookup, "Remove animal from group: cancelled");
                 }, () => { EnableInteraction(); DialogShownIsNotAutoDismissable = false; });
 
                 dialog.Show();
@@ -785,7 +785,7 @@ namespace DORVIREN.MINDAMobile.Android
                         ViewModel.AnimalNotesViewModel.DeleteNoteFromAnimal(noteId);
                     }, (s, evt) =>
                     {
-                        TroubleshootingSupportService.Instance.RecordEvent(EventCategory.Note, "Delete note", "cancelled");
+                        TroubleshootingSupportService.Instance.RecordEvent(EventCategory.Notes, "Delete note", "cancelled");
                     }, () => { EnableInteraction(); DialogShownIsNotAutoDismissable = false; RefreshNotes(); });
 
                     dialog.Show();
@@ -808,7 +808,7 @@ namespace DORVIREN.MINDAMobile.Android
             btnAddEvent.Text = ViewModel.NextButtonText;
             btnAddEvent.Click += (s, e) =>
             {
-                TroubleshootingSupportService.Instance.RecordEvent(EventCategory.UI, $"Go to add event screen from {((TabCore)Host.CurrentTab).ToString()}");
+                TroubleshootingSupportService.Instance.RecordEvent(EventCategory.Lookup, $"Go to add event screen from {((TabCore)Host.CurrentTab).ToString()}");
                 Session.AddEventAnimalKey = _animalKey;
                 Settings.PreviousSection = MindaSection.None;
 
@@ -918,7 +918,7 @@ namespace DORVIREN.MINDAMobile.Android
             intent.PutExtra(MobileAppConstants.ANIMAL_KEY, animalKey.ToString());
             intent.PutExtra(ScannedLookupExtraKey, true);
 
-            TroubleshootingSupportService.Instance.RecordEvent(EventCategory.UI, $"View details");
+            TroubleshootingSupportService.Instance.RecordEvent(EventCategory.Lookup, $"View details");
 
             StartActivityForResult(intent, 1);
         }

@@ -107,9 +107,9 @@ class HeatFragment : BaseSectionFragment
 
         Transitioning = true;
         var heat = (view.FindViewById<ListView>(Resource.Id.recentheatEventListview).Adapter as RecentHeatListAdapter)[e.Position];
-        if ((heat.Status == EventStatus.Stored || heat.Status == EventStatus.Failed) && FeatureManager.IsOtherFeatureEnabled(OtherFeature.EditUnsentEvents))
+        if (heat.Status.IsEditable() && FeatureManager.IsOtherFeatureEnabled(OtherFeature.EditUnsentEvents))
         {
-            TroubleshootingSupportService.Instance.RecordEvent(EventCategory.EventEditing, "Edit unsent event");
+            TroubleshootingSupportService.Instance.RecordEvent(EventCategory.Heat, "Edit unsent event");
             ViewModel.BeginEditEvent(heat);
             var nextIntent = new Intent(_activity, typeof(HeatEventSummaryActivity));
             nextIntent.PutExtra("IsEditingUnsent", true);
@@ -117,7 +117,7 @@ class HeatFragment : BaseSectionFragment
         }
         else if (heat.MultiAnimal)
         {
-            TroubleshootingSupportService.Instance.RecordEvent(EventCategory.EventEditing, "View event group");
+            TroubleshootingSupportService.Instance.RecordEvent(EventCategory.Heat, "View event group");
             var eventId = heat.EventId;
             var nextIntent = new Intent(_activity, typeof(ExpandRecentHeatEventActivity));
             nextIntent.PutExtra("animaleventguid", eventId);

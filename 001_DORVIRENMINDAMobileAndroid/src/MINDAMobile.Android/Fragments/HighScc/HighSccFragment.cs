@@ -57,7 +57,7 @@ public class HighSccFragment : BaseSectionFragment
                                          return;
 
                                      Transitioning = true;
-                                     TroubleshootingSupportService.Instance.RecordEvent(EventCategory.HighSCC, "Treat High SCC animals",
+                                     TroubleshootingSupportService.Instance.RecordEvent(EventCategory.HighScc, "Treat High SCC animals",
                                                                                            $"{ViewModel.AnimalsSelected} of {ViewModel.HighSccAnimals.Count} animals");
                                      ViewModel.StartTreatment();
                                      var nextIntent = new Intent(_activity, typeof(HealthChooseAnimalActivity));
@@ -143,7 +143,7 @@ public class HighSccFragment : BaseSectionFragment
         Intent viewAnimal = new Intent(_activity, typeof(ViewAnimalActivity));
         viewAnimal.PutExtra(MobileAppConstants.ANIMAL_KEY, animalKey.ToString());
         viewAnimal.PutExtra(MobileAppConstants.TAB_INDEX, (int)_lookupTab);
-        TroubleshootingSupportService.Instance.RecordEvent(EventCategory.HighSCC, "Lookup High SCC animal");
+        TroubleshootingSupportService.Instance.RecordEvent(EventCategory.HighScc, "Lookup High SCC animal");
         StartActivity(viewAnimal);
     }
 

@@ -254,7 +254,7 @@ namespace DORVIREN.MINDAMobile.Android
                         {
                             // Only log event for heat settingType
                             if (ViewModel.SettingType == HerdNotificationSettingType.Heat)
-                                TroubleshootingSupportService.Instance.RecordEvent(EventCategory.WorkflowAction, "Heat - Show notifications", $"{args.IsChecked}");
+                                TroubleshootingSupportService.Instance.RecordEvent(EventCategory.Settings, "Heat - Show notifications", $"{args.IsChecked}");
                         }
                     }
                 }
@@ -269,7 +269,7 @@ namespace DORVIREN.MINDAMobile.Android
                     {
                         // Only log event for heat settingType
                         if (ViewModel.SettingType == HerdNotificationSettingType.Heat)
-                            TroubleshootingSupportService.Instance.RecordEvent(EventCategory.WorkflowAction, "Heat - Show notifications", $"{args.IsChecked}");
+                            TroubleshootingSupportService.Instance.RecordEvent(EventCategory.Settings, "Heat - Show notifications", $"{args.IsChecked}");
                     }
                 }
             }
@@ -290,7 +290,7 @@ namespace DORVIREN.MINDAMobile.Android
                     {
                         // Only log event for heat settingType
                         if (ViewModel.SettingType == HerdNotificationSettingType.Heat)
-                            TroubleshootingSupportService.Instance.RecordEvent(EventCategory.WorkflowAction, "Heat - Show notifications", $"{notificationSwitch.Checked}");
+                            TroubleshootingSupportService.Instance.RecordEvent(EventCategory.Settings, "Heat - Show notifications", $"{notificationSwitch.Checked}");
                         UpdateUI();
                     }
                     else

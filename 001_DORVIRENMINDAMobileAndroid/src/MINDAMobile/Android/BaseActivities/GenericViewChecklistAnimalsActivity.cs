@@ -288,7 +288,7 @@ namespace DORVIREN.MINDAMobile.Android
             intent.PutExtra(MobileAppConstants.ANIMAL_KEY, animalKey.ToString());
             intent.PutExtra(MobileAppConstants.TAB_INDEX, (int)ApsTab);
 
-            TroubleshootingSupportService.Instance.RecordEvent(EventCategory.Workflow, $"{AnalyticsPrefix}: Lookup animal row");
+            TroubleshootingSupportService.Instance.RecordEvent(EventCategory.Checklists, $"{AnalyticsPrefix}: Lookup animal row");
 
             StartActivity(intent);
         }

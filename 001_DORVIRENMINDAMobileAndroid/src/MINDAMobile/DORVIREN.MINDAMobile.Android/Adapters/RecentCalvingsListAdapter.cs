@@ -85,9 +85,9 @@ namespace DORVIREN.MINDAMobile.Android.Adapters
             fateDataText.Enabled = animalTagDataText.Enabled = sexDataText.Enabled = calfDataRecordedText.Enabled = item.Status == EventStatus.Failed;
 
             var sendingIndicatorProgressBar = row.FindViewById<ProgressBar>(Resource.Id.sendingIndicatorProgressBar);
-            sendingIndicatorProgressBar.Visibility = item.Status == EventStatus.Sending ? ViewStates.Visible : ViewStates.Invisible;
+            sendingIndicatorProgressBar.Visibility = item.Status == EventStatus.Uploading ? ViewStates.Visible : ViewStates.Invisible;
 
-            if ((item.Status == EventStatus.Saved || item.Status == EventStatus.Unsent) &&
+            if ((item.Status == EventStatus.ReadyForUpload || item.Status == EventStatus.EditingUnsent) &&
                 FeatureManager.IsOtherFeatureEnabled(OtherFeature.OutboxNotificationBadge))
             {
                 var unsentOutboxIndicatorButton = row.FindViewById<ImageView>(Resource.Id.unsentOutboxIndicatorButton);

@@ -108,7 +108,7 @@ namespace DORVIREN.MINDAMobile.Android.Fragments
             var listView = view.FindViewById<ListView>(Resource.Id.lvRecentEvents);
             var recentEvent = (listView.Adapter as RecentTagListAdapter)[e.Position];
 
-            if (recentEvent.Status == EventStatus.Saved || recentEvent.Status == EventStatus.SavedOffline)
+            if (recentEvent.Status.IsEditable())
             {
                 if (FeatureManager.IsOtherFeatureEnabled(OtherFeature.EnableTaggingEditing))
                 {

@@ -103,7 +103,7 @@ namespace DORVIREN.MINDAMobile.Android
             QuartersSwitch.CheckedChange += (s, e) =>
             {
                 Settings.HealthShowQuartersDialogOnAdd = e.IsChecked;
-                TroubleshootingSupportService.Instance.RecordEvent(EventCategory.HealthEvents,
+                TroubleshootingSupportService.Instance.RecordEvent(EventCategory.Health,
                     "Quarters Toggled",
                     e.IsChecked ? "On" : "Off");
                 EnableOrDisableLookupAndNext();
@@ -351,7 +351,7 @@ namespace DORVIREN.MINDAMobile.Android
 
         protected override void GoToNextScreen()
         {
-            TroubleshootingSupportService.Instance.RecordEvent(EventCategory.HealthEvents, "Animals Finished - Quarters", $"Quarters {(QuartersSwitch.Checked ? "On" : "Off")}");
+            TroubleshootingSupportService.Instance.RecordEvent(EventCategory.Health, "Animals Finished - Quarters", $"Quarters {(QuartersSwitch.Checked ? "On" : "Off")}");
             
             base.GoToNextScreen();
             
@@ -448,7 +448,7 @@ namespace DORVIREN.MINDAMobile.Android
                     EnableInteraction();
                     _quartersDialogShown = false;
                     _quartersDialog = null;
-                    TroubleshootingSupportService.Instance.RecordEvent(EventCategory.HealthEvents,
+                    TroubleshootingSupportService.Instance.RecordEvent(EventCategory.Health,
                         "Quarters " + (startedAutomatically ? "Auto" : "Manual"),
                         BatchViewModel.GetQuartersAnalyticsLabel(initalState.EventId));
                 });

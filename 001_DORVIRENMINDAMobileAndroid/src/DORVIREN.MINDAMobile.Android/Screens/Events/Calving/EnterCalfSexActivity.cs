@@ -39,7 +39,7 @@ namespace DORVIREN.MINDAMobile.Android
 				sexes.Remove(CalfSexViewModel.EnterCalfSexOption.DoNotRecordDetails);
 				sexes.Remove(CalfSexViewModel.EnterCalfSexOption.MarkAsTempTag);
 			}
-			else if (ViewModel.Event.Status == Core.Domain.EventStatus.PartialData)
+			else if (ViewModel.Event.Status == Core.Domain.EventStatus.Pending)
 				sexes.Remove(CalfSexViewModel.EnterCalfSexOption.MarkAsTempTag);
 
 			var calvingSexListAdapter = new EnumListAdapter<CalfSexViewModel.EnterCalfSexOption>(this, sexes, Resource.Layout.list_item_animal_sex_option);

@@ -705,7 +705,7 @@ namespace DORVIREN.MINDAMobile.Android.Fragments
             {
                 var intent = new Intent(_activity, typeof(ViewAnimalActivity));
                 intent.PutExtra(MobileAppConstants.ANIMAL_KEY, animalKey.ToString());
-                TroubleshootingSupportService.Instance.RecordEvent(EventCategory.SCREEN_VIEW, "View details");
+                TroubleshootingSupportService.Instance.RecordEvent(EventCategory.Lookup, "View details");
                 StartActivity(intent);
             }
             else

@@ -444,7 +444,7 @@ namespace DORVIREN.MINDAMobile.Android
                     intent.PutExtra(MobileAppConstants.ANIMAL_KEY, animalKeyGetter());
                     intent.PutExtra(MobileAppConstants.TAB_INDEX, (int)ApsTab);
                     TroubleshootingSupportService.Instance.RecordEvent(
-                        EventCategory.Workflow,
+                        EventCategory.Lookup,
                         "Lookup animal from header",
                         (Session.CurrentEventType.HasValue ? EnumUtil.Description(Session.CurrentEventType.Value) : null) ?? "");
                     StartActivity(intent);

@@ -104,7 +104,7 @@ namespace DORVIREN.MINDAMobile.Android
                 ? ViewStates.Invisible
                 : ViewStates.Visible;
          
-            if (ViewModel.Event.Status == EventStatus.Sent)
+            if (ViewModel.Event.Status == EventStatus.Uploaded)
             {
                 AddTwinButton.Visibility = ViewStates.Gone;
                 AddAnotherCowButton.Visibility = ViewStates.Gone;

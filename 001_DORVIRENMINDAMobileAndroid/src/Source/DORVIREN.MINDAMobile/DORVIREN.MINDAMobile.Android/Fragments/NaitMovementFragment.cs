@@ -114,7 +114,7 @@ namespace DORVIREN.MINDAMobile.Android.Fragments
             ListView movementHistory = view.FindViewById<ListView>(Resource.Id.NaitMovementListView);
             RecentNaitMovementModel viewModel = (movementHistory.Adapter as RecentNaitMovementListAdapter)[e.Position];
 
-            if (viewModel.Status == EventStatus.Unsent && FeatureManager.IsOtherFeatureEnabled(OtherFeature.EditUnsentEvents))
+            if (viewModel.Status.IsEditable() && FeatureManager.IsOtherFeatureEnabled(OtherFeature.EditUnsentEvents))
             {
 				TroubleshootingSupportService.Instance.RecordEvent(EventCategory.NaitMovement, "Edit unsent event");
                 ViewModel.BeginEditEvent(viewModel);

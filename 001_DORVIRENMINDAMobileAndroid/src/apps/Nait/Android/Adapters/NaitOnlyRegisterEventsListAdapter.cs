@@ -66,16 +66,16 @@ namespace DORVIREN.MINDAMobile.Android.Adapters
 
                 switch (dateRegisterGroup.RegisterGroup.Status)
                 {
-                    case EventStatus.InProgress:
+                    case EventStatus.Uploading:
                         itemHolder.Expander.Visibility = ViewStates.Invisible;
                         itemHolder.InProgress.Visibility = ViewStates.Visible;
                         break;
-                    case EventStatus.Synced:
+                    case EventStatus.Uploaded:
                         itemHolder.ProductionType.SetTextColor(_context.Resources.GetColor(Resource.Color.ghost_white));
                         itemHolder.BirthDate.SetTextColor(_context.Resources.GetColor(Resource.Color.ghost_white));
                         itemHolder.Location.SetTextColor(_context.Resources.GetColor(Resource.Color.ghost_white));
                         break;
-                    case EventStatus.SyncFailed:
+                    case EventStatus.ReadyForUpload:
                     case EventStatus.Pending:
 
                         if(!FeatureManager.IsOtherFeatureEnabled(OtherFeature.OtherEnableOfflineEditing)) { break; }

@@ -62,14 +62,14 @@ namespace DORVIREN.MINDAMobile.Android.Adapters
 
                 switch (dateRemovalGroup.RemovalGroup.Status)
                 {
-                    case EventStatus.InProgress:
+                    case EventStatus.Uploading:
                         itemHolder.Expander.Visibility = ViewStates.Invisible;
                         itemHolder.InProgress.Visibility = ViewStates.Visible;
                         break;
-                    case EventStatus.Synced:
+                    case EventStatus.Uploaded:
                         itemHolder.RemovalType.SetTextColor(_context.Resources.GetColor(Resource.Color.ghost_white));
                         break;
-                    case EventStatus.SyncFailed:
+                    case EventStatus.ReadyForUpload:
                     case EventStatus.Pending:
 
                         if(!FeatureManager.IsOtherFeatureEnabled(OtherFeature.OtherEnableOfflineEditing)) { break; }

@@ -319,7 +319,7 @@ namespace DORVIREN.MINDAMobile.Android
             intent.PutExtra(MobileAppConstants.ANIMAL_KEY, animalKey.ToString());
             intent.PutExtra(MobileAppConstants.TAB_INDEX, (int)ApsTab);
 
-            TroubleshootingSupportService.Instance.RecordEvent(EventCategory.USER_INTERACTION, "Lookup animal row");
+            TroubleshootingSupportService.Instance.RecordEvent(EventCategory.Groups, "Lookup animal row");
 
             StartActivity(intent);
         }

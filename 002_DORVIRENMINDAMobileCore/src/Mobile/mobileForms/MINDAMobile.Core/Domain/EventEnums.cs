@@ -14,7 +14,9 @@ namespace DORVIREN.MINDAMobile.Core.Domain
         /// <summary>Uploaded, and held by MINDA until it is approved (holding pen, temporary tags).</summary>
         Pending,
         /// <summary>A pending event being edited on the device.</summary>
-        PendingEditingUnsent
+        PendingEditingUnsent,
+        /// <summary>An upload MINDA refused; the screens show it in red.</summary>
+        Failed
     }
 
     /// <summary>The kind of an animal event; the value is stored as <c>AnimalEvent.EventTypeId</c>.</summary>

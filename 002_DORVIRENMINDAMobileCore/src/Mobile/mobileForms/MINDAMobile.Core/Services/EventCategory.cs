@@ -77,5 +77,7 @@ namespace DORVIREN.MINDAMobile.Core.Services
 
         [Description("Notification Download")]
         NotificationDownload,
+
+        Sync,
     }
 }

@@ -43,7 +43,7 @@ namespace DORVIREN.MINDAMobile.Android
             ForceShowDiscard = true;
             FindViewById<Button>(Resource.Id.nextButton).Visibility = ViewStates.Invisible;
             var allOptions = EnumUtil.ToList<CalfFateViewModel.EnterCalfFateOption>();
-            if (IsEdit || ViewModel.Event.Status == EventStatus.Processed)
+            if (IsEdit || ViewModel.Event.Status == EventStatus.Pending)
                 allOptions.Remove(CalfFateViewModel.EnterCalfFateOption.RecordTemporaryTag);
             var calfFateOptionsAdapter = new EnumListAdapter<CalfFateViewModel.EnterCalfFateOption>(this, allOptions, Resource.Layout.ListItems_DecoratedRightIcon);
 

@@ -105,7 +105,7 @@ namespace DORVIREN.MINDAMobile.Android
             QuartersSwitch.CheckedChange += (s, e) =>
             {
                 Settings.DryOffAutomaticallySelectAllQuarters = e.IsChecked;
-                TroubleshootingSupportService.Instance.RecordEvent(EventCategory.Animals, "All Quarters Toggled", e.IsChecked ? "On" : "Off");
+                TroubleshootingSupportService.Instance.RecordEvent(EventCategory.DryOff, "All Quarters Toggled", e.IsChecked ? "On" : "Off");
                 EnableOrDisableLookupAndNext();
             };
 
@@ -340,7 +340,7 @@ namespace DORVIREN.MINDAMobile.Android
 
         protected override void GoToNextScreen()
         {
-            TroubleshootingSupportService.Instance.RecordEvent(EventCategory.Animals, "Animals Finished - Quarters", $"All Quarters {(QuartersSwitch.Checked ? "On" : "Off")}");
+            TroubleshootingSupportService.Instance.RecordEvent(EventCategory.DryOff, "Animals Finished - Quarters", $"All Quarters {(QuartersSwitch.Checked ? "On" : "Off")}");
             base.GoToNextScreen();
             if (IsEdit)
             {
@@ -421,7 +421,7 @@ namespace DORVIREN.MINDAMobile.Android
                 EnableInteraction();
                 _quartersDialogShown = false;
                 _quartersDialog = null;
-                TroubleshootingSupportService.Instance.RecordEvent(EventCategory.Animals, "Quarters Manual", BatchViewModel.GetQuartersAnalyticsLabel(initalState.EventId));
+                TroubleshootingSupportService.Instance.RecordEvent(EventCategory.DryOff, "Quarters Manual", BatchViewModel.GetQuartersAnalyticsLabel(initalState.EventId));
             });
 
             _quartersDialog.Show();
