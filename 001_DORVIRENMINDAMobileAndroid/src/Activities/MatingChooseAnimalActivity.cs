@@ -26,7 +26,7 @@ namespace DORVIREN.MINDAMobile.Android
 
         public DiscardEventViewModel DiscardViewModel { get; set; }
 
-        private bool _isFirstScreen => ViewModel.Event.EventType == EventType.Mating && !Settings.RecordBullsForNaturalMatings;
+        private bool _isFirstScreen => ViewModel.Event.EventType == EventType.NaturalMating && !Settings.RecordBullsForNaturalMatings;
 
         protected bool ShowDiscardDialog => _isFirstScreen && DiscardViewModel.AnimalEventCount > 0 && !IsEdit;
 

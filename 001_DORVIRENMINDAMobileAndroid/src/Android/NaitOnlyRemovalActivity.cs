@@ -154,7 +154,7 @@ namespace DORVIREN.MINDAMobile.Android
             if (model.RemovalGroup != null)
             {
                 group = model.RemovalGroup;
-                if (group.Status == EventStatus.ReadyForUpload && FeatureManager.IsOtherFeatureEnabled(OtherFeature.EnableEditUnsent))
+                if (group.Status == EventStatus.ReadyForUpload && FeatureManager.IsOtherFeatureEnabled(OtherFeature.EditUnsentEvents))
                 {
                     isEditing = true;
                     logEntry = "Edit unsent event";
@@ -183,7 +183,7 @@ namespace DORVIREN.MINDAMobile.Android
             else if(group.Status == EventStatus.Uploaded)
             {
                 Session.CurrentNaitOnlyEvent = (NaitOnlyEvent)NaitOnlyRemovalEvent.CopyFrom(group.Event);
-                Session.CurrentNaitOnlyEventType = NaitOnlyType.NaitOnlyRemoval;
+                Session.CurrentNaitOnlyEventType = NaitOnlyType.Removal;
 
                 var intent = new Intent(this, typeof(ExpandRecentNaitOnlyRemovalEventActivity));
                 StartActivity(intent);

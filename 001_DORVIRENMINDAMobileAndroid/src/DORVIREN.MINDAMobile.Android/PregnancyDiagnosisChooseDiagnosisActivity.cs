@@ -95,7 +95,7 @@ namespace DORVIREN.MINDAMobile.Android
                 else
                 {
                     foetalCounts.SetSelection(0, true);
-                    ViewModel.FoetalCount = PregnancyDiagnosisFoetalCount.Single;
+                    ViewModel.FoetalCount = PregnancyDiagnosisFoetalCount.One;
                 }
             }
 

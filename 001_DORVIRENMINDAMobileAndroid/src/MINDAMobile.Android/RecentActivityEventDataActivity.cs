@@ -118,9 +118,9 @@ namespace DORVIREN.MINDAMobile.Android
         {
             switch (recentActivitySource)
             {
-                case RecentActivitySource.HealthPad:
+                case RecentActivitySource.Mobile:
                     return Resources.GetDrawable(Resource.Drawable.img_taggingMode);
-                case RecentActivitySource.HerdManager:
+                case RecentActivitySource.Protrack:
                     return Resources.GetDrawable(Resource.Drawable.img_taggingModeWand);
                 default:
                     return Resources.GetDrawable(Resource.Drawable.img_configScreen);

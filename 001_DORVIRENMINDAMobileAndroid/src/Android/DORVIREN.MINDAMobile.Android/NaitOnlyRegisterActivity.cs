@@ -143,7 +143,7 @@ namespace DORVIREN.MINDAMobile.Android
                 group = model.RegisterGroup;
 
                 if ((group.Status == Core.Domain.EventStatus.ReadyForUpload) &&
-                    FeatureManager.IsOtherFeatureEnabled(Core.Utilities.OtherFeature.UploadRecentEvents))
+                    FeatureManager.IsOtherFeatureEnabled(Core.Utilities.OtherFeature.EditUnsentEvents))
                 {
                     shouldEditEvent = true;
                     action = "Edit unsent event - register";
@@ -173,7 +173,7 @@ namespace DORVIREN.MINDAMobile.Android
             else if (group.Status == Core.Domain.EventStatus.Uploaded)
             {
                 Session.CurrentNaitOnlyEvent = Core.Domain.NaitOnlyRegisterEvent.CopyFrom(group.Event);
-                Session.CurrentNaitOnlyEventType = Core.Domain.NaitOnlyType.RegisterOnly;
+                Session.CurrentNaitOnlyEventType = Core.Domain.NaitOnlyType.Register;
 
 				var intent = new Intent(this, typeof(ExpandRecentNaitOnlyRegisterEventActivity));
 

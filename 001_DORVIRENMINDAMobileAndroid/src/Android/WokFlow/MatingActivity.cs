@@ -74,12 +74,12 @@ namespace DORVIREN.MINDAMobile.Android
 
             switch (ViewModel.EventType)
             {
-                case EventType.Natural:
+                case EventType.DIYMating:
                     FindViewById<LinearLayout>(Resource.Id.MatingProductRow).Visibility = ViewStates.Visible;
                     FindViewById<LinearLayout>(Resource.Id.MatingBatchRow).Visibility = ViewStates.Visible;
                     FindViewById<LinearLayout>(Resource.Id.BullCodeRow).Visibility = ViewStates.Visible;
                     break;
-                case EventType.Artificial:
+                case EventType.NaturalMating:
                     FindViewById<LinearLayout>(Resource.Id.BullBirthIDRow).Visibility = ViewStates.Visible;
                     break;
             }

@@ -59,7 +59,7 @@ namespace DORVIREN.MINDAMobile.Android
             adapter.UpdateSelectedItem(e.Position, listView);
             var task = adapter[e.Position];
             ViewModel.SelectTask(task);
-            if (task == MatingTask.Natural)
+            if (task == MatingTask.RecordNaturalMating)
             {
                 Intent intent;
                 if (MatingSettings.RecordBullsForNaturalMatings)
@@ -72,7 +72,7 @@ namespace DORVIREN.MINDAMobile.Android
                 }
                 StartActivity(intent);
             }
-            else if (task == MatingTask.Artificial)
+            else if (task == MatingTask.RecordDIYMating)
             {
                 var intent = new Intent(this, typeof(SelectProductActivity));
                 StartActivity(intent);

@@ -86,12 +86,12 @@ namespace DORVIREN.MINDAMobile.Android.Adapters
 
 
             paddockNameTextView.Text = paddock.Name;
-            if (paddock.Status == PastureCoverStatus.Complete)
+            if (paddock.Status == PastureCoverStatus.Uploaded)
             {
                 paddockNameTextView.SetTextColor(_context.Resources.GetColor(Resource.Color.gray3));
                 paddockCoverTextView.SetTextColor(_context.Resources.GetColor(Resource.Color.gray3));
             }
-            else if (paddock.Status == PastureCoverStatus.InProgress)
+            else if (paddock.Status == PastureCoverStatus.Uploading)
             {
                 paddockNameTextView.SetTextColor(_context.Resources.GetColor(Resource.Color.green1));
                 paddockCoverTextView.SetTextColor(_context.Resources.GetColor(Resource.Color.green1));
@@ -102,7 +102,7 @@ namespace DORVIREN.MINDAMobile.Android.Adapters
                 paddockCoverTextView.SetTextColor(_context.Resources.GetColor(Resource.Color.green1));
             }
 
-            view.FindViewById<ProgressBar>(Resource.Id.InProgressProgress).Visibility = paddock.Status == PastureCoverStatus.InProgress ? ViewStates.Visible : ViewStates.Invisible;
+            view.FindViewById<ProgressBar>(Resource.Id.InProgressProgress).Visibility = paddock.Status == PastureCoverStatus.Uploading ? ViewStates.Visible : ViewStates.Invisible;
             paddockCoverTextView.Text = paddock.PastureCover;
             return view;
         }

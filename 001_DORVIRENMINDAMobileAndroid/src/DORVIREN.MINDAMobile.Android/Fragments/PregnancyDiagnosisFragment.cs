@@ -107,7 +107,7 @@ namespace DORVIREN.MINDAMobile.Android.Fragments
                 pregnancyintent.PutExtra("IsEditingUnsent", true);
                 StartActivity(pregnancyintent);
             }
-            else if (FeatureManager.IsOtherFeatureEnabled(OtherFeature.DataEntry) && item.Status.IsEditable())
+            else if (FeatureManager.IsOtherFeatureEnabled(OtherFeature.EditUnsentEvents) && item.Status.IsEditable())
             {
                 TroubleshootingSupportService.Instance.RecordEvent(EventCategory.PregnancyDiagnosis, "Edit unsent event");
 				

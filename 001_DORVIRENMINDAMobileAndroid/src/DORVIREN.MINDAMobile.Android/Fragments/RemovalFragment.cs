@@ -94,7 +94,7 @@ namespace DORVIREN.MINDAMobile.Android.Fragments
             Transitioning = true;
             var item = (view.FindViewById<ListView>(Resource.Id.pregnancy_diagnosis_recent_list).Adapter as RecentRemovalListAdapter)[e.Position];
 
-            if (item.Status.IsEditable() && FeatureManager.IsOtherFeatureEnabled(OtherFeature.DataEntry))
+            if (item.Status.IsEditable() && FeatureManager.IsOtherFeatureEnabled(OtherFeature.EditUnsentEvents))
             {
        
                 TroubleshootingSupportService.Instance.RecordEvent(EventCategory.Removal, "Edit unsent event");

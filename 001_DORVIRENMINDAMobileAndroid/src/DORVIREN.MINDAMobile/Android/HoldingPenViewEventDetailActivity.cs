@@ -102,23 +102,23 @@ namespace DORVIREN.MINDAMobile.Android
             Type target = null;
             switch (eventType)
             {
-                case HoldingPenEventType.TagChange:
+                case HoldingPenEventType.AssignEid:
                     if (ViewModel.PrepareEditEvent()) { target = typeof(AssignEidEventSummaryActivity); }
                     break;
-                case HoldingPenEventType.BCS:
+                case HoldingPenEventType.BodyConditionScore:
                     if (ViewModel.PrepareEditEvent()) { target = typeof(BodyConditionScoreEventSummaryActivity); }
                     break;
                 case HoldingPenEventType.Calving:
                     if (ViewModel.PrepareEditEvent()) { target = typeof(CalvingEventSummaryActivity); }
                     break;
-                case HoldingPenEventType.Joining:
-                case HoldingPenEventType.JoiningRemoval:
+                case HoldingPenEventType.DIYMating:
+                case HoldingPenEventType.NaturalMating:
                     if (ViewModel.PrepareEditEvent()) { target = typeof(MatingEventSummaryActivity); }
                     break;
                 case HoldingPenEventType.DryOff:
                     if (ViewModel.PrepareEditEvent() && ViewModel.PrepareEditEvent()) { target = typeof(DryOffSummaryActivity); }
                     break;
-                case HoldingPenEventType.Health:
+                case HoldingPenEventType.HealthRecord:
                     if (ViewModel.PrepareEditEvent()) { target = typeof(HealthSummaryActivity); }
                     break;
                 case HoldingPenEventType.Heat:
@@ -128,7 +128,7 @@ namespace DORVIREN.MINDAMobile.Android
                     if (ViewModel.PrepareEditEvent()) { target = typeof(LiveweightEventSummaryActivity); }
                     break;
 
-                case HoldingPenEventType.Nait:
+                case HoldingPenEventType.NaitMovement:
                     if (ViewModel.IsNaitEnrolled && ViewModel.PrepareEditEvent()) { target = typeof(NaitMovementEventSummaryActivity); }
                     break;
 
@@ -138,10 +138,10 @@ namespace DORVIREN.MINDAMobile.Android
                 case HoldingPenEventType.Removal:
                     if (ViewModel.PrepareEditEvent()) { target = typeof(RemovalEventSummaryActivity); }
                     break;
-                case HoldingPenEventType.TagReplacement:
+                case HoldingPenEventType.Tag:
                     if (ViewModel.PrepareEditEvent()) { target = typeof(TagEventSummaryActivity); }
                     break;
-                case HoldingPenEventType.NaitOnly:
+                case HoldingPenEventType.NaitOnlyRegister:
                     if (ViewModel.PrepareEditNaitOnlyEvent()) { target = typeof(NaitOnlyEventSummaryActivity); }
                     break;
                 case HoldingPenEventType.NaitOnlyRemoval:
@@ -164,7 +164,7 @@ namespace DORVIREN.MINDAMobile.Android
                 {
                     DisableInteraction();
                     if (!ViewModel.AnimalUnknown &&
-                        ((eventType != HoldingPenEventType.Nait && eventType != HoldingPenEventType.NaitOnly && eventType != HoldingPenEventType.NaitOnlyRemoval && eventType != HoldingPenEventType.NaitOnlyFeederCalf) || ViewModel.IsNaitEnrolled))
+                        ((eventType != HoldingPenEventType.NaitMovement && eventType != HoldingPenEventType.NaitOnlyRegister && eventType != HoldingPenEventType.NaitOnlyRemoval && eventType != HoldingPenEventType.NaitOnlyFeederCalf) || ViewModel.IsNaitEnrolled))
                     {
                         EditNotSupportedDialog.Show();
                         return;

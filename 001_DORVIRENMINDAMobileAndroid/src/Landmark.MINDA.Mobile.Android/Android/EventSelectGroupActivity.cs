@@ -62,17 +62,17 @@ namespace DORVIREN.MINDAMobile.Android
 
             switch (_session.CurrentEventType)
             {
-                case EventType.Health:
+                case EventType.HealthRecord:
                     ViewModel = IoC.Get<HealthSelectGroupViewModel>();
                     break;
                 case EventType.DryOff:
                     ViewModel = IoC.Get<DryOffSelectGroupViewModel>();
                     break;
-                case EventType.Joining:
-                case EventType.Pregnancy:
-                case EventType.Birth:
+                case EventType.DIYMating:
+                case EventType.NaturalMating:
+                case EventType.Removal:
                 case EventType.Calving:
-                case EventType.Treatment:
+                case EventType.NaitMovement:
                     ViewModel = IoC.Get<MultipleSelectGroupViewModel>();
                     break;
                 default:

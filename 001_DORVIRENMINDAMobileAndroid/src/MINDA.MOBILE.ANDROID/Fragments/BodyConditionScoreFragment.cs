@@ -109,7 +109,7 @@ namespace DORVIREN.MINDAMobile.Android.Fragments
                 return;
             }
 
-            if (FeatureManager.IsOtherFeatureEnabled(OtherFeature.EditEvents) && selectedItem.Status.IsEditable())
+            if (FeatureManager.IsOtherFeatureEnabled(OtherFeature.EditUnsentEvents) && selectedItem.Status.IsEditable())
             {
                 TroubleshootingSupportService.Instance.RecordEvent(EventCategory.BodyConditionScore, "Edit unsent event");
 

@@ -100,7 +100,7 @@ namespace DORVIREN.MINDAMobile.Android.Fragments
                 var savePage = new Intent(_activity, typeof(DryOffSummaryActivity));
                 savePage.PutExtra("IsEditingUnsent", true);
                 StartActivity(savePage);
-            } else if (item.Status.IsEditable() && FeatureManager.IsOtherFeatureEnabled(OtherFeature.UnsentAnimalEvent)) {
+            } else if (item.Status.IsEditable() && FeatureManager.IsOtherFeatureEnabled(OtherFeature.EditUnsentEvents)) {
                 TroubleshootingSupportService.Instance.RecordEvent(EventCategory.DryOff, "Edit unsent event");
                 ViewModel.BeginEditEvent(item);
                 var savePage = new Intent(_activity, typeof(DryOffSummaryActivity));

@@ -116,7 +116,7 @@ namespace DORVIREN.MINDAMobile.Android.Fragments
                 return;
             }
 
-            if (FeatureManager.IsOtherFeatureEnabled(OtherFeature.SendUnsentEventsEnabled) && item.Status.IsEditable())
+            if (FeatureManager.IsOtherFeatureEnabled(OtherFeature.EditUnsentEvents) && item.Status.IsEditable())
             {
                 TroubleshootingSupportService.Instance.RecordEvent(EventCategory.Liveweight, "Edit unsent event");
 

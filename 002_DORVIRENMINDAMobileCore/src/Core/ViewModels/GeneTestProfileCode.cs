@@ -6,6 +6,9 @@ namespace DORVIREN.MINDAMobile.Core.ViewModels
         G2,
         G3,
         GEv,
-        None
+        None,
+        Positive,
+        Free,
+        Carrier
     }
 }

@@ -3,6 +3,10 @@ namespace DORVIREN.MINDAMobile.Core.Utilities
     public enum OtherFeature
 	{
 		EditUnsentEvents,
-		DatabaseLogging
+		DatabaseLogging,
+		BreakdownDetails,
+		OutboxNotificationBadge,
+		ShowSDSLATag,
+		TargetMating
 	}
 }

@@ -103,7 +103,7 @@ namespace DORVIREN.MINDAMobile.Android
                 var percentageLabel = listItem.FindViewById<TextView>(Resource.Id.PercentageLabel);
                 percentageLabel.Text = $"{item.PercentageOfAnimals}%";
 
-                if (FeatureManager.IsOtherFeatureEnabled(OtherFeature.DrilldowneWebReports))
+                if (FeatureManager.IsOtherFeatureEnabled(OtherFeature.BreakdownDetails))
                 {
                     var expando = listItem.FindViewById(Resource.Id.ExpandoIcon);
                     expando.Click += (s, e) => ShowBreakdownDetails(item.Diagnosis);

@@ -122,7 +122,7 @@ namespace DORVIREN.MINDAMobile.Android
             if (model.FeederCalfGroup != null)
             {
                 group = model.FeederCalfGroup;
-                if (group.Status == EventStatus.ReadyForUpload && FeatureManager.IsOtherFeatureEnabled(OtherFeature.BackonMobile))
+                if (group.Status == EventStatus.ReadyForUpload && FeatureManager.IsOtherFeatureEnabled(OtherFeature.EditUnsentEvents))
                 {
                     editSent = true;
                     troubleshootingInfo = "Edit unsent event - feeder calf";

@@ -96,7 +96,7 @@ namespace DORVIREN.MINDAMobile.Android.Activities.AddEvent
 
                 switch (item)
                 {
-                    case AddEventType.ANIMALHEALTH:
+                    case AddEventType.HealthRecord:
                         SafeRunOnUiThread(() =>
                         {
                             DisableInteraction();
@@ -105,7 +105,7 @@ namespace DORVIREN.MINDAMobile.Android.Activities.AddEvent
                         });
                         break;
 
-                    case AddEventType.CALVING:
+                    case AddEventType.Calving:
                         SafeRunOnUiThread(() =>
                         {
                             var intent = new Intent(this, typeof(CalvingPickDateActivity));
@@ -113,7 +113,7 @@ namespace DORVIREN.MINDAMobile.Android.Activities.AddEvent
                         });
                         break;
 
-                    case AddEventType.PREGNANCYDIAGNOSIS:
+                    case AddEventType.PregnancyDiagnosis:
                         SafeRunOnUiThread(() =>
                         {
                             var intent = new Intent(this, typeof(PregnancyDiagnosisDateAssessorActivity));
@@ -121,7 +121,7 @@ namespace DORVIREN.MINDAMobile.Android.Activities.AddEvent
                         });
                         break;
 
-                    case AddEventType.TAGLOSS:
+                    case AddEventType.Tag:
                         SafeRunOnUiThread(() =>
                         {
                             var intent = new Intent(this, typeof(TagPickDateActivity));
@@ -129,7 +129,7 @@ namespace DORVIREN.MINDAMobile.Android.Activities.AddEvent
                         });
                         break;
 
-                    case AddEventType.INSEMINATION:
+                    case AddEventType.Mating:
                         SafeRunOnUiThread(() =>
                         {
                             var intent = new Intent(this, typeof(SelectMatingTaskActivity));
@@ -137,7 +137,7 @@ namespace DORVIREN.MINDAMobile.Android.Activities.AddEvent
                         });
                         break;
 
-                    case AddEventType.DRYOFF:
+                    case AddEventType.DryOff:
                         SafeRunOnUiThread(() =>
                         {
                             var intent = new Intent(this, typeof(DryOffChooseAnimalActivity));
@@ -145,7 +145,7 @@ namespace DORVIREN.MINDAMobile.Android.Activities.AddEvent
                         });
                         break;
 
-                    case AddEventType.HEATMATING:
+                    case AddEventType.Heat:
                         SafeRunOnUiThread(() =>
                         {
                             var intent = new Intent(this, typeof(HeatChooseAnimalActivity));
@@ -153,7 +153,7 @@ namespace DORVIREN.MINDAMobile.Android.Activities.AddEvent
                         });
                         break;
 
-                    case AddEventType.NEWEID:
+                    case AddEventType.AssignEid:
                         SafeRunOnUiThread(() =>
                         {
                             var intent =
@@ -162,7 +162,7 @@ namespace DORVIREN.MINDAMobile.Android.Activities.AddEvent
                         });
                         break;
 
-                    case AddEventType.NEWLIVEWEIGHT:
+                    case AddEventType.Liveweight:
                         SafeRunOnUiThread(() =>
                         {
                             var intent =
@@ -171,7 +171,7 @@ namespace DORVIREN.MINDAMobile.Android.Activities.AddEvent
                         });
                         break;
 
-                    case AddEventType.NEWSCORE:
+                    case AddEventType.BodyConditionScore:
                         SafeRunOnUiThread(() =>
                         {
                             var intent =
@@ -180,14 +180,14 @@ namespace DORVIREN.MINDAMobile.Android.Activities.AddEvent
                         });
                         break;
 
-                    case AddEventType.NAITVEAL:
+                    case AddEventType.NaitMovement:
                         SafeRunOnUiThread(() =>
                         {
                             var intent = new Intent(this, typeof(NaitMovementPickDateActivity));
                             StartActivity(intent);
                         });
                         break;
-                    case AddEventType.REMOVAL:
+                    case AddEventType.Removal:
                         SafeRunOnUiThread(() =>
                         {
                             var intent = new Intent(this, typeof(RemovalTypeActivity));

@@ -62,11 +62,11 @@ public class NaitOnlyIntroductionActivity : WorkflowStepBaseActivity
             Intent intent = null;
             switch (Session.CurrentNaitOnlyEventType)
             {
-                case NaitOnlyType.Standard:
-                case NaitOnlyType.CalfReRegistration:
+                case NaitOnlyType.Register:
+                case NaitOnlyType.FeederCalf:
                     intent = new Intent(this, typeof(NaitOnlyBirthDateActivity));
                     break;
-                case NaitOnlyType.RemovalOnly:
+                case NaitOnlyType.Removal:
                     intent = new Intent(this, typeof(NaitOnlyRemovalDateActivity));
                     break;
                 default:

@@ -87,10 +87,10 @@ public class NaitOnlyProductionTypeActivity : WorkflowStepBaseActivity
 
             switch (Session.CurrentNaitOnlyEventType)
             {
-                case NaitOnlyType.Standard:
+                case NaitOnlyType.Register:
                     StartActivity(new Intent(this, typeof(NaitOnlyRegisterAnimalsActivity)));
                     break;
-                case NaitOnlyType.CalfReRegistration:
+                case NaitOnlyType.FeederCalf:
                     StartActivity(new Intent(this, typeof(NaitOnlyFeederCalfAnimalsActivity)));
                     break;
                 default:

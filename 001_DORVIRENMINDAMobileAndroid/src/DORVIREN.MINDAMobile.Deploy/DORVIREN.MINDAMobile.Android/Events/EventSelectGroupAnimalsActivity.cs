@@ -55,20 +55,20 @@ namespace DORVIREN.MINDAMobile.Android
             else
                 switch (_session.CurrentEventType)
                 {
-                    case EventType.HealthAndTreatment:
+                    case EventType.HealthRecord:
                         ViewModel = IoC.Get<HealthEventSelectGroupAnimalsViewModel>();
                         break;
 
-                    case EventType.Calving:
-                    case EventType.Pregnancy:
+                    case EventType.DIYMating:
+                    case EventType.NaturalMating:
                         ViewModel = IoC.Get<MatingSelectGroupAnimalsViewModel>();
                         break;
 
-                    case EventType.Livestock_Removal:
+                    case EventType.Removal:
                         ViewModel = IoC.Get<RemovalSelectGroupAnimalsViewModel>();
                         break;
 
-                    case EventType.Move_Animal:
+                    case EventType.NaitMovement:
                         ViewModel = IoC.Get<NaitMovementSelectGroupAnimalsViewModel>();
                         break;
                     case EventType.DryOff:
@@ -361,17 +361,17 @@ namespace DORVIREN.MINDAMobile.Android
 
             switch (_session.CurrentEventType)
             {
-                case EventType.HealthAndTreatment:
+                case EventType.HealthRecord:
                     HealthSaveAnimals();
                     break;
                 case EventType.DryOff:
                     DryOffSaveAnimals();
                     break;
-                case EventType.Calving:
-                case EventType.Pregnancy:
-                case EventType.Livestock_Removal:
-                case EventType.Move_Animal:
-                case EventType.Weighing:
+                case EventType.DIYMating:
+                case EventType.NaturalMating:
+                case EventType.Removal:
+                case EventType.NaitMovement:
+                case EventType.Liveweight:
                     MultiSaveAnimals();
                     break;
                 default:

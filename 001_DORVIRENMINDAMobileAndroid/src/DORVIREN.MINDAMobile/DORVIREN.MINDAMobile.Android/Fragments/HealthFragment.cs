@@ -703,7 +703,7 @@ namespace DORVIREN.MINDAMobile.Android.Fragments
 
             RecentHealthEventBatchViewModel recentHealthEvent = eventsAdapter[e.Position];
 
-            if (recentHealthEvent.EventType != EventType.Treatment && recentHealthEvent.EventType != EventType.DryOff)
+            if (recentHealthEvent.EventType != EventType.HealthRecord && recentHealthEvent.EventType != EventType.DryOff)
             {
                 Transitioning = false;
                 return;
@@ -730,9 +730,9 @@ namespace DORVIREN.MINDAMobile.Android.Fragments
                     StartActivity(intent);
                 }
             }
-            else if (recentHealthEvent.Status.IsEditable() && FeatureManager.IsOtherFeatureEnabled(OtherFeature.EDITRECENTEVENTS))
+            else if (recentHealthEvent.Status.IsEditable() && FeatureManager.IsOtherFeatureEnabled(OtherFeature.EditUnsentEvents))
             {
-                if (recentHealthEvent.EventType == EventType.Treatment)
+                if (recentHealthEvent.EventType == EventType.HealthRecord)
                 {
                     TroubleshootingSupportService.Instance.RecordEvent(EventCategory.Health, "Edit unsent event");
 
@@ -755,7 +755,7 @@ namespace DORVIREN.MINDAMobile.Android.Fragments
             }
             else
             {
-                if (recentHealthEvent.EventType == EventType.Treatment)
+                if (recentHealthEvent.EventType == EventType.HealthRecord)
                 {
                     TroubleshootingSupportService.Instance.RecordEvent(EventCategory.Health, "View event group");
 

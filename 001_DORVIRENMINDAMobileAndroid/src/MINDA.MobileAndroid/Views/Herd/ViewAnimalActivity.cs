@@ -648,8 +648,7 @@ namespace DORVIREN.MINDAMobile.Android
 
             switch (geneType)
             {
-                case GeneTestProfileCode.NotApplicable:
-                case GeneTestProfileCode.Unknown:
+                case GeneTestProfileCode.None:
                     geneImageView.Visibility = ViewStates.Gone;
                     return;
                 case GeneTestProfileCode.Positive:

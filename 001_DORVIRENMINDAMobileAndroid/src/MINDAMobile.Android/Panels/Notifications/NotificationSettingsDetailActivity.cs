@@ -168,7 +168,7 @@ namespace DORVIREN.MINDAMobile.Android
             {
                 AlertDialog dialog = DialogContentHelper.Build(ViewModel.WearableHeatSetupRequiredDialog, this, (sub, args) =>
                 {
-                    MindaApplication.MindaAndroidNotificationComponent.ConfigureHerdSettings(HerdNotificationSettingType.Heat, true);
+                    MindaApplication.MindaAndroidNotificationComponent.ConfigureHerdSettings(HerdNotificationSettingType.WearableHeat, true);
                     PerformBadgeSwitchCheckChangedLogic();
                     ViewModel.Initialise();
                 }, (sub, args) =>
@@ -212,7 +212,7 @@ namespace DORVIREN.MINDAMobile.Android
                 ViewModel.NotificationGlobal = args.IsChecked;
                 AlertDialog dialog = DialogContentHelper.Build(ViewModel.WearableHeatSetupRequiredDialog, this, (sub, arguments) =>
                 {
-                    MindaApplication.MindaAndroidNotificationComponent.ConfigureHerdSettings(HerdNotificationSettingType.Heat, true);
+                    MindaApplication.MindaAndroidNotificationComponent.ConfigureHerdSettings(HerdNotificationSettingType.WearableHeat, true);
                     setNotificationGlobal(args);
                     ViewModel.Initialise();
                 }, (sub, a) =>
@@ -253,7 +253,7 @@ namespace DORVIREN.MINDAMobile.Android
                         else
                         {
                             // Only log event for heat settingType
-                            if (ViewModel.SettingType == HerdNotificationSettingType.Heat)
+                            if (ViewModel.SettingType == HerdNotificationSettingType.WearableHeat)
                                 TroubleshootingSupportService.Instance.RecordEvent(EventCategory.Settings, "Heat - Show notifications", $"{args.IsChecked}");
                         }
                     }
@@ -268,7 +268,7 @@ namespace DORVIREN.MINDAMobile.Android
                     else
                     {
                         // Only log event for heat settingType
-                        if (ViewModel.SettingType == HerdNotificationSettingType.Heat)
+                        if (ViewModel.SettingType == HerdNotificationSettingType.WearableHeat)
                             TroubleshootingSupportService.Instance.RecordEvent(EventCategory.Settings, "Heat - Show notifications", $"{args.IsChecked}");
                     }
                 }
@@ -289,7 +289,7 @@ namespace DORVIREN.MINDAMobile.Android
                     if (grantResults[0] == Permission.Granted)
                     {
                         // Only log event for heat settingType
-                        if (ViewModel.SettingType == HerdNotificationSettingType.Heat)
+                        if (ViewModel.SettingType == HerdNotificationSettingType.WearableHeat)
                             TroubleshootingSupportService.Instance.RecordEvent(EventCategory.Settings, "Heat - Show notifications", $"{notificationSwitch.Checked}");
                         UpdateUI();
                     }

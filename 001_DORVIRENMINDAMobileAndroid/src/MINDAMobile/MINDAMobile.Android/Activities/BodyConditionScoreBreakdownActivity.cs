@@ -77,7 +77,7 @@ namespace DORVIREN.MINDAMobile.Android
 		{
 			var recentEvent = _eventBatchAdapter[e.Position];
 
-			if (!FeatureManager.IsOtherFeatureEnabled(OtherFeature.EditEvents) || !recentEvent.Status.IsEditable())
+			if (!FeatureManager.IsOtherFeatureEnabled(OtherFeature.EditUnsentEvents) || !recentEvent.Status.IsEditable())
 			{
 				return;
 			}

@@ -110,7 +110,7 @@ namespace DORVIREN.MINDAMobile.Android.Fragments
 
             if (recentEvent.Status.IsEditable())
             {
-                if (FeatureManager.IsOtherFeatureEnabled(OtherFeature.EnableTaggingEditing))
+                if (FeatureManager.IsOtherFeatureEnabled(OtherFeature.EditUnsentEvents))
                 {
                     TroubleshootingSupportService.Instance.RecordEvent(EventCategory.Tag, "Edit unsent event");
                     ViewModel.BeginEditEvent(recentEvent);

@@ -46,12 +46,12 @@ namespace DORVIREN.MINDAMobile.Android.Components
 
             switch (notification.NotificationType)
             {
-                case NotificationType.AERunAvailable:
-                case NotificationType.AusNAvailable:
+                case NotificationType.AeRun:
+                case NotificationType.DorvirenOutage:
                     if (!_settings.NotificationAERun) { wakeLock.Release(); return; }
                     break;
-                case NotificationType.HerdNotification:
-                    if (!IsCustomNotificationSettingOn(HerdNotificationSettingType.BirthAndMortality)) { wakeLock.Release(); return; }
+                case NotificationType.DoseDue:
+                    if (!IsCustomNotificationSettingOn(HerdNotificationSettingType.DosesDue)) { wakeLock.Release(); return; }
                     break;
             }
 
@@ -161,7 +161,7 @@ namespace DORVIREN.MINDAMobile.Android.Components
 
         private bool IsCustomNotificationSettingOn(HerdNotificationSettingType notificationType)
         {
-            return _settings.GetNotificationSetting(notificationType, HerdNotificationSettingStyle.Notification);
+            return _settings.GetNotificationSetting(notificationType, HerdNotificationSettingStyle.Global);
         }
     }
 }

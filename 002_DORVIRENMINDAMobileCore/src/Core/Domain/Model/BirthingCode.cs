@@ -36,6 +36,7 @@ namespace DORVIREN.MINDAMobile.Core.Domain.Model
         TailDeformityNoTail,
         TwistedFeet,
         CalfWeakAndOrSmall,
-        ExtraTeats
+        ExtraTeats,
+        None
     }
 }

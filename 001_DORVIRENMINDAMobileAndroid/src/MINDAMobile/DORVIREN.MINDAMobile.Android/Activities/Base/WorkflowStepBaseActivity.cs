@@ -548,7 +548,7 @@ namespace DORVIREN.MINDAMobile.Android
             {
                 Session.CurrentEditHoldingPenEvent = null;
                 Session.CurrentNaitOnlyEvent = null;
-                Session.CurrentNaitOnlyEventType = NaitOnlyType.NaitOnlyUnknownMob;
+                Session.CurrentNaitOnlyEventType = NaitOnlyType.None;
             }
 
             Finish();

@@ -39,7 +39,7 @@ namespace DORVIREN.MINDAMobile.Android
 
         protected override void GoBackToAnimalScreen(object sender, System.EventArgs e)
         {
-            if (FeatureManager.IsOtherFeatureEnabled(OtherFeature.PDNormalOpenUnsure))
+            if (FeatureManager.IsOtherFeatureEnabled(OtherFeature.BreakdownDetails))
             {
                 ShowBreakdownDetails(null);
             }

@@ -70,7 +70,7 @@ namespace DORVIREN.MINDAMobile.Android
         private void RecentEventsListView_ItemClick(object sender, AdapterView.ItemClickEventArgs e)
         {
             var item = _eventBatchAdapter[e.Position];
-            if (!FeatureManager.IsOtherFeatureEnabled(OtherFeature.PDNormalOpenUnsure) || !item.Status.IsEditable())
+            if (!FeatureManager.IsOtherFeatureEnabled(OtherFeature.EditUnsentEvents) || !item.Status.IsEditable())
             {
                 return;
             }

@@ -37,7 +37,7 @@ namespace DORVIREN.MINDAMobile.Android
 
         protected override void Count_Click(object sender, EventArgs args)
         {
-            if (FeatureManager.IsOtherFeatureEnabled(OtherFeature.BodyConditionScoreBreakdown))
+            if (FeatureManager.IsOtherFeatureEnabled(OtherFeature.BreakdownDetails))
             {
                 ShowBreakdownDetails(null);
             }

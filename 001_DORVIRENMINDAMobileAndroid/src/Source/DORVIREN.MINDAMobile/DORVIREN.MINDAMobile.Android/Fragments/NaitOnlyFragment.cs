@@ -112,13 +112,13 @@ namespace DORVIREN.MINDAMobile.Android.Fragments
 
             switch (option)
             {
-                case NaitOnlyType.RegisterCowPropertyDetails:
+                case NaitOnlyType.Register:
                     intent = new Intent(_activity, typeof(NaitOnlyRegisterActivity));
                     break;
-                case NaitOnlyType.CowMortalityDetails:
+                case NaitOnlyType.Removal:
                     intent = new Intent(_activity, typeof(NaitOnlyRemovalActivity));
                     break;
-                case NaitOnlyType.FeedlotCalfPropertyDetails:
+                case NaitOnlyType.FeederCalf:
                     intent = new Intent(_activity, typeof(NaitOnlyFeederCalfActivity));
                     break;
             }

@@ -72,7 +72,7 @@ namespace DORVIREN.MINDAMobile.Android.Adapters
                     case EventStatus.ReadyForUpload:
                     case EventStatus.Pending:
 
-                        if(!FeatureManager.IsOtherFeatureEnabled(OtherFeature.OtherEnableOfflineEditing)) { break; }
+                        if(!FeatureManager.IsOtherFeatureEnabled(OtherFeature.EditUnsentEvents)) { break; }
 
                         itemHolder.Edit.Visibility = ViewStates.Visible;
                         itemHolder.Expander.Visibility = ViewStates.Gone;

@@ -9,4 +9,5 @@ public enum CommonTreatmentRow
     MilkWithholding,
     MeatWithholding,
     GivenBy,
+    Summary,
 }

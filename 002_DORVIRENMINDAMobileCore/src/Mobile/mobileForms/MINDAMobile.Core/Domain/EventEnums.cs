@@ -50,7 +50,11 @@ namespace DORVIREN.MINDAMobile.Core.Domain
         [Description("Assign EID")]
         AssignEid = 14,
         [Description("Dry off")]
-        DryOff = 15
+        DryOff = 15,
+        [Description("Calving scoured")]
+        CalvingScoured = 16,
+        [Description("Calving extremely scoured")]
+        CalvingExtremelyScoured = 17
     }
 
     /// <summary>Where adding an event from an animal's page has got to.</summary>

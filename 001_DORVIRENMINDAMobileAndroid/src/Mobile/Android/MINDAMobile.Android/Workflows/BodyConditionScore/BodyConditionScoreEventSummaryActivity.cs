@@ -148,7 +148,7 @@ namespace DORVIREN.MINDAMobile.Android
 
 				view.FindViewById <TextView>(Resource.Id.Percentage).Text = percent + "%";
 
-                if (!IsEditingHoldingPenEvent && FeatureManager.IsOtherFeatureEnabled(OtherFeature.BCSGroupDetails))
+                if (!IsEditingHoldingPenEvent && FeatureManager.IsOtherFeatureEnabled(OtherFeature.BreakdownDetails))
 				{
 					view.FindViewById (Resource.Id.Row).Click += (s, e) =>
 					{

@@ -224,13 +224,13 @@ namespace DORVIREN.MINDAMobile.Android
 
             switch (ViewModel.Event.Data.RemovalType)
             {
-                case RemovalType.Death:
+                case RemovalType.Died:
                     FindViewById(Resource.Id.BuyerDetailsLayout).Visibility = ViewStates.Gone;
                     FindViewById(Resource.Id.NaitDestinationLayout).Visibility = ViewStates.Gone;
                     FindViewById(Resource.Id.DisposalMethodLayout).Visibility = ViewModel.EnrolledInNait ? ViewStates.Visible : ViewStates.Gone;
                     break;
 
-                case RemovalType.Exported:
+                case RemovalType.Culled:
                     FindViewById(Resource.Id.BuyerDetailsLayout).Visibility = ViewStates.Gone;
                     FindViewById(Resource.Id.NaitDestinationLayout).Visibility = ViewStates.Visible;
                     FindViewById(Resource.Id.DisposalMethodLayout).Visibility = ViewStates.Gone;

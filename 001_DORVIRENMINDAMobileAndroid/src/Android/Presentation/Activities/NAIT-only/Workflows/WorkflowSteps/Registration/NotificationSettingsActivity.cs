@@ -61,8 +61,8 @@ namespace DORVIREN.MINDAMobile.Android
 
             _notificationSwitchTimer = new Timer(t => { _tappedOnce = false; }, null, TimeSpan.FromMilliseconds(-1), TimeSpan.FromMilliseconds(-1));
 
-            FindViewById<LinearLayout>(Resource.Id.tagNotificationConfigurationLayout).Click += (sender, args) => StartActivityWithIntent(HerdNotificationSettingType.TagNotifications);
-            FindViewById<LinearLayout>(Resource.Id.movementNotificationConfigurationLayout).Click += (sender, args) => StartActivityWithIntent(HerdNotificationSettingType.MovementNotifications);
+            FindViewById<LinearLayout>(Resource.Id.tagNotificationConfigurationLayout).Click += (sender, args) => StartActivityWithIntent(HerdNotificationSettingType.DosesDue);
+            FindViewById<LinearLayout>(Resource.Id.movementNotificationConfigurationLayout).Click += (sender, args) => StartActivityWithIntent(HerdNotificationSettingType.WearableHeat);
 
         }
 
@@ -168,8 +168,8 @@ namespace DORVIREN.MINDAMobile.Android
 
         bool AreSystemNotificationTypesEnabled()
         {
-            return MindaApplication.MindaAndroidNotificationComponent.IsAndroidSystemNotificationsEnabled(NotificationType.Culturing) ||
-                   MindaApplication.MindaAndroidNotificationComponent.IsAndroidSystemNotificationsEnabled(NotificationType.Arrival);
+            return MindaApplication.MindaAndroidNotificationComponent.IsAndroidSystemNotificationsEnabled(NotificationType.AeRun) ||
+                   MindaApplication.MindaAndroidNotificationComponent.IsAndroidSystemNotificationsEnabled(NotificationType.DorvirenOutage);
         }
 
         void ResetNotificationSwitch(bool setting)
