@@ -154,7 +154,7 @@ namespace DORVIREN.MINDAMobile.Android
             if (model.RemovalGroup != null)
             {
                 group = model.RemovalGroup;
-                if ((group.Status == EventStatus.Failed || group.Status == EventStatus.CannotRecover) && FeatureManager.IsOtherFeatureEnabled(OtherFeature.EnableEditUnsent))
+                if (group.Status == EventStatus.ReadyForUpload && FeatureManager.IsOtherFeatureEnabled(OtherFeature.EditUnsentEvents))
                 {
                     isEditing = true;
                     logEntry = "Edit unsent event";
@@ -180,10 +180,10 @@ namespace DORVIREN.MINDAMobile.Android
                 intent.PutExtra("IsEditingUnsent", true);
                 StartActivity(intent);
             }
-            else if(group.Status == EventStatus.Success)
+            else if(group.Status == EventStatus.Uploaded)
             {
                 Session.CurrentNaitOnlyEvent = (NaitOnlyEvent)NaitOnlyRemovalEvent.CopyFrom(group.Event);
-                Session.CurrentNaitOnlyEventType = NaitOnlyType.NaitOnlyRemoval;
+                Session.CurrentNaitOnlyEventType = NaitOnlyType.Removal;
 
                 var intent = new Intent(this, typeof(ExpandRecentNaitOnlyRemovalEventActivity));
                 StartActivity(intent);
@@ -191,7 +191,7 @@ namespace DORVIREN.MINDAMobile.Android
 
             TroubleshootingSupportService
                 .Instance
-                .RecordEvent(EventCategory.ViewRecentRemovalEvent,
+                .RecordEvent(EventCategory.NaitOnly,
                     logEntry);
         }
 

@@ -142,9 +142,8 @@ namespace DORVIREN.MINDAMobile.Android
             {
                 group = model.RegisterGroup;
 
-                if ((group.Status == Core.Domain.EventStatus.New ||
-                    group.Status == Core.Domain.EventStatus.Error) &&
-                    FeatureManager.IsOtherFeatureEnabled(Core.Utilities.OtherFeature.UploadRecentEvents))
+                if ((group.Status == Core.Domain.EventStatus.ReadyForUpload) &&
+                    FeatureManager.IsOtherFeatureEnabled(Core.Utilities.OtherFeature.EditUnsentEvents))
                 {
                     shouldEditEvent = true;
                     action = "Edit unsent event - register";
@@ -171,17 +170,17 @@ namespace DORVIREN.MINDAMobile.Android
 
 				StartActivity(intent);
             }
-            else if (group.Status == Core.Domain.EventStatus.Complete)
+            else if (group.Status == Core.Domain.EventStatus.Uploaded)
             {
                 Session.CurrentNaitOnlyEvent = Core.Domain.NaitOnlyRegisterEvent.CopyFrom(group.Event);
-                Session.CurrentNaitOnlyEventType = Core.Domain.NaitOnlyType.RegisterOnly;
+                Session.CurrentNaitOnlyEventType = Core.Domain.NaitOnlyType.Register;
 
 				var intent = new Intent(this, typeof(ExpandRecentNaitOnlyRegisterEventActivity));
 
 				StartActivity(intent);
 			}
 
-			TroubleshootingSupportService.Instance.RecordEvent(EventCategory.RecentEvents, action);
+			TroubleshootingSupportService.Instance.RecordEvent(EventCategory.NaitOnly, action);
 		}
 
 		protected override void OnResume()

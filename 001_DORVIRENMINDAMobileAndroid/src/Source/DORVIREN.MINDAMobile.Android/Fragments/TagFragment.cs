@@ -108,9 +108,9 @@ namespace DORVIREN.MINDAMobile.Android.Fragments
             var listView = view.FindViewById<ListView>(Resource.Id.lvRecentEvents);
             var recentEvent = (listView.Adapter as RecentTagListAdapter)[e.Position];
 
-            if (recentEvent.Status == EventStatus.Saved || recentEvent.Status == EventStatus.SavedOffline)
+            if (recentEvent.Status.IsEditable())
             {
-                if (FeatureManager.IsOtherFeatureEnabled(OtherFeature.EnableTaggingEditing))
+                if (FeatureManager.IsOtherFeatureEnabled(OtherFeature.EditUnsentEvents))
                 {
                     TroubleshootingSupportService.Instance.RecordEvent(EventCategory.Tag, "Edit unsent event");
                     ViewModel.BeginEditEvent(recentEvent);

@@ -14,7 +14,9 @@ namespace DORVIREN.MINDAMobile.Core.Domain
         /// <summary>Uploaded, and held by MINDA until it is approved (holding pen, temporary tags).</summary>
         Pending,
         /// <summary>A pending event being edited on the device.</summary>
-        PendingEditingUnsent
+        PendingEditingUnsent,
+        /// <summary>An upload MINDA refused; the screens show it in red.</summary>
+        Failed
     }
 
     /// <summary>The kind of an animal event; the value is stored as <c>AnimalEvent.EventTypeId</c>.</summary>
@@ -48,7 +50,11 @@ namespace DORVIREN.MINDAMobile.Core.Domain
         [Description("Assign EID")]
         AssignEid = 14,
         [Description("Dry off")]
-        DryOff = 15
+        DryOff = 15,
+        [Description("Calving scoured")]
+        CalvingScoured = 16,
+        [Description("Calving extremely scoured")]
+        CalvingExtremelyScoured = 17
     }
 
     /// <summary>Where adding an event from an animal's page has got to.</summary>
