@@ -27,7 +27,7 @@ namespace DORVIREN.MINDAMobile.Android
 
         protected override string TAG => $"{MobileAppConstants.TAG} {nameof(ManageCowsToMateActivity)}";
 
-        protected override Tab ApsTab => Tab.Action;
+        protected override Tab ApsTab => Tab.Reproduction;
 
         public Button AddAnotherCow => FindViewById<Button>(Resource.Id.AddAnotherCow);
         public Button ClearList => FindViewById<Button>(Resource.Id.ClearList);

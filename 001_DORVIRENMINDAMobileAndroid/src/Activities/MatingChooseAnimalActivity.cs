@@ -22,7 +22,7 @@ namespace DORVIREN.MINDAMobile.Android
 
         public override bool ShowAddFromGroupButton => true;
         protected override string TAG => $"{MobileAppConstants.TAG} {nameof(MatingChooseAnimalActivity)}";
-        protected override Tab ApsTab => Tab.Action;
+        protected override Tab ApsTab => Tab.Reproduction;
 
         public DiscardEventViewModel DiscardViewModel { get; set; }
 

@@ -185,8 +185,8 @@ namespace DORVIREN.MINDAMobile.Android
                 case HealthEventSummaryIdentifier.SpecifiedDays:
                     this.StartTreatmentDetailsEdit("Schedule", summaryRow.Identifier);
                     break;
-                case HealthEventSummaryIdentifier.WithholdingPeriod:
-                case HealthEventSummaryIdentifier.MarketWitholdingPeriod:
+                case HealthEventSummaryIdentifier.MilkWithholding:
+                case HealthEventSummaryIdentifier.MeatWithholding:
                     this.StartTreatmentDetailsEdit("Withholding", summaryRow.Identifier);
                     break;
                 case HealthEventSummaryIdentifier.GivenBy:
@@ -342,10 +342,10 @@ namespace DORVIREN.MINDAMobile.Android
                 case HealthEventSummaryIdentifier.SpecifiedDays:
                     focusedView = Resource.Id.specify_day_label;
                     break;
-                case HealthEventSummaryIdentifier.WithholdingPeriod:
+                case HealthEventSummaryIdentifier.MilkWithholding:
                     focusedView = Resource.Id.withholding_period_label;
                     break;
-                case HealthEventSummaryIdentifier.MarketWitholdingPeriod:
+                case HealthEventSummaryIdentifier.MeatWithholding:
                     focusedView = Resource.Id.market_withholding_period_label;
                     break;
             }
@@ -467,7 +467,7 @@ namespace DORVIREN.MINDAMobile.Android
                            this.ClearToHerdAudit();
                        else if (this.IsHerdEventOriginallyDryOff())
                        {
-                           this.Settings.CurrentSection = MindaSection.HerdEvents;
+                           this.Settings.CurrentSection = MindaSection.DryOff;
                            this.Settings.PreviousSectionElement = MindaSectionElement.Notes1HealthFawnSexMating;
                            Session.AddEventStatus = AddEventStatus.None;
                            this.ClearToHome(null, HomeActivity.ResolutionType.Deleted);

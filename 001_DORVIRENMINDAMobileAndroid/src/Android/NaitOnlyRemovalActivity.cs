@@ -102,8 +102,8 @@ namespace DORVIREN.MINDAMobile.Android
 
             DisableInteraction();
 
-            Settings.PreviousSection = MindaSection.None;
-            Settings.CurrentSection = MindaSection.None;
+            Settings.PreviousSection = MindaSection.Lookup;
+            Settings.CurrentSection = MindaSection.Lookup;
 
             ChangingActivity = true;
 

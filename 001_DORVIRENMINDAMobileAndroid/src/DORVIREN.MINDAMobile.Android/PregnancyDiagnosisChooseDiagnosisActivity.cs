@@ -34,7 +34,7 @@ namespace DORVIREN.MINDAMobile.Android
         {
         }
 
-        protected override Tab ApsTab => Tab.Fertility;
+        protected override Tab ApsTab => Tab.Reproduction;
 
         protected override void Initialise()
         {

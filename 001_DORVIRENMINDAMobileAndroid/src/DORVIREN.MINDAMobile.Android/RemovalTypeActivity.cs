@@ -54,7 +54,7 @@ namespace DORVIREN.MINDAMobile.Android
 
         protected override void Initialise()
         {
-            if (Settings.PreviousSection != MindaSection.Animals)
+            if (Settings.PreviousSection != MindaSection.Lookup)
                 ForceHideDiscard = true;
 
             FindViewById<Button>(Resource.Id.btnNext).Visibility = ViewStates.Invisible;

@@ -202,13 +202,13 @@ namespace DORVIREN.MINDAMobile.Android
         private void DeleteButton_Click(object sender, EventArgs e)
         {
             if (!InteractionEnabled) { return; } else { DisableInteraction(); }
-            DialogViewModel.Create(HoldingPenDialogScreen.Delete, ViewModel.EventsToDelete);
+            DialogViewModel.Create(HoldingPenDialogScreen.DeleteConfirm, ViewModel.EventsToDelete);
         }
 
         private void ApproveButton_Click(object sender, EventArgs e)
         {
             if (!InteractionEnabled) { return; } else { DisableInteraction(); }
-            DialogViewModel.Create(HoldingPenDialogScreen.AreYouSureYouWantToApprove, ViewModel.EventsToApprove, ViewModel.SelectedEventWithWarning);
+            DialogViewModel.Create(HoldingPenDialogScreen.ApproveConfirm, ViewModel.EventsToApprove, ViewModel.SelectedEventWithWarning);
         }
 
         private void ConnectionStatusChanged(bool connected)

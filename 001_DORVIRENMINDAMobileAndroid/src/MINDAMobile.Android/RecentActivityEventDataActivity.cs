@@ -9,6 +9,7 @@ using DORVIREN.MINDAMobile.Android.Adapters;
 using DORVIREN.MINDAMobile.Core.Domain;
 using DORVIREN.MINDAMobile.Core.ViewModels;
 using DORVIREN.MINDAMobile.Core.Services;
+using DORVIREN.MINDASuite.Core.Utilities;
 
 namespace DORVIREN.MINDAMobile.Android
 {
@@ -81,7 +82,7 @@ namespace DORVIREN.MINDAMobile.Android
 
         protected override void RecordScreenView(string section, string name)
         {
-            var viewSection = HoldingPenTab.Download;
+            var viewSection = HoldingPenTab.RecentActivity;
             TroubleshootingSupportService.Instance.RecordScreenView(viewSection.Description() ?? "", screenName: ViewModel.Title + "_" + ViewModel.ActivityTypeText, caller: this);
         }
 

@@ -28,7 +28,7 @@ namespace DORVIREN.MINDAMobile.Android
         protected abstract bool ShouldAutoFocusOnLoad { get; }
 
         protected override string TAG => $"{MobileAppConstants.TAG} {GetType().Name}";
-        protected override Tab ApsTab => Tab.NONE;
+        protected override Tab ApsTab => Tab.Summary;
 
         public override bool ShowAddFromGroupButton => true;
 

@@ -88,8 +88,8 @@ namespace DORVIREN.MINDAMobile.Android
             if (InteractionEnabled)
             {
                 DisableInteraction();
-                Settings.PreviousSection = MindaSection.Home;
-                Settings.CurrentSection = MindaSection.Home;
+                Settings.PreviousSection = MindaSection.Lookup;
+                Settings.CurrentSection = MindaSection.Lookup;
                 ChangingActivity = true;
 
                 Intent homeActivity;
@@ -289,7 +289,7 @@ namespace DORVIREN.MINDAMobile.Android
 
 		public override AlertDialog GetSyncFailDialog(RefreshFailReason reason)
 		{
-			if (reason == RefreshFailReason.NoAnimalsOnHerd)
+			if (reason == RefreshFailReason.NoAnimals)
 			{
 				Herd currentHerd = ViewModel.CurrentHerd;
 				return DialogContentHelper.Build(SyncButtonViewModel.GetNoAnimalsDialog(currentHerd.Name), this);

@@ -85,8 +85,8 @@ namespace DORVIREN.MINDAMobile.Android
                 return;
             }
             DisableInteraction();
-            Settings.PreviousSection = MindaSection.None;
-            Settings.CurrentSection = MindaSection.None;
+            Settings.PreviousSection = MindaSection.Lookup;
+            Settings.CurrentSection = MindaSection.Lookup;
             ChangingActivity = true;
             var homeScreen = new Intent(ApplicationContext, typeof(HomeActivity));
             homeScreen.AddFlags(ActivityFlags.ClearTop | ActivityFlags.SingleTop);

@@ -27,7 +27,7 @@ namespace DORVIREN.MINDAMobile.Android
             }
         }
 
-        protected override Tab ApsTab { get { return Tab.CHECKLIST; } }
+        protected override Tab ApsTab { get { return Tab.Summary; } }
 
         public override bool ShowAddFromGroupButton => true;
         public override string LookupTrackingLabel => "Checklist animal";

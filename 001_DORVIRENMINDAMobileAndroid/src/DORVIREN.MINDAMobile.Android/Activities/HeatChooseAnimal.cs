@@ -19,7 +19,7 @@ namespace DORVIREN.MINDAMobile.Android
 
         protected override string TAG => $"{MobileAppConstants.TAG} {nameof(HeatChooseAnimalActivity)}";
 
-        protected override Tab ApsTab => Tab.Heat;
+        protected override Tab ApsTab => Tab.Reproduction;
 
         public DiscardEventViewModel DiscardViewModel { get; set; }
 

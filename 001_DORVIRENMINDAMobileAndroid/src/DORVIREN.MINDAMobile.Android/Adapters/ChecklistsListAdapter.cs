@@ -72,7 +72,7 @@ namespace DORVIREN.MINDAMobile.Android.Adapters
 					itemHolder.Expand.Visibility = ViewStates.Gone;
 					itemHolder.UploadInProgress.Visibility = ViewStates.Visible;
 					break;
-				case ChecklistStatus.Downloaded:
+				case ChecklistStatus.Uploaded:
 					itemHolder.ChecklistDescription.Enabled = true;
 					itemHolder.AnimalCountLabel.Enabled = true;
 					break;

@@ -61,7 +61,7 @@ namespace DORVIREN.MINDAMobile.Android.Adapters
             {
                 if (!group.HideHeader)
                 {
-                    _items.Add(new GenericListModel<string>(group.Header, null, GenericListItemType.GroupHeader));
+                    _items.Add(new GenericListModel<string>(group.Header, null, GenericListItemType.Header));
                 }
                 if (group.Items.Count == 0)
                 {
@@ -73,7 +73,7 @@ namespace DORVIREN.MINDAMobile.Android.Adapters
                 }
                 else
                 {
-                    var items = group.Items.Select(x => new GenericListModel<I>(x, () => _onItemClicked?.Invoke(x), GenericListItemType.GroupItem)).ToList();
+                    var items = group.Items.Select(x => new GenericListModel<I>(x, () => _onItemClicked?.Invoke(x), GenericListItemType.Item)).ToList();
                     var i = _items.Count;
                     _items.AddRange(items);
                     for(var j = 0; j < items.Count; j++)
@@ -100,7 +100,7 @@ namespace DORVIREN.MINDAMobile.Android.Adapters
         {
             switch(_items[position].Type)
             {
-                case GenericListItemType.GroupHeader:
+                case GenericListItemType.Header:
                     return GROUP_HEADER_VIEW_TYPE;
                 case GenericListItemType.EmptySectionMessage:
                     return EMPTY_SECTION_MESSAGE_VIEW_TYPE;

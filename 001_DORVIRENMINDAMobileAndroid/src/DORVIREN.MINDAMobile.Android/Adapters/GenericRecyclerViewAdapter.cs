@@ -38,7 +38,7 @@ namespace DORVIREN.MINDAMobile.Android.Adapters
 
         public void SetData(List<I> items)
         {
-            Items = items.Select(x => new GenericListModel<I>(x, () => _onItemClicked?.Invoke(x), () => _onDeleteItemClicked?.Invoke(x), GenericListItemType.GroupItem)).ToList();
+            Items = items.Select(x => new GenericListModel<I>(x, () => _onItemClicked?.Invoke(x), () => _onDeleteItemClicked?.Invoke(x), GenericListItemType.Item)).ToList();
             NotifyDataSetChanged();
         }
 

@@ -92,7 +92,7 @@ namespace DORVIREN.MINDAMobile.Android.Adapters
 
             switch (group.Status)
             {
-                case GroupStatus.UploadInProgress:
+                case GroupStatus.Uploading:
                     itemHolder.Expand.Visibility = ViewStates.Gone;
                     itemHolder.Edit.Visibility = ViewStates.Gone;
                     itemHolder.UploadInProgress.Visibility = ViewStates.Visible;

@@ -166,7 +166,7 @@ namespace DORVIREN.MINDAMobile.Android.Fragments
             {
                 switch ((HoldingPenTab)Host.CurrentTab)
                 {
-                    case HoldingPenTab.Events:
+                    case HoldingPenTab.HoldingPen:
                         HoldingPenViewModel.LoadBackgroundHoldingPenEvents(false);
                         break;
                     case HoldingPenTab.RecentActivity:
@@ -212,7 +212,7 @@ namespace DORVIREN.MINDAMobile.Android.Fragments
         {
             switch ((HoldingPenTab)Host.CurrentTab)
             {
-                case HoldingPenTab.Events:
+                case HoldingPenTab.HoldingPen:
                     BindHoldingPenUI(force);
                     break;
                 case HoldingPenTab.RecentActivity:
@@ -226,7 +226,7 @@ namespace DORVIREN.MINDAMobile.Android.Fragments
         {
             switch ((HoldingPenTab)Host.CurrentTab)
             {
-                case HoldingPenTab.Events:
+                case HoldingPenTab.HoldingPen:
                     _activity.SafeRunOnUiThread(() =>
                     {
                         var bannerTextView = view.FindViewById<TextView>(Resource.Id.holdingPenBannerNotificationText);
@@ -279,7 +279,7 @@ namespace DORVIREN.MINDAMobile.Android.Fragments
             {
                 switch ((HoldingPenTab)Host.CurrentTab)
                 {
-                    case HoldingPenTab.Events:
+                    case HoldingPenTab.HoldingPen:
                         _activity.SafeRunOnUiThread(() =>
                         {
                             var wasPreviouslyRefreshing = HoldingPenViewModel.IsHoldingPenRefreshing;
@@ -374,7 +374,7 @@ namespace DORVIREN.MINDAMobile.Android.Fragments
         {
             switch ((HoldingPenTab)Host.CurrentTab)
             {
-                case HoldingPenTab.Events:
+                case HoldingPenTab.HoldingPen:
                     UpdateHoldingPenUIState();
                     break;
                 case HoldingPenTab.RecentActivity:
@@ -393,7 +393,7 @@ namespace DORVIREN.MINDAMobile.Android.Fragments
             if (!_activity.InteractionEnabled) return;
             _activity.DisableFragmentInteraction();
 
-            DialogViewModel.Create(HoldingPenDialogScreen.Delete, HoldingPenViewModel.EventsToDelete, 0);
+            DialogViewModel.Create(HoldingPenDialogScreen.DeleteConfirm, HoldingPenViewModel.EventsToDelete, 0);
         }
 
         private void ApproveButton_Click(object sender, EventArgs e)
@@ -401,7 +401,7 @@ namespace DORVIREN.MINDAMobile.Android.Fragments
             if (!_activity.InteractionEnabled) return;
             _activity.DisableFragmentInteraction();
 
-            DialogViewModel.Create(HoldingPenDialogScreen.Approve, HoldingPenViewModel.EventsToApprove, HoldingPenViewModel.SelectedWarningCount);
+            DialogViewModel.Create(HoldingPenDialogScreen.ApproveConfirm, HoldingPenViewModel.EventsToApprove, HoldingPenViewModel.SelectedWarningCount);
         }
 
         private void LogEvent_Delete(int value)
@@ -569,7 +569,7 @@ namespace DORVIREN.MINDAMobile.Android.Fragments
                 Transitioning = true;
 
                 Host.TabWidget.Enabled = false;
-                Host.CurrentTab = (int)HoldingPenTab.Events;
+                Host.CurrentTab = (int)HoldingPenTab.HoldingPen;
                 ActionSwitch.Enabled = false;
 
                 HoldingPenViewModel.ViewEvent(selectedEvent);

@@ -111,7 +111,7 @@ namespace DORVIREN.MINDAMobile.Android.Services
                     TroubleshootingSupportService.Instance.RecordEvent(EventCategory.WandEvent, _newConnection ? "Connected" : "Reconnected", e.WandName);
                     break;
                 case WandConnectionStatus.Disconnected:
-                case WandConnectionStatus.Aborted:
+                case WandConnectionStatus.ConnectionFailed:
                     var connectDurationSeconds = Convert.ToInt64((DateTime.Now - _connectedTimestamp).TotalSeconds);
                     string abortReason = e.NewStatus == WandConnectionStatus.Disconnected ? "Disconnected" : "Connection failed";
                     TroubleshootingSupportService.Instance.RecordEvent(EventCategory.WandEvent, "Seconds connected", connectDurationSeconds.ToString());
@@ -419,7 +419,7 @@ namespace DORVIREN.MINDAMobile.Android.Services
 
         private void Abort()
         {
-            WandConnectionStatus = WandConnectionStatus.Aborted;
+            WandConnectionStatus = WandConnectionStatus.ConnectionFailed;
             StopService();
             SetDeviceInternal(null);
         }

@@ -91,7 +91,7 @@ namespace DORVIREN.MINDAMobile.Android
         {
             if (!InteractionEnabled) { return; }
             DisableInteraction();
-            DialogViewModel.Create(HoldingPenDialogScreen.HoldingPenDeleteEventDialog, ViewModel.EventsToDelete, 0);
+            DialogViewModel.Create(HoldingPenDialogScreen.DeleteConfirm, ViewModel.EventsToDelete, 0);
         }
 
         private void EditButton_Click(object sender, EventArgs e)
@@ -185,7 +185,7 @@ namespace DORVIREN.MINDAMobile.Android
         {
             if (!InteractionEnabled) { return; }
             DisableInteraction();
-            DialogViewModel.Create(HoldingPenDialogScreen.HoldingPenUploading, ViewModel.EventsToApprove, ViewModel.EventsWithWarningsCount);
+            DialogViewModel.Create(HoldingPenDialogScreen.ApproveConfirm, ViewModel.EventsToApprove, ViewModel.EventsWithWarningsCount);
         }
 
         private void ListView_ItemClick(object sender, AdapterView.ItemClickEventArgs e)
@@ -197,7 +197,7 @@ namespace DORVIREN.MINDAMobile.Android
             var animalKey = ViewModel.Events.First().AnimalKey;
             if (animalKey.HasValue)
             {
-                StartLookup(animalKey.Value, Tab.Animal);
+                StartLookup(animalKey.Value, Tab.Summary);
             }
             else
             {
@@ -492,7 +492,7 @@ namespace DORVIREN.MINDAMobile.Android
 
         private void UploadHoldingPenEdited()
         {
-            DialogViewModel.Create(HoldingPenDialogScreen.HoldingPenModifying, ViewModel.EventsToEdit, 0);
+            DialogViewModel.Create(HoldingPenDialogScreen.EditWorking, ViewModel.EventsToEdit, 0);
 
             ThreadHelper.RunOnBackgroundThread(async () => await ViewModel.UploadEditedHoldingPenEventsAsync());
         }

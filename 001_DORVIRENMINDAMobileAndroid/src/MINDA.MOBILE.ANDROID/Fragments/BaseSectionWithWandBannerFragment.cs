@@ -103,9 +103,9 @@ namespace DORVIREN.MINDAMobile.Android.Fragments
             {
                 default:
                     break;
-                case WandConnectionStatus.NotConnected:
-                case WandConnectionStatus.Failed:
-                    _wandBannerText.Text = WandConnectionStatus.NotConnected.Description();
+                case WandConnectionStatus.Disconnected:
+                case WandConnectionStatus.ConnectionFailed:
+                    _wandBannerText.Text = WandConnectionStatus.Disconnected.Description();
                     _wandBannerIcon.SetImageResource(Resource.Drawable.wand_icon);
                     _wandBanner.SetBackgroundResource(Resource.Color.mid_grey);
                     break;

@@ -29,7 +29,7 @@ namespace DORVIREN.MINDAMobile.Android.Fragments
 
         public override MindaSection SectionType
         {
-            get { return MindaSection.AnimalHealth; }
+            get { return MindaSection.Liveweight; }
         }
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)

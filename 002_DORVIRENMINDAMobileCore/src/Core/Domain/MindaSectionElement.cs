@@ -5,5 +5,10 @@ namespace DORVIREN.MINDAMobile.Core.ViewModels
         None,
         HerdAuditNotInGroup,
         HerdAuditIdFound,
+        DryOff1HealthExam,
+        DryOff2HealthExam,
+        DryOffEvent,
+        DryOffEventSummary,
+        Notes1HealthFawnSexMating,
     }
 }

@@ -5,6 +5,8 @@ namespace DORVIREN.MINDAMobile.Core.ViewModels
         GroupHeader,
         Recorded,
         Overdue,
-        Upcoming
+        Upcoming,
+        Calved,
+        Missed
     }
 }

@@ -13,6 +13,8 @@ namespace DORVIREN.MINDAMobile.Core.ViewModels
         FirstDosesAdministered,
         MilkWithholding,
         MeatWithholding,
-        GivenBy
+        GivenBy,
+        DurationMethod,
+        SpecifiedDays
     }
 }

@@ -34,6 +34,8 @@ namespace DORVIREN.MINDAMobile.Core.ViewModels
         [Description("Herd audit")]
         HerdAudit,
         [Description("NAIT only")]
-        NaitOnly
+        NaitOnly,
+        CalvedWithCalfTag,
+        WorkflowOptions
     }
 }

@@ -30,7 +30,7 @@ namespace DORVIREN.MINDAMobile.Android
 
         protected override string TAG => $"{MobileAppConstants.TAG} {nameof(LiveweightChooseAnimalActivity)}";
 
-        protected override Tab ApsTab => Tab.Home;
+        protected override Tab ApsTab => Tab.Weight;
 
         ListView RecentLiveweightListView => FindViewById<ListView>(Resource.Id.liveweightRecentListView);
 

@@ -348,7 +348,7 @@ namespace DORVIREN.MINDAMobile.Android
 			{
 				case DownloadService.RefreshFailReason.NotSignedIn:
 					return this.SyncButtonViewModel.NotSignedInDialog.Build(this);
-				case DownloadService.RefreshFailReason.HerdFarmAssignment:
+				case DownloadService.RefreshFailReason.DownloadingHerdsAndFarmsFailed:
 					return this.SyncButtonViewModel.DownloadingHerdsAndFarmsFailedDialog.Build(this,
 					(s, e) =>
 					{
@@ -358,7 +358,7 @@ namespace DORVIREN.MINDAMobile.Android
 							StartSync();
 						});
 					});
-				case DownloadService.RefreshFailReason.Evaluation:
+				case DownloadService.RefreshFailReason.DownloadingAnimalsFailed:
 					return this.SyncButtonViewModel.DownloadingAnimalsFailedDialog.Build(this,
 					(s, e) =>
 					{
@@ -368,8 +368,7 @@ namespace DORVIREN.MINDAMobile.Android
 							StartSync();
 						});
 					});
-				case DownloadService.RefreshFailReason.Mob:
-				case DownloadService.RefreshFailReason.PostMuster:
+				case DownloadService.RefreshFailReason.DownloadingPaddocksFailed:
 					return this.SyncButtonViewModel.DownloadingPaddocksFailedDialog.Build(this,
 					(s, e) =>
 					{

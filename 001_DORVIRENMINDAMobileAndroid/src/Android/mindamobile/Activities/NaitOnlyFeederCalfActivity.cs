@@ -72,8 +72,8 @@ namespace DORVIREN.MINDAMobile.Android
             if (InteractionEnabled)
             {
                 DisableInteraction();
-                Settings.PreviousSection = MindaSection.None;
-                Settings.CurrentSection = MindaSection.None;
+                Settings.PreviousSection = MindaSection.Lookup;
+                Settings.CurrentSection = MindaSection.Lookup;
 
                 ChangingActivity = true;
 

@@ -171,7 +171,7 @@ namespace DORVIREN.MINDAMobile.Android
         {
             Session.IsNavagatingHome = true;
             DisableInteraction();
-            Settings.CurrentSection = MindaSection.None;
+            Settings.CurrentSection = MindaSection.Lookup;
             Session.ForceHomeNavigationDiscard = false;
             Session.ForceHomeNavigationSaved = false;
 
@@ -199,7 +199,7 @@ namespace DORVIREN.MINDAMobile.Android
 
                 Session.ForceHomeNavigationDiscard = false;
                 Settings.PreviousSectionElement = MindaSectionElement.None;
-                Settings.PreviousSection = MindaSection.None;
+                Settings.PreviousSection = MindaSection.Lookup;
                 Session.AddEventStatus = AddEventStatus.None;
             }
             ClearToHome();
@@ -810,7 +810,7 @@ namespace DORVIREN.MINDAMobile.Android
             {
                 TroubleshootingSupportService.Instance.RecordEvent(EventCategory.UI, $"Go to add event screen from {((TabCore)Host.CurrentTab).ToString()}");
                 Session.AddEventAnimalKey = _animalKey;
-                Settings.PreviousSection = MindaSection.None;
+                Settings.PreviousSection = MindaSection.Lookup;
 
                 var intent = new Intent(this, typeof(AddEventActivity));
                 StartActivity(intent);

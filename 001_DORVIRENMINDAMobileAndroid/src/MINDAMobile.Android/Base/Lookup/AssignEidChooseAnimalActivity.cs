@@ -34,7 +34,7 @@ namespace DORVIREN.MINDAMobile.Android
 
         #region ui references
 
-        protected override Tab ApsTab => Tab.Add;
+        protected override Tab ApsTab => Tab.Summary;
 
         private ListView RecentEventListView => FindViewById<ListView>(Resource.Id.li_teeth_recent);
 

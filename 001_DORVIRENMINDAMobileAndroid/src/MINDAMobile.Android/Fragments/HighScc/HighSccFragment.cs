@@ -21,8 +21,8 @@ public class HighSccFragment : BaseSectionFragment
     private HighSccAdapter _highSccAdapter;
     private Button _treatButton;
 
-    public override MindaSection SectionType => MindaSection.HighSCC;
-    private Tab _lookupTab => Tab.Animal;
+    public override MindaSection SectionType => MindaSection.HighScc;
+    private Tab _lookupTab => Tab.Summary;
 
     public HighSccViewModel ViewModel { get; set; }
 

@@ -37,7 +37,7 @@ namespace DORVIREN.MINDAMobile.Android
 
         protected new virtual string TAG => $"{MobileAppConstants.TAG} {Area}";
 
-        protected override Tab ApsTab => Tab.CHECKLISTS;
+        protected override Tab ApsTab => Tab.Summary;
 
         public ListView ChecklistAnimals => FindViewById<ListView>(Resource.Id._MainMenu_ChecklistAnimals);
 

@@ -24,7 +24,7 @@ namespace DORVIREN.MINDAMobile.Android.Fragments
 
         public TagHomeViewModel ViewModel { get; set; }
 
-        public override MindaSection SectionType => MindaSection.Tagging;
+        public override MindaSection SectionType => MindaSection.Tag;
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {

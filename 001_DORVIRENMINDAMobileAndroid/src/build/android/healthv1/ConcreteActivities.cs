@@ -38,7 +38,7 @@ namespace DORVIREN.MINDAMobile.Android
         protected bool ShowDiscardDialog => DiscardViewModel.AnimalEventCount > 0 && !IsEdit;
 
         protected override bool IsBatch => true;
-        protected override Tab ApsTab => Tab.SearchAnimal;
+        protected override Tab ApsTab => Tab.Health;
         protected override bool EidScanningBlocked => base.EidScanningBlocked || _quartersDialogShown;
 
         public HealthChooseAnimalActivity() : this(Resource.Layout.health_choose_animal_activity)

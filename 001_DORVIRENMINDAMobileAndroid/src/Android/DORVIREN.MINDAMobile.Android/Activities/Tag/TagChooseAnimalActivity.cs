@@ -18,7 +18,7 @@ namespace DORVIREN.MINDAMobile.Android
 
 		public TagChooseAnimalActivity() : base(Resource.Layout.Tag_SelectAnimal_Search) { }
 
-		protected override Tab ApsTab { get { return Tab.Tag; } }
+		protected override Tab ApsTab { get { return Tab.Summary; } }
 
         public override string LookupTrackingLabel { get { return "Tag animal"; } }
 

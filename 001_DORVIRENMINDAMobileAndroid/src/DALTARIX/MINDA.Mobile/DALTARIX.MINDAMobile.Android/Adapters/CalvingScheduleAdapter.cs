@@ -46,7 +46,7 @@ public class CalvingScheduleAdapter : RecyclerView.Adapter
                 var state = group.Date < DateTime.Today ? CalvingScheduleState.Calved : CalvingScheduleState.Missed;
                 if (upcomingCalvingAnimal.Calved)
                 {
-                    return new CalvingScheduleRowModel(upcomingCalvingAnimal.AnimalIdentifier, null, CalvingScheduleState.Past, upcomingCalvingAnimal.IsDueDateBasedOnAgedPregnancyDiagnosis);
+                    return new CalvingScheduleRowModel(upcomingCalvingAnimal.AnimalIdentifier, null, CalvingScheduleState.Recorded, upcomingCalvingAnimal.IsDueDateBasedOnAgedPregnancyDiagnosis);
                 }
                 if (!session.HasCurrentHerdRecordPermission)
                 {
@@ -89,7 +89,7 @@ public class CalvingScheduleAdapter : RecyclerView.Adapter
 
             switch (item.State)
             {
-                case CalvingScheduleState.Past:
+                case CalvingScheduleState.Recorded:
                     childViewHolder.Label.SetBackgroundResource(bcs_background);
                     break;
                 case CalvingScheduleState.Calved:

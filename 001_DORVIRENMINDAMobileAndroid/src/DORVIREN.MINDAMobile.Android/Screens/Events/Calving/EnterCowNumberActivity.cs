@@ -21,7 +21,7 @@ namespace DORVIREN.MINDAMobile.Android
 			$"{MobileAppConstants.TAG} {nameof(EnterCowNumberActivity)}";
 
 		protected override Tab ApsTab =>
-			Tab.Calving;
+			Tab.Reproduction;
 
 		protected override void Initialise()
 		{

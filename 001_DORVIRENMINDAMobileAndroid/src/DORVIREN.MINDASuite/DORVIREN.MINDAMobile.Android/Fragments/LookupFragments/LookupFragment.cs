@@ -54,7 +54,7 @@ namespace DORVIREN.MINDAMobile.Android.Fragments
         private new RadioGroup _scopeBar => _fragmentView.FindViewById<RadioGroup>(Resource.Id.lookup_search_scope_bar);
         public LookupHomeViewModel ViewModel { get; set; }
         public string EidToLookup { get; set; }
-        public override MindaSection SectionType => MindaSection.Home;
+        public override MindaSection SectionType => MindaSection.Lookup;
 
         private bool showRecentAnimals = false;
         private string _previousHerd

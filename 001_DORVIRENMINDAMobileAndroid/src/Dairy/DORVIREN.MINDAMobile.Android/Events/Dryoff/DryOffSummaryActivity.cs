@@ -129,7 +129,7 @@ namespace DORVIREN.MINDAMobile.Android
 			ClearToHome();
 			ClearPreviousSettingsForHerdAudit();
 
-			Settings.CurrentSection = MindaSection.Herd;
+			Settings.CurrentSection = MindaSection.Health;
 			Session.SelectedFragmentTab = 1;
 
 			var intent = new Intent(ApplicationContext, typeof(EnterTreatmentActivity));
@@ -153,7 +153,7 @@ namespace DORVIREN.MINDAMobile.Android
 				case DryOffEventSummaryIdentifier.Date:
 					StartEdit(typeof(DryOffEventDateActivity), ViewModel.DateLabel);
 					break;
-				case DryOffEventSummaryIdentifier.Animal:
+				case DryOffEventSummaryIdentifier.Animals:
 					StartEdit(typeof(DryOffChooseAnimalActivity), ViewModel.AnimalLabel);
 					break;
 
@@ -171,18 +171,18 @@ namespace DORVIREN.MINDAMobile.Android
 					StartTreatmentDetailsEdit(ViewModel.DosageLabel, item.Identifier);
 					break;
 
-				case DryOffEventSummaryIdentifier.DoseFrequency:
+				case DryOffEventSummaryIdentifier.Schedule:
 				case DryOffEventSummaryIdentifier.DoseEndDate:
 				case DryOffEventSummaryIdentifier.RecordingType:
 					StartTreatmentDetailsEdit(ViewModel.ScheduleLabel, item.Identifier);
 					break;
 
-				case DryOffEventSummaryIdentifier.WithholdingToDateType:
-				case DryOffEventSummaryIdentifier.WithholdingToDate:
+				case DryOffEventSummaryIdentifier.MilkWithholding:
+				case DryOffEventSummaryIdentifier.MeatWithholding:
 					StartTreatmentDetailsEdit(ViewModel.WitholdingLabel, item.Identifier);
 					break;
 
-				case DryOffEventSummaryIdentifier.DryOffGivenBy:
+				case DryOffEventSummaryIdentifier.GivenBy:
 					StartEdit(typeof(DryOffEventGivenByActivity), "GivenBy");
 					break;
 
@@ -300,7 +300,7 @@ namespace DORVIREN.MINDAMobile.Android
 					focusedViewId = Resource.Id.TreatmentRateTextBox;
 					break;
 
-				case DryOffEventSummaryIdentifier.DoseFrequency:
+				case DryOffEventSummaryIdentifier.Schedule:
 					focusedViewId = Resource.Id.FrequencyListView;
 					break;
 
@@ -308,11 +308,11 @@ namespace DORVIREN.MINDAMobile.Android
 					focusedViewId = Resource.Id.DoseFixedCheckBox;
 					break;
 
-				case DryOffEventSummaryIdentifier.WithholdingToDateType:
+				case DryOffEventSummaryIdentifier.MilkWithholding:
 					focusedViewId = Resource.Id.WithdrawToDateSpinner;
 					break;
 
-				case DryOffEventSummaryIdentifier.WithholdingToDate:
+				case DryOffEventSummaryIdentifier.MeatWithholding:
 					focusedViewId = Resource.Id.WithdrawDateTextBox;
 					break;
 			}

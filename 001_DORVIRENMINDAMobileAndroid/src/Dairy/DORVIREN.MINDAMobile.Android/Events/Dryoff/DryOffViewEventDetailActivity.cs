@@ -38,7 +38,7 @@ namespace DORVIREN.MINDAMobile.Android
 
         private void DryOffSummaryActivity_ItemClick(object sender, AdapterView.ItemClickEventArgs e)
         {
-            if (ViewModel.SummaryRows[e.Position].Identifier == DryOffEventSummaryIdentifier.Animal 
+            if (ViewModel.SummaryRows[e.Position].Identifier == DryOffEventSummaryIdentifier.Animals 
                 && ViewModel.Events.Count > 1)
             {
                 // We support / allow multiple dryoff events to be in this screen. Since the UI isn't achievable with
@@ -98,7 +98,7 @@ namespace DORVIREN.MINDAMobile.Android
                     detailTextView.SetLines(item.MaxLines);
                 }
 
-                if (item.Identifier == DryOffEventSummaryIdentifier.Animal && _viewModel.Events.Count > 1)
+                if (item.Identifier == DryOffEventSummaryIdentifier.Animals && _viewModel.Events.Count > 1)
                     view.FindViewById<ImageView>(Resource.Id.SummaryCellNavigationArrow).Visibility = ViewStates.Visible;
                 else
                     view.SetBackgroundColor(global::Android.Graphics.Color.White);

@@ -35,7 +35,7 @@ namespace DORVIREN.MINDAMobile.Android
         public Button Done { get; private set; }
         public Button Back { get; private set; }
 
-        protected virtual DORVIREN.MINDAMobile.Core.ViewModels.Tab ApsTab => DORVIREN.MINDAMobile.Core.ViewModels.Tab.Home;
+        protected virtual DORVIREN.MINDAMobile.Core.ViewModels.Tab ApsTab => DORVIREN.MINDAMobile.Core.ViewModels.Tab.Summary;
 
         public bool IsEdit { get; private set; }
 
@@ -246,7 +246,7 @@ namespace DORVIREN.MINDAMobile.Android
         {
             Session.IsNavagatingHome = true;
             DisableInteraction();
-            Settings.CurrentSection = MindaSection.Home;
+            Settings.CurrentSection = MindaSection.Lookup;
             Session.ForceHomeNavigationDiscard = false;
             Session.ForceHomeNavigationSaved = false;
             if (Session.CurrentGroupId != null)
@@ -270,8 +270,8 @@ namespace DORVIREN.MINDAMobile.Android
                     Session.CurrentEventBatch.SaveBatch();
                     Session.CurrentEventBatch = null;
                 }
-                Settings.PreviousSectionElement = MindaSectionElement.NotSet;
-                Settings.PreviousSection = MindaSection.Home;
+                Settings.PreviousSectionElement = MindaSectionElement.None;
+                Settings.PreviousSection = MindaSection.Lookup;
                 Session.AddEventStatus = AddEventStatus.NotSet;
 
                 if (Session.CurrentNaitOnlyEvent != null)
@@ -329,14 +329,14 @@ namespace DORVIREN.MINDAMobile.Android
 
         public virtual void ClearToHerdAudit()
         {
-            if (Settings.PreviousSectionElement == MindaSectionElement.NotSet)
+            if (Settings.PreviousSectionElement == MindaSectionElement.None)
             {
                 return;
             }
 
             ChangingActivity = true;
             var intent = new Intent(ApplicationContext, typeof(HerdAuditIDFoundActivity));
-            if (Settings.PreviousSectionElement == MindaSectionElement.NotInGroup
+            if (Settings.PreviousSectionElement == MindaSectionElement.HerdAuditNotInGroup
             )
             {
                 intent = new Intent(ApplicationContext, typeof(HerdAuditNotInGroupActivity));
@@ -344,8 +344,8 @@ namespace DORVIREN.MINDAMobile.Android
 
             intent.AddFlags(ActivityFlags.ClearTop | ActivityFlags.SingleTop);
             StartActivity(intent);
-            Settings.PreviousSection = MindaSection.Home;
-            Settings.PreviousSectionElement = MindaSectionElement.NotSet;
+            Settings.PreviousSection = MindaSection.Lookup;
+            Settings.PreviousSectionElement = MindaSectionElement.None;
         }
 
 
@@ -486,9 +486,9 @@ namespace DORVIREN.MINDAMobile.Android
 
             switch (status)
             {
-                case WandConnectionStatus.NotPaired:
-                case WandConnectionStatus.NotSelected:
-                    WandBannerText.Text = WandConnectionStatus.NotSelected.Description() ?? "";
+                case WandConnectionStatus.Disconnected:
+                case WandConnectionStatus.ConnectionFailed:
+                    WandBannerText.Text = WandConnectionStatus.Disconnected.Description() ?? "";
                     WandBannerIcon.SetImageResource(Resource.Mipmap.wand_lightning_red);
                     WandBanner.SetBackgroundResource(Resource.Color.banner_connecting);
                     break;
@@ -556,7 +556,7 @@ namespace DORVIREN.MINDAMobile.Android
 
         protected void ClearPreviousSettingsForHerdAudit()
         {
-            Settings.PreviousSection = MindaSection.Home;
+            Settings.PreviousSection = MindaSection.Lookup;
         }
     }
 }

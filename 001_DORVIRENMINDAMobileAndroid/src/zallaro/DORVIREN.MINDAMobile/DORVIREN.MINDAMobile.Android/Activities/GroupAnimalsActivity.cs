@@ -37,7 +37,7 @@ namespace DORVIREN.MINDAMobile.Android
         private EditText? _lastFocusedTextBox;
         private bool _textBoxFocusedBeforeNavigation;
 
-        protected override Tab ApsTab => Tab.OTHER;
+        protected override Tab ApsTab => Tab.Summary;
 
         public View RemoveAddLayout => FindViewById(Resource.Id.removeAddLayout);
 
@@ -135,7 +135,7 @@ namespace DORVIREN.MINDAMobile.Android
                         {
                             HomeDiscardViewModel.LogUserConfirmedNavigateHomeDeleteFromDialog("Home Navigation");
                             DisableInteraction();
-                            Settings.CurrentSection = MindaSection.ANIMAL_HEALTH;
+                            Settings.CurrentSection = MindaSection.Groups;
                             Session.ForceHomeNavigationDiscard = false;
                             if (Session.CurrentGroupId != null)
                             {
@@ -151,7 +151,7 @@ namespace DORVIREN.MINDAMobile.Android
                 }
                 else
                 {
-                    Settings.CurrentSection = MindaSection.ANIMAL_HEALTH;
+                    Settings.CurrentSection = MindaSection.Groups;
                     Session.ForceHomeNavigationDiscard = false;
                     this.Finish();
                 }

@@ -8,7 +8,8 @@ namespace DORVIREN.MINDAMobile.Core.Domain
         Uploaded,
         Editing,
         ReadyForUpload,
-        Uploading
+        Uploading,
+        Discrepancy
     }
 
     /// <summary>Where a checklist changed on the device is on its way to MINDA.</summary>

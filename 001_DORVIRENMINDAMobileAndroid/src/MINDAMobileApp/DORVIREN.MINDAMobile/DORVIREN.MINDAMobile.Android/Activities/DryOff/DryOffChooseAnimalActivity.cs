@@ -33,7 +33,7 @@ namespace DORVIREN.MINDAMobile.Android
         public override string LookupTrackingLabel => "Dry off animal";
 
         protected override string TAG => $"{MobileAppConstants.TAG} {nameof(DryOffChooseAnimalActivity)}";
-        protected override Tab ApsTab => Tab.DryOff;
+        protected override Tab ApsTab => Tab.Health;
 
         protected override bool EidScanningBlocked => base.EidScanningBlocked || _quartersDialogShown;
 

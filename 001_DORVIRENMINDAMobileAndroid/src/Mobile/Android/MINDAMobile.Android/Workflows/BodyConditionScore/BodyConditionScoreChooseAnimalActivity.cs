@@ -25,7 +25,7 @@ namespace DORVIREN.MINDAMobile.Android
 		protected override string DoneText { get { return "Done scoring"; } }
 		public override string LookupTrackingLabel { get { return "Body Condition Score cow"; } }
 		protected override string TAG => $"{MobileAppConstants.TAG} {nameof(BodyConditionScoreChooseAnimalActivity)}";
-		protected override Tab ApsTab => Tab.Diagnostics;
+		protected override Tab ApsTab => Tab.Weight;
 		BodyConditionScoreBatchAdapter _eventBatchAdapter;
 		ListView RecentBCSListView => FindViewById<ListView>(Resource.Id.RecentBSCEventsList);
 		public BodyConditionScoreChooseAnimalActivity() : base(Resource.Layout.BodyConditionScoreChooseAnimalLayout) { }

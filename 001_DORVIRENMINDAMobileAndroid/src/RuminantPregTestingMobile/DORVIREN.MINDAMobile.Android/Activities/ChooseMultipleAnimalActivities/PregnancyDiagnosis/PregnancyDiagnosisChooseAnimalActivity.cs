@@ -21,7 +21,7 @@ namespace DORVIREN.MINDAMobile.Android
 
         public PregnancyDiagnosisBatchViewModel BatchViewModel { get; set; }
 
-        protected override Core.ViewModels.Tab ApsTab => Core.ViewModels.Tab.DiagnosisAPS;
+        protected override Core.ViewModels.Tab ApsTab => Core.ViewModels.Tab.Reproduction;
 
         public override string LookupTrackingLabel => "Pregnancy diagnosis cow";
 

@@ -16,7 +16,7 @@ namespace DORVIREN.MINDAMobile.Android
         WindowSoftInputMode = SoftInput.AdjustResize)]
     public class RemovalChooseAnimalsActivity : ChooseMultipleAnimalsActivity
     {
-        protected override Tab ApsTab => Tab.Removal;
+        protected override Tab ApsTab => Tab.Summary;
 
         public override bool ShowAddFromGroupButton => true;
 

@@ -107,16 +107,16 @@ namespace DORVIREN.MINDAMobile.Android
 
                 switch (ViewModel.NextScreen)
                 {
-                    case RemovalReasonViewModel.RemovalScreen.PickBuyer:
+                    case RemovalReasonViewModel.RemovalScreen.BuyerDetails:
                         StartActivity(new Intent(this, typeof(RemovalBuyerDetailsActivity)));
                         break;
-                    case RemovalReasonViewModel.RemovalScreen.NaitDestination:
+                    case RemovalReasonViewModel.RemovalScreen.Destination:
                         StartActivity(new Intent(this, typeof(RemovalNaitDestinationActivity)));
                         break;
                     case RemovalReasonViewModel.RemovalScreen.DisposalMethod:
                         StartActivity(new Intent(this, typeof(DiedDisposalMethodActivity)));
                         break;
-                    case RemovalReasonViewModel.RemovalScreen.EventSummary:
+                    case RemovalReasonViewModel.RemovalScreen.Summary:
                         StartActivity(new Intent(this, typeof(RemovalEventSummaryActivity)));
                         break;
                 }
