@@ -215,6 +215,13 @@ namespace DORVIREN.MINDAMobile.Core.Services
             set => _settingsService.SetBoolean(nameof(MilkWithholdingDryCowSwitchSetting), value);
         }
 
+        /// <summary>A health treatment asks for the quarters of each animal added, when the user turned it on.</summary>
+        public bool HealthShowQuartersDialogOnAdd
+        {
+            get => _settingsService.GetBoolean(nameof(HealthShowQuartersDialogOnAdd), false);
+            set => _settingsService.SetBoolean(nameof(HealthShowQuartersDialogOnAdd), value);
+        }
+
         /// <summary>Dry off marks all four quarters treated unless the user chose otherwise.</summary>
         public bool DryOffAutomaticallySelectAllQuarters
         {

@@ -48,7 +48,7 @@ namespace DORVIREN.MINDAMobile.Android
 
         protected void SetDefaults()
         {
-            ViewModel.SetDefaults(userUseTag: true, userEdited, "");
+            ViewModel.SetDefaults(resetBirthIdParticipant: true, userEdited, "");
         }
 
         protected override void NextButton_Click(object sender, System.EventArgs e)

@@ -45,4 +45,12 @@ namespace DORVIREN.MINDAMobile.Core.ViewModels
         {
         }
     }
+
+    /// <summary>A mating's cows chosen from a group (male animals are listed apart and cannot be added).</summary>
+    public class MatingSelectGroupAnimalsViewModel : MultipleSelectGroupAnimalsViewModel
+    {
+        public MatingSelectGroupAnimalsViewModel(DataContext dataContext, ApplicationSettings settings) : base(dataContext, settings)
+        {
+        }
+    }
 }

@@ -15,5 +15,20 @@ namespace DORVIREN.MINDAMobile.Core.Domain
         public int NaitLocationNumber { get; set; }
 
         public string FriendlyName { get; set; }
+
+        /// <summary>The location as listed: an accredited entity (number 1) by its name, the rest by number above name.</summary>
+        [Ignore]
+        public string Display
+        {
+            get
+            {
+                if (NaitLocationNumber == 1)
+                {
+                    return FriendlyName;
+                }
+
+                return string.IsNullOrWhiteSpace(FriendlyName) ? NaitLocationNumber.ToString() : $"{NaitLocationNumber}\n{FriendlyName}";
+            }
+        }
     }
 }

@@ -46,7 +46,7 @@ namespace DORVIREN.MINDAMobile.Android
 			var tempTagEditText = FindViewById<EditText>(Resource.Id.TemporaryIdText);
 			tempTagEditText.TextChanged += (s, e) => UpdateNextButton();
 
-			tempTagEditText.HintFormatted = global::Android.Text.Html.FromHtml($"<small><small> {Resources.TemporaryTagText.TemporaryTagIdLabel} </small></small>");
+			tempTagEditText.HintFormatted = global::Android.Text.Html.FromHtml($"<small><small> {ScreenTitles.TemporaryTagNumberTitle} </small></small>");
 			tempTagEditText.SetHintTextColor(this.ApplicationContext.Resources.GetColor(Resource.Color.primaryGrey));
 
 			tempTagEditText.EditorAction += (object sender, TextView.EditorActionEventArgs e) =>

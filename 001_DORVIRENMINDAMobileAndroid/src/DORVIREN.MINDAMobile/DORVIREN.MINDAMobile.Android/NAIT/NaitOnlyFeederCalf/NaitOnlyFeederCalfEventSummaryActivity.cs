@@ -281,7 +281,7 @@ namespace DORVIREN.MINDAMobile.Android {
             this,
             (a, b) => {
                 EnableInteraction();
-                StartEdit(typeof(NaitOnlyFeederCalfDestinationLocationActivity), ((NaitOnlySummaryViewModel)ViewModel).NaitOnlyDestinationLocationLabel);
+                StartEdit(typeof(NaitOnlyFeederCalfDestinationLocationActivity), ViewModel.NaitOnlyDestinationLocationLabel);
             },
             null,
             () => EnableInteraction());

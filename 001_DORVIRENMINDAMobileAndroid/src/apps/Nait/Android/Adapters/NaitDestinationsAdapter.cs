@@ -4,6 +4,7 @@ using Android.Views;
 using Android.Widget;
 using DORVIREN.MINDAMobile.Android.Views;
 using DORVIREN.MINDAMobile.Core.Domain.Model;
+using DORVIREN.MINDAMobile.Core.Domain;
 using DORVIREN.MINDAMobile.Core.ViewModels;
 using System;
 using System.Collections.Generic;
