@@ -156,8 +156,8 @@ namespace DORVIREN.MINDAMobile.Android
 
         protected override bool IsDialogDismissable(FindCowResult result)
         {
-            if (result.HasFlag(FindCowResult.AlreadyAdded) || result.HasFlag(FindCowResult.CowNotInCurrentProperty) ||
-                result.HasFlag(FindCowResult.CowRecordAlreadyInEvent))
+            if (result.HasFlag(FindCowResult.AlreadyAdded) || result.HasFlag(FindCowResult.NotFound) ||
+                result.HasFlag(FindCowResult.DuplicateEvent))
             {
                 return false;
             }

@@ -640,16 +640,16 @@ namespace DORVIREN.MINDAMobile.Android
         protected virtual List<FindCowResult> PrioritisedErrorResults =>
             new List<FindCowResult>
             {
-                FindCowResult.FoundFarmAndRemovedAnimalOrCullCow,
-                FindCowResult.FoundFarmAndActiveCow,
+                FindCowResult.NoHerd,
+                FindCowResult.MultipleMatches,
                 FindCowResult.NotFound
             };
 
         private List<FindCowResult> PrioritisedLookupErrorResults =>
             new List<FindCowResult>
         {
-            FindCowResult.FoundFarmAndRemovedAnimalOrCullCow,
-            FindCowResult.FoundFarmAndActiveCow,
+            FindCowResult.NoHerd,
+            FindCowResult.MultipleMatches,
             FindCowResult.NotFound
         };
 
@@ -697,7 +697,7 @@ namespace DORVIREN.MINDAMobile.Android
                     EnableInteraction();
                 }
             }
-            else if (primaryResult == FindCowResult.FoundFarmAndDisposedCow)
+            else if (primaryResult == FindCowResult.CowHasBeenDiscarded)
             {
                 DialogShownIsNotAutoDismissable = !IsDialogDismissable(primaryResult.Value);
 

@@ -235,7 +235,7 @@ namespace DORVIREN.MINDAMobile.Android
             {
                 return new List<FindCowResult>
                 {
-                    FindCowResult.CalfAlreadyAddedGroup
+                    FindCowResult.AlreadyAdded
                 };
             }
         }
@@ -428,7 +428,7 @@ namespace DORVIREN.MINDAMobile.Android
             {
                 var localResults = new List<FindCowResult>
                 {
-                    FindCowResult.CalfAlreadyAddedGroup,
+                    FindCowResult.AlreadyAdded,
                 };
                 return base.PrioritisedErrorResults.Concat(localResults).ToList();
             }
@@ -436,7 +436,7 @@ namespace DORVIREN.MINDAMobile.Android
 
         protected override bool IsDialogDismissable(FindCowResult result)
         {
-            if (result.HasFlag(FindCowResult.CalfAlreadyAdded) || result.HasFlag(FindCowResult.CalfAlreadyAddedGroup) || result.HasFlag(FindCowResult.CalfKeyOnlyInputButInvalid))
+            if (result.HasFlag(FindCowResult.AlreadyAdded) || result.HasFlag(FindCowResult.AlreadyAdded) || result.HasFlag(FindCowResult.NotFound))
             {
                 return false;
             }

@@ -27,7 +27,7 @@ namespace DORVIREN.MINDAMobile.Android
 
         public override bool ShowAddFromWearableButton => ViewModel.ShouldShowWearableButton;
 
-        protected override List<FindCowResult> PrioritisedErrorResults => base.PrioritisedErrorResults.Concat(new List<FindCowResult> { FindCowResult.TDTFoundButCurrentlyNotUploaded }).ToList();
+        protected override List<FindCowResult> PrioritisedErrorResults => base.PrioritisedErrorResults.Concat(new List<FindCowResult> { FindCowResult.DuplicateEvent }).ToList();
 
         protected override void Initialise()
         {

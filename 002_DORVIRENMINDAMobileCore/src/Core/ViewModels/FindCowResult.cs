@@ -15,6 +15,24 @@ namespace DORVIREN.MINDAMobile.Core.ViewModels
         IsMale = 64,
         IsFemale = 128,
         NotInMilk = 256,
-        IsDry = 512
+        IsDry = 512,
+        CowIsDead = 1024,
+        CowHasBeenDiscarded = 2048,
+        AnimalTreatedInBatchWithoutAntibiotic = 4096,
+        AnimalTreatedInBatchWithQuarters = 8192,
+        AnimalTreatedInBatchWithVaccination = 16384,
+        NotPregChecked = 32768,
+        NotBCS = 65536,
+        NoBreedingInfoIsKnown = 131072,
+        BreedingInfoIsNotPossibleForThisAnimal = 262144,
+        ManuallyInputWhyChooseDifferentEidOrManualEidDialog = 524288,
+        ManuallyInputWhyChooseTypedNLISDiallog = 1048576,
+        ManuallyInputWhyChooseTypedOtherIdDiallog = 2097152,
+        IneligibleCattle = 4194304,
+        TagMismatch = 8388608,
+        BirthIdInUse = 16777216,
+        InHoldingPen = 33554432,
+        SINo = 67108864,
+        NotInThisList = 134217728
     }
 }

@@ -106,7 +106,7 @@ namespace DORVIREN.MINDAMobile.Android
             {
                 var thisErrors = new List<FindCowResult>()
                 {
-                    FindCowResult.AnimalAlreadyHasCount,
+                    FindCowResult.DuplicateEvent,
                     FindCowResult.AlreadyInBatch
                 };
                 return base.PrioritisedErrorResults.Concat(thisErrors).ToList();
@@ -122,7 +122,7 @@ namespace DORVIREN.MINDAMobile.Android
             {
                 DialogShownIsNotAutoDismissable = !IsDialogDismissable((FindCowResult)primaryError);
 
-                if (primaryError == FindCowResult.AnimalAlreadyHasCount || primaryError == FindCowResult.AlreadyInBatch)
+                if (primaryError == FindCowResult.DuplicateEvent || primaryError == FindCowResult.AlreadyInBatch)
                 {
                     // Nothing additional. Only allow back to goto next screen
                     AlertDialog? thisDialog = null;

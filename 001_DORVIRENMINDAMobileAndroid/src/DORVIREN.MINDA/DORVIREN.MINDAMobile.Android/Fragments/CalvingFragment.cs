@@ -467,10 +467,10 @@ namespace DORVIREN.MINDAMobile.Android.Fragments
 
 		List<FindCowResult> PrioritisedErrorResults => new List<FindCowResult>
 		{
-			FindCowResult.NoAnimalsInHerd,
-			FindCowResult.AnimalNotLocated,
-			FindCowResult.AnimalDuplicated,
-			FindCowResult.AnimalHasDeath	
+			FindCowResult.NoHerd,
+			FindCowResult.NotFound,
+			FindCowResult.MultipleMatches,
+			FindCowResult.CowIsDead	
 		};
 
 		FindCowResult? GetPrimaryErrorResult(FindCowResult combined)

@@ -877,10 +877,10 @@ namespace DORVIREN.MINDAMobile.Android
             var foundAnimal = FindAnimalViewModel.GetFindAnimalResult();
 
             if (
-                foundAnimal.HasFlag(FindCowResult.AnimalExistsSellDateSet)
+                foundAnimal.HasFlag(FindCowResult.CowHasBeenDiscarded)
                 )
             {
-                CreateDialog(FindAnimalViewModel.DialogFor(FindCowResult.AnimalExistsSellDateSet));
+                CreateDialog(FindAnimalViewModel.DialogFor(FindCowResult.CowHasBeenDiscarded));
             }
             else
             {

@@ -278,8 +278,8 @@ namespace DORVIREN.MINDAMobile.Android
         protected override bool IsDialogDismissable(FindCowResult result)
         {
             if (result.HasFlag(FindCowResult.AlreadyAdded)
-                || result.HasFlag(FindCowResult.AlreadyExists)
-                || result.HasFlag(FindCowResult.ScanIdNotRecognised))
+                || result.HasFlag(FindCowResult.AlreadyAdded)
+                || result.HasFlag(FindCowResult.NotFound))
             {
                 return false;
             }

@@ -299,7 +299,7 @@ namespace DORVIREN.MINDAMobile.Android
 
         List<FindCowResult> PrioritisedErrorResults => new List<FindCowResult>
         {
-            FindCowResult.EmptyFields, FindCowResult.InvalidBirthIdWithCowsList, FindCowResult.InvalidAnimalCode
+            FindCowResult.NoHerd, FindCowResult.IsFemale, FindCowResult.NotFound
         };
 
         FindCowResult? GetPrimaryErrorResult(FindCowResult combined)

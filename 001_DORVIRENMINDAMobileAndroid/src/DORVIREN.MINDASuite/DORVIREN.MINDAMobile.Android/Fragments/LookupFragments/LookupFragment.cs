@@ -732,9 +732,9 @@ namespace DORVIREN.MINDAMobile.Android.Fragments
 
         private List<FindCowResult> PrioritisedErrorResults => new List<FindCowResult>()
         {
-            FindCowResult.FoundGroupNotFound,
-            FindCowResult.NotFoundButMobileEnabled,
-            FindCowResult.FoundMoreThanOne
+            FindCowResult.NoHerd,
+            FindCowResult.NotFound,
+            FindCowResult.MultipleMatches
         };
 
         private FindCowResult? GetPrimaryErrorResult(FindCowResult combined)

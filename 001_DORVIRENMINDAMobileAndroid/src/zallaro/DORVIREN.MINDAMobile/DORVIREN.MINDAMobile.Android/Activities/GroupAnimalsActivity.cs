@@ -455,8 +455,8 @@ namespace DORVIREN.MINDAMobile.Android
         protected override bool IsDialogDismissable(FindCowResult result)
         {
             if (result.HasFlag(FindCowResult.AlreadyAdded) ||
-                result.HasFlag(FindCowResult.ANIMAL_ALREADY_ADDED_PENDING_SOLD) ||
-                result.HasFlag(FindCowResult.ANIMAL_ALREADY_ADDED_FOR_SALE_CATTLE_ONLY))
+                result.HasFlag(FindCowResult.AlreadyAdded) ||
+                result.HasFlag(FindCowResult.AlreadyAdded))
             {
                 return false;
             }

@@ -329,7 +329,7 @@ namespace DORVIREN.MINDAMobile.Android
             get
             {
                 var customList = new List<FindCowResult> {
-                    FindCowResult.AnimalPendingTreatmentInBatch,
+                    FindCowResult.AlreadyInBatch,
                     FindCowResult.AnimalTreatedInBatchWithoutAntibiotic,
                     FindCowResult.AnimalTreatedInBatchWithQuarters,
                     FindCowResult.AnimalTreatedInBatchWithVaccination,
