@@ -83,7 +83,7 @@ namespace DORVIREN.MINDAMobile.Android
         protected override void RecordScreenView(string section, string name)
         {
             var viewSection = HoldingPenTab.RecentActivity;
-            TroubleshootingSupportService.Instance.RecordScreenView(viewSection.Description() ?? "", screenName: ViewModel.Title + "_" + ViewModel.ActivityTypeText, caller: this);
+            TroubleshootingSupportService.Instance.RecordScreenView(viewSection.Description() ?? "", screenName: ViewModel.Title + "_" + ViewModel.ActivityTypeText, screen: this);
         }
 
         protected override void OnPause()
