@@ -13,6 +13,7 @@ using DORVIREN.MINDAMobile.Android.Utilities;
 using DORVIREN.MINDAMobile.Android.Views;
 using DORVIREN.MINDAMobile.Core.Domain.Model;
 using DORVIREN.MINDAMobile.Core.Events;
+using DORVIREN.MINDAMobile.Core.Utilities;
 using DORVIREN.MINDAMobile.Core.ViewModels;
 using DORVIREN.MINDASuite.Core.Android;
 using DORVIREN.MINDASuite.Core.Utilities;
@@ -40,6 +41,7 @@ namespace DORVIREN.MINDAMobile.Android
         private MindaSection? _currentFragmentSection;
         private GenericModalViewWithImageDialog _onboardingModal;
         private Herd[] _menuHerds = new Herd[0];
+        private MindaSection[] _menuSections = new MindaSection[0];
 
         public HomeViewModel ViewModel { get; set; }
 
@@ -66,6 +68,7 @@ namespace DORVIREN.MINDAMobile.Android
         private TextView OutageBanner => FindViewById<TextView>(Resource.Id.outage_banner);
         private View MenuBadge => FindViewById(Resource.Id.menu_badge);
         private ListView HerdsList => FindViewById<ListView>(Resource.Id.side_menu_herds);
+        private ListView SectionsList => FindViewById<ListView>(Resource.Id.side_menu_sections);
 
         #endregion
 
@@ -83,6 +86,7 @@ namespace DORVIREN.MINDAMobile.Android
             FindViewById(Resource.Id.side_menu_sync_detail).Click += (s, e) => StartFromMenu(typeof(SyncDetailActivity));
             FindViewById(Resource.Id.side_menu_settings).Click += (s, e) => StartFromMenu(typeof(SettingsActivity));
             HerdsList.ItemClick += (s, e) => ChooseHerd(_menuHerds[e.Position]);
+            SectionsList.ItemClick += (s, e) => ChooseSection(_menuSections[e.Position]);
         }
 
         protected override void OnNewIntent(Intent intent)
@@ -308,7 +312,19 @@ namespace DORVIREN.MINDAMobile.Android
                 HerdsList.SetItemChecked(current, true);
             }
 
+            _menuSections = FeatureManager.EnabledHerdSections.Concat(FeatureManager.EnabledFarmSections)
+                .Select(s => s.Section).Where(Session.ShouldEnableSection).Prepend(MindaSection.Lookup).ToArray();
+            SectionsList.Adapter = new ArrayAdapter<string>(this, Resource.Layout.simple_list_row, _menuSections.Select(s => s.Description()).ToArray());
+
             RefreshMenuBadges();
+        }
+
+        /// <summary>The side menu's sections: the chosen one's home screen replaces the current one.</summary>
+        private void ChooseSection(MindaSection section)
+        {
+            SlidingPane.ClosePane();
+            SideMenuViewModel.CurrentSection = section;
+            SwitchApplication(section);
         }
 
         public void RefreshMenuBadges()

@@ -1,0 +1,92 @@
+using System.Diagnostics;
+using Xunit;
+
+namespace MINDAMobile.Tests
+{
+    /// <summary>
+    /// The app from its start, as the device host plays the phone (stubs/Android/Device runs MindaMobileApplication and
+    /// the launcher activity), against the MINDA API replacement.
+    /// </summary>
+    public class AppStartTests
+    {
+        [Fact]
+        public void SignIn_WrongPasswordShowsTheErrorThenTheSeededUserChoosesAHerdAndReachesHome()
+        {
+            var screen = RunDevice(
+                "type signin_username aroha.ngata",
+                "type signin_password wrong-password",
+                "tap signin_button",
+                "dialog negative",
+                "type signin_password Totara2026",
+                "tap signin_button",
+                "pick signin_herds 1");
+
+            Assert.Contains("--- dialog \"Sign in failed\"", screen);
+            Assert.Contains("[1] \"Totara Downs Heifers - Ngata Whanau Trust\"", screen);
+            Assert.Contains("=== HomeActivity \"Home\"", screen);
+            Assert.Contains("herd_grid_header: TextView \"Totara Downs Heifers - Ngata Whanau Trust\"", screen);
+        }
+
+        [Fact]
+        public void Home_SyncDownloadsTheHerd_SideMenuOpensSections_SettingsSignsOut()
+        {
+            var screen = RunDevice(
+                "type signin_username sam.walker",
+                "type signin_password Kowhai2026",
+                "tap signin_button",
+                "tap dialog_cancel_button",
+                "tap SyncButton",
+                "wait 30",
+                "type lookup_input_animal_tag 21",
+                "tap lookup_button",
+                "back",
+                "tap menu_button",
+                "pick side_menu_sections 6",
+                "tap menu_button",
+                "pick side_menu_sections 1",
+                "tap menu_button",
+                "tap side_menu_sync_detail",
+                "back",
+                "tap menu_button",
+                "tap side_menu_settings",
+                "tap SignOut",
+                "dialog positive");
+
+            Assert.Contains("=== ViewAnimalActivity", screen);
+            Assert.Contains("txtAnimalId: TextView \"Cow 21\"", screen);
+            Assert.Contains("RecordCalvingButton: Button", screen);
+            Assert.Contains("HoldingPenSummaryList: RecyclerView", screen);
+            Assert.Contains("CellName=\"Animals page 1\" | CellStatus=\"Done\"", screen);
+            Assert.Contains("=== SignInActivity \"MINDA\"", screen.Substring(screen.LastIndexOf("> dialog positive", StringComparison.Ordinal)));
+        }
+
+        /// <summary>Runs the device host with the commands on its standard input and gives back what it printed.</summary>
+        private static string RunDevice(params string[] commands)
+        {
+            using var api = new MindaApiServer();
+            var testOutput = new DirectoryInfo(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar));
+            var root = testOutput;
+            while (!File.Exists(Path.Combine(root.FullName, "MINDAMobile.sln")))
+            {
+                root = root.Parent;
+            }
+
+            var device = Path.Combine(root.FullName, "stubs", "Android", "Device", "bin", testOutput.Parent.Name, testOutput.Name, "Device.dll");
+            var start = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false };
+            start.ArgumentList.Add(device);
+            start.ArgumentList.Add("--api");
+            start.ArgumentList.Add(api.Url);
+            using var process = Process.Start(start);
+            var output = process.StandardOutput.ReadToEndAsync();
+            foreach (var command in commands)
+            {
+                process.StandardInput.WriteLine(command);
+            }
+
+            process.StandardInput.Close();
+            Assert.True(process.WaitForExit(TimeSpan.FromMinutes(3)), "the device host did not finish");
+            Assert.True(process.ExitCode == 0, output.Result);
+            return output.Result;
+        }
+    }
+}
