@@ -8,17 +8,15 @@ using DORVIREN.MINDASuite.Core.Utilities;
 namespace DORVIREN.MINDAMobile.Core.ViewModels
 {
     /// <summary>The summary of a heat of one or more animals: shows what was recorded and saves it.</summary>
-    public class HeatEventSummaryViewModel : AnimalEventStepBaseViewModel<HeatEvent>
+    public class HeatEventSummaryViewModel : AnimalEventSummaryBaseViewModel<HeatEvent>
     {
         public HeatEventSummaryViewModel(DataContext dataContext, ApplicationSettings settings) : base(dataContext, settings)
         {
         }
 
-        public bool IsEventDirty { get; private set; }
+        protected override EventCategory Category => EventCategory.Heat;
 
-        public bool IsEventFromHerdAudit => _settings.PreviousSection == MindaSection.HerdAudit;
-
-        private bool IsEventFromLookup => _settings.PreviousSection == MindaSection.Lookup;
+        protected override string HoldingPenEditAction => "Heat edit";
 
         #region Display
 
@@ -76,7 +74,7 @@ namespace DORVIREN.MINDAMobile.Core.ViewModels
                 return;
             }
 
-            TroubleshootingSupportService.Instance.RecordEvent(EventCategory.Heat, "Event animal count", Event.AssociatedAnimals.Count.ToString());
+            TrackAnimalCount(Event.AssociatedAnimals.Count);
 
             Event.UpdateData();
             _dataContext.AnimalEvents.CompleteEvent(Event);
@@ -85,18 +83,7 @@ namespace DORVIREN.MINDAMobile.Core.ViewModels
             _dataContext.WearableEvents.SetEventStatus(Event.AssociatedAnimals.Select(x => x.Id), WearableEventStatus.Processed);
             Event = null;
 
-            if (IsEventFromHerdAudit)
-            {
-                TroubleshootingSupportService.Instance.RecordEvent(EventCategory.HerdAudit, $"{EventCategory.Heat}", "finish");
-            }
-            else if (IsEventFromLookup && _session.AddEventStatus != AddEventStatus.None)
-            {
-                TroubleshootingSupportService.Instance.RecordEvent(EventCategory.Lookup, $"{EventCategory.Heat}", "finish");
-            }
-            else
-            {
-                TroubleshootingSupportService.Instance.RecordEvent(EventCategory.Heat, "finish");
-            }
+            TrackFinish();
 
             ResetAddEventFromPreviousActivityOnCompleteEvent(MindaSection.Heat);
         }
@@ -105,78 +92,23 @@ namespace DORVIREN.MINDAMobile.Core.ViewModels
 
         #region Editing
 
-        public void CheckIfUnsentEventIsDirty()
+        /// <summary>A heat's data is not edited on its holding pen event: only its date and animals count.</summary>
+        protected override bool DiffersFromHoldingPenEvent(HeatEvent heatEvent, HeatEvent originalEvent)
         {
-            IsEventDirty = (!IsEditingHoldingPen && IsEventDirty) || IsUnsentEventDirty();
+            return heatEvent.EventDate.Ticks != originalEvent.EventDate.Ticks
+                || !heatEvent.AssociatedAnimals.Select(a => a.AnimalKey).SequenceEqual(originalEvent.AssociatedAnimals.Select(a => a.AnimalKey));
         }
 
-        private bool IsUnsentEventDirty()
-        {
-            Event.UpdateData();
-            if (_session.CurrentEditHoldingPenEvent != null)
-            {
-                var originalEvent = _session.CurrentEditHoldingPenEvent.ToAnimalEvent<HeatEvent>(_session.HoldingPenReferenceData);
-
-                return Event.EventDate.Ticks != originalEvent.EventDate.Ticks
-                    || !Event.AssociatedAnimals.Select(a => a.AnimalKey).SequenceEqual(originalEvent.AssociatedAnimals.Select(a => a.AnimalKey));
-            }
-
-            return _dataContext.AnimalEvents.IsUnsentEventDirty(Event);
-        }
-
-        public void UpdateUnsentEvent()
-        {
-            TroubleshootingSupportService.Instance.RecordEvent(EventCategory.Heat, "Event animal count", Event.AssociatedAnimals.Count.ToString());
-
-            Event.UpdateData();
-            _dataContext.AnimalEvents.UpdateUnsentEvent(Event);
-            _session.IsEditingUnsent = false;
-        }
-
-        public void UpdateHoldingPenEvent()
-        {
-            if (!IsEventDirty)
-            {
-                return;
-            }
-
-            Event.UpdateData();
-            _session.CurrentEditHoldingPenEvent.UpdateWithChangesFromEvent(Event);
-            _session.CurrentEditHoldingPenEvent.UploadStatus = HoldingPenUploadStatus.ReadyForUpload;
-            _dataContext.HoldingPen.UpdateEvent(_session.CurrentEditHoldingPenEvent);
-
-            _session.CurrentHoldingPenDetailBatch = new HoldingPenEventBatch(_session.CurrentEditHoldingPenEvent);
-            _session.CurrentHoldingPenDetailBatch.FirstEvent.WasEditedOnDetailPage = true;
-        }
-
-        public void CancelUnsentEdit()
-        {
-            _dataContext.AnimalEvents.CancelUnsentEdit(Event);
-            Event = null;
-            _session.IsEditingUnsent = false;
-        }
-
-        public void DeleteEvent()
-        {
-            Event = null;
-            ResetAddEventFromPreviousActivityOnDeleteEvent();
-        }
-
-        public void DeleteUnsentEvent()
-        {
-            _dataContext.AnimalEvents.Delete(Event);
-            _session.IsEditingUnsent = false;
-            Event = null;
-        }
-
-        public void TrackSummaryEdit(string fieldEdited)
+        /// <summary>The heat screens record holding pen edits themselves (<see cref="AnimalEventSummaryBaseViewModel{T}.TrackHoldingPenEdit"/>).</summary>
+        public override void TrackSummaryEdit(string fieldEdited)
         {
             TroubleshootingSupportService.Instance.RecordEvent(EventCategory.Heat, "Summary edit", fieldEdited);
         }
 
-        public void TrackHoldingPenEdit(string fieldEdited)
+        public override void UpdateUnsentEvent()
         {
-            TroubleshootingSupportService.Instance.RecordEvent(EventCategory.HoldingPen, "Heat edit", fieldEdited);
+            TrackAnimalCount(Event.AssociatedAnimals.Count);
+            base.UpdateUnsentEvent();
         }
 
         public DialogContent DeleteConfirmationDialog => new DialogContent
@@ -184,14 +116,6 @@ namespace DORVIREN.MINDAMobile.Core.ViewModels
             Title = "Delete heat",
             Message = "Are you sure you want to delete this heat?",
             PositiveButtonText = "Delete",
-            NegativeButtonText = "Cancel"
-        };
-
-        public DialogContent CancelEditConfirmationDialog => new DialogContent
-        {
-            Title = "Discard changes",
-            Message = "Are you sure you want to discard your changes?",
-            PositiveButtonText = "Discard",
             NegativeButtonText = "Cancel"
         };
 

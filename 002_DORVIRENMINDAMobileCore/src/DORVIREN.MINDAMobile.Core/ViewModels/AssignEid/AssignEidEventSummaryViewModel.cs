@@ -13,21 +13,17 @@ namespace DORVIREN.MINDAMobile.Core.ViewModels
     /// The summary of an EID session: the date, the animals given EIDs and their NAIT location; finishing saves
     /// the session's unsent assignments for upload.
     /// </summary>
-    public class AssignEidEventSummaryViewModel : AnimalEventStepBaseViewModel<AssignEidEvent>
+    public class AssignEidEventSummaryViewModel : AnimalEventSummaryBaseViewModel<AssignEidEvent>
     {
-        private List<AssignEidEvent> _events = new List<AssignEidEvent>();
-
         public AssignEidEventSummaryViewModel(DataContext dataContext, ApplicationSettings settings) : base(dataContext, settings)
         {
         }
 
-        public bool IsEventDirty { get; private set; }
+        protected override EventCategory Category => EventCategory.AssignEid;
 
-        public bool IsEventFromHerdAudit => _settings.PreviousSection == MindaSection.HerdAudit;
+        protected override string HoldingPenEditAction => "Assign EID edit";
 
-        public bool IsEventFromLookup => _settings.PreviousSection == MindaSection.Lookup;
-
-        public List<AssignEidEvent> UnsentEvents => _events.Where(x => x.Status.IsUnsent()).ToList();
+        protected override bool IsBatchSummary => true;
 
         private AssignEidEvent FirstEvent => _events.FirstOrDefault() ?? Event;
 
@@ -98,42 +94,10 @@ namespace DORVIREN.MINDAMobile.Core.ViewModels
             RefreshEventCache();
         }
 
-        public void RefreshEventCache()
-        {
-            _events = IsEditingHoldingPen
-                ? new List<AssignEidEvent> { _session.CurrentEvent as AssignEidEvent }
-                : _session.CurrentEventBatch?.GetEventsAsType<AssignEidEvent>() ?? new List<AssignEidEvent>();
-        }
-
-        public void CheckIfUnsentEventIsDirty()
-        {
-            if (_session.IsRecoveringBatch)
-            {
-                IsEventDirty = false;
-                return;
-            }
-            IsEventDirty = (!IsEditingHoldingPen && IsEventDirty) || IsUnsentEventDirty();
-        }
-
-        private bool IsUnsentEventDirty()
-        {
-            UnsentEvents.ForEach(e => e.UpdateData());
-
-            if (IsEditingHoldingPen)
-            {
-                var originalEvent = _session.CurrentEditHoldingPenEvent.ToAnimalEvent<AssignEidEvent>(_session.HoldingPenReferenceData);
-                return Event.EventDate.Ticks != originalEvent.EventDate.Ticks ||
-                       Event.DataRaw != originalEvent.DataRaw ||
-                       !Event.AssociatedAnimals.Select(a => a.AnimalKey).SequenceEqual(originalEvent.AssociatedAnimals.Select(a => a.AnimalKey));
-            }
-
-            return _dataContext.AnimalEvents.IsUnsentEventDirty(UnsentEvents, _session.CurrentEventBatch.OriginalEditableEventIds);
-        }
-
         public void CompleteEvent()
         {
             RefreshEventCache();
-            TroubleshootingSupportService.Instance.RecordEvent(EventCategory.AssignEid, "Event animal count", UnsentEvents.Sum(x => x.AssociatedAnimals.Count).ToString());
+            TrackAnimalCount(UnsentEvents.Sum(x => x.AssociatedAnimals.Count));
 
             UnsentEvents.ForEach(e => e.UpdateData());
             _dataContext.AnimalEvents.CompleteEvents(UnsentEvents);
@@ -141,92 +105,10 @@ namespace DORVIREN.MINDAMobile.Core.ViewModels
             RemoveCurrentSavedBatch(DeleteType.Hard);
             _session.CurrentEventBatch = null;
 
-            if (IsEventFromHerdAudit)
-            {
-                TroubleshootingSupportService.Instance.RecordEvent(EventCategory.HerdAudit, $"{EventCategory.AssignEid}", "finish");
-            }
-            else if (IsEventFromLookup && _session.AddEventStatus != AddEventStatus.None)
-            {
-                TroubleshootingSupportService.Instance.RecordEvent(EventCategory.Lookup, $"{EventCategory.AssignEid}", "finish");
-            }
-            else
-            {
-                TroubleshootingSupportService.Instance.RecordEvent(EventCategory.AssignEid, "finish");
-            }
+            TrackFinish();
 
             ResetAddEventFromPreviousActivityOnCompleteEvent(MindaSection.AssignEid);
         }
-
-        public void UpdateUnsentEvent()
-        {
-            RefreshEventCache();
-            UnsentEvents.ForEach(e => e.UpdateData());
-            _dataContext.AnimalEvents.UpdateUnsentEvent(UnsentEvents, _session.CurrentEventBatch.OriginalEditableEventIds);
-            RemoveCurrentSavedBatch(DeleteType.Hard);
-            _session.CurrentEventBatch = null;
-            _session.IsEditingUnsent = false;
-        }
-
-        public void UpdateHoldingPenEvent()
-        {
-            if (!IsEventDirty)
-            {
-                return;
-            }
-
-            Event.UpdateData();
-            _session.CurrentEditHoldingPenEvent.UpdateWithChangesFromEvent(Event);
-            _session.CurrentEditHoldingPenEvent.UploadStatus = HoldingPenUploadStatus.ReadyForUpload;
-            _dataContext.HoldingPen.UpdateEvent(_session.CurrentEditHoldingPenEvent);
-            _session.CurrentHoldingPenDetailBatch = new HoldingPenEventBatch(_session.CurrentEditHoldingPenEvent);
-            _session.CurrentHoldingPenDetailBatch.FirstEvent.WasEditedOnDetailPage = true;
-            RemoveCurrentSavedBatch(DeleteType.Hard);
-            _session.CurrentEventBatch = null;
-        }
-
-        public void CancelUnsentEdit()
-        {
-            if (!_session.IsRecoveringBatch)
-            {
-                RemoveCurrentSavedBatch(DeleteType.Soft);
-            }
-            _dataContext.AnimalEvents.CancelUnsentEdit(_session.CurrentEventBatch.OriginalEditableEventIds);
-            _session.CurrentEventBatch = null;
-            _session.IsEditingUnsent = false;
-        }
-
-        public void DeleteEvent()
-        {
-            RemoveCurrentSavedBatch(DeleteType.Hard);
-            _session.CurrentEventBatch = null;
-            ResetAddEventFromPreviousActivityOnDeleteEvent();
-        }
-
-        public void DeleteUnsentEvent()
-        {
-            RemoveCurrentSavedBatch(DeleteType.Hard);
-            _dataContext.AnimalEvents.DeleteEvents(_session.CurrentEventBatch.OriginalEditableEventIds);
-            _session.CurrentEventBatch = null;
-            _session.IsEditingUnsent = false;
-        }
-
-        public void TrackSummaryEdit(string fieldEdited)
-        {
-            if (IsEditingHoldingPen)
-            {
-                TroubleshootingSupportService.Instance.RecordEvent(EventCategory.HoldingPen, "Assign EID edit", fieldEdited);
-                return;
-            }
-            TroubleshootingSupportService.Instance.RecordEvent(EventCategory.AssignEid, "Summary edit", fieldEdited);
-        }
-
-        public DialogContent CancelEditConfirmationDialog => new DialogContent
-        {
-            Title = "Discard changes",
-            Message = "Are you sure you want to discard your changes?",
-            PositiveButtonText = "Discard",
-            NegativeButtonText = "Cancel"
-        };
 
         public DialogContent DeleteConfirmationDialog
         {

@@ -14,13 +14,21 @@ namespace DORVIREN.MINDAMobile.Core.ViewModels
     /// The summary of a dry off: date, cows, quarters, reason and the treatment given (each row opening its step);
     /// finishing saves the batch's unsent dry offs, with their treatments, for upload.
     /// </summary>
-    public class DryOffEventSummaryViewModel : AnimalEventStepBaseViewModel<DryOffEvent>
+    public class DryOffEventSummaryViewModel : AnimalEventSummaryBaseViewModel<DryOffEvent>
     {
-        private List<DryOffEvent> _events = new List<DryOffEvent>();
-
         public DryOffEventSummaryViewModel(DataContext dataContext, ApplicationSettings settings) : base(dataContext, settings)
         {
         }
+
+        protected override EventCategory Category => EventCategory.DryOff;
+
+        protected override string HoldingPenEditAction => "Dry off edit";
+
+        protected override bool IsBatchSummary => true;
+
+        protected override bool IsTreatmentSummary => true;
+
+        protected override DryOffEvent HoldingPenEvent => BatchEventWithData;
 
         public string Title => "Summary";
         public string DateLabel => "Date";
@@ -33,17 +41,11 @@ namespace DORVIREN.MINDAMobile.Core.ViewModels
         public string RemoveDryOffEventLabel => "Delete this dry off";
         public string AddAnotherTreatmentLabel => "Add another treatment";
 
-        public bool IsEventDirty { get; private set; }
-
-        public bool IsEventFromHerdAudit => _settings.PreviousSection == MindaSection.HerdAudit;
-
-        public bool IsEventFromLookup => _settings.PreviousSection == MindaSection.Lookup;
-
         public List<DryOffEventSummaryRowModel> SummaryRows { get; private set; } = new List<DryOffEventSummaryRowModel>();
 
         public List<DryOffEvent> Events => _events;
 
-        public List<DryOffEvent> UnsentEvents => _events.Where(x => x.StatusWithTreatment.IsUnsent()).ToList();
+        public override List<DryOffEvent> UnsentEvents => _events.Where(x => x.StatusWithTreatment.IsUnsent()).ToList();
 
         private HealthEventData TreatmentData => BatchEventWithData.Treatment.Data;
 
@@ -53,13 +55,6 @@ namespace DORVIREN.MINDAMobile.Core.ViewModels
         {
             RefreshEventCache();
             LoadSummary();
-        }
-
-        public void RefreshEventCache()
-        {
-            _events = IsEditingHoldingPen
-                ? new List<DryOffEvent> { BatchEventWithData }
-                : _session.CurrentEventBatch?.GetEventsAsType<DryOffEvent>() ?? new List<DryOffEvent>();
         }
 
         /// <summary>Says which events an edit leaves alone: those (or, with <paramref name="includesTreatment"/>, whose treatments) are already sent.</summary>
@@ -183,31 +178,22 @@ namespace DORVIREN.MINDAMobile.Core.ViewModels
 
         #region Finishing
 
-        public void CheckIfUnsentEventIsDirty()
+        protected override bool IsUnsentEventDirty()
         {
-            if (_session.IsRecoveringBatch)
+            if (base.IsUnsentEventDirty())
             {
-                IsEventDirty = false;
-                return;
-            }
-            IsEventDirty = (!IsEditingHoldingPen && IsEventDirty) || IsUnsentEventDirty();
-        }
-
-        private bool IsUnsentEventDirty()
-        {
-            UnsentEvents.ForEach(UpdateData);
-
-            if (IsEditingHoldingPen)
-            {
-                var originalEvent = _session.CurrentEditHoldingPenEvent.ToAnimalEvent<DryOffEvent>(_session.HoldingPenReferenceData);
-                return BatchEventWithData.EventDate.Ticks != originalEvent.EventDate.Ticks ||
-                       BatchEventWithData.DataRaw != originalEvent.DataRaw ||
-                       !BatchEventWithData.AssociatedAnimals.Select(a => a.AnimalKey).SequenceEqual(originalEvent.AssociatedAnimals.Select(a => a.AnimalKey));
+                return true;
             }
 
             var treatments = UnsentEvents.Where(x => x.Treatment != null && _session.CurrentEventBatch.OriginalEditableLinkedEventIds.Contains(x.Treatment.Id)).Select(x => x.Treatment);
-            return _dataContext.AnimalEvents.IsUnsentEventDirty(UnsentEvents, _session.CurrentEventBatch.OriginalEditableEventIds) ||
-                   _dataContext.AnimalEvents.IsUnsentEventDirty(treatments, _session.CurrentEventBatch.OriginalEditableLinkedEventIds);
+            return !IsEditingHoldingPen && _dataContext.AnimalEvents.IsUnsentEventDirty(treatments, _session.CurrentEventBatch.OriginalEditableLinkedEventIds);
+        }
+
+        protected override List<Guid> EditedEventIds => _session.CurrentEventBatch.OriginalEditableEventIds.Concat(_session.CurrentEventBatch.OriginalEditableLinkedEventIds).ToList();
+
+        protected override void UpdateEventData(DryOffEvent dryOffEvent)
+        {
+            UpdateData(dryOffEvent);
         }
 
         private static void UpdateData(DryOffEvent dryOffEvent)
@@ -230,23 +216,12 @@ namespace DORVIREN.MINDAMobile.Core.ViewModels
             RefreshEventCache();
             UnsentEvents.ForEach(UpdateData);
 
-            TroubleshootingSupportService.Instance.RecordEvent(EventCategory.DryOff, "Event animal count", UnsentEvents.Count.ToString());
+            TrackAnimalCount(UnsentEvents.Count);
 
             _dataContext.AnimalEvents.CompleteEvents(UnsentEvents);
             RemoveCurrentSavedBatch(DeleteType.Hard);
 
-            if (IsEventFromHerdAudit)
-            {
-                TroubleshootingSupportService.Instance.RecordEvent(EventCategory.HerdAudit, $"{EventCategory.DryOff}", "finish");
-            }
-            else if (IsEventFromLookup && _session.AddEventStatus != AddEventStatus.None)
-            {
-                TroubleshootingSupportService.Instance.RecordEvent(EventCategory.Lookup, $"{EventCategory.DryOff}", "finish");
-            }
-            else
-            {
-                TroubleshootingSupportService.Instance.RecordEvent(EventCategory.DryOff, "finish");
-            }
+            TrackFinish();
 
             ResetAddEventFromPreviousActivityOnCompleteEvent(MindaSection.DryOff, !isAddingAnother);
         }
@@ -292,75 +267,6 @@ namespace DORVIREN.MINDAMobile.Core.ViewModels
             _settings.CurrentSection = MindaSection.Health;
         }
 
-        public void UpdateUnsentEvent()
-        {
-            RefreshEventCache();
-            UnsentEvents.ForEach(UpdateData);
-            _dataContext.AnimalEvents.UpdateUnsentEvent(UnsentEvents, _session.CurrentEventBatch.OriginalEditableEventIds);
-            RemoveCurrentSavedBatch(DeleteType.Hard);
-            _session.IsEditingUnsent = false;
-        }
-
-        public void UpdateHoldingPenEvent()
-        {
-            if (!IsEventDirty)
-            {
-                return;
-            }
-
-            UpdateData(BatchEventWithData);
-            _session.CurrentEditHoldingPenEvent.UpdateWithChangesFromEvent(BatchEventWithData);
-            _session.CurrentEditHoldingPenEvent.UploadStatus = HoldingPenUploadStatus.ReadyForUpload;
-            _dataContext.HoldingPen.UpdateEvent(_session.CurrentEditHoldingPenEvent);
-            _session.CurrentHoldingPenDetailBatch = new HoldingPenEventBatch(_session.CurrentEditHoldingPenEvent);
-            _session.CurrentHoldingPenDetailBatch.FirstEvent.WasEditedOnDetailPage = true;
-            RemoveCurrentSavedBatch(DeleteType.Hard);
-            _session.CurrentEventBatch = null;
-        }
-
-        public void CancelUnsentEdit()
-        {
-            if (IsEditingHoldingPen)
-            {
-                _session.CurrentEventBatch = null;
-                return;
-            }
-
-            if (!_session.IsRecoveringBatch)
-            {
-                RemoveCurrentSavedBatch(DeleteType.Soft);
-            }
-            _dataContext.AnimalEvents.CancelUnsentEdit(_session.CurrentEventBatch.OriginalEditableEventIds.Concat(_session.CurrentEventBatch.OriginalEditableLinkedEventIds).ToList());
-            _session.CurrentEventBatch = null;
-            _session.IsEditingUnsent = false;
-        }
-
-        public void DeleteEvent()
-        {
-            TroubleshootingSupportService.Instance.RecordEvent(EventCategory.DryOff, "Deleted unsaved events from summary", UnsentEvents.Count.ToString());
-            RemoveCurrentSavedBatch(DeleteType.Hard);
-            _session.CurrentEventBatch = null;
-            ResetAddEventFromPreviousActivityOnDeleteEvent();
-        }
-
-        public void DeleteUnsentEvent()
-        {
-            RemoveCurrentSavedBatch(DeleteType.Hard);
-            _dataContext.AnimalEvents.DeleteEvents(_session.CurrentEventBatch.OriginalEditableEventIds.Concat(_session.CurrentEventBatch.OriginalEditableLinkedEventIds));
-            _session.CurrentEventBatch = null;
-            _session.IsEditingUnsent = false;
-        }
-
-        public void TrackSummaryEdit(string fieldEdited)
-        {
-            if (IsEditingHoldingPen)
-            {
-                TroubleshootingSupportService.Instance.RecordEvent(EventCategory.HoldingPen, "Dry off edit", fieldEdited);
-                return;
-            }
-            TroubleshootingSupportService.Instance.RecordEvent(EventCategory.DryOff, "Summary edit", fieldEdited);
-        }
-
         #endregion
 
         #region Dialogs
@@ -377,14 +283,6 @@ namespace DORVIREN.MINDAMobile.Core.ViewModels
             Title = "Invalid dates",
             Message = "The first dose date was before the dry off date, so it has been moved to the dry off date. Check the treatment and tap Done again.",
             PositiveButtonText = "OK"
-        };
-
-        public DialogContent CancelEditConfirmationDialog => new DialogContent
-        {
-            Title = "Discard changes",
-            Message = "Are you sure you want to discard your changes?",
-            PositiveButtonText = "Discard",
-            NegativeButtonText = "Cancel"
         };
 
         public DialogContent DeleteConfirmationDialog

@@ -15,13 +15,21 @@ namespace DORVIREN.MINDAMobile.Core.ViewModels
     /// dosage, schedule, withholding, given by), each opening its step; finishing saves the batch's unsent
     /// events for upload, and "add another" saves them and starts another treatment for the same animals.
     /// </summary>
-    public class HealthEventSummaryViewModel : AnimalEventStepBaseViewModel<HealthEvent>
+    public class HealthEventSummaryViewModel : AnimalEventSummaryBaseViewModel<HealthEvent>
     {
-        private List<HealthEvent> _events = new List<HealthEvent>();
-
         public HealthEventSummaryViewModel(DataContext dataContext, ApplicationSettings settings) : base(dataContext, settings)
         {
         }
+
+        protected override EventCategory Category => EventCategory.Health;
+
+        protected override string HoldingPenEditAction => "Health edit";
+
+        protected override bool IsBatchSummary => true;
+
+        protected override bool IsTreatmentSummary => true;
+
+        protected override HealthEvent HoldingPenEvent => BatchEventWithData;
 
         public string Title => "Summary";
 
@@ -31,17 +39,9 @@ namespace DORVIREN.MINDAMobile.Core.ViewModels
 
         public string SaveCommonTreatmentLabel => "Save as common treatment";
 
-        public bool IsEventDirty { get; private set; }
-
-        public bool IsEventFromHerdAudit => _settings.PreviousSection == MindaSection.HerdAudit;
-
-        public bool IsEventFromLookup => _settings.PreviousSection == MindaSection.Lookup;
-
         public List<HealthEventSummaryRowModel> SummaryRows { get; private set; } = new List<HealthEventSummaryRowModel>();
 
         public List<HealthEvent> Events => _events;
-
-        public List<HealthEvent> UnsentEvents => _events.Where(x => x.Status.IsUnsent()).ToList();
 
         public bool CanSaveCommonTreatment => !IsEditingHoldingPen && !BatchEventWithData.UsedCommonTreatment &&
                                               (!string.IsNullOrEmpty(BatchEventWithData.Data.DiagnosisCode) || !string.IsNullOrEmpty(BatchEventWithData.Data.TreatmentCode));
@@ -64,13 +64,6 @@ namespace DORVIREN.MINDAMobile.Core.ViewModels
         {
             RefreshEventCache();
             LoadSummary();
-        }
-
-        public void RefreshEventCache()
-        {
-            _events = IsEditingHoldingPen
-                ? new List<HealthEvent> { BatchEventWithData }
-                : _session.CurrentEventBatch?.GetEventsAsType<HealthEvent>() ?? new List<HealthEvent>();
         }
 
         #region Summary rows
@@ -182,31 +175,6 @@ namespace DORVIREN.MINDAMobile.Core.ViewModels
 
         #region Finishing
 
-        public void CheckIfUnsentEventIsDirty()
-        {
-            if (_session.IsRecoveringBatch)
-            {
-                IsEventDirty = false;
-                return;
-            }
-            IsEventDirty = (!IsEditingHoldingPen && IsEventDirty) || IsUnsentEventDirty();
-        }
-
-        private bool IsUnsentEventDirty()
-        {
-            UnsentEvents.ForEach(e => e.UpdateData());
-
-            if (IsEditingHoldingPen)
-            {
-                var originalEvent = _session.CurrentEditHoldingPenEvent.ToAnimalEvent<HealthEvent>(_session.HoldingPenReferenceData);
-                return BatchEventWithData.EventDate.Ticks != originalEvent.EventDate.Ticks ||
-                       BatchEventWithData.DataRaw != originalEvent.DataRaw ||
-                       !BatchEventWithData.AssociatedAnimals.Select(a => a.AnimalKey).SequenceEqual(originalEvent.AssociatedAnimals.Select(a => a.AnimalKey));
-            }
-
-            return _dataContext.AnimalEvents.IsUnsentEventDirty(UnsentEvents, _session.CurrentEventBatch.OriginalEditableEventIds);
-        }
-
         /// <summary>Saves the batch's unsent events for upload; <paramref name="isAddingAnother"/> keeps the batch for <see cref="AddAnotherTreatment"/>.</summary>
         public void FinishEvent(bool completeEvents, bool isAddingAnother)
         {
@@ -223,25 +191,14 @@ namespace DORVIREN.MINDAMobile.Core.ViewModels
                     healthEvent.UpdateData();
                 }
 
-                TroubleshootingSupportService.Instance.RecordEvent(EventCategory.Health, "Event animal count", UnsentEvents.Count.ToString());
+                TrackAnimalCount(UnsentEvents.Count);
 
                 _dataContext.AnimalEvents.CompleteEvents(UnsentEvents);
                 _dataContext.AnimalEvents.AddAssociatedCows(UnsentEvents.SelectMany(x => x.AssociatedAnimals));
                 RemoveCurrentSavedBatch(DeleteType.Hard);
             }
 
-            if (IsEventFromHerdAudit)
-            {
-                TroubleshootingSupportService.Instance.RecordEvent(EventCategory.HerdAudit, $"{EventCategory.Health}", "finish");
-            }
-            else if (IsEventFromLookup && _session.AddEventStatus != AddEventStatus.None)
-            {
-                TroubleshootingSupportService.Instance.RecordEvent(EventCategory.Lookup, $"{EventCategory.Health}", "finish");
-            }
-            else
-            {
-                TroubleshootingSupportService.Instance.RecordEvent(EventCategory.Health, "finish");
-            }
+            TrackFinish();
 
             ResetAddEventFromPreviousActivityOnCompleteEvent(MindaSection.Health, !isAddingAnother);
         }
@@ -267,6 +224,13 @@ namespace DORVIREN.MINDAMobile.Core.ViewModels
             RefreshEventCache();
         }
 
+        protected override void ApplyChangesToHoldingPenEvent(HealthEvent healthEvent)
+        {
+            var originalEvent = _session.CurrentEditHoldingPenEvent.ToAnimalEvent<HealthEvent>(_session.HoldingPenReferenceData);
+            healthEvent.UpdateData();
+            _session.CurrentEditHoldingPenEvent.UpdateWithChangesFromHealth(healthEvent, originalEvent.Data.Treatment);
+        }
+
         private static HealthEvent ClearTreatment(HealthEvent healthEvent)
         {
             var data = healthEvent.Data;
@@ -287,84 +251,9 @@ namespace DORVIREN.MINDAMobile.Core.ViewModels
             return healthEvent;
         }
 
-        public void UpdateUnsentEvent()
-        {
-            RefreshEventCache();
-            UnsentEvents.ForEach(e => e.UpdateData());
-            _dataContext.AnimalEvents.UpdateUnsentEvent(UnsentEvents, _session.CurrentEventBatch.OriginalEditableEventIds);
-            RemoveCurrentSavedBatch(DeleteType.Hard);
-            _session.IsEditingUnsent = false;
-        }
-
-        public void UpdateHoldingPenEvent()
-        {
-            if (!IsEventDirty)
-            {
-                return;
-            }
-
-            var originalEvent = _session.CurrentEditHoldingPenEvent.ToAnimalEvent<HealthEvent>(_session.HoldingPenReferenceData);
-            BatchEventWithData.UpdateData();
-            _session.CurrentEditHoldingPenEvent.UpdateWithChangesFromHealth(BatchEventWithData, originalEvent.Data.Treatment);
-            _session.CurrentEditHoldingPenEvent.UploadStatus = HoldingPenUploadStatus.ReadyForUpload;
-            _dataContext.HoldingPen.UpdateEvent(_session.CurrentEditHoldingPenEvent);
-            _session.CurrentHoldingPenDetailBatch = new HoldingPenEventBatch(_session.CurrentEditHoldingPenEvent);
-            _session.CurrentHoldingPenDetailBatch.FirstEvent.WasEditedOnDetailPage = true;
-            RemoveCurrentSavedBatch(DeleteType.Hard);
-            _session.CurrentEventBatch = null;
-        }
-
-        public void CancelUnsentEdit()
-        {
-            if (IsEditingHoldingPen)
-            {
-                _session.CurrentEventBatch = null;
-                return;
-            }
-
-            if (!_session.IsRecoveringBatch)
-            {
-                RemoveCurrentSavedBatch(DeleteType.Soft);
-            }
-            _dataContext.AnimalEvents.CancelUnsentEdit(_session.CurrentEventBatch.OriginalEditableEventIds);
-            _session.CurrentEventBatch = null;
-            _session.IsEditingUnsent = false;
-        }
-
-        public void DeleteEvent()
-        {
-            TroubleshootingSupportService.Instance.RecordEvent(EventCategory.Health, "Deleted unsaved events from summary", UnsentEvents.Count.ToString());
-            RemoveCurrentSavedBatch(DeleteType.Hard);
-            _session.CurrentEventBatch = null;
-            ResetAddEventFromPreviousActivityOnDeleteEvent();
-        }
-
-        public void DeleteUnsentEvent()
-        {
-            RemoveCurrentSavedBatch(DeleteType.Hard);
-            _dataContext.AnimalEvents.DeleteEvents(_session.CurrentEventBatch.OriginalEditableEventIds);
-            _session.CurrentEventBatch = null;
-            _session.IsEditingUnsent = false;
-        }
-
         #endregion
 
         #region Analytics
-
-        public void TrackSummaryEdit(string fieldEdited)
-        {
-            if (IsEditingHoldingPen)
-            {
-                TrackHoldingPenEdit(fieldEdited);
-                return;
-            }
-            TroubleshootingSupportService.Instance.RecordEvent(EventCategory.Health, "Summary edit", fieldEdited);
-        }
-
-        public void TrackHoldingPenEdit(string fieldEdited)
-        {
-            TroubleshootingSupportService.Instance.RecordEvent(EventCategory.HoldingPen, "Health edit", fieldEdited);
-        }
 
         #endregion
 
@@ -382,14 +271,6 @@ namespace DORVIREN.MINDAMobile.Core.ViewModels
             Title = "Invalid dates",
             Message = "The first dose date was before the diagnosis date, so it has been moved to the diagnosis date. Check the treatment and tap Done again.",
             PositiveButtonText = "OK"
-        };
-
-        public DialogContent CancelEditConfirmationDialog => new DialogContent
-        {
-            Title = "Discard changes",
-            Message = "Are you sure you want to discard your changes?",
-            PositiveButtonText = "Discard",
-            NegativeButtonText = "Cancel"
         };
 
         public DialogContent DeleteConfirmationDialog

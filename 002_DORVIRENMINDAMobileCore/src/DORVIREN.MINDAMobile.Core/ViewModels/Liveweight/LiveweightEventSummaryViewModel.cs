@@ -13,13 +13,17 @@ namespace DORVIREN.MINDAMobile.Core.ViewModels
     /// The summary of a liveweight session: the date, the average weight and the animals weighed; finishing saves
     /// the session's unsent weights for upload.
     /// </summary>
-    public class LiveweightEventSummaryViewModel : AnimalEventStepBaseViewModel<LiveweightEvent>
+    public class LiveweightEventSummaryViewModel : AnimalEventSummaryBaseViewModel<LiveweightEvent>
     {
         public LiveweightEventSummaryViewModel(DataContext dataContext, ApplicationSettings settings) : base(dataContext, settings)
         {
         }
 
-        public bool IsEventDirty { get; private set; }
+        protected override EventCategory Category => EventCategory.Liveweight;
+
+        protected override string HoldingPenEditAction => "Liveweight edit";
+
+        protected override bool IsBatchSummary => true;
 
         public string Title => "Summary";
 
@@ -31,15 +35,11 @@ namespace DORVIREN.MINDAMobile.Core.ViewModels
 
         public string AddAnotherLabel => "Add another weight";
 
-        public bool IsEventFromHerdAudit => _settings.PreviousSection == MindaSection.HerdAudit;
-
-        public bool IsEventFromLookup => _settings.PreviousSection == MindaSection.Lookup;
-
         public List<LiveweightEvent> Events => !IsEditingHoldingPen
             ? _session.CurrentEventBatch.GetEventsAsType<LiveweightEvent>()
             : new List<LiveweightEvent> { _session.CurrentEvent as LiveweightEvent };
 
-        public List<LiveweightEvent> UnsentEvents => Events.Where(x => x.Status.IsUnsent()).ToList();
+        public override List<LiveweightEvent> UnsentEvents => Events.Where(x => x.Status.IsUnsent()).ToList();
 
         private List<LiveweightEvent> ApplicableEvents => EventUtils.GetApplicableEvents(Events);
 
@@ -72,34 +72,9 @@ namespace DORVIREN.MINDAMobile.Core.ViewModels
             }
         }
 
-        public void CheckIfUnsentEventIsDirty()
-        {
-            if (_session.IsRecoveringBatch)
-            {
-                IsEventDirty = false;
-                return;
-            }
-            IsEventDirty = (!IsEditingHoldingPen && IsEventDirty) || IsUnsentEventDirty();
-        }
-
-        private bool IsUnsentEventDirty()
-        {
-            UnsentEvents.ForEach(e => e.UpdateData());
-
-            if (IsEditingHoldingPen)
-            {
-                var originalEvent = _session.CurrentEditHoldingPenEvent.ToAnimalEvent<LiveweightEvent>(_session.HoldingPenReferenceData);
-                return Event.EventDate.Ticks != originalEvent.EventDate.Ticks ||
-                       Event.DataRaw != originalEvent.DataRaw ||
-                       !Event.AssociatedAnimals.Select(a => a.AnimalKey).SequenceEqual(originalEvent.AssociatedAnimals.Select(a => a.AnimalKey));
-            }
-
-            return _dataContext.AnimalEvents.IsUnsentEventDirty(UnsentEvents, _session.CurrentEventBatch.OriginalEditableEventIds);
-        }
-
         public void CompleteEvent()
         {
-            TroubleshootingSupportService.Instance.RecordEvent(EventCategory.Liveweight, "Event animal count", UnsentEvents.Sum(x => x.AssociatedAnimals.Count).ToString());
+            TrackAnimalCount(UnsentEvents.Sum(x => x.AssociatedAnimals.Count));
 
             UnsentEvents.ForEach(e => e.UpdateData());
             _dataContext.AnimalEvents.CompleteEvents(UnsentEvents);
@@ -107,95 +82,16 @@ namespace DORVIREN.MINDAMobile.Core.ViewModels
             RemoveCurrentSavedBatch(DeleteType.Hard);
             _session.CurrentEventBatch = null;
 
-            if (IsEventFromHerdAudit)
-            {
-                TroubleshootingSupportService.Instance.RecordEvent(EventCategory.HerdAudit, $"{EventCategory.Liveweight}", "finish");
-            }
-            else if (IsEventFromLookup && _session.AddEventStatus != default)
-            {
-                TroubleshootingSupportService.Instance.RecordEvent(EventCategory.Lookup, $"{EventCategory.Liveweight}", "finish");
-            }
-            else
-            {
-                TroubleshootingSupportService.Instance.RecordEvent(EventCategory.Liveweight, "finish");
-            }
+            TrackFinish();
 
             ResetAddEventFromPreviousActivityOnCompleteEvent(MindaSection.Liveweight);
         }
 
-        public void UpdateUnsentEvent()
+        /// <summary>Only an unsent weight is written back to the holding pen event.</summary>
+        protected override void ApplyChangesToHoldingPenEvent(LiveweightEvent liveweightEvent)
         {
-            UnsentEvents.ForEach(e => e.UpdateData());
-            _dataContext.AnimalEvents.UpdateUnsentEvent(UnsentEvents, _session.CurrentEventBatch.OriginalEditableEventIds);
-            RemoveCurrentSavedBatch(DeleteType.Hard);
-            _session.CurrentEventBatch = null;
-            _session.IsEditingUnsent = false;
+            UnsentEvents.ForEach(base.ApplyChangesToHoldingPenEvent);
         }
-
-        public void UpdateHoldingPenEvent()
-        {
-            if (!IsEventDirty)
-            {
-                return;
-            }
-
-            UnsentEvents.ForEach(e =>
-            {
-                e.UpdateData();
-                _session.CurrentEditHoldingPenEvent.UpdateWithChangesFromEvent(e);
-            });
-
-            _session.CurrentEditHoldingPenEvent.UploadStatus = HoldingPenUploadStatus.ReadyForUpload;
-            _dataContext.HoldingPen.UpdateEvent(_session.CurrentEditHoldingPenEvent);
-            _session.CurrentHoldingPenDetailBatch = new HoldingPenEventBatch(_session.CurrentEditHoldingPenEvent);
-            _session.CurrentHoldingPenDetailBatch.FirstEvent.WasEditedOnDetailPage = true;
-            RemoveCurrentSavedBatch(DeleteType.Hard);
-            _session.CurrentEventBatch = null;
-        }
-
-        public void CancelUnsentEdit()
-        {
-            if (!_session.IsRecoveringBatch)
-            {
-                RemoveCurrentSavedBatch(DeleteType.Soft);
-            }
-            _dataContext.AnimalEvents.CancelUnsentEdit(_session.CurrentEventBatch.OriginalEditableEventIds);
-            _session.CurrentEventBatch = null;
-            _session.IsEditingUnsent = false;
-        }
-
-        public void DeleteEvent()
-        {
-            RemoveCurrentSavedBatch(DeleteType.Hard);
-            _session.CurrentEventBatch = null;
-            ResetAddEventFromPreviousActivityOnDeleteEvent();
-        }
-
-        public void DeleteUnsentEvent()
-        {
-            RemoveCurrentSavedBatch(DeleteType.Hard);
-            _dataContext.AnimalEvents.DeleteEvents(_session.CurrentEventBatch.OriginalEditableEventIds);
-            _session.CurrentEventBatch = null;
-            _session.IsEditingUnsent = false;
-        }
-
-        public void TrackSummaryEdit(string fieldEdited)
-        {
-            if (IsEditingHoldingPen)
-            {
-                TroubleshootingSupportService.Instance.RecordEvent(EventCategory.HoldingPen, "Liveweight edit", fieldEdited);
-                return;
-            }
-            TroubleshootingSupportService.Instance.RecordEvent(EventCategory.Liveweight, "Summary edit", fieldEdited);
-        }
-
-        public DialogContent CancelEditConfirmationDialog => new DialogContent
-        {
-            Title = "Discard changes",
-            Message = "Are you sure you want to discard your changes?",
-            PositiveButtonText = "Discard",
-            NegativeButtonText = "Cancel"
-        };
 
         public DialogContent DeleteConfirmationDialog
         {

@@ -12,17 +12,15 @@ namespace DORVIREN.MINDAMobile.Core.ViewModels
     /// The summary of a removal: type, date, animals, reason, and for NAIT-enrolled herds the NAIT details the
     /// removal type calls for; finishing saves the removal for upload.
     /// </summary>
-    public class RemovalEventSummaryViewModel : AnimalEventStepBaseViewModel<RemovalEvent>
+    public class RemovalEventSummaryViewModel : AnimalEventSummaryBaseViewModel<RemovalEvent>
     {
         public RemovalEventSummaryViewModel(DataContext dataContext, ApplicationSettings settings) : base(dataContext, settings)
         {
         }
 
-        public bool IsEventDirty { get; private set; }
+        protected override EventCategory Category => EventCategory.Removal;
 
-        public bool IsEventFromHerdAudit => _settings.PreviousSection == MindaSection.HerdAudit;
-
-        public bool IsEventFromLookup => _settings.PreviousSection == MindaSection.Lookup;
+        protected override string HoldingPenEditAction => "Removal edit";
 
         public bool EnrolledInNait => _session.NaitEnrolled;
 
@@ -115,26 +113,6 @@ namespace DORVIREN.MINDAMobile.Core.ViewModels
             return string.IsNullOrWhiteSpace(name) ? number.ToString() : $"{number}\n{name}";
         }
 
-        public void CheckIfUnsentEventIsDirty()
-        {
-            IsEventDirty = (!IsEditingHoldingPen && IsEventDirty) || IsUnsentEventDirty();
-        }
-
-        private bool IsUnsentEventDirty()
-        {
-            Event.UpdateData();
-
-            if (IsEditingHoldingPen)
-            {
-                var originalEvent = _session.CurrentEditHoldingPenEvent.ToAnimalEvent<RemovalEvent>(_session.HoldingPenReferenceData);
-                return Event.EventDate.Ticks != originalEvent.EventDate.Ticks ||
-                       Event.DataRaw != originalEvent.DataRaw ||
-                       !Event.AssociatedAnimals.Select(a => a.AnimalKey).SequenceEqual(originalEvent.AssociatedAnimals.Select(a => a.AnimalKey));
-            }
-
-            return _dataContext.AnimalEvents.IsUnsentEventDirty(Event);
-        }
-
         public void CompleteEvent()
         {
             if (Event == null || Event.AssociatedAnimals.Count == 0)
@@ -142,83 +120,16 @@ namespace DORVIREN.MINDAMobile.Core.ViewModels
                 return;
             }
 
-            TroubleshootingSupportService.Instance.RecordEvent(EventCategory.Removal, "Event animal count", Event.AssociatedAnimals.Count.ToString());
+            TrackAnimalCount(Event.AssociatedAnimals.Count);
 
             Event.UpdateData();
             _dataContext.AnimalEvents.CompleteEvent(Event);
             _dataContext.AnimalEvents.AddAssociatedCows(Event.AssociatedAnimals);
             Event = null;
 
-            if (IsEventFromHerdAudit)
-            {
-                TroubleshootingSupportService.Instance.RecordEvent(EventCategory.HerdAudit, $"{EventCategory.Removal}", "finish");
-            }
-            else if (IsEventFromLookup && _session.AddEventStatus != AddEventStatus.None)
-            {
-                TroubleshootingSupportService.Instance.RecordEvent(EventCategory.Lookup, $"{EventCategory.Removal}", "finish");
-            }
-            else
-            {
-                TroubleshootingSupportService.Instance.RecordEvent(EventCategory.Removal, "finish");
-            }
+            TrackFinish();
 
             ResetAddEventFromPreviousActivityOnCompleteEvent(MindaSection.Removal);
-        }
-
-        public void UpdateUnsentEvent()
-        {
-            Event.UpdateData();
-            _dataContext.AnimalEvents.UpdateUnsentEvent(Event);
-            _session.IsEditingUnsent = false;
-        }
-
-        public void UpdateHoldingPenEvent()
-        {
-            if (!IsEventDirty)
-            {
-                return;
-            }
-
-            Event.UpdateData();
-            _session.CurrentEditHoldingPenEvent.UpdateWithChangesFromEvent(Event);
-            _session.CurrentEditHoldingPenEvent.UploadStatus = HoldingPenUploadStatus.ReadyForUpload;
-            _dataContext.HoldingPen.UpdateEvent(_session.CurrentEditHoldingPenEvent);
-
-            _session.CurrentHoldingPenDetailBatch = new HoldingPenEventBatch(_session.CurrentEditHoldingPenEvent);
-            _session.CurrentHoldingPenDetailBatch.FirstEvent.WasEditedOnDetailPage = true;
-        }
-
-        public void CancelUnsentEdit()
-        {
-            if (!IsEditingHoldingPen)
-            {
-                _dataContext.AnimalEvents.CancelUnsentEdit(Event);
-            }
-            Event = null;
-            _session.IsEditingUnsent = false;
-        }
-
-        public void DeleteEvent()
-        {
-            Event = null;
-            ResetAddEventFromPreviousActivityOnDeleteEvent();
-        }
-
-        public void DeleteUnsentEvent()
-        {
-            _dataContext.AnimalEvents.Delete(Event);
-            _session.IsEditingUnsent = false;
-            Event = null;
-        }
-
-        public void TrackSummaryEdit(string fieldEdited)
-        {
-            if (IsEditingHoldingPen)
-            {
-                TroubleshootingSupportService.Instance.RecordEvent(EventCategory.HoldingPen, "Removal edit", fieldEdited);
-                return;
-            }
-            TroubleshootingSupportService.Instance.RecordEvent(EventCategory.Removal, "Summary edit", fieldEdited);
         }
 
         public DialogContent DeleteConfirmationDialog => new DialogContent
@@ -229,12 +140,5 @@ namespace DORVIREN.MINDAMobile.Core.ViewModels
             NegativeButtonText = "Cancel"
         };
 
-        public DialogContent CancelEditConfirmationDialog => new DialogContent
-        {
-            Title = "Discard changes",
-            Message = "Are you sure you want to discard your changes?",
-            PositiveButtonText = "Discard",
-            NegativeButtonText = "Cancel"
-        };
     }
 }

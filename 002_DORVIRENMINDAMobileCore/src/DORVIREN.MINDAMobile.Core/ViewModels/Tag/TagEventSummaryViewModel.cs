@@ -14,17 +14,15 @@ namespace DORVIREN.MINDAMobile.Core.ViewModels
     /// The summary of a tag change: the date, the animal and its new tag; finishing saves the event for upload,
     /// and "add another" saves it and starts the next tag change on the same date.
     /// </summary>
-    public class TagEventSummaryViewModel : AnimalEventStepBaseViewModel<TagEvent>
+    public class TagEventSummaryViewModel : AnimalEventSummaryBaseViewModel<TagEvent>
     {
         public TagEventSummaryViewModel(DataContext dataContext, ApplicationSettings settings) : base(dataContext, settings)
         {
         }
 
-        public bool IsEventDirty { get; private set; }
+        protected override EventCategory Category => EventCategory.Tag;
 
-        public bool IsEventFromHerdAudit => _settings.PreviousSection == MindaSection.HerdAudit;
-
-        public bool IsEventFromLookup => _settings.PreviousSection == MindaSection.Lookup;
+        protected override string HoldingPenEditAction => "Tag edit";
 
         public string Title => "Summary";
 
@@ -54,26 +52,6 @@ namespace DORVIREN.MINDAMobile.Core.ViewModels
             return Event.Data.OfficialID ?? animal?.AnimalBirthId ?? animal?.AnimalAhbId;
         }
 
-        public void CheckIfUnsentEventIsDirty()
-        {
-            IsEventDirty = (!IsEditingHoldingPen && IsEventDirty) || IsUnsentEventDirty();
-        }
-
-        private bool IsUnsentEventDirty()
-        {
-            Event.UpdateData();
-
-            if (IsEditingHoldingPen)
-            {
-                var originalEvent = _session.CurrentEditHoldingPenEvent.ToAnimalEvent<TagEvent>(_session.HoldingPenReferenceData);
-                return Event.EventDate.Ticks != originalEvent.EventDate.Ticks ||
-                       Event.DataRaw != originalEvent.DataRaw ||
-                       !Event.AssociatedAnimals.Select(a => a.AnimalKey).SequenceEqual(originalEvent.AssociatedAnimals.Select(a => a.AnimalKey));
-            }
-
-            return _dataContext.AnimalEvents.IsUnsentEventDirty(Event);
-        }
-
         /// <summary>Saves the tag change for upload; <paramref name="isAddingAnother"/> keeps the add-event flow on the animal screen.</summary>
         public void CompleteEvent(bool isAddingAnother)
         {
@@ -86,18 +64,7 @@ namespace DORVIREN.MINDAMobile.Core.ViewModels
             _dataContext.AnimalEvents.CompleteEvent(Event);
             _dataContext.AnimalEvents.AddAssociatedCows(Event.AssociatedAnimals);
 
-            if (IsEventFromHerdAudit)
-            {
-                TroubleshootingSupportService.Instance.RecordEvent(EventCategory.HerdAudit, $"{EventCategory.Tag}", "finish");
-            }
-            else if (IsEventFromLookup && _session.AddEventStatus != AddEventStatus.None)
-            {
-                TroubleshootingSupportService.Instance.RecordEvent(EventCategory.Lookup, $"{EventCategory.Tag}", "finish");
-            }
-            else
-            {
-                TroubleshootingSupportService.Instance.RecordEvent(EventCategory.Tag, "finish");
-            }
+            TrackFinish();
 
             if (!isAddingAnother)
             {
@@ -127,59 +94,6 @@ namespace DORVIREN.MINDAMobile.Core.ViewModels
             };
         }
 
-        public void UpdateUnsentEvent()
-        {
-            Event.UpdateData();
-            _dataContext.AnimalEvents.UpdateUnsentEvent(Event);
-            _session.IsEditingUnsent = false;
-        }
-
-        public void UpdateHoldingPenEvent()
-        {
-            if (!IsEventDirty)
-            {
-                return;
-            }
-
-            Event.UpdateData();
-            _session.CurrentEditHoldingPenEvent.UpdateWithChangesFromEvent(Event);
-            _session.CurrentEditHoldingPenEvent.UploadStatus = HoldingPenUploadStatus.ReadyForUpload;
-            _dataContext.HoldingPen.UpdateEvent(_session.CurrentEditHoldingPenEvent);
-
-            _session.CurrentHoldingPenDetailBatch = new HoldingPenEventBatch(_session.CurrentEditHoldingPenEvent);
-            _session.CurrentHoldingPenDetailBatch.FirstEvent.WasEditedOnDetailPage = true;
-        }
-
-        public void CancelUnsentEdit()
-        {
-            _dataContext.AnimalEvents.CancelUnsentEdit(Event);
-            Event = null;
-            _session.IsEditingUnsent = false;
-        }
-
-        public void DeleteEvent()
-        {
-            Event = null;
-            ResetAddEventFromPreviousActivityOnDeleteEvent();
-        }
-
-        public void DeleteUnsentEvent()
-        {
-            _dataContext.AnimalEvents.Delete(Event);
-            _session.IsEditingUnsent = false;
-            Event = null;
-        }
-
-        public void TrackSummaryEdit(string fieldEdited)
-        {
-            if (IsEditingHoldingPen)
-            {
-                TroubleshootingSupportService.Instance.RecordEvent(EventCategory.HoldingPen, "Tag edit", fieldEdited);
-                return;
-            }
-            TroubleshootingSupportService.Instance.RecordEvent(EventCategory.Tag, "Summary edit", fieldEdited);
-        }
-
         public DialogContent DeleteConfirmationDialog => new DialogContent
         {
             Title = "Delete tag change",
@@ -188,12 +102,5 @@ namespace DORVIREN.MINDAMobile.Core.ViewModels
             NegativeButtonText = "Cancel"
         };
 
-        public DialogContent CancelEditConfirmationDialog => new DialogContent
-        {
-            Title = "Discard changes",
-            Message = "Are you sure you want to discard your changes?",
-            PositiveButtonText = "Discard",
-            NegativeButtonText = "Cancel"
-        };
     }
 }

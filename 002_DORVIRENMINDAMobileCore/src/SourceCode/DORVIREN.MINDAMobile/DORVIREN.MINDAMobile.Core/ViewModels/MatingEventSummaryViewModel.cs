@@ -8,17 +8,15 @@ using DORVIREN.MINDASuite.Core.Utilities;
 namespace DORVIREN.MINDAMobile.Core.ViewModels
 {
     /// <summary>The summary of a mating (DIY or natural) of one or more cows: shows what was recorded and saves it.</summary>
-    public class MatingEventSummaryViewModel : AnimalEventStepBaseViewModel<MatingEvent>
+    public class MatingEventSummaryViewModel : AnimalEventSummaryBaseViewModel<MatingEvent>
     {
         public MatingEventSummaryViewModel(DataContext dataContext, ApplicationSettings settings) : base(dataContext, settings)
         {
         }
 
-        public bool IsEventDirty { get; private set; }
+        protected override EventCategory Category => EventCategory.Mating;
 
-        public bool IsEventFromHerdAudit => _settings.PreviousSection == MindaSection.HerdAudit;
-
-        private bool IsEventFromLookup => _settings.PreviousSection == MindaSection.Lookup;
+        protected override string HoldingPenEditAction => "Mating edit";
 
         #region Display
 
@@ -92,24 +90,13 @@ namespace DORVIREN.MINDAMobile.Core.ViewModels
                 return;
             }
 
-            TroubleshootingSupportService.Instance.RecordEvent(EventCategory.Mating, "Event animal count", Event.AssociatedAnimals.Count.ToString());
+            TrackAnimalCount(Event.AssociatedAnimals.Count);
 
             Event.UpdateData();
             _dataContext.AnimalEvents.CompleteEvent(Event);
             Event = null;
 
-            if (IsEventFromHerdAudit)
-            {
-                TroubleshootingSupportService.Instance.RecordEvent(EventCategory.HerdAudit, $"{EventCategory.Mating}", "finish");
-            }
-            else if (IsEventFromLookup && _session.AddEventStatus != AddEventStatus.None)
-            {
-                TroubleshootingSupportService.Instance.RecordEvent(EventCategory.Lookup, $"{EventCategory.Mating}", "finish");
-            }
-            else
-            {
-                TroubleshootingSupportService.Instance.RecordEvent(EventCategory.Mating, "finish");
-            }
+            TrackFinish();
 
             ResetAddEventFromPreviousActivityOnCompleteEvent(MindaSection.Mating);
         }
@@ -118,80 +105,10 @@ namespace DORVIREN.MINDAMobile.Core.ViewModels
 
         #region Editing
 
-        public void CheckIfUnsentEventIsDirty()
+        public override void UpdateUnsentEvent()
         {
-            IsEventDirty = (!IsEditingHoldingPen && IsEventDirty) || IsUnsentEventDirty();
-        }
-
-        private bool IsUnsentEventDirty()
-        {
-            Event.UpdateData();
-            if (_session.CurrentEditHoldingPenEvent != null)
-            {
-                var originalEvent = _session.CurrentEditHoldingPenEvent.ToAnimalEvent<MatingEvent>(_session.HoldingPenReferenceData);
-
-                return Event.EventDate.Ticks != originalEvent.EventDate.Ticks
-                    || Event.DataRaw != originalEvent.DataRaw
-                    || !Event.AssociatedAnimals.Select(a => a.AnimalKey).SequenceEqual(originalEvent.AssociatedAnimals.Select(a => a.AnimalKey));
-            }
-
-            return _dataContext.AnimalEvents.IsUnsentEventDirty(Event);
-        }
-
-        public void UpdateUnsentEvent()
-        {
-            TroubleshootingSupportService.Instance.RecordEvent(EventCategory.Mating, "Event animal count", Event.AssociatedAnimals.Count.ToString());
-
-            Event.UpdateData();
-            _dataContext.AnimalEvents.UpdateUnsentEvent(Event);
-            _session.IsEditingUnsent = false;
-        }
-
-        public void UpdateHoldingPenEvent()
-        {
-            if (!IsEventDirty)
-            {
-                return;
-            }
-
-            Event.UpdateData();
-            _session.CurrentEditHoldingPenEvent.UpdateWithChangesFromEvent(Event);
-            _session.CurrentEditHoldingPenEvent.UploadStatus = HoldingPenUploadStatus.ReadyForUpload;
-            _dataContext.HoldingPen.UpdateEvent(_session.CurrentEditHoldingPenEvent);
-
-            _session.CurrentHoldingPenDetailBatch = new HoldingPenEventBatch(_session.CurrentEditHoldingPenEvent);
-            _session.CurrentHoldingPenDetailBatch.FirstEvent.WasEditedOnDetailPage = true;
-        }
-
-        public void CancelUnsentEdit()
-        {
-            _dataContext.AnimalEvents.CancelUnsentEdit(Event);
-            Event = null;
-            _session.IsEditingUnsent = false;
-        }
-
-        public void DeleteEvent()
-        {
-            Event = null;
-            ResetAddEventFromPreviousActivityOnDeleteEvent();
-        }
-
-        public void DeleteUnsentEvent()
-        {
-            _dataContext.AnimalEvents.Delete(Event);
-            _session.IsEditingUnsent = false;
-            Event = null;
-        }
-
-        public void TrackSummaryEdit(string fieldEdited)
-        {
-            if (IsEditingHoldingPen)
-            {
-                TroubleshootingSupportService.Instance.RecordEvent(EventCategory.HoldingPen, "Mating edit", fieldEdited);
-                return;
-            }
-
-            TroubleshootingSupportService.Instance.RecordEvent(EventCategory.Mating, "Summary edit", fieldEdited);
+            TrackAnimalCount(Event.AssociatedAnimals.Count);
+            base.UpdateUnsentEvent();
         }
 
         public DialogContent DeleteConfirmationDialog => new DialogContent
@@ -199,14 +116,6 @@ namespace DORVIREN.MINDAMobile.Core.ViewModels
             Title = "Delete mating",
             Message = "Are you sure you want to delete this mating?",
             PositiveButtonText = "Delete",
-            NegativeButtonText = "Cancel"
-        };
-
-        public DialogContent CancelEditConfirmationDialog => new DialogContent
-        {
-            Title = "Discard changes",
-            Message = "Are you sure you want to discard your changes?",
-            PositiveButtonText = "Discard",
             NegativeButtonText = "Cancel"
         };
 
