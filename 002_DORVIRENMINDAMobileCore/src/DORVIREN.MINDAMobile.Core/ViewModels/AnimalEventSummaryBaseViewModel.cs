@@ -1,7 +1,4 @@
-using System.Collections.Generic;
-using System.Linq;
 using DORVIREN.MINDAMobile.Core.Domain;
-using DORVIREN.MINDAMobile.Core.Domain.Events;
 using DORVIREN.MINDAMobile.Core.Services;
 using DORVIREN.MINDAMobile.Core.Utilities;
 using DORVIREN.MINDASuite.Core;
@@ -41,7 +38,7 @@ namespace DORVIREN.MINDAMobile.Core.ViewModels
         protected virtual T HoldingPenEvent => Event;
 
         /// <summary>The ids whose edit a cancel gives up and a delete removes.</summary>
-        protected virtual List<System.Guid> EditedEventIds => _session.CurrentEventBatch.OriginalEditableEventIds;
+        protected virtual List<Guid> EditedEventIds => _session.CurrentEventBatch.OriginalEditableEventIds;
 
         public bool IsEventDirty { get; private set; }
 

@@ -253,10 +253,6 @@ namespace DORVIREN.MINDAMobile.Core.ViewModels
 
         #endregion
 
-        #region Analytics
-
-        #endregion
-
         #region Dialogs
 
         public DialogContent NoDiagnosisOrTreatmentEnteredDialog => new DialogContent
