@@ -401,10 +401,8 @@ namespace DORVIREN.MINDAMobile.Core.Services.Query
         {
             using (new QueryServiceLocker(_lock, ToString()))
             {
-                _connection.Execute($"UPDATE {nameof(AnimalEvent)} SET {nameof(AnimalEvent.Status)} = ? WHERE {nameof(AnimalEvent.Status)} = ?",
-                    EventStatus.ReadyForUpload, EventStatus.EditingUnsent);
-                _connection.Execute($"UPDATE {nameof(AnimalEvent)} SET {nameof(AnimalEvent.Status)} = ? WHERE {nameof(AnimalEvent.Status)} = ?",
-                    EventStatus.Pending, EventStatus.PendingEditingUnsent);
+                _connection.ChangeStatus<AnimalEvent>(EventStatus.EditingUnsent, EventStatus.ReadyForUpload);
+                _connection.ChangeStatus<AnimalEvent>(EventStatus.PendingEditingUnsent, EventStatus.Pending);
             }
         }
 
@@ -413,10 +411,8 @@ namespace DORVIREN.MINDAMobile.Core.Services.Query
         {
             using (new QueryServiceLocker(_lock, ToString()))
             {
-                _connection.Execute($"UPDATE {nameof(AssociatedCow)} SET {nameof(AssociatedCow.Status)} = ? WHERE {nameof(AssociatedCow.Status)} = ?",
-                    EventStatus.ReadyForUpload, EventStatus.Uploading);
-                return _connection.Execute($"UPDATE {nameof(AnimalEvent)} SET {nameof(AnimalEvent.Status)} = ? WHERE {nameof(AnimalEvent.Status)} = ?",
-                    EventStatus.ReadyForUpload, EventStatus.Uploading);
+                _connection.ChangeStatus<AssociatedCow>(EventStatus.Uploading, EventStatus.ReadyForUpload);
+                return _connection.ChangeStatus<AnimalEvent>(EventStatus.Uploading, EventStatus.ReadyForUpload);
             }
         }
 
@@ -570,14 +566,8 @@ namespace DORVIREN.MINDAMobile.Core.Services.Query
         /// <summary>Reads the animals of each event.</summary>
         private List<AnimalEvent> WithAnimals(List<AnimalEvent> rows)
         {
-            var animals = new List<AssociatedCow>();
-            foreach (var batch in rows.Select(x => x.Id).Batch(500))
-            {
-                var ids = batch.ToList();
-                animals.AddRange(_connection.Table<AssociatedCow>().Where(x => ids.Contains(x.EventID)).ToList());
-            }
-
-            var lookup = animals.ToLookup(x => x.EventID);
+            var lookup = _connection.ReadForIds<AssociatedCow, Guid>(rows.Select(x => x.Id), ids => x => ids.Contains(x.EventID))
+                .ToLookup(x => x.EventID);
             foreach (var row in rows)
             {
                 row.AssociatedAnimals = lookup[row.Id].ToList();

@@ -199,8 +199,7 @@ namespace DORVIREN.MINDAMobile.Core.Services.Query
         {
             using (new QueryServiceLocker(_lock, ToString()))
             {
-                _connection.Execute($"UPDATE {nameof(Checklist)} SET {nameof(Checklist.Status)} = ? WHERE {nameof(Checklist.Status)} = ?",
-                    ChecklistStatus.ReadyForUpload, ChecklistStatus.Editing);
+                _connection.ChangeStatus<Checklist>(ChecklistStatus.Editing, ChecklistStatus.ReadyForUpload);
             }
         }
 

@@ -5,7 +5,6 @@ using DORVIREN.MINDAMobile.Core.Domain;
 using DORVIREN.MINDAMobile.Core.Domain.Model;
 using DORVIREN.MINDAMobile.Core.Domain.QueryPerformanceModels;
 using DORVIREN.MINDAMobile.Core.ViewModels;
-using DORVIREN.MINDASuite.Core.Utilities;
 using SQLite;
 
 namespace DORVIREN.MINDAMobile.Core.Services.Query
@@ -198,8 +197,7 @@ namespace DORVIREN.MINDAMobile.Core.Services.Query
         {
             using (new QueryServiceLocker(_lock, ToString()))
             {
-                _connection.Execute($"UPDATE \"{nameof(Group)}\" SET {nameof(Group.Status)} = ? WHERE {nameof(Group.Status)} = ?",
-                    GroupStatus.ReadyForUpload, GroupStatus.Editing);
+                _connection.ChangeStatus<Group>(GroupStatus.Editing, GroupStatus.ReadyForUpload);
             }
         }
 
@@ -267,13 +265,9 @@ namespace DORVIREN.MINDAMobile.Core.Services.Query
             using (new QueryServiceLocker(_lock, ToString()))
             {
                 var keys = AnimalsOf(groupId, animalGroupBPNumber);
-                var females = new List<int>();
-                foreach (var batch in keys.Batch(500))
-                {
-                    var set = batch.ToList();
-                    females.AddRange(_connection.Table<Animal>().Where(x => set.Contains(x.AnimalKey) && x.Sex == Sex.Female).Select(x => x.AnimalKey).ToList());
-                }
-                return females;
+                return _connection.ReadForIds<Animal, int>(keys, set => x => set.Contains(x.AnimalKey) && x.Sex == Sex.Female)
+                    .Select(x => x.AnimalKey)
+                    .ToList();
             }
         }
 

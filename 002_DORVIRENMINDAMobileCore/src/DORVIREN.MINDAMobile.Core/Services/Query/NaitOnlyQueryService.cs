@@ -161,10 +161,8 @@ namespace DORVIREN.MINDAMobile.Core.Services.Query
         {
             using (new QueryServiceLocker(_lock, ToString()))
             {
-                _connection.Execute($"UPDATE {nameof(NaitOnlyEvent)} SET {nameof(NaitOnlyEvent.Status)} = ? WHERE {nameof(NaitOnlyEvent.Status)} = ?",
-                    EventStatus.ReadyForUpload, EventStatus.EditingUnsent);
-                _connection.Execute($"UPDATE {nameof(NaitOnlyEvent)} SET {nameof(NaitOnlyEvent.Status)} = ? WHERE {nameof(NaitOnlyEvent.Status)} = ?",
-                    EventStatus.Pending, EventStatus.PendingEditingUnsent);
+                _connection.ChangeStatus<NaitOnlyEvent>(EventStatus.EditingUnsent, EventStatus.ReadyForUpload);
+                _connection.ChangeStatus<NaitOnlyEvent>(EventStatus.PendingEditingUnsent, EventStatus.Pending);
             }
         }
 
@@ -173,10 +171,8 @@ namespace DORVIREN.MINDAMobile.Core.Services.Query
         {
             using (new QueryServiceLocker(_lock, ToString()))
             {
-                _connection.Execute($"UPDATE {nameof(NaitOnlyAssociatedEid)} SET {nameof(NaitOnlyAssociatedEid.Status)} = ? WHERE {nameof(NaitOnlyAssociatedEid.Status)} = ?",
-                    EventStatus.ReadyForUpload, EventStatus.Uploading);
-                return _connection.Execute($"UPDATE {nameof(NaitOnlyEvent)} SET {nameof(NaitOnlyEvent.Status)} = ? WHERE {nameof(NaitOnlyEvent.Status)} = ?",
-                    EventStatus.ReadyForUpload, EventStatus.Uploading);
+                _connection.ChangeStatus<NaitOnlyAssociatedEid>(EventStatus.Uploading, EventStatus.ReadyForUpload);
+                return _connection.ChangeStatus<NaitOnlyEvent>(EventStatus.Uploading, EventStatus.ReadyForUpload);
             }
         }
 
@@ -372,14 +368,8 @@ namespace DORVIREN.MINDAMobile.Core.Services.Query
 
         private List<NaitOnlyEvent> WithEids(List<NaitOnlyEvent> rows)
         {
-            var eids = new List<NaitOnlyAssociatedEid>();
-            foreach (var batch in rows.Select(x => x.Id).Batch(500))
-            {
-                var ids = batch.ToList();
-                eids.AddRange(_connection.Table<NaitOnlyAssociatedEid>().Where(x => ids.Contains(x.EventID)).ToList());
-            }
-
-            var lookup = eids.ToLookup(x => x.EventID);
+            var lookup = _connection.ReadForIds<NaitOnlyAssociatedEid, Guid>(rows.Select(x => x.Id), ids => x => ids.Contains(x.EventID))
+                .ToLookup(x => x.EventID);
             rows.ForEach(x => x.AssociatedEids = lookup[x.Id].ToList());
             return rows;
         }

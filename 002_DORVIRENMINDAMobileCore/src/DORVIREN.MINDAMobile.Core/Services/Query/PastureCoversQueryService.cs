@@ -125,8 +125,7 @@ namespace DORVIREN.MINDAMobile.Core.Services.Query
         {
             using (new QueryServiceLocker(_lock, ToString()))
             {
-                return _connection.Execute($"UPDATE {nameof(PastureCover)} SET {nameof(PastureCover.Status)} = ? WHERE {nameof(PastureCover.Status)} = ?",
-                    PastureCoverStatus.Pending, PastureCoverStatus.Uploading);
+                return _connection.ChangeStatus<PastureCover>(PastureCoverStatus.Uploading, PastureCoverStatus.Pending);
             }
         }
 
