@@ -684,25 +684,9 @@ namespace DORVIREN.MINDAMobile.Core.Services.Query
 
         private static T ToType<T>(AnimalEvent row) where T : AnimalEvent, new()
         {
-            if (row is T typed)
-            {
-                return typed;
-            }
-
-            return new T
-            {
-                Id = row.Id,
-                CreatedDate = row.CreatedDate,
-                EventDate = row.EventDate,
-                UploadedDate = row.UploadedDate,
-                AnimalGroupBPNumber = row.AnimalGroupBPNumber,
-                Status = row.Status,
-                EventTypeId = row.EventTypeId,
-                AssociatedAnimals = row.AssociatedAnimals,
-                Notes = row.Notes,
-                DataRaw = row.DataRaw,
-                LastModifiedTime = row.LastModifiedTime
-            };
+            var typed = AsKind<T>(row);
+            typed.AssociatedAnimals = row.AssociatedAnimals;
+            return typed;
         }
 
         #endregion

@@ -392,25 +392,9 @@ namespace DORVIREN.MINDAMobile.Core.Services.Query
 
         private static T ToType<T>(NaitOnlyEvent row) where T : NaitOnlyEvent, new()
         {
-            if (row is T typed)
-            {
-                return typed;
-            }
-
-            return new T
-            {
-                Id = row.Id,
-                CreatedDate = row.CreatedDate,
-                EventDate = row.EventDate,
-                UploadedDate = row.UploadedDate,
-                AnimalGroupBPNumber = row.AnimalGroupBPNumber,
-                Status = row.Status,
-                UnsentEditId = row.UnsentEditId,
-                EventTypeId = row.EventTypeId,
-                AssociatedEids = row.AssociatedEids,
-                DataRaw = row.DataRaw,
-                LastModifiedTime = row.LastModifiedTime
-            };
+            var typed = AsKind<T>(row);
+            typed.AssociatedEids = row.AssociatedEids;
+            return typed;
         }
 
         #endregion

@@ -10,6 +10,7 @@ namespace DORVIREN.MINDAMobile.Core.Services.Query
     {
         protected readonly SQLiteConnection _connection;
         protected readonly object _lock;
+        private static TableMapping.Column[] _columns;
 
         protected QueryServiceBase(SQLiteConnection connection, object contextLock)
         {
@@ -43,6 +44,25 @@ namespace DORVIREN.MINDAMobile.Core.Services.Query
                 var mapping = _connection.GetMapping(typeof(T));
                 _connection.Delete(mapping.PK.GetValue(item), mapping);
             }
+        }
+
+        /// <summary>
+        /// A row read as <typeparamref name="T"/> as the class of its kind: itself where it is one already, else a new one
+        /// with its column values (relations, not being columns, are the caller's to carry over).
+        /// </summary>
+        protected static TKind AsKind<TKind>(T row) where TKind : T, new()
+        {
+            if (row is TKind typed)
+            {
+                return typed;
+            }
+
+            var copy = new TKind();
+            foreach (var column in _columns ??= new TableMapping(typeof(T)).Columns)
+            {
+                column.SetValue(copy, column.GetValue(row));
+            }
+            return copy;
         }
     }
 }
