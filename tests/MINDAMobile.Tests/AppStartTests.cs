@@ -55,6 +55,7 @@ namespace MINDAMobile.Tests
             Assert.Contains("=== ViewAnimalActivity", screen);
             Assert.Contains("txtAnimalId: TextView \"Cow 21\"", screen);
             Assert.Contains("RecordCalvingButton: Button", screen);
+            Assert.Matches("ExpectingAnimalsList: RecyclerView [1-9][0-9]* rows", screen);
             Assert.Contains("HoldingPenSummaryList: RecyclerView", screen);
             Assert.Contains("CellName=\"Animals page 1\" | CellStatus=\"Done\"", screen);
             Assert.Contains("=== SignInActivity \"MINDA\"", screen.Substring(screen.LastIndexOf("> dialog positive", StringComparison.Ordinal)));

@@ -15,11 +15,6 @@ namespace DORVIREN.MINDAMobile.Android.Views
 
         public int FirstShownPosition { get; private set; }
 
-        public override RecyclerView.LayoutParams GenerateDefaultLayoutParams()
-        {
-            return new RecyclerView.LayoutParams(RecyclerView.LayoutParams.WrapContent, RecyclerView.LayoutParams.WrapContent);
-        }
-
         /// <summary>Lines take as many items as fit.</summary>
         public void RemoveItemPerLineLimit()
         {
