@@ -316,6 +316,10 @@ public class GroupsChecklistsAuditWorkflowTests : IDisposable
         Assert.Equal(1, counts[HerdAuditAnimalState.NotInGroup]);
         Assert.Equal(1, counts[HerdAuditAnimalState.NotFound]);
         Assert.Equal(1, counts[HerdAuditAnimalState.NotInAudit]);
+        summary.SetBreakdownItemState(HerdAuditAnimalState.NotFound);
+        var notFoundBreakdown = Get<HerdAuditBreakdownViewModel>();
+        notFoundBreakdown.ReloadSummaryDataFromSession();
+        Assert.Single(notFoundBreakdown.HerdAuditBreakdown);
         summary.FinishAudit();
         WaitFor(() => _data.HerdAudits.GetHerdAuditWithMemberships(audit.Id, HerdBp, true).Status == HerdAuditStatus.ReadyForUpload);
 

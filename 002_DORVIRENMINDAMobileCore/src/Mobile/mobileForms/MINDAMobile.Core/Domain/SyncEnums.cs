@@ -30,15 +30,15 @@ namespace DORVIREN.MINDAMobile.Core.Domain
         Uploading
     }
 
-    /// <summary>What a herd audit found for an animal.</summary>
+    /// <summary>What a herd audit found for an animal (0, an ID with no animal, is what the breakdown reads as not found).</summary>
     public enum HerdAuditAnimalState
     {
+        [Description("Not found")]
+        NotFound,
         [Description("Not in audit")]
         NotInAudit,
         Matched,
         Mismatched,
-        [Description("Not found")]
-        NotFound,
         [Description("Not in group")]
         NotInGroup
     }
