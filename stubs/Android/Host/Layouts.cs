@@ -235,7 +235,7 @@ namespace Android.Host
             var ids = new Dictionary<string, int>();
             foreach (var kind in designer?.GetNestedTypes() ?? Type.EmptyTypes)
             {
-                foreach (var field in kind.GetFields(BindingFlags.Public | BindingFlags.Static).Where(f => f.FieldType == typeof(int)))
+                foreach (var field in kind.GetFields(BindingFlags.Public | BindingFlags.Static | BindingFlags.FlattenHierarchy).Where(f => f.FieldType == typeof(int)))
                 {
                     var value = (int)field.GetValue(null);
                     names[value] = (kind.Name.ToLowerInvariant(), field.Name);
