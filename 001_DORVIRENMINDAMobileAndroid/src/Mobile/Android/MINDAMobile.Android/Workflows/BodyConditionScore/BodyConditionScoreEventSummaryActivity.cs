@@ -237,8 +237,8 @@ namespace DORVIREN.MINDAMobile.Android
 		private void BindText()
 		{
 			FindViewById<TextView> (Resource.Id.DateText).Text = ViewModel.DateDisplay;
-			FindViewById <TextView>(Resource.Id.AverageBCSLabel).Text = ViewModel.AverageDisplay;
-			FindViewById<TextView> (Resource.Id.AverageBCSValue).Text = ViewModel.BCSAverageText;
+			FindViewById <TextView>(Resource.Id.AverageBCSLabel).Text = ViewModel.BCSAverageText;
+			FindViewById<TextView> (Resource.Id.AverageBCSValue).Text = ViewModel.AverageDisplay;
 			FindViewById<TextView> (Resource.Id.Count).Text = ViewModel.CountDisplay;
 			FindViewById<TextView> (Resource.Id.CountLabel).Text = ViewModel.CountLabel;
 		}
