@@ -77,7 +77,7 @@ namespace DORVIREN.MINDAMobile.Android.Adapters
 
         protected override string AnimalDisplay(PregnancyDiagnosisViewModel item) => item.AnimalDisplay;
 
-        protected override string Recorded(PregnancyDiagnosisViewModel item) => item.IsAged ? $"{item.AnimalDiagnosis} {item.Age}" : item.AnimalDiagnosis;
+        protected override string Recorded(PregnancyDiagnosisViewModel item) => item.AnimalDiagnosis;
 
         protected override EventStatus Status(PregnancyDiagnosisViewModel item) => item.Status;
     }
