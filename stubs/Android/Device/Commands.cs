@@ -151,7 +151,7 @@ namespace DeviceHost
             return shown[index];
         }
 
-        /// <summary>A tap: the view, or the nearest view it sits in that handles taps (a list row's tap is an item click).</summary>
+        /// <summary>A tap: the view, or the nearest clickable view it sits in that handles taps (a list row's tap is an item click).</summary>
         private static void Tap(View view)
         {
             if (!view.Enabled)
@@ -169,7 +169,7 @@ namespace DeviceHost
                         return;
                     }
                 }
-                if (v.PerformClick())
+                if (v.Clickable && v.PerformClick())
                 {
                     return;
                 }
@@ -252,13 +252,18 @@ namespace DeviceHost
             }
         }
 
-        /// <summary>A tap on a row of a list: its check state changes (in a choice mode), then ItemClick.</summary>
+        /// <summary>A tap on a row of a list: the row's own Click when the app hooked one, else its check state changes (in a choice mode), then ItemClick.</summary>
         private static void ItemClick(AdapterView list, int row)
         {
             var rowView = list.GetChildAt(row);
             if (rowView?.Enabled == false)
             {
                 throw new CommandException($"row {row} is disabled");
+            }
+            if (rowView?.HasOnClickListeners == true)
+            {
+                rowView.PerformClick();
+                return;
             }
             if (list is AbsListView choices && choices.ChoiceMode != ChoiceMode.None)
             {

@@ -104,6 +104,8 @@ namespace Android.Views
 
         public event EventHandler Click;
 
+        public bool HasOnClickListeners => Click != null;
+
         public event EventHandler<LongClickEventArgs> LongClick;
 
         public event EventHandler<TouchEventArgs> Touch;
