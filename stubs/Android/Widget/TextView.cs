@@ -190,10 +190,12 @@ namespace Android.Widget
     {
         public Button(Context context) : base(context)
         {
+            Background = new Drawable();
         }
 
         public Button(Context context, IAttributeSet attrs) : base(context, attrs)
         {
+            Background = new Drawable();
         }
     }
 
