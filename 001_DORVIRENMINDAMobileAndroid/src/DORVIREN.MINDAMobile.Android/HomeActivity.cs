@@ -120,6 +120,7 @@ namespace DORVIREN.MINDAMobile.Android
             MindaApplication.MindaAndroidNotificationComponent.RefreshBannerUI += UpdateOutageBanner;
             MindaApplication.RefreshBadges += RefreshMenuBadges;
             ViewModel.AnimalsLoadComplete += ViewModel_AnimalsLoadComplete;
+            ViewModel.PaddocksLoadComplete += ViewModel_PaddocksLoadComplete;
 
             if (MindaApplication.DownloadService.IsSyncing)
             {
@@ -154,6 +155,7 @@ namespace DORVIREN.MINDAMobile.Android
             MindaApplication.MindaAndroidNotificationComponent.RefreshBannerUI -= UpdateOutageBanner;
             MindaApplication.RefreshBadges -= RefreshMenuBadges;
             ViewModel.AnimalsLoadComplete -= ViewModel_AnimalsLoadComplete;
+            ViewModel.PaddocksLoadComplete -= ViewModel_PaddocksLoadComplete;
 
             base.OnPause();
         }
@@ -279,6 +281,14 @@ namespace DORVIREN.MINDAMobile.Android
                 BindSideMenu();
                 ShowNotificationOnboarding();
             });
+        }
+
+        private void ViewModel_PaddocksLoadComplete(object sender, PaddocksLoadedEventArgs e)
+        {
+            if (e.Error)
+            {
+                SafeRunOnUiThread(() => SyncButtonViewModel.DownloadingPaddocksFailedDialog.Build(this).Show());
+            }
         }
 
         #endregion
