@@ -186,7 +186,10 @@ public class BreedingAndPastureWorkflowTests : IDisposable
         batch.SemenBatchCode = "XY123";
         Assert.True(batch.IsBatchCodeValid);
         batch.UpdateEvent();
-        ChooseByTag(Get<FindMultipleAnimalsViewModel>(), "101");
+        var cows = Get<FindMultipleAnimalsViewModel>();
+        ChooseByTag(cows, "101");
+        cows.CowNumber = "";
+        Assert.True(cows.CanNext);
 
         var summary = Get<MatingEventSummaryViewModel>();
         Assert.Equal("101", summary.CowDisplay);

@@ -19,6 +19,8 @@ namespace DORVIREN.MINDAMobile.Core.ViewModels
 
         public bool HasAnimals => Event?.AssociatedAnimals?.Any() == true;
 
+        public override bool CanNext => HasAnimals || !EmptyFields;
+
         public override void UpdateEvent(Animal animal)
         {
             if (Event.AssociatedAnimals.Any(x => x.AnimalKey == animal.AnimalKey))
