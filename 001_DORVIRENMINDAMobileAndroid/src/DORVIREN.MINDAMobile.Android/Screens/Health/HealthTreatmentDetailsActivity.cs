@@ -713,10 +713,7 @@ namespace DORVIREN.MINDAMobile.Android
             FindViewById<EditText>(Resource.Id.editText_MeatWithholdingPeriod).Text = ViewModel.MeatWithholdingPeriod;
             FindViewById<TextView>(Resource.Id.float_text).Text = ViewModel.ReturnToVatSummary;
 
-            if (ViewModel.MilkWithholdingInterval == Interval.Hour)
-                _spinnerMilkWithholdingUnit.SetSelection(0, true);
-            else
-                _spinnerMilkWithholdingUnit.SetSelection(1, true);
+            _spinnerMilkWithholdingUnit.SetSelection(ViewModel.Intervals.IndexOf(ViewModel.MilkWithholdingInterval), true);
 
             UpdateReturnToVat();
         }
