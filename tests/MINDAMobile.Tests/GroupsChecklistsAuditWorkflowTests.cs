@@ -329,7 +329,7 @@ public class GroupsChecklistsAuditWorkflowTests : IDisposable
         Assert.False(home.ShowGroupDeletedDialog(home.FilteredHerdAudits.Single()));
 
         var again = Get<HerdAuditNameViewModel>();
-        _session.CurrentHerdAudit = null;
+        Assert.Null(_session.CurrentHerdAudit);
         again.HerdAuditNameDisplay = "Spring";
         Assert.Equal(HerdAuditNameViewModel.HerdAuditNameResult.AlreadyExists, again.CheckName());
         again.HerdAuditNameDisplay = " ";

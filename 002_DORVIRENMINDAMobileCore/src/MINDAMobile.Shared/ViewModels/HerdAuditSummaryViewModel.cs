@@ -277,12 +277,13 @@ public class HerdAuditSummaryViewModel
         bool herdAuditStatusChanged = HerdAudit.Status != HerdAuditStatus.ReadyForUpload;
 
         HerdAudit.Status = HerdAuditStatus.ReadyForUpload;
+        var herdAuditId = HerdAudit.Id;
 
         ThreadPool.QueueUserWorkItem(w =>
         {
             if (herdAuditStatusChanged)
             {
-                _dataContext.HerdAudits.SetStatus(HerdAudit.Id, _session.CurrentHerd.AnimalGroupBPNumber, HerdAuditStatus.ReadyForUpload);
+                _dataContext.HerdAudits.SetStatus(herdAuditId, _session.CurrentHerd.AnimalGroupBPNumber, HerdAuditStatus.ReadyForUpload);
             }
 
         });
@@ -328,6 +329,7 @@ public class HerdAuditSummaryViewModel
         TroubleshootingSupportService.Instance.RecordEvent(EventCategory.HerdAudit, $"Finished - Percent not in audit", percentNotInAudit);
         TroubleshootingSupportService.Instance.RecordEvent(EventCategory.HerdAudit, $"Finished - Percent unknown ID", percentNotFound);
 
+        _session.CurrentHerdAudit = null;
     }
 
     private string PercentageDisplay(double percentage)
