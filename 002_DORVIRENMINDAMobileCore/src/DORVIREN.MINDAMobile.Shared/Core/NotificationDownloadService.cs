@@ -262,7 +262,7 @@ namespace DORVIREN.MINDAMobile.Core.Services
                 }
             }
 
-            _dataContext.Notifications.ReplaceAppTiles(appTiles);
+            _dataContext.RunWithDatabaseLock(() => _dataContext.Notifications.ReplaceAppTiles(appTiles));
             // delete previous local notifications (if they've been overwritten) and create new local notifications
             List<Guid> ids_to_delete_from_device = _dataContext.Notifications.RefreshHerdlevelLocalNotifications(localNotifications, _settings.UserID);
             RemoveOldLocalNotifications?.Invoke(ids_to_delete_from_device);

@@ -62,6 +62,7 @@ public class HoldingPenDownloadService
         if (ignoreIfActionNeedsDoing && _dataContext.HoldingPen.GetAllForHerd(animalGroupBPNumber).Any(x => x.UploadStatus != HoldingPenUploadStatus.Uploaded))
         {
             LogHelper.Info(_classname, "Holding pen sync skipped: an edit of its events is still to be sent");
+            HoldingPenSyncSucceeded?.Invoke();
             return false;
         }
 
@@ -90,10 +91,10 @@ public class HoldingPenDownloadService
             var referenceHealthRecords = (response.ReferenceHealthRecords ?? new Dictionary<Guid, object>())
                 .ToDictionary(x => x.Key, x => new ReferenceHealthRecord(x.Key, animalGroupBPNumber, x.Value));
 
-            _dataContext.HoldingPen.UpdateEvents(animalGroupBPNumber, newOrUpdatedEvents,
+            _dataContext.RunWithDatabaseLock(() => _dataContext.HoldingPen.UpdateEvents(animalGroupBPNumber, newOrUpdatedEvents,
                 response.ApprovedOrDeletedEventIds ?? new List<Guid>(),
                 response.ValidationResults ?? new Dictionary<Guid, EventValidationResults>(),
-                referenceHealthRecords);
+                referenceHealthRecords));
 
             UpdateHerd(animalGroupBPNumber, response.IsHerdLocked);
             _session.HoldingPenLastSyncSucceeded = true;

@@ -249,7 +249,7 @@ namespace DORVIREN.MINDAMobile.Core.Services
                     {
                         lock (_animalQueryLock)
                         {
-                            _dataContext.AnimalNotes.InsertOrReplaceNotes(notesToAddOrUpdateInLocalDB);
+                            _dataContext.RunWithDatabaseLock(() => _dataContext.AnimalNotes.InsertOrReplaceNotes(notesToAddOrUpdateInLocalDB));
                         }
                     }
 
@@ -282,7 +282,7 @@ namespace DORVIREN.MINDAMobile.Core.Services
                     }).ToList();
 
 
-                    _dataContext.Categories.RewriteCategories(animalNoteCategories);
+                    _dataContext.RunWithDatabaseLock(() => _dataContext.Categories.RewriteCategories(animalNoteCategories));
                     _session.NoteCatgoriesSynced = true;
                 }
             }

@@ -860,7 +860,7 @@ namespace DORVIREN.MINDAMobile.Core.Services
 
         private void SetBatchedAnimalNotesUploaded(List<AnimalNote> batchedAnimalNotes, DateTime uploadStartTime)
         {
-            _dataContext.AnimalNotes.SetAnimalNoteStatusUploaded(batchedAnimalNotes, uploadStartTime);
+            _dataContext.RunWithDatabaseLock(() => _dataContext.AnimalNotes.SetAnimalNoteStatusUploaded(batchedAnimalNotes, uploadStartTime));
         }
 
         private void SetBatchedTempTagUploaded(List<CalvingEvent> batchedTempTags, DateTime uploadStartTime)
