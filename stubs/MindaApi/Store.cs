@@ -664,7 +664,7 @@ public sealed class Store
                     ["ActivityType"] = a.Event.Type,
                     ["ActivityInformation"] = new JsonObject
                     {
-                        ["SourceSystem"] = "MINDA Mobile",
+                        ["SourceSystem"] = "MINDA App",
                         ["SourceId"] = a.Event.Id.ToString(),
                         ["SubmitterId"] = a.User.Id.ToString(),
                         ["ImpersonatorId"] = null,
@@ -685,7 +685,7 @@ public sealed class Store
     {
         lock (Gate)
             return Clone(_activities.Where(a => a.Event.Bp == herd.Bp && (from == null || a.Date >= from)).Select(a => a.User).Distinct()
-                .Select(u => new JsonObject { ["Id"] = u.Id, ["Username"] = u.Username, ["Name"] = u.Name, ["AnimalGroupBpNumber"] = herd.Bp }));
+                .Select(u => new JsonObject { ["Id"] = u.Id, ["Username"] = u.Name, ["AnimalGroupBpNumber"] = herd.Bp })); // the name the app shows as who did it
     }
 
     /// <summary>Each animal's identifiers as they stood on the given date, for animals of herds the user may see.</summary>

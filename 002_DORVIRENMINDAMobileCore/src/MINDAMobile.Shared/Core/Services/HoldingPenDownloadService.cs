@@ -15,10 +15,12 @@ namespace DORVIREN.MINDAMobile.Core.Services;
 /// <summary>
 /// Brings a herd's holding pen (the events MINDA holds until they are approved, edited or deleted) into the local database.
 /// Only what changed since the last download comes down: the versions of the events held locally go with the request.
+/// The herd's recent activity comes down with it.
 /// </summary>
 public class HoldingPenDownloadService
 {
     private const string _classname = nameof(HoldingPenDownloadService);
+    private static readonly TimeSpan RecentActivityPeriod = TimeSpan.FromDays(7);
 
     private readonly IMindaMobileAPIService _mindaAPIService;
     private readonly DataContext _dataContext;
@@ -95,6 +97,7 @@ public class HoldingPenDownloadService
                 response.ApprovedOrDeletedEventIds ?? new List<Guid>(),
                 response.ValidationResults ?? new Dictionary<Guid, EventValidationResults>(),
                 referenceHealthRecords));
+            await DownloadRecentActivityAsync(animalGroupBPNumber);
 
             UpdateHerd(animalGroupBPNumber, response.IsHerdLocked);
             _session.HoldingPenLastSyncSucceeded = true;
@@ -116,6 +119,33 @@ public class HoldingPenDownloadService
         }
     }
 
+    /// <summary>The activities after the newest one held, the event data of those that have none yet, and the users of the period.</summary>
+    private async Task DownloadRecentActivityAsync(string animalGroupBPNumber)
+    {
+        DateTimeOffset since = DateTimeOffset.Now - RecentActivityPeriod;
+        RecentActivityResponse activities = await _mindaAPIService.GetRecentActivitiesAsync(animalGroupBPNumber, since,
+            _dataContext.RecentActivity.GetMaxRecentActivityRowId(animalGroupBPNumber));
+        _dataContext.RunWithDatabaseLock(() => _dataContext.RecentActivity.AddOrUpdateRecentActivities(
+            activities.Select(dto => ToRecentActivity(dto, animalGroupBPNumber)).ToList()));
+
+        var missingEventIds = _dataContext.RecentActivity.FindMissingEventIds(animalGroupBPNumber);
+        if (missingEventIds.Any())
+        {
+            var events = await _mindaAPIService.GetRecentActivityEventsAsync(animalGroupBPNumber, missingEventIds) ?? new List<HoldingPenEventDTO>();
+            _dataContext.RunWithDatabaseLock(() => _dataContext.RecentActivity.StoreHoldingPenData(
+                events.Select(dto => ToHoldingPenEvent(dto, animalGroupBPNumber)).ToList()));
+        }
+
+        RecentActivityUserResponse users = await _mindaAPIService.GetRecentActivityUsersAsync(animalGroupBPNumber, since);
+        _dataContext.RunWithDatabaseLock(() => _dataContext.RecentActivity.AddOrUpdateUsers(users.Select(dto => new User
+        {
+            Id = dto.Id,
+            Username = dto.Username,
+            AnimalGroupBpNumber = animalGroupBPNumber,
+            MostRecentActivity = DateTime.Now,
+        })));
+    }
+
     private void UpdateHerd(string animalGroupBPNumber, bool isHerdLocked)
     {
         DateTime downloaded = DateTime.Now;
@@ -132,6 +162,22 @@ public class HoldingPenDownloadService
             _session.CurrentHerd.HoldingPenLastDownloaded = downloaded;
             _session.CurrentHerd.HerdLocked = isHerdLocked;
         }
+    }
+
+    private static RecentActivity ToRecentActivity(RecentActivityDTO dto, string animalGroupBPNumber)
+    {
+        return new RecentActivity
+        {
+            Id = dto.Id,
+            AnimalGroupBpNumber = dto.AnimalGroupBpNumber ?? animalGroupBPNumber,
+            Date = dto.Date,
+            SubmitterId = dto.SubmitterId,
+            ImpersonatorId = dto.ImpersonatorId,
+            ActivityType = RecentActivityHelper.MapEventType(dto.ActivityType),
+            ActivityId = dto.ActivityInformation.ActivityId,
+            Source = dto.ActivityInformation.SourceSystem,
+            SubmissionType = dto.ActivityInformation.SubmissionType,
+        };
     }
 
     private static HoldingPenEvent ToHoldingPenEvent(HoldingPenEventDTO dto, string animalGroupBPNumber)
