@@ -1,7 +1,9 @@
 // Stand-in of the MINDA web API for local runs and tests: the seed farm and what the app uploads, kept in memory.
 using System.Globalization;
 using System.Security.Cryptography;
+using System.Text.Json;
 using System.Text.Json.Nodes;
+using System.Text.RegularExpressions;
 
 namespace MindaApi;
 
@@ -260,11 +262,15 @@ public sealed class Store
         {
             var bp = request["AnimalGroupBpNumber"]?.ToString();
             if (bp != null && user.Herds.ContainsKey(bp) && !herds.ContainsKey(bp))
-                herds[bp] = Clone(Objects(Reference["notifications"]?["Herd"]?[bp]));
+                herds[bp] = FromNow(Reference["notifications"]?["Herd"]?[bp]);
         }
         var global = Objects(Reference["notifications"]?["Global"]).Where(n => (Date(n["EndDate"]) ?? DateTimeOffset.MaxValue) > DateTimeOffset.Now);
         return new JsonObject { ["Global"] = Clone(global), ["Herd"] = herds };
     }
+
+    /// <summary>A copy of seed notifications whose times written "now" or "now-3h" (hours before now) are served as those times.</summary>
+    static JsonNode FromNow(JsonNode node) => JsonNode.Parse(Regex.Replace(node?.ToJsonString() ?? "[]", @"""now(?:-(\d+)h)?""",
+        m => JsonSerializer.Serialize(DateTimeOffset.Now.AddHours(-int.Parse(m.Groups[1].Success ? m.Groups[1].Value : "0")))), Options);
 
     #endregion
 
