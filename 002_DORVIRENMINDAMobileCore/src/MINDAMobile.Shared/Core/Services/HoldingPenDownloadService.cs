@@ -119,7 +119,7 @@ public class HoldingPenDownloadService
         }
     }
 
-    /// <summary>The activities after the newest one held, the event data of those that have none yet, and the users of the period.</summary>
+    /// <summary>The activities after the newest one held, their event data (from the holding pen held, else from MINDA), and the users of the period.</summary>
     private async Task DownloadRecentActivityAsync(string animalGroupBPNumber)
     {
         DateTimeOffset since = DateTimeOffset.Now - RecentActivityPeriod;
@@ -127,6 +127,7 @@ public class HoldingPenDownloadService
             _dataContext.RecentActivity.GetMaxRecentActivityRowId(animalGroupBPNumber));
         _dataContext.RunWithDatabaseLock(() => _dataContext.RecentActivity.AddOrUpdateRecentActivities(
             activities.Select(dto => ToRecentActivity(dto, animalGroupBPNumber)).ToList()));
+        _dataContext.RunWithDatabaseLock(() => _dataContext.RecentActivity.CacheHoldingPenEventData(animalGroupBPNumber));
 
         var missingEventIds = _dataContext.RecentActivity.FindMissingEventIds(animalGroupBPNumber);
         if (missingEventIds.Any())
