@@ -246,10 +246,17 @@ public sealed class Store
             if (!user.Farms.TryGetValue(farmId, out var accesses) || !accesses.Contains("Record"))
                 return (403, $"No access to record on farm {farmId}.");
             var paddock = _paddocks.FirstOrDefault(p => Int(p["idField"]) == paddockId && Int(p["farmIdField"]) == farmId);
-            if (paddock == null || cover["coverField"] is null)
+            if (paddock == null)
                 return (400, $"Paddock {paddockId} of farm {farmId} has no cover to record.");
             if (paddock["lastRecordedCoversField"] is not JsonArray covers)
                 paddock["lastRecordedCoversField"] = covers = new JsonArray();
+            if (cover["coverField"] is null)
+            {
+                // No cover for the paddock on that date: drop one recorded for it.
+                foreach (var recorded in Objects(covers).Where(c => Date(c["dateField"])?.Date == Date(cover["dateField"])?.Date).ToList())
+                    covers.Remove(recorded);
+                return (204, null);
+            }
             covers.Add(new JsonObject { ["coverField"] = Copy(cover["coverField"]), ["dateField"] = Copy(cover["dateField"]), ["sourceField"] = "MINDA Mobile" });
             return (204, null);
         }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Android.App;
+using Android.Widget;
 using AndroidX.RecyclerView.Widget;
 using DORVIREN.MINDAMobile.Core.ViewModels;
 using DORVIREN.MINDASuite.Core.Utilities;
@@ -16,6 +17,11 @@ namespace DORVIREN.MINDAMobile.Android.Adapters
         {
         }
 
+        protected override GenericListHeaderViewHolder CreateHeaderViewHolder()
+        {
+            return new GenericListHeaderViewHolder(_context.LayoutInflater.Inflate(Resource.Layout.RecentActivityHeaderRow, null));
+        }
+
         protected override GenericListItemViewHolder<RecentActivityHomeModel> CreateItemViewHolder()
         {
             return new TextRowViewHolder<RecentActivityHomeModel>(_context.LayoutInflater.Inflate(Resource.Layout.text_row, null));
@@ -25,7 +31,14 @@ namespace DORVIREN.MINDAMobile.Android.Adapters
         {
             base.OnBindViewHolder(holder, position);
 
-            if (holder is TextRowViewHolder<RecentActivityHomeModel> row)
+            // A day's header comes as "{date};{count of the day's events}"
+            if (holder is GenericListHeaderViewHolder header)
+            {
+                var parts = header.Header.Text.Split(';');
+                header.Header.Text = parts[0];
+                header.ItemView.FindViewById<TextView>(Resource.Id.RecentActivityHeaderCountTextView).Text = parts.Length > 1 ? parts[1] : null;
+            }
+            else if (holder is TextRowViewHolder<RecentActivityHomeModel> row)
             {
                 var activity = row.RowModel.Item;
                 row.Bind(activity.GetActivityCountText(), $"{activity.UserName} {activity.ActivityDate.LocalDateTime.GetDateTheWayEliLikesIt(true)}");
