@@ -36,7 +36,7 @@ namespace DORVIREN.MINDAMobile.Android.Adapters
             {
                 var parts = header.Header.Text.Split(';');
                 header.Header.Text = parts[0];
-                header.ItemView.FindViewById<TextView>(Resource.Id.RecentActivityHeaderCountTextView).Text = parts.Length > 1 ? parts[1] : null;
+                header.ItemView.FindViewById<TextView>(Resource.Id.RecentActivityHeaderCountTextView).Text = parts[1];
             }
             else if (holder is TextRowViewHolder<RecentActivityHomeModel> row)
             {
