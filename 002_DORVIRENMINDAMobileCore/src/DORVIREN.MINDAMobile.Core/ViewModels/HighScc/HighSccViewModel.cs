@@ -99,13 +99,16 @@ namespace DORVIREN.MINDAMobile.Core.ViewModels
             var herd = _session.CurrentHerd;
             var eventDate = DateTime.Now.ToUniversalTime();
 
-            _session.CurrentEvent = NewHealthEvent(herd, eventDate);
+            var template = NewHealthEvent(herd, eventDate);
+            _session.CurrentEvent = template;
             _session.CurrentEventBatch = new EventBatch();
 
+            // Each event's data is made here, as the group's treatment makes it: the batch is saved on another thread.
             var events = HighSccAnimals.Where(x => x.Selected).Select(x =>
             {
-                var healthEvent = NewHealthEvent(herd, eventDate);
+                var healthEvent = HealthEvent.CopyFrom(template);
                 healthEvent.AssociatedAnimals.Add(new AssociatedCow(x.Animal) { Id = Guid.NewGuid(), EventID = healthEvent.Id });
+                healthEvent.UpdateData();
                 return healthEvent;
             }).ToList();
 
