@@ -286,7 +286,7 @@ namespace MINDAMobile.Tests
             var tag = Saved<TagEvent>(EventType.Tag).Single();
             Assert.Equal(("555", 103), (tag.Data.Tag, tag.AssociatedAnimals.Single().AnimalKey));
             Assert.Empty(_session.CurrentEvent.AssociatedAnimals);
-            Assert.Equal(tag.EventDate, _session.CurrentEvent.EventDate);
+            Assert.Equal(tag.EventDate.ToUniversalTime(), _session.CurrentEvent.EventDate.ToUniversalTime());
         }
 
         [Fact]
