@@ -247,7 +247,7 @@ public sealed class Store
                 return (403, $"No access to record on farm {farmId}.");
             var paddock = _paddocks.FirstOrDefault(p => Int(p["idField"]) == paddockId && Int(p["farmIdField"]) == farmId);
             if (paddock == null)
-                return (400, $"Paddock {paddockId} of farm {farmId} has no cover to record.");
+                return (400, $"Farm {farmId} has no paddock {paddockId}.");
             if (paddock["lastRecordedCoversField"] is not JsonArray covers)
                 paddock["lastRecordedCoversField"] = covers = new JsonArray();
             if (cover["coverField"] is null)
