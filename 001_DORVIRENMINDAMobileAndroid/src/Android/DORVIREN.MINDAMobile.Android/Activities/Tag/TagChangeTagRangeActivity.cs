@@ -71,7 +71,7 @@ namespace DORVIREN.MINDAMobile.Android
 			{
 				if (ViewModel.CanFinish)
 				{
-					Next.PerformClick();
+					Done.PerformClick();
 				}
 			}
 		}
