@@ -180,6 +180,12 @@ namespace DORVIREN.MINDAMobile.Android
 				StartActivity(intent);
 			}
 
+			else
+			{
+				EnableInteraction();
+				return;
+			}
+
 			TroubleshootingSupportService.Instance.RecordEvent(EventCategory.NaitOnly, action);
 		}
 
