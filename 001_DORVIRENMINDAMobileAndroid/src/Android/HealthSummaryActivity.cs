@@ -139,6 +139,8 @@ namespace DORVIREN.MINDAMobile.Android
 
         private void HealthSummaryActivity_ItemClick(object sender, AdapterView.ItemClickEventArgs e)
         {
+            if (e.Position >= ViewModel.SummaryRows.Count) return;
+
             HealthEventSummaryRowModel summaryRow = ViewModel.SummaryRows[e.Position];
 
             if (!summaryRow.Editable) return;
