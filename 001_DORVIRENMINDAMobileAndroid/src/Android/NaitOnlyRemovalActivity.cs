@@ -188,6 +188,10 @@ namespace DORVIREN.MINDAMobile.Android
                 var intent = new Intent(this, typeof(ExpandRecentNaitOnlyRemovalEventActivity));
                 StartActivity(intent);
             }
+            else
+            {
+                EnableInteraction();
+            }
 
             TroubleshootingSupportService
                 .Instance
