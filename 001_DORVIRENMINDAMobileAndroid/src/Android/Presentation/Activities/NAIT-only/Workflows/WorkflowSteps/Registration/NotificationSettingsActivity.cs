@@ -39,6 +39,7 @@ namespace DORVIREN.MINDAMobile.Android
 
         private bool _ignoreCheckChange;
         private bool _tappedOnce;
+        private bool _awaitingSystemSettings;
         private Timer _notificationSwitchTimer;
 
         protected override void OnCreate(Bundle savedInstanceState)
@@ -95,6 +96,11 @@ namespace DORVIREN.MINDAMobile.Android
             {
                 ViewModel.NotificationAERun = false;
             }
+            else if (_awaitingSystemSettings && ViewModel.NotificationAERun)
+            {
+                MindaApplication.AddNewGlobalLocalNotifications();
+            }
+            _awaitingSystemSettings = false;
 
             _notificationAERunSwitch.Checked = ViewModel.NotificationAERun;
 
@@ -191,6 +197,7 @@ namespace DORVIREN.MINDAMobile.Android
                 customPopUp.Create(Resource.Drawable.ic_warning_icon, ModalViewModel.SystemNotificationSettingsOffViewModel, (s, e) =>
                 {
                     customPopUp.Dismiss(s, EventArgs.Empty);
+                    _awaitingSystemSettings = true;
                     try
                     {
                         if (Build.VERSION.SdkInt >= BuildVersionCodes.O)
