@@ -153,6 +153,10 @@ namespace DORVIREN.MINDAMobile.Android
                 var intent = new global::Android.Content.Intent(this, typeof(ExpandRecentNaitOnlyFeederCalfEventActivity));
                 StartActivity(intent);
             }
+            else
+            {
+                EnableInteraction();
+            }
             TroubleshootingSupportService.Instance.RecordEvent(EventCategory.NaitOnly, troubleshootingInfo);
         }
 
