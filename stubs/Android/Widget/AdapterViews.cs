@@ -303,6 +303,9 @@ namespace Android.Widget
 
         public ChoiceMode ChoiceMode { get; set; }
 
+        /// <summary>The host lays out every row, so the first row shown is always the first.</summary>
+        public int FirstVisiblePosition => 0;
+
         public event EventHandler<ScrollStateChangedEventArgs> ScrollStateChanged;
 
         public void SetItemChecked(int position, bool value)
