@@ -48,13 +48,17 @@ public class CalvingProductionTypeAdapter : MindaListAdapter<MindaEnum>
     {
         if (this.SelectedIndex.HasValue)
         {
-            var previousView = ((ViewGroup)listView).GetChildAt(this.SelectedIndex.Value);
+            var previousView = ((ViewGroup)listView).GetChildAt(this.SelectedIndex.Value - listView.FirstVisiblePosition);
             if (previousView != null)
             {
                 previousView.FindViewById<LinearLayout>(Resource.Id.EventListItemText).SetBackgroundColor(Color.White);
             }
         }
-        ((ViewGroup)listView).GetChildAt(index).FindViewById<LinearLayout>(Resource.Id.EventListItemText).SetBackgroundColor(this.Activity.Resources.GetColor(Resource.Color.selection_border));
+        var currentView = ((ViewGroup)listView).GetChildAt(index - listView.FirstVisiblePosition);
+        if (currentView != null)
+        {
+            currentView.FindViewById<LinearLayout>(Resource.Id.EventListItemText).SetBackgroundColor(this.Activity.Resources.GetColor(Resource.Color.selection_border));
+        }
         this.SelectedIndex = index;
     }
         
