@@ -43,7 +43,7 @@ public class CalvingScheduleAdapter : RecyclerView.Adapter
             }
             _items.AddRange(group.Animals.Select((upcomingCalvingAnimal) =>
             {
-                var state = group.Date < DateTime.Today ? CalvingScheduleState.Calved : CalvingScheduleState.Missed;
+                var state = group.Date < DateTime.Today ? CalvingScheduleState.Missed : CalvingScheduleState.Calved;
                 if (upcomingCalvingAnimal.Calved)
                 {
                     return new CalvingScheduleRowModel(upcomingCalvingAnimal.AnimalIdentifier, null, CalvingScheduleState.Recorded, upcomingCalvingAnimal.IsDueDateBasedOnAgedPregnancyDiagnosis);
