@@ -32,14 +32,14 @@ namespace DORVIREN.MINDAMobile.Android.Adapters
 
         public void UpdateSelectedItem(int index, ListView listView)
         {
-            if (SelectedIndex.HasValue && listView.GetChildAt(SelectedIndex.Value) is View previous)
+            if (SelectedIndex.HasValue && listView.GetChildAt(SelectedIndex.Value - listView.FirstVisiblePosition) is View previous)
             {
                 MarkSelected(previous, false);
             }
 
             SelectedIndex = index;
 
-            if (listView.GetChildAt(index) is View selected)
+            if (listView.GetChildAt(index - listView.FirstVisiblePosition) is View selected)
             {
                 MarkSelected(selected, true);
             }
