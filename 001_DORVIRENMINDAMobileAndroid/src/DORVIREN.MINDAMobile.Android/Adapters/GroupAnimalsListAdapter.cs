@@ -32,6 +32,7 @@ namespace DORVIREN.MINDAMobile.Android.Adapters
 
                 view.FindViewById<CheckBox>(Resource.Id.SelectCheckBox).CheckedChange += (sender, e) =>
                 {
+                    if (this[(int)((View)sender).Tag].Selected == e.IsChecked) return;
                     this[(int)((View)sender).Tag].Selected = e.IsChecked;
                     InvokeCommand(sender, SelectCommand, this[(int)((View)sender).Tag]);
                 };
