@@ -44,6 +44,10 @@ namespace Android.App
         {
         }
 
+        public virtual void OnDestroyView()
+        {
+        }
+
         public virtual void OnDestroy()
         {
         }
@@ -94,6 +98,7 @@ namespace Android.App
                 fragment.OnPause();
             }
             (fragment.View?.Parent as ViewGroup)?.RemoveView(fragment.View);
+            fragment.OnDestroyView();
             fragment.OnDestroy();
             fragment.View = null;
             fragment.Activity = null;

@@ -63,11 +63,23 @@ namespace DORVIREN.MINDAMobile.Android.Fragments
             base.OnDestroy();
         }
 
+        public override void OnDestroyView()
+        {
+            ((MindaMobileApplication)_activity.Application).DownloadService
+                .RefreshSuccess -= RefreshSuccessHandler;
+            base.OnDestroyView();
+        }
+
+        private void RefreshSuccessHandler()
+        {
+            _activity.SafeRunOnUiThread(() => BindData(true));
+        }
+
         void Initialise()
         {
             ViewModel.FarmChanged += FarmChangedHandler;
             ((MindaMobileApplication)Activity.Application).DownloadService
-                .RefreshSuccess += () => _activity.SafeRunOnUiThread(() => BindData(true));
+                .RefreshSuccess += RefreshSuccessHandler;
 
             var statusMask = view.FindViewById(Resource.Id.status_mask);
             statusMask.BringToFront();
