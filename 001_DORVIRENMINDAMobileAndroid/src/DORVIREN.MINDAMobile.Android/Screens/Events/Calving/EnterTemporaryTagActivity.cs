@@ -51,7 +51,8 @@ namespace DORVIREN.MINDAMobile.Android
 
 			tempTagEditText.EditorAction += (object sender, TextView.EditorActionEventArgs e) =>
 			{
-				if (e.ActionId == global::Android.Views.InputMethods.ImeAction.Next || e.ActionId == global::Android.Views.InputMethods.ImeAction.Done)
+				if ((e.ActionId == global::Android.Views.InputMethods.ImeAction.Next || e.ActionId == global::Android.Views.InputMethods.ImeAction.Done)
+					&& Core.Domain.DomainHelper.TempTagRegex.IsMatch(tempTagEditText.Text.Trim()))
 					GoToNextScreen();
 			};
 
