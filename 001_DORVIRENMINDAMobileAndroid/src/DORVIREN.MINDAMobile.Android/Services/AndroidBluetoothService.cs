@@ -49,6 +49,7 @@ namespace DORVIREN.MINDAMobile.Android.Services
         private CancellationTokenSource _connectionTokenSource = new CancellationTokenSource();
         private Task _readThread;
         private Task _writeThread;
+        private Task _connectTask;
 
         private DateTime _openSocketStartTime;
         private DateTime _connectStartTime;
@@ -222,7 +223,9 @@ namespace DORVIREN.MINDAMobile.Android.Services
                 _openSocketStartTime = DateTime.Now;
                 if (_device != null)
                 {
-                    var deviceTask = Task.Run(() => ConnectToDevice(_serviceTokenSource));
+                    var tokenSource = _serviceTokenSource;
+                    var previousTask = _connectTask ?? Task.CompletedTask;
+                    _connectTask = previousTask.ContinueWith(_ => ConnectToDevice(tokenSource), TaskScheduler.Default);
                 }
                 _started = true;
             }
@@ -334,6 +337,10 @@ namespace DORVIREN.MINDAMobile.Android.Services
 
             if (!_socket.IsConnected)
             {
+                var connectStartTime = _connectStartTime;
+                CloseConnection();
+                TryOpenSocket();
+                _connectStartTime = connectStartTime;
                 return false;
             }
 
