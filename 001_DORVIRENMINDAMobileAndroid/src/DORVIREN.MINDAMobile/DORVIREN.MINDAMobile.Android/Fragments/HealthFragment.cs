@@ -101,6 +101,7 @@ namespace DORVIREN.MINDAMobile.Android.Fragments
         {
             MindaApplication.DownloadService.RefreshSuccess -= RefreshLastDownloaded;
             MilkSearchBox.TextChanged -= MilkSearch_TextChanged;
+            MeatSearchBox.TextChanged -= MeatSearch_TextChanged;
             MilkWithholdingTabViewModel.CancelDebouncer();
 
             base.OnPause();
@@ -272,6 +273,7 @@ namespace DORVIREN.MINDAMobile.Android.Fragments
             _fragmentView.FindViewById<TextView>(Resource.Id.milkWithholdingStatus).Text = MilkWithholdingTabViewModel.MilkWithholdingLabel;
             _fragmentView.FindViewById<TextView>(Resource.Id.milkWithholdingLastDownloaded).Text = MilkWithholdingTabViewModel.LastDownloadedMessage;
 
+            MilkSearchBox.TextChanged -= MilkSearch_TextChanged;
             MilkSearchBox.TextChanged += MilkSearch_TextChanged;
             MilkSearchBox.HintFormatted = Html.FromHtml("<small><small> Search animals </small></small>");
         }
@@ -433,6 +435,7 @@ namespace DORVIREN.MINDAMobile.Android.Fragments
             _fragmentView.FindViewById<TextView>(Resource.Id.meatWithholdingStatus).Text = MeatWithholdingTabViewModel.MeatWithholdingLabel;
             _fragmentView.FindViewById<TextView>(Resource.Id.meatWithholdingLastDownloaded).Text = MeatWithholdingTabViewModel.LastDownloadedMessage;
 
+            MeatSearchBox.TextChanged -= MeatSearch_TextChanged;
             MeatSearchBox.TextChanged += MeatSearch_TextChanged;
             MeatSearchBox.HintFormatted = Html.FromHtml("<small><small> Search animals </small></small>");
         }
