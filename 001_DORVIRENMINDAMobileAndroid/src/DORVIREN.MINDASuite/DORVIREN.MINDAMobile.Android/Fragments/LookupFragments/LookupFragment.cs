@@ -194,6 +194,7 @@ namespace DORVIREN.MINDAMobile.Android.Fragments
             else if (!ViewModel.IsCurrentSection)
                 HideKeyboard();
             KeepStateOnNextResume = false;
+            MindaApplication.RefreshBadges -= ReloadTiles;
             MindaApplication.RefreshBadges += ReloadTiles;
             UpdateBluetoothBanner(_bluetoothService.SelectedDeviceName, _bluetoothService.WandConnectionStatus);
             if (!string.IsNullOrEmpty(EidToLookup))
@@ -709,7 +710,10 @@ namespace DORVIREN.MINDAMobile.Android.Fragments
                 StartActivity(intent);
             }
             else
+            {
                 Bind();
+                Transitioning = false;
+            }
         }
 
         private AlertDialog _lookupErrorDialog;
@@ -884,7 +888,7 @@ namespace DORVIREN.MINDAMobile.Android.Fragments
         private void HideKeyboard()
         {
             var imm = (global::Android.Views.InputMethods.InputMethodManager)_activity.GetSystemService(Context.InputMethodService);
-            imm.HideSoftInputFromWindow(_activity.CurrentFocus.WindowToken, global::Android.Views.InputMethods.HideSoftInputFlags.None);
+            imm.HideSoftInputFromWindow(_activity.CurrentFocus?.WindowToken, global::Android.Views.InputMethods.HideSoftInputFlags.None);
         }
 
         private void ShowKeyboard()
