@@ -305,7 +305,7 @@ namespace DORVIREN.MINDAMobile.Android
         protected override void OnActivityResult(int requestCode, [GeneratedEnum] Result resultCode, Intent data)
         {
             // if result code == 0 (REsultCancelled), and the list contains any data to delete, do a cleanup.
-            if (resultCode == Result.Canceled && _fileNames.Any())
+            if (requestCode == DeleteExternalLocationResult && resultCode == Result.Canceled && _fileNames?.Any() == true)
             {
                 _emailHelper.RemoveMultipleExternalAttachments(_fileNames);
             }
