@@ -53,8 +53,11 @@ namespace DORVIREN.MINDAMobile.Android.Fragments
             _wandBannerBlinkTimer = new Timer(WandBannerConnectingBlinkSpeed);
             _wandBannerBlinkTimer.Elapsed += (s, e) =>
             {
-                _wandBanner.SetBackgroundResource(_bannerBlinkState ? Resource.Color.mid_grey : Resource.Color.banner_blink_background);
-                _bannerBlinkState = !_bannerBlinkState;
+                _activity.SafeRunOnUiThread(() =>
+                {
+                    _wandBanner.SetBackgroundResource(_bannerBlinkState ? Resource.Color.mid_grey : Resource.Color.banner_blink_background);
+                    _bannerBlinkState = !_bannerBlinkState;
+                });
             };
 
             return _fragmentView;
@@ -80,6 +83,7 @@ namespace DORVIREN.MINDAMobile.Android.Fragments
         public override void OnPause()
         {
             _bluetoothService.WandConnectionStatusChangedEvent -= WandConnectionStatusChanged;
+            _wandBannerBlinkTimer.Stop();
             base.OnPause();
         }
 
