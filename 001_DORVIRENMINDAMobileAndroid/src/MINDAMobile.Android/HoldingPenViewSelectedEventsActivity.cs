@@ -162,7 +162,7 @@ namespace DORVIREN.MINDAMobile.Android
 
             ViewModel.SetAllAnimalsSelected(e.IsChecked);
             UpdateButtonState();
-            _holdingPenEventsAdapter.SetData(ViewModel.HoldingPenEventModels);
+            _holdingPenEventsAdapter?.SetData(ViewModel.HoldingPenEventModels);
         }
 
         private void UpdateButtonState()
