@@ -180,6 +180,7 @@ namespace DORVIREN.MINDAMobile.Android
         protected override void OnPause()
         {
             MindaBluetoothService.WandConnectionStatusChangedEvent -= WandConnectionStatusChanged;
+            WandBannerBlinkTimer?.Stop();
             base.OnPause();
         }
 
@@ -294,10 +295,13 @@ namespace DORVIREN.MINDAMobile.Android
             WandBannerBlinkTimer = new Timer(WandBannerConnectingBlinkSpeed);
             WandBannerBlinkTimer.Elapsed += (s, e) =>
             {
-                WandBanner.SetBackgroundResource(BannerBlinkState
-                    ? Resource.Color.banner_connecting
-                    : Resource.Color.banner_connecting_highlight);
-                BannerBlinkState = !BannerBlinkState;
+                SafeRunOnUiThread(() =>
+                {
+                    WandBanner.SetBackgroundResource(BannerBlinkState
+                        ? Resource.Color.banner_connecting
+                        : Resource.Color.banner_connecting_highlight);
+                    BannerBlinkState = !BannerBlinkState;
+                });
             };
         }
 
