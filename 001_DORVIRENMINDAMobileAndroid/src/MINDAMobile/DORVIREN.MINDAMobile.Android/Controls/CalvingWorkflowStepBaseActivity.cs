@@ -54,7 +54,7 @@ namespace DORVIREN.MINDAMobile.Android
             var sGLAlertTextAlert = FindViewById<TextView>(Resource.Id.alert_sgl_text);
             sGLAlertTextAlert.Text = ViewModel.SGLMatingMessage;
 
-            var sXDAlertLayout = FindViewById(Resource.Id.alert_sgl);
+            var sXDAlertLayout = FindViewById(Resource.Id.alert_sxd);
             sXDAlertLayout.Visibility = ViewModel.IsSXD
                 ? ViewStates.Visible
                 : ViewStates.Gone;
