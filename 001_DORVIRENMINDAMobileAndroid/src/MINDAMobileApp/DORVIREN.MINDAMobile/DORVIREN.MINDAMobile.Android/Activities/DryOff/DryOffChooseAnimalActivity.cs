@@ -368,6 +368,7 @@ namespace DORVIREN.MINDAMobile.Android
                 {
                     if (!a.Item.StatusWithTreatment.IsEditable())
                     {
+                        EnableInteraction();
                         return;
                     }
 
@@ -388,6 +389,10 @@ namespace DORVIREN.MINDAMobile.Android
                     if (a.Item.StatusWithTreatment.IsEditable())
                     {
                         MakeQuartersDialog(a.Item);
+                    }
+                    else
+                    {
+                        EnableInteraction();
                     }
                 }
                 else
