@@ -94,6 +94,8 @@ namespace DORVIREN.MINDAMobile.Android.Adapters
                 view.FindViewById<ImageView>(Resource.Id.ScouredImageView).Visibility = ViewStates.Gone;
                 view.FindViewById<ImageView>(Resource.Id.CyclicalImageView).Visibility = ViewStates.Visible;
             }
+            else
+                view.FindViewById<ImageView>(Resource.Id.CyclicalImageView).Visibility = ViewStates.Gone;
             return view;
         }
     }
