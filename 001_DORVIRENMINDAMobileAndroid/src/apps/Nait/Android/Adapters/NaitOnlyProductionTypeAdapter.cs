@@ -49,11 +49,11 @@ namespace DORVIREN.MINDAMobile.Android.Adapters
             if (SelectedIndex != null)
             {
                 var preIndex = SelectedIndex.Value;
-                var preTypeView = (ViewGroup)listView.GetChildAt(preIndex);
-                preTypeView.FindViewById<LinearLayout>(Resource.Id.clickable_area).SetBackgroundColor(Color.White);
+                var preTypeView = (ViewGroup)listView.GetChildAt(preIndex - listView.FirstVisiblePosition);
+                if (preTypeView != null) preTypeView.FindViewById<LinearLayout>(Resource.Id.clickable_area).SetBackgroundColor(Color.White);
             }
-            var typeView = (ViewGroup)listView.GetChildAt(index);
-            typeView.FindViewById<LinearLayout>(Resource.Id.clickable_area).SetBackgroundColor(Activity.Resources.GetColor(Resource.Color.ghost_white2));
+            var typeView = (ViewGroup)listView.GetChildAt(index - listView.FirstVisiblePosition);
+            if (typeView != null) typeView.FindViewById<LinearLayout>(Resource.Id.clickable_area).SetBackgroundColor(Activity.Resources.GetColor(Resource.Color.ghost_white2));
             SelectedIndex = index;
         }
     }
