@@ -379,7 +379,10 @@ namespace DORVIREN.MINDAMobile.Android
                     case var commandRemove when commandRemove == _findAnimalAdapter.RemoveCommand:
                         //Can only remove editable events
                         if (!e.Item.Status.IsEditable())
+                        {
+                            EnableInteraction();
                             return;
+                        }
 
                         DialogShownIsNotAutoDismissable = true;
                         DialogContentHelper.Build(ViewModel.DeleteBatchItem, this, (s, be) =>
@@ -413,6 +416,10 @@ namespace DORVIREN.MINDAMobile.Android
                         if (e.Item.Status.IsEditable())
                         {
                             MakeQuartersDialog(e.Item, false);
+                        }
+                        else
+                        {
+                            EnableInteraction();
                         }
                         break;
                     default:
