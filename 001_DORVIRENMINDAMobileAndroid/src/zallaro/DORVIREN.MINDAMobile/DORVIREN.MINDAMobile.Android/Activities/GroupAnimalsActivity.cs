@@ -333,7 +333,8 @@ namespace DORVIREN.MINDAMobile.Android
 
         protected override void OnResume()
         {
-            ThreadPool.QueueUserWorkItem(w => ViewModel.LoadAnimals(_shouldClearHistory));
+            var shouldClearHistory = _shouldClearHistory;
+            ThreadPool.QueueUserWorkItem(w => ViewModel.LoadAnimals(shouldClearHistory));
 
             if (ViewModel.Mode != GroupAnimalScreenMode.Create)
             {
