@@ -11,6 +11,7 @@ namespace DORVIREN.MINDAMobile.Core.Domain
     public class EventBatch
     {
         private List<AnimalEvent> _events;
+        private readonly object _saveLock = new object();
 
         private DataContext _context { get { return IoC.Get<DataContext>(); } }
         private ApplicationSettings _settings { get { return IoC.Get<ApplicationSettings>(); } }
@@ -42,19 +43,19 @@ namespace DORVIREN.MINDAMobile.Core.Domain
 
         public void AddEvent(AnimalEvent animalEvent, bool isHoldingPenEdit = false)
         {
-            Events.Add(animalEvent);
+            lock (_saveLock) { Events.Add(animalEvent); }
             SaveBatch(isHoldingPenEdit);
         }
 
         public void AddEvents(IEnumerable<AnimalEvent> animalEvents, bool isHoldingPenEdit = false)
         {
-            Events.AddRange(animalEvents);
+            lock (_saveLock) { Events.AddRange(animalEvents); }
             SaveBatch(isHoldingPenEdit);
         }
 
         public void RemoveEvent(Guid eventId, bool isHoldingPenEdit = false)
         {
-            Events.Remove(Events.Find(x => x.Id == eventId));
+            lock (_saveLock) { Events.Remove(Events.Find(x => x.Id == eventId)); }
             SaveBatch(isHoldingPenEdit);
         }
 
@@ -66,7 +67,10 @@ namespace DORVIREN.MINDAMobile.Core.Domain
             {
                 try
                 {
-                    _context.EventBatches.AddOrUpdate(this, _settings.Username, _settings.SelectedHerdBPNumber);
+                    lock (_saveLock)
+                    {
+                        _context.EventBatches.AddOrUpdate(this, _settings.Username, _settings.SelectedHerdBPNumber);
+                    }
                 }
                 catch (Exception e)
                 {
