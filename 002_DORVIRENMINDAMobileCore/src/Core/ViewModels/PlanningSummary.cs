@@ -87,7 +87,7 @@ namespace DORVIREN.MINDAMobile.Core.ViewModels
             };
 
             IOrderedEnumerable<PaddockSummaryViewModel> result;
-            if(_settings.SummarySortDirection == ApplicationSettings.SortDirection.Ascending)  
+            if(_settings.SummarySortDirection != ApplicationSettings.SortDirection.Ascending)  
             {
                 switch (_settings.SummarySortOrder)
                 {
