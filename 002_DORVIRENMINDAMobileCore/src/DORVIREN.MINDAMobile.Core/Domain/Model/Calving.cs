@@ -28,7 +28,7 @@ public class Calving
     { 
         get
         {
-          return  BirthingCodesCSV.Split(",".ToCharArray(), StringSplitOptions.RemoveEmptyEntries)
+          return  (BirthingCodesCSV ?? string.Empty).Split(",".ToCharArray(), StringSplitOptions.RemoveEmptyEntries)
                 .Select(code => (BirthingCode)int.Parse(code)).ToArray();
         }
         set
