@@ -124,7 +124,7 @@ namespace DORVIREN.MINDAMobile.Core.Utilities.HoldingPenDataTranslator
                         currentDiagnosisText.AppendLine(diagnosis.Description);
                     }
 
-                    dataRows.Add(new HoldingPenEventHelper.HoldingPenEventDataRow("Diagnosis", diagnosis.Description));
+                    dataRows.Add(new HoldingPenEventHelper.HoldingPenEventDataRow("Diagnosis", diagnosis?.Description ?? "No diagnosis"));
                 }
             }
             else
@@ -144,9 +144,9 @@ namespace DORVIREN.MINDAMobile.Core.Utilities.HoldingPenDataTranslator
             if (treatment != null)
             {
                 TreatmentType typeOfTreatment = referenceData.TreatmentTypes.FirstOrDefault(x => x.Code == treatment.ProductCode);
-                dataRows.Add(new HoldingPenEventHelper.HoldingPenEventDataRow("Treatment", typeOfTreatment.Description));
+                dataRows.Add(new HoldingPenEventHelper.HoldingPenEventDataRow("Treatment", typeOfTreatment?.Description ?? ""));
 
-                int numberOfDoses = treatment.Summary != null ? treatment.Summary.AppliedDoseCount : treatment.PlannedDoses.Count();
+                int numberOfDoses = treatment.Summary != null ? treatment.Summary.AppliedDoseCount : (treatment.PlannedDoses?.Count() ?? 0);
                 string doseUnit = "Unknown unit";
                 if (Enum.TryParse(treatment.Dose.DoseUnitOfMeasure, out DosageUnits dosageUnit))
                 {
@@ -313,7 +313,7 @@ namespace DORVIREN.MINDAMobile.Core.Utilities.HoldingPenDataTranslator
                 {
                     healthEventData.DiagnosisCode = conditionCode;
                     DiagnosisType diagnosis = referenceData.DiagnosisTypes.FirstOrDefault(x => x.Code == conditionCode);
-                    healthEventData.DiagnosisDescription = diagnosis.Description;
+                    healthEventData.DiagnosisDescription = diagnosis?.Description ?? "No diagnosis";
                 }
             }
             else
@@ -331,9 +331,9 @@ namespace DORVIREN.MINDAMobile.Core.Utilities.HoldingPenDataTranslator
                     healthEventData.Treatment = treatment;
                     healthEventData.TreatmentCode = treatment.ProductCode;
                     TreatmentType typeOfTreatment = referenceData.TreatmentTypes.FirstOrDefault(x => x.Code == treatment.ProductCode);
-                    healthEventData.TreatmentDescription = typeOfTreatment.Description;
+                    healthEventData.TreatmentDescription = typeOfTreatment?.Description;
 
-                    int numberOfDoses = treatment.Summary != null ? treatment.Summary.AppliedDoseCount : treatment.PlannedDoses.Count();
+                    int numberOfDoses = treatment.Summary != null ? treatment.Summary.AppliedDoseCount : (treatment.PlannedDoses?.Count() ?? 0);
                     healthEventData.NumberOfDoses = numberOfDoses;
 
                     if (Enum.TryParse(treatment.Dose.DoseUnitOfMeasure, out DosageUnits dosageUnit))
@@ -718,7 +718,7 @@ namespace DORVIREN.MINDAMobile.Core.Utilities.HoldingPenDataTranslator
                         currentDiagnosisText.AppendLine(diagnosis.Description);
                     }
 
-                    dataRows.Add(new HoldingPenEventHelper.HoldingPenEventDataRow("Diagnosis", diagnosis.Description));
+                    dataRows.Add(new HoldingPenEventHelper.HoldingPenEventDataRow("Diagnosis", diagnosis?.Description ?? "No diagnosis"));
                 }
             }
             else
@@ -737,9 +737,9 @@ namespace DORVIREN.MINDAMobile.Core.Utilities.HoldingPenDataTranslator
             if (treatment != null)
             {
                 TreatmentType typeOfTreatment = referenceData.TreatmentTypes.FirstOrDefault(x => x.Code == treatment.ProductCode);
-                dataRows.Add(new HoldingPenEventHelper.HoldingPenEventDataRow("Treatment", typeOfTreatment.Description));
+                dataRows.Add(new HoldingPenEventHelper.HoldingPenEventDataRow("Treatment", typeOfTreatment?.Description ?? ""));
 
-                int numberOfDoses = treatment.Summary != null ? treatment.Summary.AppliedDoseCount : treatment.PlannedDoses.Count();
+                int numberOfDoses = treatment.Summary != null ? treatment.Summary.AppliedDoseCount : (treatment.PlannedDoses?.Count() ?? 0);
                 string doseUnit = "Unknown unit";
                 if (Enum.TryParse(treatment.Dose.DoseUnitOfMeasure, out DosageUnits dosageUnit))
                 {
