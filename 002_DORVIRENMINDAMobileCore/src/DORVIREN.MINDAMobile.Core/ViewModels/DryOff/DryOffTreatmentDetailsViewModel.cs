@@ -26,6 +26,6 @@ namespace DORVIREN.MINDAMobile.Core.ViewModels
 
         public override HealthEvent FirstBatchEvent => (_session.CurrentEventBatch?.Events.FirstOrDefault() as DryOffEvent)?.Treatment;
 
-        public override List<HealthEvent> Events => _session.CurrentEventBatch.GetEventsAsType<DryOffEvent>().Select(x => x.Treatment).Where(x => x != null).ToList();
+        public override List<HealthEvent> Events => _session.CurrentEventBatch?.GetEventsAsType<DryOffEvent>().Select(x => x.Treatment).Where(x => x != null).ToList() ?? new List<HealthEvent>();
     }
 }
