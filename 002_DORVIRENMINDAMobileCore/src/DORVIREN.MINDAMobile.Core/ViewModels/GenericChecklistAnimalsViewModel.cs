@@ -230,10 +230,13 @@ namespace DORVIREN.MINDAMobile.Core.ViewModels
                 x.LastDeletedChangedDate = now;
             }
             _session.CurrentChecklist.Status = ChecklistStatus.Editing;
+            var animalsToSave = _session.CurrentChecklist.Animals.ToList();
+            var checklistId = _session.CurrentChecklist.Id;
+            var bpNumber = _session.CurrentHerd.AnimalGroupBPNumber;
             ThreadPool.QueueUserWorkItem(w =>
             {
-                _dataContext.Checklists.SaveAnimals(_session.CurrentChecklist.Animals);
-                _dataContext.Checklists.SetStatus(_session.CurrentChecklist.Id, _session.CurrentHerd.AnimalGroupBPNumber, ChecklistStatus.Editing);
+                _dataContext.Checklists.SaveAnimals(animalsToSave);
+                _dataContext.Checklists.SetStatus(checklistId, bpNumber, ChecklistStatus.Editing);
             });
             AnimalsChanged?.Invoke(this, EventArgs.Empty);
         }
@@ -284,13 +287,15 @@ namespace DORVIREN.MINDAMobile.Core.ViewModels
             var checklistStatusChanged = _session.CurrentChecklist.Status != ChecklistStatus.Editing;
             _session.CurrentChecklist.Status = ChecklistStatus.Editing;
 
+            var checklistId = _session.CurrentChecklist.Id;
+            var bpNumber = _session.CurrentHerd.AnimalGroupBPNumber;
             ThreadPool.QueueUserWorkItem(w =>
             {
                 _dataContext.Checklists.SaveAnimals(new List<ChecklistMembership>() { sessionAnimal });
 
                 if (checklistStatusChanged)
                 {
-                    _dataContext.Checklists.SetStatus(_session.CurrentChecklist.Id, _session.CurrentHerd.AnimalGroupBPNumber, ChecklistStatus.Editing);
+                    _dataContext.Checklists.SetStatus(checklistId, bpNumber, ChecklistStatus.Editing);
                 }
             });
 
@@ -346,12 +351,14 @@ namespace DORVIREN.MINDAMobile.Core.ViewModels
             var checklistStatusChanged = _session.CurrentChecklist.Status != ChecklistStatus.Editing;
             _session.CurrentChecklist.Status = ChecklistStatus.Editing;
 
+            var checklistId = _session.CurrentChecklist.Id;
+            var bpNumber = _session.CurrentHerd.AnimalGroupBPNumber;
             ThreadPool.QueueUserWorkItem(w =>
             {
-                _dataContext.Checklists.AddAnimal(_session.CurrentHerd.AnimalGroupBPNumber, membershipId, animal.AnimalKey, Checklist.Id, aqm.UserID);
+                _dataContext.Checklists.AddAnimal(bpNumber, membershipId, animal.AnimalKey, checklistId, aqm.UserID);
                 if (checklistStatusChanged)
                 {
-                    _dataContext.Checklists.SetStatus(_session.CurrentChecklist.Id, _session.CurrentHerd.AnimalGroupBPNumber, ChecklistStatus.Editing);
+                    _dataContext.Checklists.SetStatus(checklistId, bpNumber, ChecklistStatus.Editing);
                 }
             });
 
