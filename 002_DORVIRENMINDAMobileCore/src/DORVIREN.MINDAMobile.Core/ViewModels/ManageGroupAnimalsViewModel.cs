@@ -12,6 +12,7 @@ public class ManageGroupAnimalsViewModel : FindAnAnimalViewModel
     private Group? _group;
     private List<GroupAnimalModel> _allAnimals = new List<GroupAnimalModel>();
     private List<GroupAnimalModel> _filteredAnimals = new List<GroupAnimalModel>();
+    private readonly object _animalsLock = new object();
 
     private LookupScope? _filteredScope;
     private string? _filteredId;
@@ -218,7 +219,10 @@ public class ManageGroupAnimalsViewModel : FindAnAnimalViewModel
 
             EidWasScanned = false;
 
-            _allAnimals.Insert(0, model);
+            lock (_animalsLock)
+            {
+                _allAnimals.Insert(0, model);
+            }
             AnimalsChanged?.Invoke(this, null);
         }
         catch (Exception e)
@@ -249,9 +253,12 @@ public class ManageGroupAnimalsViewModel : FindAnAnimalViewModel
             _dataContext.Groups.DeleteAnimals(_session.CurrentHerd.AnimalGroupBPNumber!, selected.Select(x => x.AnimalKey).ToList(),
                 GroupId);
 
-            foreach (var model in selected)
+            lock (_animalsLock)
             {
-                _allAnimals.Remove(model);
+                foreach (var model in selected)
+                {
+                    _allAnimals.Remove(model);
+                }
             }
 
             SetDefaults(true, false, "");
@@ -354,7 +361,10 @@ public class ManageGroupAnimalsViewModel : FindAnAnimalViewModel
 
             ThreadPool.QueueUserWorkItem(w =>
             {
-                performSort();
+                lock (_animalsLock)
+                {
+                    performSort();
+                }
 
                 if (_filteredScope != Scope || _filteredId != filter)
                 {
