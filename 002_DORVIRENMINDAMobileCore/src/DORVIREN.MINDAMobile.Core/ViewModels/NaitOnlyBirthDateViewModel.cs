@@ -157,16 +157,17 @@ namespace DORVIREN.MINDAMobile.Core.ViewModels
         {
             if (this._session.CurrentNaitOnlyEvent == null)
             {
-                _session.CurrentNaitOnlyEvent = new NaitOnlyEvent()
-                {
-                    Id = Guid.NewGuid(),
-                    CreatedDate = DateTime.Now,
-                    EventType = _session.CurrentNaitOnlyEventType,
-                    EventDate = DateTime.Today,
-                    Status = EventStatus.Pending,
-                    AnimalGroupBPNumber = this.CurrentHerd.AnimalGroupBPNumber,
-                    AssociatedEids = new List<NaitOnlyAssociatedEid>()
-                };
+                NaitOnlyEvent newEvent = _session.CurrentNaitOnlyEventType == NaitOnlyType.Register ? new NaitOnlyRegisterEvent()
+                    : _session.CurrentNaitOnlyEventType == NaitOnlyType.FeederCalf ? (NaitOnlyEvent)new NaitOnlyFeederCalfEvent()
+                    : new NaitOnlyEvent();
+                newEvent.Id = Guid.NewGuid();
+                newEvent.CreatedDate = DateTime.Now;
+                newEvent.EventType = _session.CurrentNaitOnlyEventType;
+                newEvent.EventDate = DateTime.Today;
+                newEvent.Status = EventStatus.Pending;
+                newEvent.AnimalGroupBPNumber = this.CurrentHerd.AnimalGroupBPNumber;
+                newEvent.AssociatedEids = new List<NaitOnlyAssociatedEid>();
+                _session.CurrentNaitOnlyEvent = newEvent;
             }
 
             this._session.CurrentNaitOnlyEvent.UpdateData();
