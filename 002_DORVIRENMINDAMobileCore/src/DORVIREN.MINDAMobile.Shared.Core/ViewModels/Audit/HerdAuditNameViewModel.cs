@@ -128,7 +128,7 @@ namespace DORVIREN.MINDAMobile.Core.ViewModels
                     _dataContext.HerdAudits.Update(_session.CurrentHerdAudit);
                 }
                 // If session already has Herd Audit data, we want to clear that selectedGroup data
-                else if (shouldUpdateGroup)
+                if (shouldUpdateGroup)
                 {
                     _session.CurrentHerdAudit.SelectedGroupId = null;
                     _session.CurrentHerdAudit.GroupName = isWholeHerdAudit ? "Whole herd" : null;
