@@ -134,7 +134,7 @@ namespace DORVIREN.MINDAMobile.Core.Utilities.HoldingPenDataTranslator
 
             removalEventData.RemovalType = eventData.MapRemovalTypeDTO(eventData.RemovalType);
             removalEventData.ReasonCode = eventData.RemovalReasonCode;
-            removalEventData.ReasonDescription = referenceData.RemovalReasons.FirstOrDefault(x => x.Code == eventData.RemovalReasonCode.ToString()).DescriptionSentenceCase;
+            removalEventData.ReasonDescription = referenceData.RemovalReasons.FirstOrDefault(x => x.Code == eventData.RemovalReasonCode)?.DescriptionSentenceCase;
             if (removalType == (RemovalTypeDTO.Died))
             {
                 if (eventData.DisposalMethod != null)
