@@ -97,7 +97,7 @@ namespace DORVIREN.MINDAMobile.Core.ViewModels
 
 		public bool IfDisplayAddEventButton ()
 		{
-			return _settings.CurrentSection == MindaSection.Lookup && _session.CurrentHerd.RecordPermission;
+			return _settings.CurrentSection == MindaSection.Lookup && _session.CurrentHerd?.RecordPermission == true;
 		}
 
 	}
