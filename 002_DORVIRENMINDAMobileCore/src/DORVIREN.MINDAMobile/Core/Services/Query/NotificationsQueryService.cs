@@ -208,7 +208,7 @@ namespace DORVIREN.MINDAMobile.Core.Services.Query
 			using (new QueryServiceLocker(_lock, ToString()))
 			{
 				var currentIds = _connection.Table<LocalNotification>().Where(x => x.UserID == userID && x.NotificationType == notificationType).Select(x => x.Id).ToList();
-				_connection.Table<LocalNotification>().Delete(x => x.UserID == userID);
+				_connection.Table<LocalNotification>().Delete(x => x.UserID == userID && x.NotificationType == notificationType);
 				return currentIds;
 			}
 		}
