@@ -301,7 +301,7 @@ namespace DORVIREN.MINDAMobile.Core.Services.Query
                 {
                     // extract the animal key from raw event data, default if not parsed yet
                     var animalKey = recentActivity.AnimalKey ?? RecentActivityHelper.ParseAnimalKey(recentActivity.EventData);
-                    var preferredId = historicAnimalData.Animal.Where(x => x.AnimalKey == animalKey).FirstOrDefault().PreferredIdentifier.FormattedId;
+                    var preferredId = historicAnimalData.Animal.Where(x => x.AnimalKey == animalKey).FirstOrDefault()?.PreferredIdentifier.FormattedId;
                     recentActivity.PreferredId = preferredId;
                 }
 
