@@ -332,8 +332,11 @@ namespace DORVIREN.MINDAMobile.Core.Utilities.HoldingPenDataTranslator
                     else
                     {
                         var concurrentEventModel = dataContext.RecentActivity.GetEventData(new List<Guid>() { healthRecordId }).FirstOrDefault();
-                        var holdingPenEventDataRow = JsonConvert.DeserializeObject<HealthPlanEventDTO>(concurrentEventModel.EventData);
-                        activities = BuildRecentActivityRows(holdingPenEventDataRow, referenceData, dataContext);
+                        if (concurrentEventModel != null)
+                        {
+                            var holdingPenEventDataRow = JsonConvert.DeserializeObject<HealthPlanEventDTO>(concurrentEventModel.EventData);
+                            activities = BuildRecentActivityRows(holdingPenEventDataRow, referenceData, dataContext);
+                        }
                     }
                 }
             }
