@@ -205,14 +205,16 @@ namespace DORVIREN.MINDAMobile.Core.ViewModels
             if (nait == 1)
                 return _accreditedEntityIsAcceptable;
 
+            var digits = nait.ToString();
+
             int even = 0;
             int odd = 0;
             bool isEven = true; // Starting with the second-to-last digit
 
             // Iterate through the remaining digits using a loop
-            for (int i = NaitNumber.Length - 2; i >= 0; i--)
+            for (int i = digits.Length - 2; i >= 0; i--)
             {
-                int currentDigit = int.Parse(NaitNumber[i].ToString());
+                int currentDigit = int.Parse(digits[i].ToString());
 
                 if (isEven)
                 {
@@ -231,7 +233,7 @@ namespace DORVIREN.MINDAMobile.Core.ViewModels
             int checksum = (10 - x) % 10;
 
             //Check checksum matches
-            return int.Parse(NaitNumber[NaitNumber.Length - 1].ToString()) == checksum;
+            return int.Parse(digits[digits.Length - 1].ToString()) == checksum;
         }
 
         protected void UpdatePrivateNaitNumber()
