@@ -73,12 +73,12 @@ namespace DORVIREN.MINDAMobile.Core.ViewModels
                 if (_session.CurrentHerdAudit.SelectedGroupId != null)
                 {
                     pyoItems = _session.CurrentHerdAuditSelectedGroupDataCache
-                        .Where(x => !_session.CurrentHerdAudit.Animals.Any(a => a.AnimalKey == x.AnimalKey)).ToList();
+                        .Where(x => !_session.CurrentHerdAudit.Animals.Any(a => !a.Deleted && a.AnimalKey == x.AnimalKey)).ToList();
                 }
                 else
                 {
                     pyoItems = _session.CurrentHerdAuditDataCache
-                        .Where(x => !_session.CurrentHerdAudit.Animals.Any(a => a.AnimalKey == x.AnimalKey)).ToList();
+                        .Where(x => !_session.CurrentHerdAudit.Animals.Any(a => !a.Deleted && a.AnimalKey == x.AnimalKey)).ToList();
                 }
 
                 if (pyoItems.Count > 0)
@@ -87,6 +87,10 @@ namespace DORVIREN.MINDAMobile.Core.ViewModels
                         .Select(x => new HerdAuditAnimalModel(x, new HerdAuditMembership() { AnimalKey = x.AnimalKey }))
                         .OrderBy(x => x.PrimaryIdentifier ?? x.SecondaryIdentifier, new IdComparer())
                         .ToList();
+                }
+                else
+                {
+                    _herdAuditBreakdown = new List<HerdAuditAnimalModel>();
                 }
             }
             
