@@ -46,7 +46,7 @@ namespace DORVIREN.MINDAMobile.Core.ViewModels
 
         public static RecentTreatmentViewModel Create(RecentTreatment hr)
         {
-            var doseUnit = EnumUtil.ToList<DosageUnits>().FirstOrDefault(u => u.ToString().ToLowerInvariant() == hr.DoseUnitOfMeasure?.ToLowerInvariant());
+            var doseUnit = EnumUtil.ToList<DosageUnits>().Cast<DosageUnits?>().FirstOrDefault(u => u.ToString().ToLowerInvariant() == hr.DoseUnitOfMeasure?.ToLowerInvariant());
             int? numberOfDoses = hr.PlannedDoseCount != 0 ? hr.PlannedDoseCount : null;
             int? frequency = null;
             Interval? interval = null;
