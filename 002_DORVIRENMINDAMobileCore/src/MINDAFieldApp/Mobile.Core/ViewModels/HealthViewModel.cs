@@ -69,7 +69,7 @@ namespace DORVIREN.MINDAMobile.Core.ViewModels
 
             foreach (var record in Animal.HealthRecords.OrderByDescending(o => o.CreatedDate))
             {
-                if (record.CreatedDate != lastDate.Date)
+                if (record.CreatedDate.ToLocalTime().Date != lastDate.ToLocalTime().Date)
                 {
                     sectionModel = new DataSectionModel { Header = record.CreatedDate.ToLocalTime().GetDateTheWayEliLikesIt() };
                     lastDate = record.CreatedDate;
