@@ -94,7 +94,7 @@ public class DataContext
     private static readonly object _holdingPenLock = new object();
     private static readonly object _notesLock = new object();
 
-    public void RunInTransaction(Action action)
+    public void RunInTransaction(Action action, bool rethrow = false)
     {
         lock (_contextLock)
         {
@@ -109,6 +109,10 @@ public class DataContext
                     catch (Exception ex)
                     {
                         LogHelper.Error("RunInTransaction", $"failed for reason {ex.Message}");
+                        if (rethrow)
+                        {
+                            throw;
+                        }
                     }
                 }
             }

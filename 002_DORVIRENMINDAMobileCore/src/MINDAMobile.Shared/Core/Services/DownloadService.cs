@@ -1539,7 +1539,7 @@ public class DownloadService : BackgroundWorker
                     _dataContext.Farms.UpdateFarm(farm);
                 }
             }
-        });
+        }, rethrow: true);
 
         UpdateStatus(x => x.EndPart(HerdDownloadPartType.SavingFarms, 0));
 
@@ -1619,7 +1619,7 @@ public class DownloadService : BackgroundWorker
                     }
                 }
             }
-        });
+        }, rethrow: true);
         UpdateStatus(x => x.EndPart(HerdDownloadPartType.SavingHerds, 0));
     }
 
