@@ -278,68 +278,68 @@ public class DownloadService : BackgroundWorker
             }
 
             LogHelper.Verbose(_classname, "Downloading temp tags");
-            SyncResult<Task<TemporaryTagsDTO>> tempTagsResult = RetryGet(HerdDownloadPartType.TemporaryTags, async () =>
+            SyncResult<TemporaryTagsDTO> tempTagsResult = await RetryGet(HerdDownloadPartType.TemporaryTags, async () =>
                 await _mindaAPIService.GetTemporaryTagsAsync(animalGroupBPNumber), "Failed getting temp tags",
                 throwOnCompleteFailure: false);
-            TemporaryTagsDTO tempTagsDTO = await tempTagsResult.Result;
+            TemporaryTagsDTO tempTagsDTO = tempTagsResult.Result;
             DateTime tempTagsLastDownloadTime = DateTime.Now;
             
             LogHelper.Verbose(_classname, "Downloading NAIT only animals");
-            var naitOnlyAnimalsDTO = await RetryGet(HerdDownloadPartType.NaitOnlyAnimals, async () =>
+            var naitOnlyAnimalsDTO = (await RetryGet(HerdDownloadPartType.NaitOnlyAnimals, async () =>
                 await _mindaAPIService.GetNaitOnlyAnimalsAsync(animalGroupBPNumber), "Failed getting nait only animals",
-                throwOnCompleteFailure: true).Result;
+                throwOnCompleteFailure: true)).Result;
             
             LogHelper.Verbose(_classname, "Downloading NAIT details");
             NaitDetailsDTO naitDetailsDTO =
-                await RetryGet(HerdDownloadPartType.NaitDetails, async () =>
+                (await RetryGet(HerdDownloadPartType.NaitDetails, async () =>
                     await _mindaAPIService.GetNaitDetailsAsync(animalGroupBPNumber), "Failed getting nait details",
-                    throwOnCompleteFailure: true).Result;
+                    throwOnCompleteFailure: true)).Result;
             
             LogHelper.Verbose(_classname, "Downloading available EIDs");
             AvailableIdentifiersDTO availableIdentifiersDTO =
-                await RetryGet(HerdDownloadPartType.AvailableEids, async () =>
+                (await RetryGet(HerdDownloadPartType.AvailableEids, async () =>
                     await _mindaAPIService.GetAvailableIdentifiersAsync(animalGroupBPNumber),
-                    "Failed getting available eids", throwOnCompleteFailure: true).Result;
+                    "Failed getting available eids", throwOnCompleteFailure: true)).Result;
             
             LogHelper.Verbose(_classname, "Downloading removal reasons");
-            RetryGet(HerdDownloadPartType.RemovalReasons, async () => await DownloadRemovalReasonsSyncAsync(),
+            await RetryGet(HerdDownloadPartType.RemovalReasons, async () => await DownloadRemovalReasonsSyncAsync(),
                 "Failed getting removal reasons", true);
             
             LogHelper.Verbose(_classname, "Downloading diagnoses and treatments");
-            RetryGet(HerdDownloadPartType.TreatmentInfo, async () => await DownloadDiagnosisAndTreatmentsListsSyncAsync(),
+            await RetryGet(HerdDownloadPartType.TreatmentInfo, async () => await DownloadDiagnosisAndTreatmentsListsSyncAsync(),
                 "Failed getting diagnoses and treatments", true);
             
             LogHelper.Verbose(_classname, "Downloading NAIT constants");
-            RetryGet(HerdDownloadPartType.NaitConstants, async () => await DownloadNaitConstantsSyncAsync(),
+            await RetryGet(HerdDownloadPartType.NaitConstants, async () => await DownloadNaitConstantsSyncAsync(),
                 "Failed getting NAIT constants", true);
             
             LogHelper.Verbose(_classname, "Downloading groups");
-            SyncResult<Task<GroupsDetailsDTO>> groupsSyncResult = RetryGet(HerdDownloadPartType.Groups, async () =>
+            SyncResult<GroupsDetailsDTO> groupsSyncResult = await RetryGet(HerdDownloadPartType.Groups, async () =>
                 await _mindaAPIService.GetGroupsDetailsAsync(animalGroupBPNumber), "Failed getting groups",
                 throwOnCompleteFailure: false);
-            var groupsDTO = await groupsSyncResult.Result;
+            var groupsDTO = groupsSyncResult.Result;
             DateTime groupsLastDownloadTime = DateTime.Now;
             
             LogHelper.Verbose(_classname, "Downloading checklists");
-            SyncResult<Task<ChecklistDetailsDTO>> checklistsSyncResult = RetryGet(HerdDownloadPartType.Checklists, async () =>
+            SyncResult<ChecklistDetailsDTO> checklistsSyncResult = await RetryGet(HerdDownloadPartType.Checklists, async () =>
                 await _mindaAPIService.GetChecklistsDetailsAsync(animalGroupBPNumber), "Failed getting checklists",
                 throwOnCompleteFailure: false);
-            var checklistsDTO = await checklistsSyncResult.Result;
+            var checklistsDTO = checklistsSyncResult.Result;
             DateTime checklistsLastDownloadTime = DateTime.Now;
             
-            var animalnotesSyncResult = RetryGet(HerdDownloadPartType.AnimalNotes, async () =>
+            var animalnotesSyncResult = await RetryGet(HerdDownloadPartType.AnimalNotes, async () =>
                 await _mindaAPIService.GetAnimalNotesAsync(animalGroupBPNumber), "Failed getting animal notes",
                 throwOnCompleteFailure: false);
-            var animalNotesDTO = await animalnotesSyncResult.Result;
+            var animalNotesDTO = animalnotesSyncResult.Result;
             DateTime animalNotesLastDownloadedTime = DateTime.Now;
             
-            var animalnoteCategorySyncResult = RetryGet(HerdDownloadPartType.AnimalNotes, async () =>
+            var animalnoteCategorySyncResult = await RetryGet(HerdDownloadPartType.AnimalNotes, async () =>
                 await _mindaAPIService.GetAnimalNoteCategoriesAsync(), "Failed getting animal note categories",
                 throwOnCompleteFailure: false);
-            var interestCategories = await animalnoteCategorySyncResult.Result;
+            var interestCategories = animalnoteCategorySyncResult.Result;
             
             LogHelper.Verbose(_classname, "Downloading notifications: herd sync");
-            RetryGet(HerdDownloadPartType.Notifications,
+            await RetryGet(HerdDownloadPartType.Notifications,
                 async () => await _notificationDownloadService.DownloadNotifications(_forceNotificationSync),
                 "Failed getting notifications", throwOnCompleteFailure: true);
             
@@ -1350,7 +1350,7 @@ public class DownloadService : BackgroundWorker
         }
     }
 
-    private SyncResult<T> RetryGet<T>(HerdDownloadPartType type, Func<T> func, string message, bool throwOnCompleteFailure = true) where T : class
+    private async Task<SyncResult<T>> RetryGet<T>(HerdDownloadPartType type, Func<Task<T>> func, string message, bool throwOnCompleteFailure = true) where T : class
     {
         UpdateStatus(x => x.StartPart(type));
         int failures = 0;
@@ -1358,7 +1358,7 @@ public class DownloadService : BackgroundWorker
         {
             try
             {
-                T result = func();
+                T result = await func();
                 UpdateStatus(x => x.EndPart(type, failures));
                 return new SyncResult<T>
                 {
@@ -1385,7 +1385,7 @@ public class DownloadService : BackgroundWorker
         };
     }
 
-    private void RetryGet(HerdDownloadPartType type, Action func, string message)
+    private async Task RetryGet(HerdDownloadPartType type, Func<Task> func, string message, bool throwOnCompleteFailure = true)
     {
         UpdateStatus(x => x.StartPart(type));
         int failures = 0;
@@ -1393,7 +1393,7 @@ public class DownloadService : BackgroundWorker
         {
             try
             {
-                func();
+                await func();
                 UpdateStatus(x => x.EndPart(type, failures));
                 break;
             }
@@ -1402,7 +1402,7 @@ public class DownloadService : BackgroundWorker
                 failures++;
                 LogHelper.Error(_classname, message, e);
                 UpdateStatus(x => x.FailPart(type, failures));
-                if (failures > MAX_SUBSEQUENT_FAILURES)
+                if (failures > MAX_SUBSEQUENT_FAILURES && throwOnCompleteFailure)
                 {
                     throw;
                 }
