@@ -454,7 +454,7 @@ CSV's attached";
         var herdAuditAnimalCaches = IsNotWholeHerd ? _session.CurrentHerdAuditSelectedGroupDataCache : _session.CurrentHerdAuditDataCache;
 
         var orderedNotInAuditAnimals = herdAuditAnimalCaches
-            .Where(x => !HerdAudit.Animals.Any(a => a.AnimalKey == x.AnimalKey)).ToList()
+            .Where(x => !HerdAudit.Animals.Any(a => !a.Deleted && a.AnimalKey == x.AnimalKey)).ToList()
             .OrderBy(x => x.PrimaryIdentifier ?? x.SecondaryIdentifier, new DomainHelper.IdComparer()).ToList();
 
         string notInvAuditFileName = $"{attachmentStarterName}-not-in-audit.csv";
