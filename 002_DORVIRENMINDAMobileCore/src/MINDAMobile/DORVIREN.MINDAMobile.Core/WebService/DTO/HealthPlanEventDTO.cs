@@ -148,6 +148,7 @@ namespace DORVIREN.MINDAMobile.Core.WebService.DTO
     [DataContract]
     public class TreatmentSummaryDTO
     {
+        [DataMember]
         public int AppliedDoseCount { get; set; }
     }
 
