@@ -67,8 +67,11 @@ WITH plannedDoseTimes AS (
 		d.{nameof(PlannedDose.PlannedTime)},
 		0 as DoseIndex
 	from {nameof(PlannedDose)} d
-	order by d.{nameof(PlannedDose.PlannedTime)} desc
-	limit 1)
+	where d.{nameof(PlannedDose.PlannedTime)} = (
+		select x.{nameof(PlannedDose.PlannedTime)} from {nameof(PlannedDose)} x
+		where x.{nameof(PlannedDose.HealthRecordId)} = d.{nameof(PlannedDose.HealthRecordId)}
+		order by x.{nameof(PlannedDose.PlannedTime)} desc
+		limit 1))
 
 -- get previous dose
 union
@@ -78,8 +81,11 @@ union
 		d.{nameof(PlannedDose.PlannedTime)},
 		1 as DoseIndex
 	from {nameof(PlannedDose)} d
-	order by d.{nameof(PlannedDose.PlannedTime)} desc
-	limit 1 offset 1)
+	where d.{nameof(PlannedDose.PlannedTime)} = (
+		select x.{nameof(PlannedDose.PlannedTime)} from {nameof(PlannedDose)} x
+		where x.{nameof(PlannedDose.HealthRecordId)} = d.{nameof(PlannedDose.HealthRecordId)}
+		order by x.{nameof(PlannedDose.PlannedTime)} desc
+		limit 1 offset 1))
 )
 
 -- get difference between
@@ -338,7 +344,7 @@ WHERE hr.{nameof(HealthRecord.AnimalGroupBPNumber)} = ?
                         }
                         //end avoid api issue wth too many variables
 
-                        _connection.DeleteAll(currentPlannedDoses);
+                        _connection.DeleteAll(currentPlannedDoses.Where(x => !x.HasPendingChanges).ToList());
                         _connection.DeleteAll(currentFilteredHealthRecords);
 
                         foreach (HealthRecord deletedHealthRecord in currentFilteredHealthRecords.Where(x => x.CompletedDate != null && x.CompletedDate.Value.Date == DateTime.Now.Date).ToList())
