@@ -31,7 +31,7 @@ namespace DORVIREN.MINDAMobile.Core.Utilities.HoldingPenDataTranslator
             if (eventData.TryGetValue("ReplacementReason", out var replacementReason) && replacementReason != null)
             {
                 MindaEnum mindaEnum = referenceData.MindaEnums.FirstOrDefault((MindaEnum x) => x.Type == MindaEnumType.EidReplacementReason && (x.Value.ToString() == replacementReason.ToString() || x.Description == replacementReason.ToString()));
-                rows.Add(new HoldingPenEventHelper.HoldingPenEventDataRow("Replacement reason", mindaEnum.Description.HumanReadableString()));
+                rows.Add(new HoldingPenEventHelper.HoldingPenEventDataRow("Replacement reason", mindaEnum != null ? mindaEnum.Description.HumanReadableString() : replacementReason.ToString()));
             }
             if (eventData.TryGetValue("NaitLocationNumber", out var naitDestinationNumber) && naitDestinationNumber != null)
             {
