@@ -494,7 +494,7 @@ namespace DORVIREN.MINDAMobile.Core.Infrastructure
                                 herd.LastSyncedFeature = SyncFeature.HerdTestPerformedInHerdMarker;
                             }
 
-                            connection.InsertAll(herdsAfterSync, true);
+                            connection.UpdateAll(herdsAfterSync, true);
                         }
 
                         var checklistTableInfo = connection.GetTableInfo("Checklist");
