@@ -362,13 +362,14 @@ namespace DORVIREN.MINDAMobile.Core.Services
                         group x by x.Type;
                     foreach (var checklistType in indexedChecklistsByType)
                     {
+                        var uploadedChecklists = new List<ChecklistWithChecklistMembership>();
                         // Start with batched uploads
                         int batchSize = 1024; // maximum batch size (limited by api call restrictions).
                         var tryAgain = true;
                         while (batchSize > 1 && tryAgain) 
                         {
                             tryAgain = false;
-                            foreach (var batchedChecklists in checklistType.Batch(batchSize))
+                            foreach (var batchedChecklists in checklistType.Except(uploadedChecklists).Batch(batchSize))
                             {
                                 try
                                 {
@@ -377,6 +378,7 @@ namespace DORVIREN.MINDAMobile.Core.Services
                                     if (await UploadSyncAsync(checklist.Key, checklistType.Key, batchedChecklists))
                                     {
                                         SetBatchedChecklistStatus(batchedChecklists, ChecklistStatus.Uploaded, ChecklistStatus.Uploading, uploadStartTime);
+                                        uploadedChecklists.AddRange(batchedChecklists);
                                         successfulUploads += batchedChecklists.Count();
                                         TroubleshootingSupportService.Instance.RecordEvent(
                                             EventCategory.Checklists,
@@ -407,7 +409,7 @@ namespace DORVIREN.MINDAMobile.Core.Services
                         // One attempt for each checklist
                         if (tryAgain)
                         {
-                            foreach (var singleChecklist in checklistsToUpload)
+                            foreach (var singleChecklist in checklistType.Except(uploadedChecklists))
                             {
                                 OnUploadStart();
                                 try
@@ -635,13 +637,14 @@ namespace DORVIREN.MINDAMobile.Core.Services
                     group x by x.AnimalGroupBPNumber;
                 foreach (var herdaudit in indexedchecklists)
                 {
+                    var uploadedHerdAudits = new List<HerdAuditWithMembership>();
                     // Start with batched uploads
                     int batchSize = 1024; // maximum batch size (limited by api call restrictions).
                     var tryAgain = true;
                     while (batchSize > 1 && tryAgain)
                     {
                         tryAgain = false;
-                        foreach (var batchedHerdAudit in herdaudit.Batch(batchSize))
+                        foreach (var batchedHerdAudit in herdaudit.Except(uploadedHerdAudits).Batch(batchSize))
                         {
                             try
                             {
@@ -650,6 +653,7 @@ namespace DORVIREN.MINDAMobile.Core.Services
                                 if (await UploadSyncAsync(herdaudit.Key, batchedHerdAudit, uploadStartTime))
                                 {
                                     SetBatchedHerdAuditStatus(batchedHerdAudit, HerdAuditStatus.Uploaded, HerdAuditStatus.Uploading, uploadStartTime);
+                                    uploadedHerdAudits.AddRange(batchedHerdAudit);
                                     successfulUploads += batchedHerdAudit.Count();
                                     TroubleshootingSupportService.Instance.RecordEvent(
                                         EventCategory.HerdAudit, 
@@ -680,7 +684,7 @@ namespace DORVIREN.MINDAMobile.Core.Services
                     // One attempt for each herd audit
                     if (tryAgain)
                     {
-                        foreach (var singleHerdAudit in herdAuditsToUpload)
+                        foreach (var singleHerdAudit in herdaudit.Except(uploadedHerdAudits))
                         {
                             OnUploadStart();
                             try
