@@ -20,7 +20,7 @@ namespace DORVIREN.MINDAMobile.Core.ViewModels
             && ChecklistDescription.Length <= MaxDescriptionLength;
 
         public bool HasChanges => _session.CurrentChecklist.Name != ChecklistName ||
-            _session.OriginalChecklist?.Description != ChecklistDescription;
+            _session.CurrentChecklist.Description != ChecklistDescription;
 
         public bool ShowDiscardDialog => _session.CurrentChecklist != null;
         public string BackButtonText => ShowDiscardDialog ? "Delete" : "Back";
