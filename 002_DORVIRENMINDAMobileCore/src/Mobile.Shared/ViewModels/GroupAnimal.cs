@@ -58,7 +58,7 @@ namespace DORVIREN.MINDAMobile.Core.ViewModels
             BirthId = animal.BirthId;
             EId = animal.EId;
             AhbId = animal.AhbId;
-            PrimaryIdentifier = animal.ManagementNumber?.ToString() ?? string.Empty;
+            PrimaryIdentifier = animal.ManagementNumber?.ToString();
             Selected = selected;
         }
     }
