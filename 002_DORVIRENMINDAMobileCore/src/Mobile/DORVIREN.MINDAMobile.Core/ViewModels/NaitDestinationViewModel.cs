@@ -81,12 +81,13 @@ namespace DORVIREN.MINDAMobile.Core.ViewModels
 		{
 			if (!int.TryParse(NaitNumber, out var NAIT_number) || NAIT_number <= 0) return false;
 			if (NAIT_number == 1) return _accreditedEntityIsAcceptable;
+			var digits = NAIT_number.ToString(System.Globalization.CultureInfo.InvariantCulture);
 			var checkDigit = 0;
 			var eSum = 0;
 			var addToE = true;
-			for (var i = NaitNumber.Length - 2; i >= 0; i--)
+			for (var i = digits.Length - 2; i >= 0; i--)
 			{
-				var digit = int.Parse(NaitNumber[i].ToString());
+				var digit = int.Parse(digits[i].ToString());
 				if (addToE) eSum += digit;
 				else checkDigit += digit;
 				addToE = !addToE;
@@ -94,7 +95,7 @@ namespace DORVIREN.MINDAMobile.Core.ViewModels
 
 			var eMod = (3 * eSum + checkDigit) % 10;
 			var expectedCheckDigit = (10 - eMod) % 10;
-			return int.Parse(NaitNumber[^1].ToString()) == expectedCheckDigit;
+			return int.Parse(digits[^1].ToString()) == expectedCheckDigit;
 		}
 
 		public void LoadNaitDestinations()
