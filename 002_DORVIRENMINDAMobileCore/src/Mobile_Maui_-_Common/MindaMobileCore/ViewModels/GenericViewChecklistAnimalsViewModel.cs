@@ -473,15 +473,17 @@ namespace DORVIREN.MINDAMobile.Core.ViewModels
 
                 //Popping the save on a thread helps prevent stutter on tablet devices, but with this many individual animals being saved, it will use a lot of memory
                 //At some point, it may be easier to just save the entire checklist on exiting the checklist
+                var checklistId = _checklist.Id;
+                var animalGroupBPNumber = _session.CurrentHerd.AnimalGroupBPNumber;
                 ThreadPool.QueueUserWorkItem(w =>
                 {
                     _dataContext.Checklists
-                        .SaveCheckedStatusForAnimal(_checklist.Id, animalModel.Id, _session.CurrentHerd.AnimalGroupBPNumber,
+                        .SaveCheckedStatusForAnimal(checklistId, animalModel.Id, animalGroupBPNumber,
                             Settings.UserID, animalModel.Checked);
 
                     if (checklistStatusChanged)
                     {
-                        _dataContext.Checklists.SetStatus(_checklist.Id, _session.CurrentHerd.AnimalGroupBPNumber,
+                        _dataContext.Checklists.SetStatus(checklistId, animalGroupBPNumber,
                             ChecklistStatus.Editing);
                     }
                 });
@@ -761,7 +763,7 @@ namespace DORVIREN.MINDAMobile.Core.ViewModels
         public ChecklistAnimalModel GetListScrollPosition(int topViewRowNumber)
         {
             List<ChecklistAnimalModel> switchedAnimals = SwitchedAnimals;
-            if (IsShowCheckedSwitchOn)
+            if (IsShowCheckedSwitchOn && switchedAnimals.Count > 0)
             {
                 ChecklistAnimalModel closestUnchecked =
                     GetClosestUnchecked(switchedAnimals, topViewRowNumber, -UncheckedScrollOffset);
