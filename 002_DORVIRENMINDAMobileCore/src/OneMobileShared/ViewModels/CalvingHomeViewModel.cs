@@ -178,7 +178,7 @@ namespace DORVIREN.MINDAMobile.Core.ViewModels
         LoadCalvingScheduleAnimals();
 
       SwitchCalvingScheduleModels();
-      var overdueCount = CalvingScheduleAnimals.Where(x => x.Date < DateTime.Today).Sum(x => x.Animals.Count(y => y.Calved == false));
+      var overdueCount = CalvingScheduleAnimals?.Where(x => x.Date < DateTime.Today).Sum(x => x.Animals.Count(y => y.Calved == false)) ?? 0;
 
       if (overdueCount == 0)
         return null;
