@@ -87,9 +87,9 @@ namespace DORVIREN.MINDAMobile.Core.ViewModels
 
             foreach (var animalEvent in _session.CurrentEventBatch.Events)
             {
-                if (animalEvent.EventDate != Date)
+                if (animalEvent.EventDate != Date.ToUniversalTime())
                 {
-                    animalEvent.EventDate = Date;
+                    animalEvent.EventDate = Date.ToUniversalTime();
                 }
             }
 
