@@ -87,7 +87,7 @@ namespace DORVIREN.MINDAMobile.Core.ViewModels
 
         public virtual void LoadEventAnimal()
         {
-            var animal = Event.AssociatedAnimals.FirstOrDefault();
+            var animal = Event?.AssociatedAnimals?.FirstOrDefault();
             LoadAnimal(animal?.AnimalDisplayID,animal?.Scope);
         }
         public virtual void LoadAnimalFromAddEvent()
