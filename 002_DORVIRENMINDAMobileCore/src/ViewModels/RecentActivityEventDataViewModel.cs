@@ -202,18 +202,20 @@ namespace DORVIREN.MINDAMobile.Core.ViewModels
             IsFilterProcessing = true;
             System.Threading.ThreadPool.QueueUserWorkItem((w) =>
                 {
+                    List<RecentActivityDataModel> filtered;
                     if(String.IsNullOrEmpty(filter))
                     {
-                        _filteredRecentActivityEvents = _readonlyRecentActivityEvents;
+                        filtered = _readonlyRecentActivityEvents;
                     }
                     else
                     {
-                        _filteredRecentActivityEvents = _readonlyRecentActivityEvents.Where(x => x.AnimalIdentifier.Contains(filter.ToUpper())).ToList();
+                        filtered = _readonlyRecentActivityEvents.Where(x => x.AnimalIdentifier.Contains(filter.ToUpper())).ToList();
                     }
                     if(filter != FilterText)
                     {
                         return;
                     }
+                    _filteredRecentActivityEvents = filtered;
                     IsFilterProcessing = false;
                     ItemsChanged?.Invoke(true);
                 });
