@@ -133,7 +133,7 @@ namespace DORVIREN.MINDAMobile.Core.Utilities
             // If it's a natural mating, might be run with bull which uses a different landing page
             if(eventType == HoldingPenEventType.NaturalMating && 
                 (dto.EventData as JObject).TryGetValue("MatingType", out var mating) && 
-                mating is not null)
+                mating is not null && mating.Type != JTokenType.Null)
             {
                 return HoldingPenLandingPageType.RunWithBull;
             }
