@@ -253,7 +253,9 @@ namespace DORVIREN.MINDAMobile.Core.Utilities.HoldingPenDataTranslator
                     }
                     else
                     {
-                        dataRows = BuildRecentActivityRows(JsonConvert.DeserializeObject<HealthPlanEventDTO>(dataContext.RecentActivity.GetEventData(new List<Guid>() { guid }).FirstOrDefault().EventData), referenceData, dataContext);
+                        var recentActivityEvent = dataContext.RecentActivity.GetEventData(new List<Guid>() { guid }).FirstOrDefault();
+                        if (recentActivityEvent != null)
+                            dataRows = BuildRecentActivityRows(JsonConvert.DeserializeObject<HealthPlanEventDTO>(recentActivityEvent.EventData), referenceData, dataContext);
                     }
                 }
             }
