@@ -316,6 +316,7 @@ namespace DORVIREN.MINDASuite.Core.Android.Utilities
                 }
                 catch
                 {
+                    if (!self.IsCancelled) throw;
                     return new AccountManagerResult(null, self.IsCancelled);
                 }
             });
