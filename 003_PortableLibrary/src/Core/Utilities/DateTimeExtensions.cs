@@ -17,7 +17,7 @@ namespace DORVIREN.MINDASuite.Core.Utilities
 
         public static DateTime UnixTimeStampToLocalTime(this long unixTimeStamp)
         {
-            return UnixTimeStampToDateTime(unixTimeStamp);
+            return UnixTimeStampToDateTime(unixTimeStamp).ToLocalTime();
         }
 
         public static bool IsCurrentSeason(this DateTime date)
