@@ -52,6 +52,11 @@ namespace DORVIREN.MINDASuite.Core.Utilities
                 gString = hexValue.Substring(1, 1);
                 bString = hexValue.Substring(2, 1);
                 aString = hexValue.Substring(3, 1);
+
+                rString += rString;
+                gString += gString;
+                bString += bString;
+                aString += aString;
             }
             else if (hexValue.Length == 8)
             {
@@ -66,7 +71,7 @@ namespace DORVIREN.MINDASuite.Core.Utilities
             blue = ushort.Parse(bString, System.Globalization.NumberStyles.HexNumber);
             alpha = ushort.Parse(aString, System.Globalization.NumberStyles.HexNumber);
 
-            hex = "#FF" + hexValue;
+            hex = string.Format("#{0}{1}{2}{3}", alpha.ToString("X2"), red.ToString("X2"), green.ToString("X2"), blue.ToString("X2"));
 
             if(red < 0)
             {
