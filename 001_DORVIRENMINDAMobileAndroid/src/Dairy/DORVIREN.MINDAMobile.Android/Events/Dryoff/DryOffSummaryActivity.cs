@@ -139,6 +139,8 @@ namespace DORVIREN.MINDAMobile.Android
 
 		private void DryOffSummaryActivity_ItemClick(object sender, AdapterView.ItemClickEventArgs e)
 		{
+			if (e.Position >= ViewModel.SummaryRows.Count) return;
+
 			var item = ViewModel.SummaryRows[e.Position];
 			if (!item.Editable)
 				return;
