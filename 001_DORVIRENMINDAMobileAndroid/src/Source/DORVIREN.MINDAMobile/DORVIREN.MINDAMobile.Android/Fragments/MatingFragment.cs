@@ -147,8 +147,11 @@ namespace DORVIREN.MINDAMobile.Android.Fragments
 
                 // Re-bind a single row
                 ListView listView = view.FindViewById<ListView>(Resource.Id.MatingListView);
-                View convertView = listView.GetChildAt(index);
-                recentEventsAdapter.GetView(index, convertView, listView);
+                View convertView = listView.GetChildAt(index - listView.FirstVisiblePosition);
+                if (convertView != null)
+                {
+                    recentEventsAdapter.GetView(index, convertView, listView);
+                }
             }
 
             // Update unsubmitted status label
