@@ -350,11 +350,13 @@ namespace DORVIREN.MINDAMobile.Core.ViewModels
 
             var herdAuditStatusChanged = HerdAudit.Status != HerdAuditStatus.Editing;
             HerdAudit.Status = HerdAuditStatus.Editing;
+            var herdAuditId = HerdAudit.Id;
+            var bpNumber = _session.CurrentHerd.AnimalGroupBPNumber;
             ThreadPool.QueueUserWorkItem(w =>
             {
                 if (herdAuditStatusChanged)
                 {
-                    _dataContext.HerdAudits.SetStatus(HerdAudit.Id, _session.CurrentHerd.AnimalGroupBPNumber, HerdAuditStatus.Editing);
+                    _dataContext.HerdAudits.SetStatus(herdAuditId, bpNumber, HerdAuditStatus.Editing);
                 }
             });
 
@@ -490,13 +492,15 @@ namespace DORVIREN.MINDAMobile.Core.ViewModels
 
             var checklistStatusChanged = HerdAudit.Status != HerdAuditStatus.Editing;
             HerdAudit.Status = HerdAuditStatus.Editing;
+            var herdAuditId = HerdAudit.Id;
+            var bpNumber = _session.CurrentHerd.AnimalGroupBPNumber;
             ThreadPool.QueueUserWorkItem(w =>
             {
                 _dataContext.HerdAudits.SaveAnimals(new List<HerdAuditMembership>() { sessionAnimal });
 
                 if (checklistStatusChanged)
                 {
-                    _dataContext.HerdAudits.SetStatus(HerdAudit.Id, _session.CurrentHerd.AnimalGroupBPNumber, HerdAuditStatus.Editing);
+                    _dataContext.HerdAudits.SetStatus(herdAuditId, bpNumber, HerdAuditStatus.Editing);
                 }
             });
 
