@@ -51,13 +51,13 @@ public class AssignEidReplacementReasonsAdapter : MindaListAdapter<MindaEnum>
     {
         if (this.SelectedIndex.HasValue)
         {
-            var previousView = ((ViewGroup)listView).GetChildAt(this.SelectedIndex.Value - listView.FirstVisiblePosition);
+            var previousView = listView.GetChildAt(this.SelectedIndex.Value - listView.FirstVisiblePosition);
             if (previousView != null)
             {
                 previousView.FindViewById<LinearLayout>(Resource.Id.EventListItemText).SetBackgroundColor(Color.White);
             }
         }
-        var selectedView = ((ViewGroup)listView).GetChildAt(index - listView.FirstVisiblePosition);
+        var selectedView = listView.GetChildAt(index - listView.FirstVisiblePosition);
         if (selectedView != null)
         {
             selectedView.FindViewById<LinearLayout>(Resource.Id.EventListItemText).SetBackgroundColor(this.Activity.Resources.GetColor(Resource.Color.selection_border));

@@ -48,13 +48,13 @@ public class CalvingProductionTypeAdapter : MindaListAdapter<MindaEnum>
     {
         if (this.SelectedIndex.HasValue)
         {
-            var previousView = ((ViewGroup)listView).GetChildAt(this.SelectedIndex.Value - listView.FirstVisiblePosition);
+            var previousView = listView.GetChildAt(this.SelectedIndex.Value - listView.FirstVisiblePosition);
             if (previousView != null)
             {
                 previousView.FindViewById<LinearLayout>(Resource.Id.EventListItemText).SetBackgroundColor(Color.White);
             }
         }
-        var currentView = ((ViewGroup)listView).GetChildAt(index - listView.FirstVisiblePosition);
+        var currentView = listView.GetChildAt(index - listView.FirstVisiblePosition);
         if (currentView != null)
         {
             currentView.FindViewById<LinearLayout>(Resource.Id.EventListItemText).SetBackgroundColor(this.Activity.Resources.GetColor(Resource.Color.selection_border));
