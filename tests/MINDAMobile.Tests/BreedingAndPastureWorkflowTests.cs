@@ -299,6 +299,19 @@ public class BreedingAndPastureWorkflowTests : IDisposable
         Assert.Equal(new decimal?[] { 2450, 2600 }, covers.OrderBy(x => x.PaddockId).Select(x => x.Cover));
     }
 
+    [Fact]
+    public void The_paddock_summary_sorted_by_area_lists_the_largest_paddock_first()
+    {
+        Get<ApplicationSettings>().SelectedFarmID = FarmId;
+        _session.CurrentFarm = _data.Farms.Get(FarmId);
+        var home = Get<PastureHomeViewModel>();
+        home.SortSummaryBy(ApplicationSettings.SortOrder.Area);
+        Assert.True(home.SummarySortedByAreaDesc);
+        home.LoadFarmWalk(DateTime.Today);
+
+        Assert.Equal(new[] { "P2", "P1" }, home.Summary.Paddocks.Select(x => x.Name));
+    }
+
     private static void CreateTables(SQLiteConnection connection)
     {
         connection.CreateTable<Herd>();

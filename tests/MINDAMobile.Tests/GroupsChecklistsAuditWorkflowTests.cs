@@ -337,6 +337,54 @@ public class GroupsChecklistsAuditWorkflowTests : IDisposable
     }
 
     [Fact]
+    public void A_herd_audit_of_a_group_renamed_and_set_to_the_whole_herd_has_no_group_left()
+    {
+        var group = AddGroup("Heifers", 101, 102);
+        var name = Get<HerdAuditNameViewModel>();
+        name.HerdAuditNameDisplay = "Spring";
+        name.CreateOrUpdateHerdAudit();
+        Get<HerdAuditSelectGroupViewModel>().SelectGroup(_data.Groups.GetAllForHerd(HerdBp).Single(x => x.Id == group.Id));
+
+        // Back on the name screen: a new name, then "Whole herd", as the screen's whole herd button does.
+        var rename = Get<HerdAuditNameViewModel>();
+        rename.LoadHerdAudit();
+        rename.HerdAuditNameDisplay = "Autumn";
+        Assert.Equal(HerdAuditNameViewModel.HerdAuditNameResult.Valid, rename.CheckName());
+        rename.ClearSelectedGroupCache();
+        rename.CreateOrUpdateHerdAudit(true);
+
+        Assert.Equal(("Autumn", null, "Whole herd"), (_session.CurrentHerdAudit.Name, _session.CurrentHerdAudit.SelectedGroupId, _session.CurrentHerdAudit.GroupName));
+    }
+
+    [Fact]
+    public void An_animal_removed_from_a_herd_audit_is_listed_again_as_not_in_the_audit()
+    {
+        var name = Get<HerdAuditNameViewModel>();
+        name.HerdAuditNameDisplay = "Spring";
+        name.CreateOrUpdateHerdAudit(true);
+        var animals = Get<HerdAuditAnimalsViewModel>();
+        animals.ReloadDataCacheFromSession(HerdBp);
+        animals.LoadAnimals();
+        Assert.Equal(FindCowResult.None, FindByTag(animals, "101"));
+        animals.SetCurrentAnimal();
+        var found = Get<HerdAuditIDFoundViewModel>();
+        found.Initialise();
+        found.HerdAuditMatchAnimal();
+        var audit = _session.CurrentHerdAudit;
+        WaitFor(() => _data.HerdAudits.GetHerdAuditWithMemberships(audit.Id, HerdBp, true).Animals.Count == 1);
+
+        animals.RemoveAnimal(animals.Animals.Single());
+        WaitFor(() => _data.HerdAudits.GetHerdAuditWithMemberships(audit.Id, HerdBp, true).Animals.Count == 0);
+
+        var summary = Get<HerdAuditSummaryViewModel>();
+        summary.ReloadSummaryDataFromSession();
+        summary.SetBreakdownItemState(HerdAuditAnimalState.NotInAudit);
+        var notInAudit = Get<HerdAuditBreakdownViewModel>();
+        notInAudit.ReloadSummaryDataFromSession();
+        Assert.Equal(new int?[] { 101, 102, 103 }, notInAudit.HerdAuditBreakdown.Select(x => x.AnimalKey).OrderBy(x => x));
+    }
+
+    [Fact]
     public void A_nait_only_registration_takes_eids_from_the_tag_bucket_and_is_saved_for_upload()
     {
         _data.AvailableEids.Add(new List<AvailableEidDTO> { new AvailableEidDTO { ElectronicId = BucketEid, BirthId = "ABCD-26-201" } }, HerdBp);

@@ -183,6 +183,23 @@ namespace MINDAMobile.Tests
         }
 
         [Fact]
+        public void A_dose_given_on_the_phone_is_kept_when_a_sync_brings_its_health_plan_with_the_dose_not_given()
+        {
+            var plan = new HealthRecord { Id = Guid.NewGuid(), AnimalGroupBPNumber = Herd, AnimalKey = 101, IsHealthPlan = true, PlannedDoseCount = 1 };
+            var dose = new PlannedDose { Id = Guid.NewGuid(), HealthRecordId = plan.Id, AnimalGroupBPNumber = Herd, AnimalKey = 101, DoseNumber = 1, PlannedDoseCount = 1, PlannedTime = DateTime.Today };
+            plan.PlannedDoses = new List<PlannedDose> { dose };
+            _data.HealthRecords.UpdateAll(new[] { plan }, Herd);
+
+            var giveDose = _app.Get<EnterDoseDateViewModel>();
+            giveDose.Initialise(dose.Id);
+            giveDose.GiveDose();
+            // The next sync, before the dose is uploaded: MINDA still has it not given.
+            _data.HealthRecords.UpdateAll(new[] { plan }, Herd);
+
+            Assert.NotNull(_data.HealthRecords.GetDoseById(dose.Id).AdministeredTime);
+        }
+
+        [Fact]
         public void A_sale_of_two_cows_to_a_NAIT_location_is_saved_with_its_destination()
         {
             _app.Get<RemovalTypeViewModel>().SelectType(RemovalType.Sold);
@@ -224,6 +241,7 @@ namespace MINDAMobile.Tests
         [InlineData("12x", false)]
         [InlineData("1", true)]
         [InlineData("777773", true)]
+        [InlineData("777773 ", true)]
         public void A_NAIT_number_is_refused_with_a_leading_zero_or_a_wrong_check_digit(string naitNumber, bool accepted)
         {
             _app.Get<NaitMovementHomeViewModel>().StartNaitMovementEvent();
