@@ -62,6 +62,33 @@ namespace MINDAMobile.Tests
         }
 
         /// <summary>Runs the device host with the commands on its standard input and gives back what it printed.</summary>
+        [Fact]
+        public void Calving_ShowsTheCowsShortGestationAlert_AndTheKeyboardKeepsAMisformedTempTagOnItsScreen()
+        {
+            var screen = RunDevice(
+                "type signin_username sam.walker",
+                "type signin_password Kowhai2026",
+                "tap signin_button",
+                "tap dialog_cancel_button",
+                "tap SyncButton",
+                "wait 30",
+                "tap menu_button",
+                "pick side_menu_sections 6",
+                "tap RecordCalvingButton",
+                "tap date_picker_next",
+                "type Tag 47",
+                "tap action_next",
+                "pick CalvingSexList 3",
+                "type TemporaryIdText TAG-12!",
+                "enter TemporaryIdText");
+
+            var calfSex = screen.Substring(screen.LastIndexOf("> tap action_next", StringComparison.Ordinal));
+            calfSex = calfSex.Substring(0, calfSex.IndexOf("> pick CalvingSexList", StringComparison.Ordinal));
+            Assert.Contains("alert_sgl_text: TextView \"This calf is expected from short gestation length semen\"", calfSex);
+            Assert.DoesNotContain("alert_sgl: View [hidden]", calfSex);
+            Assert.Contains("=== EnterTemporaryTagActivity", screen.Substring(screen.LastIndexOf("> enter TemporaryIdText", StringComparison.Ordinal)));
+        }
+
         private static string RunDevice(params string[] commands)
         {
             using var api = new MindaApiServer();
