@@ -399,9 +399,15 @@ public sealed class Store
         Record(user, e, "Submission");
     }
 
+    /// <summary>The app's milk withholding units in the order of their numbers.</summary>
+    static readonly string[] DurationUnits = { "Hour", "Day", "Milking" };
+
     static void Fill(Event e, JsonObject body)
     {
         e.Data = (JsonObject)body.DeepClone();
+        // A health record uploads its milk withholding unit by name and an edit sends its number; the number is what is served.
+        if (e.Data["VetRecommendedMilkWithhold"] is JsonObject milk && Array.IndexOf(DurationUnits, (string)milk["UnitOfDuration"]) is var unit and >= 0)
+            milk["UnitOfDuration"] = unit.ToString();
         e.AnimalKey = Int(body["AnimalKey"]);
         e.Date = Date(body["Date"]) ?? DateTimeOffset.Now;
     }
