@@ -61,6 +61,66 @@ namespace MINDAMobile.Tests
             Assert.Contains("=== SignInActivity \"MINDA\"", screen.Substring(screen.LastIndexOf("> dialog positive", StringComparison.Ordinal)));
         }
 
+        [Fact]
+        public void HoldingPen_AnEditedHealthRecordKeepsItsMilkWithholdingInHours_AndAHeatOfACalfIsEditedByHerBirthId()
+        {
+            var screen = RunDevice(
+                "type signin_username sam.walker",
+                "type signin_password Kowhai2026",
+                "tap signin_button",
+                "tap dialog_cancel_button",
+                "tap SyncButton",
+                "wait 30",
+                "tap menu_button",
+                "pick side_menu_sections 8",
+                "tap healthRecordButton",
+                "type Tag 3",
+                "tap addAnotherCowButton",
+                "tap action_next",
+                "pick diagnosisList 2",
+                "pick treatmentList 8",
+                "type editText_DoseAmount 10",
+                "check rb_doseGiven_yes",
+                "type editText_MilkWithholdingPeriod 48",
+                "tap action_next",
+                "tap action_next",
+                "tap action_done",
+                "tap menu_button",
+                "pick side_menu_sections 15",
+                "tap onscreenheatbutton",
+                "check ScopeBirthId",
+                "type BirthId_Prefix KWHF",
+                "type BirthId_Year 26",
+                "type BirthId_SequenceNum 31",
+                "tap btnAddAnotherCow",
+                "tap action_next",
+                "tap action_done",
+                "tap menu_button",
+                "pick side_menu_sections 1",
+                "tap SyncButton",
+                "wait 30",
+                "tap SyncButton",
+                "wait 30",
+                "pick HoldingPenSummaryList 1",
+                "pick holdingPenEventList_HoldingPenList 1",
+                "tap action_next",
+                "pick healthSummaryListView 10",
+                "type given_by_text Sam",
+                "tap action_next",
+                "tap action_done",
+                "tap dialog_ok_button",
+                "pick HoldingPenSummaryList 2",
+                "pick holdingPenEventList_HoldingPenList 1",
+                "tap action_next",
+                "tap AnimalTextView");
+
+            var edited = screen.Substring(screen.LastIndexOf("> tap action_done", StringComparison.Ordinal));
+            Assert.Contains("tv_detail_label=\"Milk withholding period\" | tv_detail_value=\"48 hours\"", edited.Substring(0, edited.IndexOf("> tap dialog_ok_button", StringComparison.Ordinal)));
+            var animal = screen.Substring(screen.LastIndexOf("> tap AnimalTextView", StringComparison.Ordinal));
+            Assert.Contains("ScopeBirthId: RadioButton \"\" [checked]", animal);
+            Assert.Contains("BirthId_SequenceNum: EditText \"31\"", animal);
+        }
+
         /// <summary>Runs the device host with the commands on its standard input and gives back what it printed.</summary>
         [Fact]
         public void Calving_ShowsTheCowsShortGestationAlert_AndTheKeyboardKeepsAMisformedTempTagOnItsScreen()

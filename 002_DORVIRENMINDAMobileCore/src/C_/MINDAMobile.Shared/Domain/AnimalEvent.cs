@@ -236,20 +236,18 @@ namespace DORVIREN.MINDAMobile.Core.Domain
             {
                 Scope = LookupScope.Tag;
             }
-            if (animal.BirthId != null)
+            else if (animal.BirthId != null)
             {
                 Scope = LookupScope.BirthId;
             }
-            if (animal.AhbId != null)
+            else if (animal.AhbId != null)
             {
                 Scope = LookupScope.AhbId;
             }
-            if (animal.EId != null)
+            else if (animal.EId != null)
             {
                 Scope = LookupScope.Eid;
             }
-
-            Scope = LookupScope.Tag;
 
             AnimalManagementNumber = animal.PrimaryIdentifier?.ToString();
             AnimalBirthId = animal.BirthId;

@@ -534,7 +534,7 @@ namespace DORVIREN.MINDAMobile.Core.Utilities.HoldingPenDataTranslator
 
                 if (eventData.Data.MilkWithholdingPeriod != null)
                 {
-                    int milkWithholdingDurationInDays = eventData.Data.MilkWithholdingInDays == true ? (int)TreatmentDurationUnitDTO.Day : (int)TreatmentDurationUnitDTO.Milking;
+                    int milkWithholdingDurationInDays = eventData.Data.MilkWithholdingInDays == true ? (int)TreatmentDurationUnitDTO.Day : (int)TreatmentDurationUnitDTO.Hour;
 
                     dto.VetRecommendedMilkWithhold = new DurationTypeDTO
                     {
@@ -642,7 +642,7 @@ namespace DORVIREN.MINDAMobile.Core.Utilities.HoldingPenDataTranslator
 
                 if (eventData.Data.MilkWithholdingPeriod != null)
                 {
-                    int milkWithholdingDurationInDays = eventData.Data.MilkWithholdingInDays == true ? (int)TreatmentDurationUnitDTO.Day : (int)TreatmentDurationUnitDTO.Milking;
+                    int milkWithholdingDurationInDays = eventData.Data.MilkWithholdingInDays == true ? (int)TreatmentDurationUnitDTO.Day : (int)TreatmentDurationUnitDTO.Hour;
 
                     dto.VetRecommendedMilkWithhold = new DurationTypeDTO
                     {
