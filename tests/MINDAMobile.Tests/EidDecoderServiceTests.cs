@@ -16,9 +16,9 @@ namespace MINDAMobile.Tests
 
             decoder.ParseBytes(System.Text.Encoding.UTF8.GetBytes("LA 0982 0000123"));
             Assert.Empty(scanned);
-            decoder.ParseBytes("45678\r\np\r\n*p\r\nLA982000012345679\r\n982 000012345680\r\nnot an eid\r\n".ToCharArray());
+            decoder.ParseBytes("45678\r\np\r\n*p\r\nLA982000012345679\r\n982 000012345680\r\n1000000982000012345681000000000000\r\nnot an eid\r\n".ToCharArray());
 
-            Assert.Equal(new[] { "982000012345678", "982000012345679", "982000012345680" }, scanned);
+            Assert.Equal(new[] { "982000012345678", "982000012345679", "982000012345680", "982000012345681" }, scanned);
             Assert.Equal(new[] { "not an eid" }, failed);
         }
     }

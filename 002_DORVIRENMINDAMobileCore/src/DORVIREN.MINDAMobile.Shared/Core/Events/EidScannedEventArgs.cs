@@ -24,7 +24,7 @@ namespace DORVIREN.MINDAMobile.Core.Events
         private static readonly Regex TrutestDecimalResponseRegex = new Regex("(?<country>\\d{3}) (?<id>\\d{12})$", RegexOptions.Compiled);
 
         // For Trutest decimal 2 responses (does not have a space)
-        private static readonly Regex TrutestDecimal2ResponseRegex = new Regex("(?<country>\\d{3})(?<id>\\d{12})$", RegexOptions.Compiled);
+        private static readonly Regex TrutestDecimal2ResponseRegex = new Regex("(?<!\\d)(?<country>\\d{3})(?<id>\\d{12})$", RegexOptions.Compiled);
 
         // For Trutest ISO responses
         private static readonly Regex TrutestISOResponseRegex = new Regex("1000000(?<country>\\d{3})(?<id>\\d{12})\\d{12}$", RegexOptions.Compiled);
