@@ -4,6 +4,7 @@ using DORVIREN.MINDAMobile.Core.Domain.Events;
 using DORVIREN.MINDAMobile.Core.Domain.Model;
 using DORVIREN.MINDAMobile.Core.Infrastructure;
 using DORVIREN.MINDAMobile.Core.Services;
+using DORVIREN.MINDAMobile.Core.Utilities;
 using DORVIREN.MINDAMobile.Core.ViewModels;
 using DORVIREN.MINDAMobile.Core.ViewModels.Health;
 using DORVIREN.MINDAMobile.Core.WebService.DTO;
@@ -197,6 +198,20 @@ namespace MINDAMobile.Tests
             _data.HealthRecords.UpdateAll(new[] { plan }, Herd);
 
             Assert.NotNull(_data.HealthRecords.GetDoseById(dose.Id).AdministeredTime);
+        }
+
+        [Fact]
+        public void A_debounce_started_again_while_a_queued_one_waits_runs_and_the_queued_one_runs_after_it()
+        {
+            // The milk withholding list's dry cow switch and a note's autosave wait on this dispatcher.
+            var dispatcher = new DebounceDispatcher(100);
+            var ran = new System.Collections.Concurrent.ConcurrentQueue<string>();
+            dispatcher.Debounce(() => ran.Enqueue("first"));
+            dispatcher.QueueDebounce(() => ran.Enqueue("queued"));
+            dispatcher.Debounce(() => ran.Enqueue("newest"));
+
+            SpinWait.SpinUntil(() => ran.Count == 2 && !dispatcher.IsRunning, TimeSpan.FromSeconds(3));
+            Assert.Equal(new[] { "newest", "queued" }, ran.OrderBy(x => x));
         }
 
         [Fact]

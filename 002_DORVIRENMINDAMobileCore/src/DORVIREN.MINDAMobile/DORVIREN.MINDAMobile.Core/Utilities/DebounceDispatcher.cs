@@ -39,8 +39,12 @@ namespace DORVIREN.MINDAMobile.Core.Utilities
                             func.Invoke();
                         }
                     }
-                    IsRunning = false;
-                    CallQueue?.Invoke();
+                    // A newer debounce that is still waiting finishes the run and calls the queue itself.
+                    if (!StepperCancelTokens.Exists(token => !token.IsCancellationRequested))
+                    {
+                        IsRunning = false;
+                        CallQueue?.Invoke();
+                    }
                 });
         }
         
