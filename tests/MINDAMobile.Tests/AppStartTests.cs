@@ -9,6 +9,17 @@ namespace MINDAMobile.Tests
     /// </summary>
     public class AppStartTests
     {
+        /// <summary>Signs in as the seeded user, declines notifications and syncs the herd, as the runs past sign-in start.</summary>
+        private static readonly string[] SignInAndSync =
+        {
+            "type signin_username sam.walker",
+            "type signin_password Kowhai2026",
+            "tap signin_button",
+            "tap dialog_cancel_button",
+            "tap SyncButton",
+            "wait 30",
+        };
+
         [Fact]
         public void SignIn_WrongPasswordShowsTheErrorThenTheSeededUserChoosesAHerdAndReachesHome()
         {
@@ -31,12 +42,7 @@ namespace MINDAMobile.Tests
         public void Home_SyncDownloadsTheHerd_SideMenuOpensSections_SettingsSignsOut()
         {
             var screen = RunDevice(
-                "type signin_username sam.walker",
-                "type signin_password Kowhai2026",
-                "tap signin_button",
-                "tap dialog_cancel_button",
-                "tap SyncButton",
-                "wait 30",
+                [.. SignInAndSync,
                 "type lookup_input_animal_tag 21",
                 "tap lookup_button",
                 "back",
@@ -50,7 +56,7 @@ namespace MINDAMobile.Tests
                 "tap menu_button",
                 "tap side_menu_settings",
                 "tap SignOut",
-                "dialog positive");
+                "dialog positive"]);
 
             Assert.Contains("=== ViewAnimalActivity", screen);
             Assert.Contains("txtAnimalId: TextView \"Cow 21\"", screen);
@@ -65,12 +71,7 @@ namespace MINDAMobile.Tests
         public void HoldingPen_AnEditedHealthRecordKeepsItsMilkWithholdingInHours_AndAHeatOfACalfIsEditedByHerBirthId()
         {
             var screen = RunDevice(
-                "type signin_username sam.walker",
-                "type signin_password Kowhai2026",
-                "tap signin_button",
-                "tap dialog_cancel_button",
-                "tap SyncButton",
-                "wait 30",
+                [.. SignInAndSync,
                 "tap menu_button",
                 "pick side_menu_sections 8",
                 "tap healthRecordButton",
@@ -112,7 +113,7 @@ namespace MINDAMobile.Tests
                 "pick HoldingPenSummaryList 2",
                 "pick holdingPenEventList_HoldingPenList 1",
                 "tap action_next",
-                "tap AnimalTextView");
+                "tap AnimalTextView"]);
 
             var edited = screen.Substring(screen.LastIndexOf("> tap action_done", StringComparison.Ordinal));
             Assert.Contains("tv_detail_label=\"Milk withholding period\" | tv_detail_value=\"48 hours\"", edited.Substring(0, edited.IndexOf("> tap dialog_ok_button", StringComparison.Ordinal)));
@@ -121,17 +122,11 @@ namespace MINDAMobile.Tests
             Assert.Contains("BirthId_SequenceNum: EditText \"31\"", animal);
         }
 
-        /// <summary>Runs the device host with the commands on its standard input and gives back what it printed.</summary>
         [Fact]
         public void Calving_ShowsTheCowsShortGestationAlert_AndTheKeyboardKeepsAMisformedTempTagOnItsScreen()
         {
             var screen = RunDevice(
-                "type signin_username sam.walker",
-                "type signin_password Kowhai2026",
-                "tap signin_button",
-                "tap dialog_cancel_button",
-                "tap SyncButton",
-                "wait 30",
+                [.. SignInAndSync,
                 "tap menu_button",
                 "pick side_menu_sections 6",
                 "tap RecordCalvingButton",
@@ -140,7 +135,7 @@ namespace MINDAMobile.Tests
                 "tap action_next",
                 "pick CalvingSexList 3",
                 "type TemporaryIdText TAG-12!",
-                "enter TemporaryIdText");
+                "enter TemporaryIdText"]);
 
             var calfSex = screen.Substring(screen.LastIndexOf("> tap action_next", StringComparison.Ordinal));
             calfSex = calfSex.Substring(0, calfSex.IndexOf("> pick CalvingSexList", StringComparison.Ordinal));
@@ -149,6 +144,7 @@ namespace MINDAMobile.Tests
             Assert.Contains("=== EnterTemporaryTagActivity", screen.Substring(screen.LastIndexOf("> enter TemporaryIdText", StringComparison.Ordinal)));
         }
 
+        /// <summary>Runs the device host with the commands on its standard input and gives back what it printed.</summary>
         private static string RunDevice(params string[] commands)
         {
             using var api = new MindaApiServer();
